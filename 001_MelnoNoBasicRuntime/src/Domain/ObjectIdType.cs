@@ -1,0 +1,34 @@
+namespace MelnoNo.BasicRuntime.Domain
+{
+    /// <summary>
+    /// Kind of object an IObjectId refers to. The order sets the underlying numbers, so new members
+    /// belong at the end.
+    /// </summary>
+    public enum ObjectIdType
+    {
+        /// <summary>
+        /// A building base triangle
+        /// </summary>
+        BuildingTriangle,
+
+        /// <summary>
+        /// A terrain triangle
+        /// </summary>
+        TerrainTriangle,
+
+        /// <summary>
+        /// An overlay triangle
+        /// </summary>
+        Overlay,
+
+        /// <summary>
+        /// A lod2 triangle
+        /// </summary>
+        Building,
+
+        /// <summary>
+        /// A point on a pointcloud
+        /// </summary>
+        PointOnPointCloud
+    }
+}

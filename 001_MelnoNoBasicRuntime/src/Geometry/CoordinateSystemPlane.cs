@@ -1,0 +1,14 @@
+using SlimMath;
+
+namespace MelnoNo.BasicRuntime.Geometry
+{
+	/// <summary>
+	/// Explicit values keep the numbering stable if the members are reordered.
+	/// </summary>
+	public enum CoordinateSystemPlane
+	{
+		XZ = 0,
+		XY = 1, 
+		YZ = 2
+	}
+}

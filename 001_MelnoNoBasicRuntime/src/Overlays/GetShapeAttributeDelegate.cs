@@ -1,0 +1,7 @@
+namespace MelnoNo.BasicRuntime.Overlays
+{
+    /// <summary>
+    /// Returns false when no parameters exist for the given shape index.
+    /// </summary>
+    public delegate bool GetShapeAttributeDelegate(int iShape, out ShapeCreationParameter param);
+}

@@ -1,0 +1,17 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using System.Reflection.Emit;
+using MelnoNo.BasicRuntime.Pointcloud.Single;
+
+
+namespace MelnoNo.BasicRuntime.PointCloud
+{
+	/// <summary>
+	/// Natural uses the stored point colour, while Height colours points by their elevation.
+	/// </summary>
+	public enum PointcloudRenderMode
+	{
+		Natural	= 0,
+		Height	= 1
+	}
+}
