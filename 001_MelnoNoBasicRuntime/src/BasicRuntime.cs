@@ -191,7 +191,7 @@ namespace MelnoNo.BasicRuntime
         public event EventHandler<EventArgs<bool>> ModelLoaded;
         public event EventHandler ModelClosed;
         public event EventHandler<EventArgs<Pair<string, Exception>>> ModelLoadingFailed;
-        public event EventHandler<EventArgs<Pair<GeoAPI.Geometries.IGeometry>>> ModelBoundaryChanged;
+        public event EventHandler<EventArgs<Pair<IGeometry>>> ModelBoundaryChanged;
 
         public event EventHandler<EventArgs<Pair<string, Exception>>> ErrorOccured;
         public event EventHandler FrameRendered;
@@ -2223,10 +2223,10 @@ namespace MelnoNo.BasicRuntime
                 ErrorOccured(this, new EventArgs<Pair<string, Exception>>(new Pair<string, Exception>(description, ex)));
         }
 
-        internal void FireModelBoundaryChangedEvent(Pair<GeoAPI.Geometries.IGeometry> geom)
+        internal void FireModelBoundaryChangedEvent(Pair<IGeometry> geom)
         {
             if (ModelBoundaryChanged != null)
-                ModelBoundaryChanged(this, new EventArgs<Pair<GeoAPI.Geometries.IGeometry>>(geom));
+                ModelBoundaryChanged(this, new EventArgs<Pair<IGeometry>>(geom));
         }
 
         public delegate void ColoredRenderDelegate();

@@ -13,7 +13,6 @@ using SlimMath;
 using Shared.Classes;
 using MelnoNo.WebViewer.UI.Tools.ObjectProperties;
 using Shared.Interfaces;
-using Tools = MelnoNo.ModelViewer.Tools;
 using Types = MelnoNo.WebViewer.UI.Tools.ObjectProperties.Types;
 
 
@@ -32,9 +31,7 @@ using Shared.ProxyClient.XML;
 using CityViewer.XML;
 using Microsoft.Xna.Framework.Input;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
-using MelnoNo.WebViewer.Tools;
 using Shared.SceneManagement.Selection;
-using MelnoNo.ModelViewer.Forms;
 using SlimMath.Geometry;
 using log4net;
 

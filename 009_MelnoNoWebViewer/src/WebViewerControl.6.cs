@@ -19,7 +19,6 @@ using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.IO;
 using MelnoNo.BasicRuntime.Semantic;
 using MelnoNo.WebViewer.Properties;
-using MelnoNo.WebViewer.UI.Menu;
 using MelnoNo.WebViewer.UI.General;
 using Shared.Auth;
 using Shared.Classes;

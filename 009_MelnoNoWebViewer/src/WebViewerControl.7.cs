@@ -18,7 +18,6 @@ using MelnoNo.WebViewer.Properties;
 using MelnoNo.WebViewer.UI.General;
 using MelnoNo.WebViewer.UI.Testing;
 using MelnoNo.WebViewer.UI.Tools;
-using MelnoNo.WebViewer.UI.Tools.ObjectHighlight;
 using MelnoNo.WebViewer.UI.Tools.ObjectProperties;
 using MelnoNo.WebViewer.Utils;
 using Microsoft.Xna.Framework.Graphics;
@@ -33,7 +32,6 @@ using Shared.Auth;
 using Keys=System.Windows.Forms.Keys;
 using KeyEventArgs=System.Windows.Forms.KeyEventArgs;
 using Timer=System.Windows.Forms.Timer;
-using MelnoNo.WebViewer.UI.Tools.Simulation;
 using Shared.FeedbackClient;
 using WebViewer;
 #endregion

@@ -21,6 +21,7 @@ using Shared.XML;
 using Shared.Interfaces;
 using Shared.Xml.CompactCityGeometry;
 using Shared.CCF3;
+using Shared.CCF3.CCG;
 using System.Collections;
 using System.Drawing.Imaging;
 

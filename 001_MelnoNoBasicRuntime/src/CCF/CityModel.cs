@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using log4net;
 
-using MelnoNo.BasicRuntime.CCF.ToolBox;
 using MelnoNo.BasicRuntime.Geometry;
 using Shared.Classes;
 using Shared.XML;
@@ -42,7 +41,6 @@ using Shared.UI.Forms;
 using MelnoNo.BasicRuntime.Text;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Auth;
 using System.Net.NetworkInformation;
 
 using P = MelnoNo.BasicRuntime.Properties;
@@ -50,7 +48,6 @@ using Shared.Auth.XML;
 using GeoVert = Shared.Classes.GeoVector3;
 using CompactCityModel = Shared.CCF3.CompactCityModel;
 using CompactCityModel_2 = Shared.XML.CompactCityModel;
-using GeoAPI.Geometries;
 using Shared.Util.SystemInfoUtil;
 using MelnoNo.BasicRuntime.Shadows;
 
@@ -1791,11 +1788,11 @@ namespace MelnoNo.BasicRuntime.CCF
             get { return _dicDCCMs.Keys; }
         }
 
-        public GeoAPI.Geometries.IGeometry ModelBoundary
+        public IGeometry ModelBoundary
         {
             get { return BlockManager._ModelBoundary; }
         }
-        public GeoAPI.Geometries.IGeometry ModelBoundaryHole
+        public IGeometry ModelBoundaryHole
         {
             get { return BlockManager._ModelBoundaryHole; }
         }

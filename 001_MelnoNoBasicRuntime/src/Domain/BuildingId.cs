@@ -1,5 +1,4 @@
 using MelnoNo.BasicRuntime.Loader;
-using MelnoNo.BasicRuntime.Loader.XmlClasses;
 
 using Shared.Classes;
 using Shared.CCF3;

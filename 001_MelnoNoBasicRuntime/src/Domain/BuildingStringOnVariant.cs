@@ -1,6 +1,5 @@
 using System.Drawing;
 using MelnoNo.BasicRuntime.Loader;
-using MelnoNo.BasicRuntime.Loader.XmlClasses;
 using Shared.Classes;
 using Point = System.Drawing.Point;
 

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MelnoNo.BasicRuntime.Environments;
 using MelnoNo.BasicRuntime.Loader;
 using Shared.Classes;
+using static MelnoNo.BasicRuntime.BasicRuntime;
 
 namespace MelnoNo.BasicRuntime.Effects
 {

@@ -1,4 +1,3 @@
-using MelnoNo.BasicRuntime.Classes;
 using CityViewer.XML.Types;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -6,7 +6,6 @@ namespace Map3d
   using System.Diagnostics;
   using System.Text;
 
-  using GeoAPI.Geometries;
   using NetTopologySuite.Geometries;
   using NetTopologySuite.Operation.Union;
   using NetTopologySuite.Operation.Valid;
@@ -15,7 +14,6 @@ namespace Map3d
   using NetTopologySuite.Index.Strtree;
   using NetTopologySuite.Geometries.Utilities;
 
-  using GeoAPI.CoordinateSystems.Transformations;
 
   using Shared;
   using Shared.Classes;

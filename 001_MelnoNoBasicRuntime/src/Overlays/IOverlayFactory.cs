@@ -5,12 +5,10 @@ using SlimMath;
 using Matrix = Microsoft.Xna.Framework.Matrix;
 using Vector3 = SlimMath.Vector3;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
-using GeoAPI.Geometries;
 using Microsoft.Xna.Framework.Graphics;
 using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.Overlays.Import;
 using System.Drawing;
-using MelnoNo.BasicRuntime.Space;
 using Shared.CCF3;
 
 using CityViewer.XML.Types;

@@ -8,7 +8,6 @@ using MelnoNo.BasicRuntime.Collision;
 using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Exceptions;
 using MelnoNo.BasicRuntime.Geometry;
-using MelnoNo.BasicRuntime.Rendering;
 using MelnoNo.BasicRuntime.Utils;
 using SlimMath;
 

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using OverlayPrototype;
+using static MelnoNo.BasicRuntime.Overlays.OverlayPrototype;
 using Shared.Classes;
 using Shared.Classes.Concurrent;
 

@@ -8,7 +8,6 @@ using MelnoNo.BasicRuntime.Overlays.Import;
 using MelnoNo.BasicRuntime.Properties;
 using MelnoNo.BasicRuntime.Utils;
 using MelnoNo.BasicRuntime.Utils.Xna;
-using GeoAPI.Geometries;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared;

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
 using System.Windows.Forms;
-using GeoAPI.Geometries;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelnoNo.BasicRuntime.Geometry;
@@ -284,7 +283,7 @@ namespace MelnoNo.BasicRuntime.Overlays
             {
                 sites.Add(new NetTopologySuite.Geometries.Point(coord.X, coord.Y, coord.Z));
             }
-            builder.SetSites((GeoAPI.Geometries.IGeometry)new NetTopologySuite.Geometries.MultiPoint(sites.ToArray()));
+            builder.SetSites((IGeometry)new NetTopologySuite.Geometries.MultiPoint(sites.ToArray()));
             IGeometryCollection collection = builder.GetTriangles(NetTopologySuite.Geometries.GeometryFactory.Default);
             List<IPolygon> triangles = new List<IPolygon>();
             foreach (IGeometry geom in collection.Geometries)

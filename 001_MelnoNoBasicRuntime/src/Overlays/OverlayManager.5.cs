@@ -4,7 +4,6 @@ using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Utils;
 using CityViewer.XML.Parser;
 using CityViewer.XML.Types;
-using GeoAPI.Geometries;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;

@@ -6,17 +6,11 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Exceptions;
-using MelnoNo.BasicRuntime.Interface;
-using MelnoNo.BasicRuntime.Interface.Runtime;
 using MelnoNo.BasicRuntime.Loader;
-using MelnoNo.BasicRuntime.Located;
-using MelnoNo.BasicRuntime.MapDecal;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.SemanticOverlays;
 using MelnoNo.BasicRuntime.Utils;
 using CityViewer;
 
-using GeoAPI.Geometries;
 
 using NetTopologySuite.Geometries;
 

@@ -5,19 +5,11 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using MelnoNo.BasicRuntime.AABBTree;
-using MelnoNo.BasicRuntime.BaseClasses.text;
-using MelnoNo.BasicRuntime.BaseClasses.text.GeomInsideWindow;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Geometry;
-using MelnoNo.BasicRuntime.GUI;
 using MelnoNo.BasicRuntime.Loader;
-using MelnoNo.BasicRuntime.Objects;
 using MelnoNo.BasicRuntime.Overlays.Import;
-using MelnoNo.BasicRuntime.Render;
-using MelnoNo.BasicRuntime.Scene;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Shader;
 using MelnoNo.BasicRuntime.Utils;
 using log4net;
 using Microsoft.Xna.Framework;
@@ -31,8 +23,6 @@ using Shared.Geometry;
 using Shared.Classes;
 using Shared.CCF3;
 using Shared.ServerInterfaces;
-using UI_Library.Dialogs.IndoorGML;
-using UI_Library.Dialogs.routeguidance;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using NetTopologySuite.IO;
-using GeoAPI.Geometries;
 
 using MapTools;
 using Shared.Classes;

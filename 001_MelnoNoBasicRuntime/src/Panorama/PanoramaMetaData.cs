@@ -6,7 +6,6 @@ using System.IO;
 using System.Globalization;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
-using GeoAPI.Geometries;
 using MelnoNo.BasicRuntime.Overlays;
 using Pos = Shared.Classes.GeoTransformation;
 using Shared.Classes;

@@ -1,6 +1,5 @@
 using MelnoNo.BasicRuntime.Collision;
 using MelnoNo.BasicRuntime.Collision.Octree;
-using MelnoNo.BasicRuntime.Main;
 using MelnoNo.BasicRuntime.Pointcloud;
 using MelnoNo.BasicRuntime.Utils.Xna;
 using Microsoft.Xna.Framework.Graphics;

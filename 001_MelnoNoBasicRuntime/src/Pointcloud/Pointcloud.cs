@@ -5,8 +5,6 @@ using Shared;
 using Shared.Classes;
 using Shared.CCF3;
 using MelnoNo.BasicRuntime.Overlays;
-using MelnoNo.BasicRuntime.Terrain;
-using MelnoNo.BasicRuntime.Space;
 using SlimMath;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 

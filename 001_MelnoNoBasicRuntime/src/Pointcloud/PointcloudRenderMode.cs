@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Reflection.Emit;
-using MelnoNo.BasicRuntime.Pointcloud.Single;
 
 
 namespace MelnoNo.BasicRuntime.PointCloud

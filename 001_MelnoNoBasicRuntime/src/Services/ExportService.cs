@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MelnoNo.BasicRuntime.Domain;
-using MelnoNo.BasicRuntime.RenderModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;

@@ -14,7 +14,6 @@ using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Overlays.Import;
 using CityViewer.XML.Types;
 
-using GeoAPI.Geometries;
 
 using log4net;
 

@@ -8,6 +8,7 @@ using MelnoNo.BasicRuntime.Loader;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
+using static MelnoNo.BasicRuntime.BasicRuntime;
 
 namespace MelnoNo.BasicRuntime.Shadows
 {

@@ -6,6 +6,7 @@ using MelnoNo.BasicRuntime.Loader;
 using CityViewer.XML.Types;
 using log4net;
 using Shared.Classes;
+using static MelnoNo.BasicRuntime.BasicRuntime;
 
 namespace MelnoNo.BasicRuntime.Shadows {
 	class ShadowRenderer {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using MelnoNo.BasicRuntime.Core;
-using MelnoNo.BasicRuntime.Io;
 
 using Shared.CCF3;
 using Shared.Interfaces;

@@ -1,5 +1,4 @@
 using System;
-using MelnoNo.BasicRuntime.Classes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelnoNo.BasicRuntime.Utils;

@@ -41,6 +41,10 @@ namespace MelnoNo.BasicRuntime.Utils
 	/// <summary>
 	/// use as list memory as possible
 	/// </summary>
-		Tiny
+		Tiny,
+	/// <summary>
+	/// the name the model loader reads for NoLimit
+	/// </summary>
+		High = NoLimit
 	}
 }

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using System.Windows.Forms;
 using System.Collections.ObjectModel;
 
-using MelnoNo.BasicRuntime.Business;
 using MelnoNo.BasicRuntime.Domain;
 using CityViewer.XML.Types;
 using log4net;

@@ -11,7 +11,7 @@ namespace MelnoNo.BasicRuntime.Utils
         /// <summary>
         /// converts from slim to xna
         /// </summary>
-        public static Microsoft.Xna.Framework.Vector3 V(SlimMath.Vector3 v)
+        public static Microsoft.Xna.Framework.Vector3 V(this SlimMath.Vector3 v)
         {
             // A plain copy of the components; both libraries use the same X, Y, Z layout.
             return new Microsoft.Xna.Framework.Vector3(v.X, v.Y, v.Z);
@@ -20,7 +20,7 @@ namespace MelnoNo.BasicRuntime.Utils
         /// <summary>
         /// converts from xna to slim
         /// </summary>
-        public static SlimMath.Vector3 V(Microsoft.Xna.Framework.Vector3 v)
+        public static SlimMath.Vector3 V(this Microsoft.Xna.Framework.Vector3 v)
         {
             return new SlimMath.Vector3(v.X, v.Y, v.Z);
         }
@@ -28,7 +28,7 @@ namespace MelnoNo.BasicRuntime.Utils
         /// <summary>
         /// converts from slim to xna
         /// </summary>
-        public static Microsoft.Xna.Framework.Vector2 V(SlimMath.Vector2 v)
+        public static Microsoft.Xna.Framework.Vector2 V(this SlimMath.Vector2 v)
         {
             return new Microsoft.Xna.Framework.Vector2(v.X, v.Y);
         }
@@ -36,7 +36,7 @@ namespace MelnoNo.BasicRuntime.Utils
         /// <summary>
         /// converts from xna to slim
         /// </summary>
-        public static SlimMath.Vector2 V(Microsoft.Xna.Framework.Vector2 v)
+        public static SlimMath.Vector2 V(this Microsoft.Xna.Framework.Vector2 v)
         {
             return new SlimMath.Vector2(v.X, v.Y);
         }

@@ -4,6 +4,7 @@ using MelnoNo.BasicRuntime.Loader;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
+using static MelnoNo.BasicRuntime.BasicRuntime;
 
 namespace MelnoNo.BasicRuntime.Effects.Standard
 {

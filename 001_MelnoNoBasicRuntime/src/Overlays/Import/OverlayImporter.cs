@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using NetTopologySuite.Geometries;
 
-using MelnoNo.BasicRuntime.GML;
 
 using Microsoft.Xna.Framework.Graphics;
 

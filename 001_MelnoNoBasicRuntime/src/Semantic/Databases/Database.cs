@@ -10,7 +10,6 @@ using Shared.CCF3;
 using Shared.Classes;
 using Shared.Semantic;
 using MelnoNo.BasicRuntime.Utils;
-using MelnoNo.BasicRuntime.OverlayImporters;
 using SevenZip;
 
 namespace MelnoNo.BasicRuntime.Semantic.Databases

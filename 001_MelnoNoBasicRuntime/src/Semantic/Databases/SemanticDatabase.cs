@@ -5,7 +5,6 @@ using Shared.CCF3;
 using Shared.Classes;
 using Shared.Semantic;
 using MelnoNo.BasicRuntime.Utils;
-using MelnoNo.BasicRuntime.OverlayImporters;
 using SevenZip;
 
 

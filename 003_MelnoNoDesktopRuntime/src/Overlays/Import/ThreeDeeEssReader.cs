@@ -309,7 +309,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             iLength = Math.Min(iLength, BufferSize);
             int nO = 0;
             var values = new float[15];
-            Marshal.Copy(new IntPtr((_ptrBuffer.ToInt32()+nO)), values, 0, 15);
+            Marshal.Copy(new IntPtr((_ptrBuffer.ToInt64()+nO)), values, 0, 15);
             rm.Ambient = new ReaderColor(values[0], values[1], values[2]);
             rm.Diffuse = new ReaderColor(values[3], values[4], values[5]);
             rm.Specular = new ReaderColor(values[6], values[7], values[8]);
@@ -322,7 +322,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             nO+=(15*4);
             if ((iLength - nO) > 0)
             {
-                IntPtr ptrT = new IntPtr(_ptrBuffer.ToInt32() + nO);
+                IntPtr ptrT = new IntPtr(_ptrBuffer.ToInt64() + nO);
                 byte[] bytT = new byte[iLength - nO];
                 Marshal.Copy(ptrT, bytT, 0, iLength - nO);
                 rm.Texture = new string(Encoding.ASCII.GetChars(bytT));
@@ -468,7 +468,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             for (int nI = 0; nI < nElements; nI++)
             {
                 int nP = (nI * 16);
-                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt32() + nP), nValue, 0, 4);
+                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt64() + nP), nValue, 0, 4);
                 ReaderFace rf = new ReaderFace();
                 rf.Index1 = nValue[0];
                 rf.Index2 = nValue[1];
@@ -490,7 +490,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             for (int nI = 0; nI < nElements; nI++)
             {
                 int nP = (nI * 20);
-                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt32() + nP), iValue, 0, 5);
+                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt64() + nP), iValue, 0, 5);
                 Vector3 vecV=new Vector3(-iValue[0],iValue[2],iValue[1]);
                 Vector2 vecT=new Vector2(iValue[3],iValue[4]);
                 VertexPositionNormalTexture vpn =new VertexPositionNormalTexture (
@@ -514,7 +514,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             for (int nI = 0; nI < nElements; nI++)
             {
                 int nP = (nI * 12);
-                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt32() + nP), iValue, 0, 3);
+                Marshal.Copy(new IntPtr(_ptrBuffer.ToInt64() + nP), iValue, 0, 3);
                 Vector3 vecN = new Vector3(-iValue[0], iValue[2], iValue[1]);
                 _listNormals.Add(vecN);
             }

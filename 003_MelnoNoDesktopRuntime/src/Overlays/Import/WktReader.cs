@@ -33,8 +33,31 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
 		});
 
 
+		/// <summary>
+		/// Each non-empty line of the file holds one geometry as WKT, which becomes one feature
+		/// overlay. A line that does not parse fails the whole import through info.Exception.
+		/// </summary>
 		protected override void Read(Microsoft.Xna.Framework.Graphics.GraphicsDevice dxDevice, string strFilename, OverlayImportInfo info)
 		{
+			try
+			{
+				var overlays = new List<Overlay>();
+				foreach (string line in System.IO.File.ReadAllLines(strFilename))
+				{
+					if (line.Trim().Length > 0)
+						overlays.Add(_overlayFactory.CreateFeatureFromWkt(line.Trim(), Color.Orange, Overlay.OverlayKind.Dynamic));
+				}
+				if (overlays.Count > 0)
+				{
+					info.Overlays = overlays;
+					info.Prototypes = overlays.ConvertAll(o => o.Prototype);
+				}
+			}
+			catch (Exception ex)
+			{
+				LogManager.GetLogger(GetType()).Error("Overlay import failed", ex);
+				info.Exception = ex;
+			}
 		}
 
 		public override void Dispose()

@@ -19,7 +19,6 @@ using SlimMath;
 using GeoAPI.Geometries;
 using CityViewer.XML.Tools;
 using MelnoNo.WebViewer.Properties;
-using MelnoNo.DesktopViewer.UI.Tools.Measuring;
 using MelnoNo.BasicRuntime.Services;
 using Measurement = MelnoNo.BasicRuntime.Services.MeasuringService.Measurement;
 

@@ -1,0 +1,12 @@
+namespace Shared.Interfaces
+{
+    /// <summary>
+    /// A 3D point in single precision (model coordinates).
+    /// </summary>
+    public interface IVector3
+    {
+        float X { get; set; }
+        float Y { get; set; }
+        float Z { get; set; }
+    }
+}

@@ -1,0 +1,51 @@
+namespace Shared.XML.CompactCityFeature
+{
+    /// <summary>
+    /// A feature that a model allows (read by name from the model's permission list).
+    /// </summary>
+    public enum ModelPermission
+    {
+        None = 0,
+        AddressSearch,
+        ADDRESSSEARCH,
+        ADDRESS,
+        AddressInfo,
+        ATTRIBUTES,
+        INFO,
+        ID,
+        ObjectId,
+        OBJECT,
+        Search,
+        ObjectSearch,
+        OBJECTSEARCH,
+        SearchAndHide,
+        ObjectConcealment,
+        CONCEALMENT,
+        DisplayFilter,
+        DISPLAYFILTER,
+        DisplayTypeFiltering,
+        Measuring,
+        MEASURING,
+        Overlay,
+        Overlays,
+        OVERLAY,
+        Panorama,
+        PANORAMA,
+        Pointcloud,
+        POINTCLOUD,
+        Point,
+        Poi,
+        POISEARCH,
+        Recorder,
+        SetCameraToLocation,
+        ShadowSimulation,
+        SHADOW,
+        Stereo,
+        STEREO,
+        WMS,
+        WFSQUERY,
+        OSM,
+        EnableColoredPointcloud,
+        EnablePanorama,
+    }
+}

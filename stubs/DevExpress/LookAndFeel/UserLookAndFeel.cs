@@ -1,0 +1,8 @@
+// Stand-in for DevExpress (not served by any registry): a thin Windows Forms control with the members the project calls.
+namespace DevExpress.LookAndFeel
+{
+    public class UserLookAndFeel
+    {
+        public TouchUIMode TouchUIMode { get; set; }
+    }
+}

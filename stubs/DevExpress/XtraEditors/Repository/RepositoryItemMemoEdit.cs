@@ -1,0 +1,7 @@
+// Stand-in for DevExpress (not served by any registry): a thin Windows Forms control with the members the project calls.
+namespace DevExpress.XtraEditors.Repository
+{
+    public class RepositoryItemMemoEdit : RepositoryItemTextEdit
+    {
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for SlimMath's BoundingSphere: real math (see README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace SlimMath
+{
+    [Serializable]
+    public struct BoundingSphere : IEquatable<BoundingSphere>
+    {
+        public Vector3 Center;
+        public float Radius;
+
+        public BoundingSphere(Vector3 center, float radius)
+        {
+            Center = center;
+            Radius = radius;
+        }
+
+        public ContainmentType Contains(ref Vector3 point) => this.ToXna().Contains(point.ToXna()).ToSlim();
+        public ContainmentType Contains(ref BoundingBox box) => this.ToXna().Contains(box.ToXna()).ToSlim();
+        public ContainmentType Contains(ref BoundingSphere sphere) => this.ToXna().Contains(sphere.ToXna()).ToSlim();
+
+        public bool Intersects(ref Ray ray) => ray.Intersects(ref this);
+        public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
+        public bool Intersects(ref BoundingSphere sphere) => this.ToXna().Intersects(sphere.ToXna());
+        public bool Intersects(ref BoundingBox box) => box.ToXna().Intersects(this.ToXna());
+
+        public static BoundingSphere FromBox(BoundingBox box)
+        {
+            Microsoft.Xna.Framework.BoundingSphere s = Microsoft.Xna.Framework.BoundingSphere.CreateFromBoundingBox(box.ToXna());
+            return new BoundingSphere(s.Center.ToSlim(), s.Radius);
+        }
+
+        public static BoundingSphere FromPoints(IEnumerable<Vector3> points)
+        {
+            Microsoft.Xna.Framework.BoundingSphere s = Microsoft.Xna.Framework.BoundingSphere.CreateFromPoints(points.Select(p => p.ToXna()).ToList());
+            return new BoundingSphere(s.Center.ToSlim(), s.Radius);
+        }
+
+        public static bool operator ==(BoundingSphere a, BoundingSphere b) => a.Center == b.Center && a.Radius == b.Radius;
+        public static bool operator !=(BoundingSphere a, BoundingSphere b) => !(a == b);
+        public bool Equals(BoundingSphere other) => this == other;
+        public override bool Equals(object obj) => obj is BoundingSphere s && this == s;
+        public override int GetHashCode() => Center.GetHashCode() ^ Radius.GetHashCode();
+        public override string ToString() => string.Format(CultureInfo.CurrentCulture, "Center:{0} Radius:{1}", Center, Radius);
+    }
+}

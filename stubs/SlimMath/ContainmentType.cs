@@ -1,0 +1,10 @@
+// Stand-in for SlimMath's ContainmentType (see README).
+namespace SlimMath
+{
+    public enum ContainmentType
+    {
+        Disjoint,
+        Contains,
+        Intersects
+    }
+}
