@@ -28,6 +28,10 @@ using System.Windows.Forms;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 using Rectangle = System.Drawing.Rectangle;
+using FillMode = Microsoft.Xna.Framework.Graphics.FillMode;
+using Matrix = Microsoft.Xna.Framework.Matrix;
+using Blend = Microsoft.Xna.Framework.Graphics.Blend;
+using Environment = System.Environment;
 
 // ReSharper disable PossibleNullReferenceException
 

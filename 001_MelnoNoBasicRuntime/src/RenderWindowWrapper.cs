@@ -66,12 +66,15 @@ namespace MelnoNo.BasicRuntime
             Shared.Classes.Native.SendMessage(Handle, WmInit, IntPtr.Zero, IntPtr.Zero);
         }
 
-        public void Invoke(Delegate del, object[] args)
+        public object Invoke(Delegate del, params object[] args)
         {
-            DoInvoke(del, args, false);
+            // The result is caught by a wrapper, because the window thread runs the call.
+            object result = null;
+            DoInvoke(new MethodInvoker(() => result = del.DynamicInvoke(args)), null, false);
+            return result;
         }
 
-        public void BeginInvoke(Delegate del, object[] args)
+        public void BeginInvoke(Delegate del, params object[] args)
         {
             DoInvoke(del, args, true);
         }

@@ -45,7 +45,7 @@ namespace MelnoNo.WebViewer
         /// Posts the delegate to the control's thread; use it when InvokeRequired is true.
         /// </summary>
         void BeginControlInvoke(Delegate del, object o);
-        void BeginControlInvoke(Delegate del, object[] o);
+        void BeginControlInvoke(Delegate del, params object[] o);
 
         /// <summary>
         /// The form returned can be updated later through SetSelection.

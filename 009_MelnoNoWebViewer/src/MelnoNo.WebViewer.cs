@@ -15,8 +15,6 @@ using log4net;
 using Shared.CCF3;
 using Shared.Classes;
 using Shared.FeedbackClient;
-using Shared.PortalAPI;
-using Shared.ProxyClient.Types;
 using Shared.ProxyClient.XML;
 using Shared.UI.Forms;
 using Shared.UpdateClient;
@@ -719,12 +717,12 @@ namespace MelnoNo.WebViewer
 		public void SetBool(int iConfigId, bool value)
 		{
 			// Booleans travel through the integer config path as 1 or 0.
-			this._SetConfig("SetBool", iConfigId, value ? 1 : 0);
+			this._SetConfig("SetBool", iConfigId, value ? 1 : 0, false);
 		}
 
 		public void SetInteger(int iConfigId, int value)
 		{
-			this._SetConfig("SetInteger", iConfigId, value);
+			this._SetConfig("SetInteger", iConfigId, value, false);
 		}
 
 		#endregion

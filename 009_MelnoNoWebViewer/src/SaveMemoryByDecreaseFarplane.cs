@@ -8,9 +8,9 @@ namespace MelnoNo.WebViewer
 {
     public class SaveMemoryByDecreaseFarplane : IMemoryUsageManager
     {
-        protected readonly BasicRuntime _runtime;
+        protected readonly BasicRuntime.BasicRuntime _runtime;
 
-        public SaveMemoryByDecreaseFarplane(BasicRuntime runtime)
+        public SaveMemoryByDecreaseFarplane(BasicRuntime.BasicRuntime runtime)
         {
             _runtime = runtime;
         }

@@ -9,11 +9,11 @@ using CityViewer.XML.Types;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using NetTopologySuite.Geometries;
+using Location = Shared.Classes.Location;
 using SlimMath;
 using Shared.Classes;
 using MelnoNo.WebViewer.UI.Tools.ObjectProperties;
 using Shared.Interfaces;
-using Types = MelnoNo.WebViewer.UI.Tools.ObjectProperties.Types;
 
 
 using WebViewer;
@@ -23,16 +23,12 @@ using Shared.ProxyClient;
 using System.Diagnostics;
 using MelnoNo.BasicRuntime;
 
-using BUtils = Shared.Utils;
 using System.Linq;
 using Shared.CCF3;
-using Shared.Classes.Dataset;
 using Shared.ProxyClient.XML;
 using CityViewer.XML;
 using Microsoft.Xna.Framework.Input;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
-using Shared.SceneManagement.Selection;
-using SlimMath.Geometry;
 using log4net;
 
 namespace MelnoNo.WebViewer
@@ -46,7 +42,6 @@ namespace MelnoNo.WebViewer
 
         #region Legacy events
 
-        public delegate void SimpleVoidDelegate();
         public event SimpleVoidDelegate ModelLoadedEvent;
         public event SimpleVoidDelegate ModelLoadingFailedEvent;
         public event SimpleVoidDelegate ModelClosedEvent;
@@ -54,7 +49,6 @@ namespace MelnoNo.WebViewer
         #endregion
         #region Legal notice event
 
-        public delegate void LegalNoticeEventHandler(object sender, string legalNoticeText);
         public event LegalNoticeEventHandler LegalNoticeEvent;
         #endregion
 
@@ -87,12 +81,11 @@ namespace MelnoNo.WebViewer
             var vert = (IVertex)Runtime.Camera.Position.Geo;
             
             if (CameraModifiedEvent != null)
-                CameraModifiedEvent(vert.X, vert.Y, vert.Z, fAngle);
+                CameraModifiedEvent((double)vert.X, (double)vert.Y, (double)vert.Z, fAngle);
             if (_evFirefoxListener != null)
-                _evFirefoxListener.CameraModifiedEvent(vert.X, vert.Y, vert.Z, fAngle);
+                _evFirefoxListener.CameraModifiedEvent((double)vert.X, (double)vert.Y, (double)vert.Z, fAngle);
         }
 
-        public delegate void CameraModifiedEventHandler(double decX, double decY, double decZ, float fAngle);
         public event CameraModifiedEventHandler CameraModifiedEvent;
 
         #endregion
@@ -127,7 +120,6 @@ namespace MelnoNo.WebViewer
                 _evFirefoxListener.ObjectSelectedEvent(strValue);
         }
 
-        public delegate void ObjectSelectedEventHandler(string strId);
         public event ObjectSelectedEventHandler ObjectSelectedEvent;
         #endregion
 
@@ -148,7 +140,6 @@ namespace MelnoNo.WebViewer
                 _evFirefoxListener.ObjectPropertiesEvent(strValue);
         }
 
-        public delegate void ObjectPropertiesEventHandler(string strPropertyXml);
         public event ObjectPropertiesEventHandler ObjectPropertiesEvent;
 
         #endregion
@@ -429,10 +420,10 @@ namespace MelnoNo.WebViewer
                 // cleanup
                 this.CleanUp();
 
-                Location.UpAxis = CoordinateSystemAxis.Z;
+                Shared.Classes.Location.UpAxis = CoordinateSystemAxis.Z;
                 // In der Darstellung werden alle Objekte so weit verschoben, wie im Request angegeben!
                 //  -> Zunächst auf (0,0,0) verschieben!
-                Location.SetTransformation(GeoTransformationType.Offset, new GeoVector3(dBoxCenterX, 0, dBoxCenterY));
+                Shared.Classes.Location.SetTransformation(GeoTransformationType.Offset, new GeoVector3(dBoxCenterX, 0, dBoxCenterY));
 
                 Location locStart;
                 SlimMath.Vector3 vDirection;

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.Windows.Forms;
 namespace MelnoNo.WebViewer {
-    public partial class WebViewerControl : System.Windows.Forms.UserControl, global::WebViewer.IWebViewerNETEvents, global::WebViewer.IObjectSafety, global::WebViewer.IWebViewerAccess, Shared.ProxyClient.XML.IBrowserProxy, CityViewer.XML.ICityViewerControl {
+    public partial class WebViewerControl : System.Windows.Forms.UserControl, global::WebViewer.IWebViewerNETEvents, global::WebViewer.IObjectSafety, global::WebViewer.IWebViewerAccess, Shared.ProxyClient.XML.IBrowserProxy, ICityViewerControl {
         /// <summary>
         /// Integer entry point for setting a config id. An unknown id is retried once through the
         /// float overload with bRek set. That overload throws when bRek is set, so the retry ends
@@ -39,7 +39,7 @@ namespace MelnoNo.WebViewer {
                                 // changes keep the position.
                                 if (_runtime.IsModelLoaded && (oldMode == CityViewer.XML.Types.CameraMode.CAMERA_MODE_PEDESTRIAN) && (newMode == CityViewer.XML.Types.CameraMode.CAMERA_MODE_FREELOOK)) {
                                     // From Pedestrian-Mode in Freelook-Mode, move 10 units up
-                                    Shared.Classes.Location Coordinate = new Shared.Classes.Location(_runtime.Camera.Position.Geo + new Shared.Classes.GeoVector3(0, 0, 10));
+                                    Shared.Classes.Location Coordinate = new Shared.Classes.Location(_runtime.Camera.Position.Geo + new Shared.Classes.GeoVector3(0m, 0m, 10m));
                                     // Without a flight service the camera jumps and re-renders.
                                     // With one, the move is handed over and the current direction
                                     // is kept.

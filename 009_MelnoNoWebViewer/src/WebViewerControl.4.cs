@@ -1,7 +1,7 @@
 using MelnoNo.BasicRuntime;
 using MelnoNo.BasicRuntime.Exceptions;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.WebViewer.UI.General;
 using MelnoNo.WebViewer.UI.Settings;
 using MelnoNo.WebViewer.UI.Tools.Measuring;
@@ -939,7 +939,7 @@ namespace MelnoNo.WebViewer
 						return 0;
 					}
                     return 1;
-				case LAYER.TYPE.LAYER_BASICLAYERS:
+				case LAYER.TYPE.LAYER_BASIC:
 					// Terrain and objects are always available. A BASIC value not listed here
 					// leaves the switch and returns 0.
 					switch ((LAYER.BASIC)iVariant)
@@ -1034,7 +1034,7 @@ namespace MelnoNo.WebViewer
 						return 0;
 					}
                     return 1;
-				case LAYER.TYPE.LAYER_BASICLAYERS:
+				case LAYER.TYPE.LAYER_BASIC:
 					switch ((LAYER.BASIC)iVariant)
 					{
 						case LAYER.BASIC.LAYER_BASIC_TERRAIN:

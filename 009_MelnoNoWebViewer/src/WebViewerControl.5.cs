@@ -10,7 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.WebViewer.Properties;
 using MelnoNo.WebViewer.UI.General;
 using log4net;
@@ -54,7 +54,7 @@ namespace MelnoNo.WebViewer
                     return _runtime.Model.GeometryVariantCount;
                 case LAYER.TYPE.LAYER_TERRAINTEXTURE:
                     return _runtime.Model.TerrainTextureVariantCount;
-                case LAYER.TYPE.LAYER_TYPE_BASIC:
+                case LAYER.TYPE.LAYER_BASIC:
                     // For basic layers the count is the numeric value of the last LAYER.BASIC
                     // member, not the member count; these differ if the values do not run 1..n.
                     Array values = Enum.GetValues(typeof(LAYER.BASIC));
@@ -95,7 +95,7 @@ namespace MelnoNo.WebViewer
                     else
                         _runtime.Model.SelectTerrainTextureVariant(0);
                     break;
-                case (int)LAYER.TYPE.LAYER_TYPE_BASIC:
+                case (int)LAYER.TYPE.LAYER_BASIC:
                     switch ((LAYER.BASIC)iVariant)
                     {
                         case LAYER.BASIC.LAYER_BASIC_TERRAIN:
@@ -159,7 +159,7 @@ namespace MelnoNo.WebViewer
             {
                 strResult = _runtime.Model.GetTerrainTextureVariantName(iVariant);
             }
-            else if (type == LAYER.TYPE.LAYER_TYPE_BASIC)
+            else if (type == LAYER.TYPE.LAYER_BASIC)
             {
                 switch ((LAYER.BASIC)iVariant)
                 {
@@ -403,8 +403,8 @@ namespace MelnoNo.WebViewer
                     _wndRender.Image = (_runtime.IsModelLoaded || !_bBackgroundLogoVisible)
                                            ? MelnoNo.WebViewer.UI.General.RenderTargetControl.ImageMode.None
                                            : (_bLocked
-                                                  ? MelnoNo.WebViewer.UI.General.RenderTargetControl.ImageMode.LoadLocked
-                                                  : MelnoNo.WebViewer.UI.General.RenderTargetControl.ImageMode.Load);
+                                                  ? MelnoNo.WebViewer.UI.General.RenderTargetControl.ImageMode.LogoLocked
+                                                  : MelnoNo.WebViewer.UI.General.RenderTargetControl.ImageMode.Logo);
             }
             catch (Exception e)
             {

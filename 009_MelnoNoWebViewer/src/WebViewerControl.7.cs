@@ -9,11 +9,10 @@ using CityViewer.XML.Settings;
 using CityViewer.XML.Types;
 using CityViewer.XML.Tools;
 using MelnoNo.BasicRuntime.Effects;
+using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 using MelnoNo.BasicRuntime.Exceptions;
-using MelnoNo.BasicRuntime.Runtime;
 using MelnoNo.BasicRuntime.Utils;
 using MelnoNo.BasicRuntime.Utils.Xna;
-using MelnoNo.BasicRuntime.WebRequest;
 using MelnoNo.WebViewer.Properties;
 using MelnoNo.WebViewer.UI.General;
 using MelnoNo.WebViewer.UI.Testing;
@@ -38,12 +37,6 @@ using WebViewer;
 
 namespace MelnoNo.WebViewer
 {
-    [ComVisible(true),
-    ClassInterface(ClassInterfaceType.None),
-    Guid("0803DD33-04F2-41F4-8795-6FAF8AC6252D"),
-    ProgId("RENRODOR.WebViewer"),
-    ComSourceInterfaces(typeof (IWebViewerEvents)),
-    ComDefaultInterface(typeof (IWebViewerAccess))]
     public partial class WebViewerControl : UserControl, IWebViewerNETEvents, IObjectSafety
     {
         #region methods
@@ -295,7 +288,7 @@ namespace MelnoNo.WebViewer
         {
             try
             {
-                if (!Tools.IsDesignMode(this))
+                if (!Utils.Tools.IsDesignMode(this))
                 {
                     // A runtime is created only once. Later calls do nothing apart from the
                     // design-mode check.

@@ -208,7 +208,7 @@ namespace MelnoNo.WebViewer
             if (!Enum.IsDefined(typeof (MeasuringService.MeasuringMode), iType))
             {
                 throw new FormatException("Invalid CS_CAMERA_MODE: " + iType + Environment.NewLine + "Valid values are: " +
-                                          Tools.Enum<MeasuringService.MeasuringMode>.GetValidValuesAndNamesDescription());
+                                          Shared.Classes.Tools.Enum<MeasuringService.MeasuringMode>.GetValidValuesAndNamesDescription());
             }
 
             if (_svcMeasuring.Active)
@@ -557,8 +557,7 @@ namespace MelnoNo.WebViewer
         #region (Unsorted)
 
         private ProgressController _progressController;
-        private MelnoNo.WebViewer.Utils.SaveMemoryByDecreaseFarplane _SaveMemoryByDecreaseFarplane =
-            new MelnoNo.WebViewer.Utils.SaveMemoryByDecreaseFarplane();
+        private SaveMemoryByDecreaseFarplane _SaveMemoryByDecreaseFarplane;
         #endregion
 
         #endregion

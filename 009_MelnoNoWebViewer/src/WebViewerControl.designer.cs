@@ -3,13 +3,6 @@ namespace MelnoNo.WebViewer
     /// <summary>
     /// The CityViewer UserControl.
     /// </summary>
-    [System.Runtime.InteropServices.ProgId("RENRODOR.WebViewer")]
-    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-    [System.Runtime.InteropServices.ComDefaultInterface(typeof(global::WebViewer.IWebViewerAccess))]
-    [System.Runtime.InteropServices.ComVisible(true)]
-    [System.Runtime.InteropServices.ComSourceInterfaces(typeof(global::WebViewer.IWebViewerEvents))]
-    [System.Runtime.InteropServices.Guid("0803DD33-04F2-41F4-8795-6FAF8AC6252D")]
-
     public partial class WebViewerControl :
         System.Windows.Forms.UserControl,
         global::WebViewer.IWebViewerNETEvents,
@@ -1095,5 +1088,122 @@ namespace MelnoNo.WebViewer
             this.PerformLayout();
 
         }
+
+        private System.Windows.Forms.ToolStripContainer _tscMainContainer;
+        private System.Windows.Forms.MenuStrip _stripMainMenu;
+        private System.Windows.Forms.ToolStripMenuItem _menuFile;
+        private System.Windows.Forms.ToolStripMenuItem m_itemFind;
+        private System.Windows.Forms.ToolStripMenuItem _itemOpen;
+        private System.Windows.Forms.ToolStripMenuItem _itemClose;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem _itemScreenshot;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem _menuModel;
+        private System.Windows.Forms.ToolStripMenuItem _itemModelInfo;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem12;
+        private System.Windows.Forms.ToolStripMenuItem _itemLayerSelection;
+        private System.Windows.Forms.ToolStripMenuItem _menuDisplay;
+        private System.Windows.Forms.ToolStripMenuItem _itemDisplayOptions;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem9;
+        private System.Windows.Forms.ToolStripMenuItem _itemDisplayMode;
+        private System.Windows.Forms.ToolStripMenuItem _itemSolid;
+        private System.Windows.Forms.ToolStripMenuItem _itemWireframe;
+        private System.Windows.Forms.ToolStripMenuItem _itemVertices;
+        private System.Windows.Forms.ToolStripMenuItem _itemFaceOrientation;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowFrontFaces;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowBackFaces;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowFrontAndBackFaces;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowAddressInfo;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowCompass;
+        private System.Windows.Forms.ToolStripMenuItem _itemShowLegend;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem14;
+        private System.Windows.Forms.ToolStripMenuItem _itemAlwaysOnTop;
+        private System.Windows.Forms.ToolStripMenuItem _menuCamera;
+        private System.Windows.Forms.ToolStripMenuItem _itemControls;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem5;
+        private System.Windows.Forms.ToolStripMenuItem _itemPlanePerspective;
+        private System.Windows.Forms.ToolStripMenuItem _itemPedPerspective;
+        private System.Windows.Forms.ToolStripMenuItem _itemOrtho;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem13;
+        private System.Windows.Forms.ToolStripMenuItem _itemResetCam;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem8;
+        private System.Windows.Forms.ToolStripMenuItem _itemCollision;
+        private System.Windows.Forms.ToolStripMenuItem _menuTools;
+        private System.Windows.Forms.ToolStripMenuItem _itemToolbars;
+        private System.Windows.Forms.ToolStripMenuItem _itemDisplayBar;
+        private System.Windows.Forms.ToolStripMenuItem _itemLocationBar;
+        private System.Windows.Forms.ToolStripMenuItem _itemCameraBar;
+        private System.Windows.Forms.ToolStripMenuItem _itemModel;
+        private System.Windows.Forms.ToolStripMenuItem _itemLastLocations;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem4;
+        private System.Windows.Forms.ToolStripMenuItem _itemAnalysisTools;
+        private System.Windows.Forms.ToolStripMenuItem _itemPresentationTools;
+        private System.Windows.Forms.ToolStripMenuItem _itemSearchTools;
+        private System.Windows.Forms.ToolStripMenuItem _itemVisualizationTools;
+        private System.Windows.Forms.ToolStripMenuItem _menuSettings;
+        private System.Windows.Forms.ToolStripMenuItem _itemProxy;
+        private System.Windows.Forms.ToolStripMenuItem _itemCache;
+        private System.Windows.Forms.ToolStripMenuItem _menuHelp;
+        private System.Windows.Forms.ToolStripMenuItem _itemHelp;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem10;
+        private System.Windows.Forms.ToolStripMenuItem _itemUpdates;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem6;
+        private System.Windows.Forms.ToolStripMenuItem _itemFeedback;
+        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem11;
+        private System.Windows.Forms.ToolStripMenuItem _itemChangelog;
+        private System.Windows.Forms.ToolStripMenuItem _itemAbout;
+        private System.Windows.Forms.ToolStripMenuItem _menuDebug;
+        private System.Windows.Forms.ToolStripMenuItem _itemDebugWindow;
+        private System.Windows.Forms.ToolStrip _stripCamera;
+        private System.Windows.Forms.ToolStripButton _tsBtnPlane;
+        private System.Windows.Forms.ToolStripButton _tsBtnPedestrian;
+        private System.Windows.Forms.ToolStripButton _tsBtnOrtho;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator6;
+        private System.Windows.Forms.ToolStripButton _tsBtnCollision;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
+        private System.Windows.Forms.ToolStripButton _tsBtnResetCamera;
+        private System.Windows.Forms.ToolStrip _stripModel;
+        private System.Windows.Forms.ToolStripButton _tsBtnModelInfo;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator8;
+        private System.Windows.Forms.ToolStripButton _tsBtnLayerSelector;
+        private System.Windows.Forms.ToolStrip _stripDisplay;
+        private System.Windows.Forms.ToolStripButton _tsBtnSolid;
+        private System.Windows.Forms.ToolStripButton _tsBtnWireframe;
+        private System.Windows.Forms.ToolStripButton _tsBtnVertices;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripButton _tsBtnFront;
+        private System.Windows.Forms.ToolStripButton _tsBtnBack;
+        private System.Windows.Forms.ToolStripButton _tsBtnBoth;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator5;
+        private System.Windows.Forms.ToolStripButton _tsBtnShowCompass;
+        private System.Windows.Forms.ToolStripButton _tsBtnShowLegend;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator7;
+        private System.Windows.Forms.ToolStripButton _tsBtnAlwaysOnTop;
+        private System.Windows.Forms.ToolStrip _stripLocation;
+        private System.Windows.Forms.ToolStripTextBox _textEasting;
+        private System.Windows.Forms.ToolStripTextBox _textNorthing;
+        private System.Windows.Forms.ToolStripTextBox _textHeight;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
+        private System.Windows.Forms.ToolStripButton _tsBtnJumpPosition;
+        private System.Windows.Forms.ToolStripButton _tsBtnCopyLocation;
+        private System.Windows.Forms.ToolStrip _stripTools;
+        private System.Windows.Forms.ToolStrip _stripLastLocations;
+        private System.Windows.Forms.ToolStripComboBox _tsComboLastLocations;
+        private System.Windows.Forms.ToolStripButton _tsBtnAutoJump;
+        private System.Windows.Forms.StatusStrip _stripStatus;
+        private System.Windows.Forms.ToolStripStatusLabel _tslProject;
+        private System.Windows.Forms.ToolStripStatusLabel _tslModel;
+        private System.Windows.Forms.ToolStripStatusLabel _tslDescription;
+        private System.Windows.Forms.ToolStripStatusLabel _tslPedHeight;
+        private System.Windows.Forms.ToolStripStatusLabel _tslLoading;
+        private System.Windows.Forms.ToolStripProgressBar _tspOperation;
+        private System.Windows.Forms.ContextMenuStrip _cmControl;
+        private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator9;
+        private System.Windows.Forms.ToolStripMenuItem cacheToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem proxyToolStripMenuItem;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator10;
+        private System.Windows.Forms.ToolStripMenuItem showMenuToolStripMenuItem;
     }
 }

@@ -28,6 +28,19 @@ namespace Shared.Classes
             get { return top + Height; }
         }
 
+        /// <summary>
+        /// Whether the model point lies in the rectangle, taken in the horizontal plane: X and Z
+        /// when Y is up (<see cref="Location.UpAxis"/>), else X and Y.
+        /// </summary>
+        public bool Contains(SlimMath.Vector3 point)
+        {
+            if (isEmtpy())
+                return false;
+            float b = Location.UpAxis == CoordinateSystemAxis.Y ? point.Z : point.Y;
+            return point.X >= System.Math.Min(left, right) && point.X <= System.Math.Max(left, right)
+                && b >= System.Math.Min(top, bottom) && b <= System.Math.Max(top, bottom);
+        }
+
         public bool isEmtpy()
         {
             return Width < 0f || Height < 0f;

@@ -1,3 +1,5 @@
+using Shared.Interfaces;
+
 namespace Shared.Classes
 {
     /// <summary>

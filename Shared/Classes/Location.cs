@@ -180,10 +180,22 @@ namespace Shared.Classes
             return a._geo - b._geo;
         }
 
-        /// <summary>The geo offset from a geo point to this location.</summary>
-        public static GeoVector3 operator -(Location a, GeoVector3 b)
+        /// <summary>The location moved by a geo offset.</summary>
+        public static Location operator +(Location a, GeoVector3 offset)
         {
-            return a._geo - b;
+            return new Location(a._geo + offset);
+        }
+
+        /// <summary>The location moved back by a geo offset.</summary>
+        public static Location operator -(Location a, GeoVector3 offset)
+        {
+            return new Location(a._geo - offset);
+        }
+
+        /// <summary>The geo sum of two locations (a location used as a geo offset).</summary>
+        public static Location operator +(Location a, Location offset)
+        {
+            return new Location(a._geo + offset._geo);
         }
 
         public static explicit operator GeoVector3(Location loc)

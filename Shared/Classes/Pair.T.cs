@@ -16,5 +16,12 @@ namespace Shared.Classes
             : base(value1, value2)
         {
         }
+
+        /// <summary>Reads the text of ToString; null if it does not fit the type.</summary>
+        public static new Pair<T> TryParse(string text)
+        {
+            Pair<T, T> p = Pair<T, T>.TryParse(text);
+            return p == null ? null : new Pair<T>(p.value1, p.value2);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Shared.Classes
 {
@@ -43,9 +44,59 @@ namespace Shared.Classes
             }
         }
 
+        /// <summary>"(value1, value2)", numbers in invariant culture; TryParse reads it back.</summary>
         public override string ToString()
         {
-            return "(" + value1 + ", " + value2 + ")";
+            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", value1, value2);
+        }
+
+        /// <summary>Reads the text of <see cref="ToString"/>; null if it does not fit the types.</summary>
+        public static Pair<T1, T2> TryParse(string text)
+        {
+            string[] parts = SplitValues(text, 2);
+            if (parts == null)
+                return null;
+            try
+            {
+                return new Pair<T1, T2>(ConvertValue<T1>(parts[0]), ConvertValue<T2>(parts[1]));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Splits "(a, b, ..)" into count values; the separators are taken from the right, so the
+        /// first value may itself hold ", ".
+        /// </summary>
+        internal static string[] SplitValues(string text, int count)
+        {
+            if (text == null)
+                return null;
+            text = text.Trim();
+            if (!text.StartsWith("(") || !text.EndsWith(")"))
+                return null;
+            text = text.Substring(1, text.Length - 2);
+            string[] parts = new string[count];
+            for (int i = count - 1; i > 0; i--)
+            {
+                int idx = text.LastIndexOf(", ", StringComparison.Ordinal);
+                if (idx < 0)
+                    return null;
+                parts[i] = text.Substring(idx + 2);
+                text = text.Substring(0, idx);
+            }
+            parts[0] = text;
+            return parts;
+        }
+
+        internal static T ConvertValue<T>(string text)
+        {
+            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (type.IsEnum)
+                return (T)Enum.Parse(type, text);
+            return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }
 }

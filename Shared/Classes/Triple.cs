@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Shared.Classes
 {
@@ -47,9 +48,27 @@ namespace Shared.Classes
             }
         }
 
+        /// <summary>"(value1, value2, value3)", numbers in invariant culture; TryParse reads it back.</summary>
         public override string ToString()
         {
-            return "(" + value1 + ", " + value2 + ", " + value3 + ")";
+            return string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", value1, value2, value3);
+        }
+
+        /// <summary>Reads the text of <see cref="ToString"/>; null if it does not fit the types.</summary>
+        public static Triple<T1, T2, T3> TryParse(string text)
+        {
+            string[] parts = Pair<T1, T2>.SplitValues(text, 3);
+            if (parts == null)
+                return null;
+            try
+            {
+                return new Triple<T1, T2, T3>(Pair<T1, T2>.ConvertValue<T1>(parts[0]),
+                    Pair<T1, T2>.ConvertValue<T2>(parts[1]), Pair<T1, T2>.ConvertValue<T3>(parts[2]));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 }

@@ -25,6 +25,11 @@ namespace Shared.Classes
             Z = z;
         }
 
+        public Vector3double(IVector3double v)
+            : this(v.X, v.Y, v.Z)
+        {
+        }
+
         public bool IsZero()
         {
             return X == 0d && Y == 0d && Z == 0d;

@@ -8,5 +8,8 @@ namespace Shared.Interfaces
         float X { get; set; }
         float Y { get; set; }
         float Z { get; set; }
+
+        /// <summary>The point as a math vector.</summary>
+        SlimMath.Vector3 XNAVector { get; }
     }
 }

@@ -32,18 +32,6 @@ namespace GFramework.WinForm
             }
         }
 
-        /// <summary>The text without its markup.</summary>
-        public string PlainText
-        {
-            get
-            {
-                var runs = Layout(null, int.MaxValue);
-                var parts = new List<string>();
-                foreach (var r in runs) parts.Add(r.Text);
-                return string.Join("", parts).Trim();
-            }
-        }
-
         private sealed class Run
         {
             public string Text;
@@ -138,14 +126,16 @@ namespace GFramework.WinForm
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            foreach (var run in Layout(e.Graphics, ClientSize.Width))
+            var runs = Layout(e.Graphics, ClientSize.Width);
+            foreach (var run in runs)
             {
                 using (var brush = new SolidBrush(run.Color))
                 {
                     e.Graphics.DrawString(run.Text, run.Font, brush, run.Location, StringFormat.GenericTypographic);
                 }
-                run.Font.Dispose();
             }
+            // Words of one text share a font.
+            foreach (var font in new HashSet<Font>(runs.ConvertAll(r => r.Font))) font.Dispose();
         }
     }
 }

@@ -36,3 +36,6 @@ global using ICoordinateSystemFactory = ProjNet.CoordinateSystems.CoordinateSyst
 global using ICoordinateTransformation = ProjNet.CoordinateSystems.Transformations.ICoordinateTransformation;
 global using ICoordinateTransformationFactory = ProjNet.CoordinateSystems.Transformations.CoordinateTransformationFactory;
 global using IMathTransform = ProjNet.CoordinateSystems.Transformations.MathTransform;
+// GeoAPI's Coordinate held Z; NTS 2 keeps it in the subclass, so `new Coordinate(x, y, z)` is written
+// `new CoordinateZ(x, y, z)`:
+global using CoordinateZ = NetTopologySuite.Geometries.CoordinateZ;

@@ -6,7 +6,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SQLite
 {
-    public class SQLiteCommand : DbCommand
+    public class SQLiteCommand : DbCommand, ICloneable
     {
         private readonly SqliteCommand _inner = new SqliteCommand();
         private readonly SQLiteParameterCollection _parameters = new SQLiteParameterCollection();
@@ -77,6 +77,15 @@ namespace System.Data.SQLite
             foreach (SQLiteParameter p in _parameters.Items)
                 _inner.Parameters.Add(new SqliteParameter(p.ParameterName, p.DbType) { Value = p.Value ?? DBNull.Value, Direction = p.Direction });
             return _inner;
+        }
+
+        /// <summary>A copy with the same text, connection, transaction and parameter values.</summary>
+        public object Clone()
+        {
+            var copy = new SQLiteCommand(CommandText, _connection, _transaction) { CommandTimeout = CommandTimeout, CommandType = CommandType };
+            foreach (SQLiteParameter p in _parameters.Items)
+                copy.Parameters.Add(new SQLiteParameter(p.ParameterName, p.DbType) { Value = p.Value, Direction = p.Direction });
+            return copy;
         }
 
         public override void Prepare() { Prepared().Prepare(); }

@@ -37,6 +37,14 @@ namespace System.Data.SQLite
         {
             Inner.Open();
             EnableLoadExtension();
+            if (Spatialite.Initialized)
+            {
+                using (SQLiteCommand cmd = CreateCommand())
+                {
+                    cmd.CommandText = "SELECT load_extension('mod_spatialite');";
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         public override void Close() { Inner.Close(); }

@@ -1,6 +1,5 @@
 // Stand-in for SlimMath's BoundingBox: an axis-aligned box Minimum..Maximum, real math (see README).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
@@ -29,17 +28,6 @@ namespace SlimMath
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
         public bool Intersects(ref BoundingBox box) => this.ToXna().Intersects(box.ToXna());
         public bool Intersects(ref BoundingSphere sphere) => this.ToXna().Intersects(sphere.ToXna());
-
-        public static BoundingBox FromPoints(IEnumerable<Vector3> points)
-        {
-            Microsoft.Xna.Framework.BoundingBox b = Microsoft.Xna.Framework.BoundingBox.CreateFromPoints(points.Select(p => p.ToXna()));
-            return new BoundingBox(b.Min.ToSlim(), b.Max.ToSlim());
-        }
-
-        public static BoundingBox Merge(BoundingBox value1, BoundingBox value2)
-        {
-            return new BoundingBox(Vector3.Min(value1.Minimum, value2.Minimum), Vector3.Max(value1.Maximum, value2.Maximum));
-        }
 
         public static bool operator ==(BoundingBox a, BoundingBox b) => a.Minimum == b.Minimum && a.Maximum == b.Maximum;
         public static bool operator !=(BoundingBox a, BoundingBox b) => !(a == b);

@@ -1,8 +1,6 @@
 // Stand-in for SlimMath's BoundingSphere: real math (see README).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 
 namespace SlimMath
 {
@@ -26,18 +24,6 @@ namespace SlimMath
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
         public bool Intersects(ref BoundingSphere sphere) => this.ToXna().Intersects(sphere.ToXna());
         public bool Intersects(ref BoundingBox box) => box.ToXna().Intersects(this.ToXna());
-
-        public static BoundingSphere FromBox(BoundingBox box)
-        {
-            Microsoft.Xna.Framework.BoundingSphere s = Microsoft.Xna.Framework.BoundingSphere.CreateFromBoundingBox(box.ToXna());
-            return new BoundingSphere(s.Center.ToSlim(), s.Radius);
-        }
-
-        public static BoundingSphere FromPoints(IEnumerable<Vector3> points)
-        {
-            Microsoft.Xna.Framework.BoundingSphere s = Microsoft.Xna.Framework.BoundingSphere.CreateFromPoints(points.Select(p => p.ToXna()).ToList());
-            return new BoundingSphere(s.Center.ToSlim(), s.Radius);
-        }
 
         public static bool operator ==(BoundingSphere a, BoundingSphere b) => a.Center == b.Center && a.Radius == b.Radius;
         public static bool operator !=(BoundingSphere a, BoundingSphere b) => !(a == b);

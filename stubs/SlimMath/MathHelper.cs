@@ -5,7 +5,11 @@ namespace SlimMath
 {
     public static class MathHelper
     {
-        public static float DegreesToRadians(float degrees) => degrees * (float)(Math.PI / 180.0);
-        public static float RadiansToDegrees(float radians) => radians * (float)(180.0 / Math.PI);
+        public static float DegreesToRadians(float degrees) => degrees * (float)(System.Math.PI / 180.0);
+
+        public static class Math
+        {
+            public const float PIfloat = (float)System.Math.PI;
+        }
     }
 }

@@ -26,8 +26,6 @@ namespace SlimMath
             M41 = m41; M42 = m42; M43 = m43; M44 = m44;
         }
 
-        public bool IsIdentity => this == Identity;
-
         public static Matrix Translation(float x, float y, float z)
         {
             Matrix m = Identity;
@@ -42,6 +40,7 @@ namespace SlimMath
             m.M11 = x; m.M22 = y; m.M33 = z;
             return m;
         }
+        public static void Scaling(float x, float y, float z, out Matrix result) { result = Scaling(x, y, z); }
         public static Matrix Scaling(float scale) => Scaling(scale, scale, scale);
         public static Matrix Scaling(Vector3 scale) => Scaling(scale.X, scale.Y, scale.Z);
 
@@ -60,6 +59,7 @@ namespace SlimMath
         {
             return RotationZ(roll) * RotationX(pitch) * RotationY(yaw);
         }
+        public static void RotationYawPitchRoll(float yaw, float pitch, float roll, out Matrix result) { result = RotationYawPitchRoll(yaw, pitch, roll); }
 
         /// <summary>The inverse, computed by the XNA stand-in's Matrix (same layout).</summary>
         public static Matrix Invert(Matrix m) => FromXna(Microsoft.Xna.Framework.Matrix.Invert(ToXna(m)));
@@ -67,12 +67,6 @@ namespace SlimMath
         public static void Invert(ref Matrix value, out Matrix result) { result = Invert(value); }
 
         public void Invert() { this = Invert(this); }
-
-        public static Matrix Transpose(Matrix m)
-        {
-            return new Matrix(m.M11, m.M21, m.M31, m.M41, m.M12, m.M22, m.M32, m.M42,
-                              m.M13, m.M23, m.M33, m.M43, m.M14, m.M24, m.M34, m.M44);
-        }
 
         public static Matrix Multiply(Matrix left, Matrix right) => left * right;
         public static void Multiply(ref Matrix left, ref Matrix right, out Matrix result) { result = left * right; }
@@ -91,24 +85,12 @@ namespace SlimMath
                               m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44);
         }
 
-        public static bool operator ==(Matrix a, Matrix b)
-        {
-            return a.M11 == b.M11 && a.M12 == b.M12 && a.M13 == b.M13 && a.M14 == b.M14 &&
-                   a.M21 == b.M21 && a.M22 == b.M22 && a.M23 == b.M23 && a.M24 == b.M24 &&
-                   a.M31 == b.M31 && a.M32 == b.M32 && a.M33 == b.M33 && a.M34 == b.M34 &&
-                   a.M41 == b.M41 && a.M42 == b.M42 && a.M43 == b.M43 && a.M44 == b.M44;
-        }
+        public static bool operator ==(Matrix a, Matrix b) => ToXna(a) == ToXna(b);
         public static bool operator !=(Matrix a, Matrix b) => !(a == b);
 
         public bool Equals(Matrix other) => this == other;
         public override bool Equals(object obj) => obj is Matrix m && this == m;
-        public override int GetHashCode()
-        {
-            return M11.GetHashCode() ^ M12.GetHashCode() ^ M13.GetHashCode() ^ M14.GetHashCode() ^
-                   M21.GetHashCode() ^ M22.GetHashCode() ^ M23.GetHashCode() ^ M24.GetHashCode() ^
-                   M31.GetHashCode() ^ M32.GetHashCode() ^ M33.GetHashCode() ^ M34.GetHashCode() ^
-                   M41.GetHashCode() ^ M42.GetHashCode() ^ M43.GetHashCode() ^ M44.GetHashCode();
-        }
+        public override int GetHashCode() => ToXna(this).GetHashCode();
 
         public override string ToString()
         {

@@ -31,9 +31,6 @@ namespace SlimMath
             if (len > 1e-6f) { Normal /= len; D /= len; }
         }
 
-        public static float DotCoordinate(Plane plane, Vector3 value) => Vector3.Dot(plane.Normal, value) + plane.D;
-        public static float DotNormal(Plane plane, Vector3 value) => Vector3.Dot(plane.Normal, value);
-
         public bool Intersects(ref Ray ray) => ray.Intersects(ref this);
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
 

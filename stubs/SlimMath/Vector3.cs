@@ -17,10 +17,36 @@ namespace SlimMath
         public static readonly Vector3 UnitX = new Vector3(1f, 0f, 0f);
         public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
+        public static readonly Vector3 Up = new Vector3(0f, 1f, 0f);
 
         public Vector3(float value) { X = value; Y = value; Z = value; }
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
         public Vector3(Vector2 value, float z) { X = value.X; Y = value.Y; Z = z; }
+
+        /// <summary>X, Y, Z by index 0, 1, 2.</summary>
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return X;
+                    case 1: return Y;
+                    case 2: return Z;
+                    default: throw new ArgumentOutOfRangeException(nameof(index), "Indices for Vector3 run from 0 to 2.");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: X = value; break;
+                    case 1: Y = value; break;
+                    case 2: Z = value; break;
+                    default: throw new ArgumentOutOfRangeException(nameof(index), "Indices for Vector3 run from 0 to 2.");
+                }
+            }
+        }
 
         public float Length => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
         public float LengthSquared => X * X + Y * Y + Z * Z;
@@ -44,7 +70,6 @@ namespace SlimMath
         public static void Cross(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Cross(a, b); }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).Length;
-        public static float DistanceSquared(Vector3 a, Vector3 b) => (a - b).LengthSquared;
 
         public static Vector3 Add(Vector3 a, Vector3 b) => a + b;
         public static void Add(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a + b; }
@@ -52,9 +77,6 @@ namespace SlimMath
         public static void Subtract(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a - b; }
         public static Vector3 Multiply(Vector3 value, float scale) => value * scale;
         public static void Multiply(ref Vector3 value, float scale, out Vector3 result) { result = value * scale; }
-        public static Vector3 Modulate(Vector3 a, Vector3 b) => new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z);
-        public static Vector3 Divide(Vector3 value, float scale) => value / scale;
-        public static Vector3 Negate(Vector3 value) => -value;
 
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
         public static void Min(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Min(a, b); }
@@ -72,14 +94,6 @@ namespace SlimMath
                                v.X * m.M14 + v.Y * m.M24 + v.Z * m.M34 + m.M44);
         }
         public static void Transform(ref Vector3 v, ref Matrix m, out Vector4 result) { result = Transform(v, m); }
-
-        /// <summary>(X, Y, Z, 1) times the matrix, divided by w.</summary>
-        public static Vector3 TransformCoordinate(Vector3 v, Matrix m)
-        {
-            Vector4 r = Transform(v, m);
-            return new Vector3(r.X / r.W, r.Y / r.W, r.Z / r.W);
-        }
-        public static void TransformCoordinate(ref Vector3 v, ref Matrix m, out Vector3 result) { result = TransformCoordinate(v, m); }
 
         /// <summary>(X, Y, Z, 0) times the matrix.</summary>
         public static Vector3 TransformNormal(Vector3 n, Matrix m)

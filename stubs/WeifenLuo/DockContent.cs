@@ -70,9 +70,11 @@ namespace WeifenLuo.WinFormsUI.Docking
             get { return _dockState == DockState.Hidden || _dockState == DockState.Unknown; }
         }
 
+        /// <summary>Shows the content where it was last shown, or else as ShowHint says.</summary>
         public void Show(DockPanel dockPanel)
         {
-            Show(dockPanel, ShowHint == DockState.Unknown || ShowHint == DockState.Hidden ? DockState.Document : ShowHint);
+            var state = LastShownState != DockState.Unknown ? LastShownState : ShowHint;
+            Show(dockPanel, state == DockState.Unknown || state == DockState.Hidden ? DockState.Document : state);
         }
 
         public void Show(DockPanel dockPanel, DockState dockState)

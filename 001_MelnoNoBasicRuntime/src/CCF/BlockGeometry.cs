@@ -19,7 +19,6 @@ using System.Xml.Serialization;
 
 using Shared.XML;
 using Shared.Interfaces;
-using Shared.Xml.CompactCityGeometry;
 using Shared.CCF3;
 using Shared.CCF3.CCG;
 using System.Collections;
@@ -71,7 +70,7 @@ namespace MelnoNo.BasicRuntime.CCF
         internal bool HasGeometry { get; private set; }
 
 
-        internal List<IEnumerable> SegmentsEnumerableEnumerable(string urlFilter)
+        internal List<IEnumerable> SegmentsEnumerableEnumerable(string urlFilter = null)
         {
             List<IEnumerable> list = new List<IEnumerable>(_Variant.Length);
 
@@ -102,7 +101,7 @@ namespace MelnoNo.BasicRuntime.CCF
         }
 
 
-        internal List<IEnumerable> TilesEnumerableEnumerable(string urlFilter)
+        internal List<IEnumerable> TilesEnumerableEnumerable(string urlFilter = null)
         {
             List<IEnumerable> list = new List<IEnumerable>(_Variant.Length);
 

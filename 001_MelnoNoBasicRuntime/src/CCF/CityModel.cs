@@ -30,7 +30,6 @@ using Shared.ProxyClient;
 using MelnoNo.BasicRuntime.PointCloud;
 using MelnoNo.BasicRuntime.Panorama;
 using CityViewer.XML.Types;
-using Shared.Assembly.Util;
 using MelnoNo.BasicRuntime.Streaming;
 using MelnoNo.BasicRuntime.Stereo;
 using MelnoNo.BasicRuntime.Billboards;
@@ -48,7 +47,6 @@ using Shared.Auth.XML;
 using GeoVert = Shared.Classes.GeoVector3;
 using CompactCityModel = Shared.CCF3.CompactCityModel;
 using CompactCityModel_2 = Shared.XML.CompactCityModel;
-using Shared.Util.SystemInfoUtil;
 using MelnoNo.BasicRuntime.Shadows;
 
 
@@ -1072,7 +1070,7 @@ namespace MelnoNo.BasicRuntime.CCF
         /// </summary>
         /// <param name="pos"></param>
         /// <returns></returns>
-        public float GetLevelAboveMeanSea(Location pos, FuncIn<object, BlockIdx, object> callback, object callbackTag)
+        public float GetLevelAboveMeanSea(Location pos, FuncIn<object, BlockIdx, object> callback = null, object callbackTag = null)
         {
             HeightReturnQuality iHeight;
             return GetLevelAboveMeanSea(pos, out iHeight, callback, callbackTag);
@@ -1089,7 +1087,7 @@ namespace MelnoNo.BasicRuntime.CCF
         /// <param name="blockReadyCallback">Callback to test if runtime loading is done. When the block was loaded <paramref name="blockReadyCallback"/> is called, which should call this method again.</param>
         /// <param name="callbackTag">Some tag object to identify the called object.</param>
         /// <returns></returns>
-        public float GetLevelAboveMeanSea(Location pos, out HeightReturnQuality iHeightType, FuncIn<object, BlockIdx, object> blockReadyCallback, object callbackTag, HeightReturnQuality iMaxHeightType = HeightReturnQuality.NONE)
+        public float GetLevelAboveMeanSea(Location pos, out HeightReturnQuality iHeightType, FuncIn<object, BlockIdx, object> blockReadyCallback = null, object callbackTag = null, HeightReturnQuality iMaxHeightType = HeightReturnQuality.NONE)
         {
             // NONE stays the result if no source answers; the caller then gets 0 or the bounding
             // box fallback below.

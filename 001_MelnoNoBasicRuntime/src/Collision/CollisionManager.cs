@@ -2589,13 +2589,13 @@ namespace MelnoNo.BasicRuntime.Collision
                 if (s.CollisionObject != null) { loc = new Shared.Classes.Location(s.CollisionObject.GetVertex(relativIndex)); }
 
                 SegmentTriangleId segmTriId = new SegmentTriangleId(
-                    index: relativIndex, // Index des Fläche (also Dreiecks) als Dreiecks-Nummer relativ zum Segment
-                    variant: s.Variant, // aktuelle Version des Segments (der Straße)
-                    pos: loc, // Koordinate des Vertex, der zum Idx gehört
-                    parent: null, // Wenn ein neues Segmen über der Straße liegt (Die Straßenbrücke), ist diese der Parent, ansonsten null
-                    overlayKind: null,
+                    iIndex: relativIndex, // Index des Fläche (also Dreiecks) als Dreiecks-Nummer relativ zum Segment
+                    iVariant: s.Variant, // aktuelle Version des Segments (der Straße)
+                    pos1: loc, // Koordinate des Vertex, der zum Idx gehört
+                    pos2: null, // Wenn ein neues Segmen über der Straße liegt (Die Straßenbrücke), ist diese der Parent, ansonsten null
+                    pos3: null,
                     url: s.Url, // Version, Dateiname, Ordner
-                    globalIdx: s.IdxGlobal // globale id des Segments (eindeutig im System), Zahl im Ordner/Dateinamen
+                    globalSegmentIdx: s.IdxGlobal // globale id des Segments (eindeutig im System), Zahl im Ordner/Dateinamen
                 );
                 BuildingId bId = new BuildingId(segmTriId)
                 {

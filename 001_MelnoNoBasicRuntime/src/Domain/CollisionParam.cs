@@ -8,7 +8,7 @@ namespace MelnoNo.BasicRuntime.Domain
         {
         }
 
-        public CollisionParam(bool colideWithBuildings, bool colideWithTerrain, bool colideWithAllOverlayKinds, float? colideWithPointCloudDistance)
+        public CollisionParam(bool colideWithBuildings, bool colideWithTerrain, bool colideWithAllOverlayKinds, float? colideWithPointCloudDistance = null)
         {
             ColideWithBuildings = colideWithBuildings;
             ColideWithTerrain = colideWithTerrain;
@@ -16,7 +16,7 @@ namespace MelnoNo.BasicRuntime.Domain
             ColideWithPointCloudDistance = colideWithPointCloudDistance;
         }
 
-        public CollisionParam(bool colideWithBuildings, bool colideWithTerrain, bool colideWithStockOverlays, bool colideWithStaticOverlays, bool colideWithDynamicOverlays, bool colideWithVectorOverlays, float? colideWithPointCloudDistance)
+        public CollisionParam(bool colideWithBuildings, bool colideWithTerrain, bool colideWithStockOverlays, bool colideWithStaticOverlays, bool colideWithDynamicOverlays, bool colideWithVectorOverlays = false, float? colideWithPointCloudDistance = null)
         {
             ColideWithBuildings = colideWithBuildings;
             ColideWithTerrain = colideWithTerrain;

@@ -172,7 +172,7 @@ namespace MelnoNo.BasicRuntime.Effects
         /// not yet committed; when bCommitChanges is set the change is committed here and false is
         /// returned, so the caller knows no CommitChanges is still pending.
         /// </summary>
-        internal bool SetUseTextureUseMaterial(bool? bUseTexture, bool? bUseMaterial, bool bCommitChanges)
+        internal bool SetUseTextureUseMaterial(bool? bUseTexture, bool? bUseMaterial = null, bool bCommitChanges = false)
         {
             bool bReturn = false;
             if (_paramMaterialOptions != null)

@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.Graphics;
 using NetTopologySuite.Geometries;
 using Shared.CCF3;
 using Shared.Classes;
-using Shared.Constants;
 using Shared.Interfaces;
 using SlimMath;
 using Location = Shared.Classes.Location;
@@ -1846,7 +1845,7 @@ namespace MelnoNo.BasicRuntime.Loader
                 List<IList<Triple<Type, string, object>>> attributes = new List<IList<Triple<Type, string, object>>>(list.Count);
                 foreach (Overlay ov in list)
                 {
-                    geom.Add(new Point(ov.Position.Geo.X, ov.Position.Geo.Y, ov.Position.Geo.Z));
+                    geom.Add(new Point((double)ov.Position.Geo.X, (double)ov.Position.Geo.Y, (double)ov.Position.Geo.Z));
                     attributes.Add(ov.GetShapeData(CcoHelper.DBFtypes, CcoHelper.DBFcolumnNames, bboxPrototype));
                 }
 
@@ -1934,7 +1933,7 @@ namespace MelnoNo.BasicRuntime.Loader
             List<IList<Triple<Type, string, object>>> attributes = new List<IList<Triple<Type, string, object>>>(list.Count);
             foreach (Overlay ov in list)
             {
-                geom.Add(new Point(ov.Position.Geo.X, ov.Position.Geo.Y, ov.Position.Geo.Z));
+                geom.Add(new Point((double)ov.Position.Geo.X, (double)ov.Position.Geo.Y, (double)ov.Position.Geo.Z));
                 attributes.Add(ov.GetShapeData(CcoHelper.DBFtypes, CcoHelper.DBFcolumnNames, bboxPrototype));
             }
 

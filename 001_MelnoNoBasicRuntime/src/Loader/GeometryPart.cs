@@ -30,6 +30,8 @@ namespace MelnoNo.BasicRuntime.Loader {
 			MIP1,
 			MIP2,
 			VariantSwitch,
+			// a part locked for no recorded reason; the renderer waits for it like a MIP lock
+			Undefined,
 		}
 		public readonly AbstractRaster Parent;
 		#region Static-Part

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework;
 using Shared.CCF3.CCG;
 using MelnoNo.BasicRuntime.Utils;
 using Shared.Classes;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Shared.MemoryMapping;
 
 namespace MelnoNo.BasicRuntime.Loader {

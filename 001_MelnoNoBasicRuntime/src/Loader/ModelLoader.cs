@@ -8,7 +8,6 @@ using log4net.Config;
 using Shared.Classes;
 using Shared.CCF3;
 using Shared.Interfaces;
-using Shared.Config;
 using MelnoNo.BasicRuntime;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Streaming;

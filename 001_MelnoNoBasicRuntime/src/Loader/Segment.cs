@@ -13,7 +13,6 @@ using MelnoNo.BasicRuntime.Geometry;
 
 using Shared.CCF3;
 using Shared.CCF3.CCG;
-using Shared.Classes.Util;
 
 namespace MelnoNo.BasicRuntime.Loader
 {

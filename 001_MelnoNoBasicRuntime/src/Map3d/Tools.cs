@@ -42,7 +42,7 @@ namespace Map3d
 
         if (double.IsNaN(start.Z))
         {
-          start = new Coordinate(start.X, start.Y, 0.0);
+          start = new CoordinateZ(start.X, start.Y, 0.0);
         }
 
         double dX = line.Coordinates[1].X - line.Coordinates[0].X;
@@ -131,7 +131,7 @@ namespace Map3d
       /// </summary>
       public static IGeometry Get2DRepresentation(IGeometry geom, IPrecisionModel prec = null)
       {
-        var c = (IGeometry)geom.Clone();
+        var c = (IGeometry)geom.Copy();
         foreach (var vertex in c.Coordinates)
         {
           vertex.Z = double.NaN;
@@ -218,7 +218,7 @@ namespace Map3d
           {
             if (bCloneCoordinates)
             {
-              ret.Add(new LineString(new[] { (Coordinate)coords[i].Clone(), (Coordinate)coords[i + 1].Clone() }));
+              ret.Add(new LineString(new[] { (Coordinate)coords[i].Copy(), (Coordinate)coords[i + 1].Copy() }));
             }
             else
             {
@@ -686,10 +686,10 @@ namespace Map3d
         double z1 = (double)min.Z;
         double z2 = (double)max.Z;
 
-        Coordinate c1 = b3D ? new Coordinate(x1, y1, z1) : new Coordinate(x1, y1);
-        Coordinate c2 = b3D ? new Coordinate(x2, y1, z1) : new Coordinate(x2, y1);
-        Coordinate c3 = b3D ? new Coordinate(x2, y2, z2) : new Coordinate(x2, y2);
-        Coordinate c4 = b3D ? new Coordinate(x1, y2, z2) : new Coordinate(x1, y2);
+        Coordinate c1 = b3D ? new CoordinateZ(x1, y1, z1) : new Coordinate(x1, y1);
+        Coordinate c2 = b3D ? new CoordinateZ(x2, y1, z1) : new Coordinate(x2, y1);
+        Coordinate c3 = b3D ? new CoordinateZ(x2, y2, z2) : new Coordinate(x2, y2);
+        Coordinate c4 = b3D ? new CoordinateZ(x1, y2, z2) : new Coordinate(x1, y2);
 
         var p1 = new Polygon(new LinearRing(new[] { c1, c2, c3, c4, c1 }));
         p1.SRID = -1;
@@ -738,9 +738,9 @@ namespace Map3d
           return Polygon.Empty;
         }
 
-        var c1 = b3D ? new Coordinate((double)tri.v1.X, (double)tri.v1.Y, (double)tri.v1.Z) : new Coordinate((double)tri.v1.X, (double)tri.v1.Y);
-        var c2 = b3D ? new Coordinate((double)tri.v2.X, (double)tri.v2.Y, (double)tri.v2.Z) : new Coordinate((double)tri.v2.X, (double)tri.v2.Y);
-        var c3 = b3D ? new Coordinate((double)tri.v3.X, (double)tri.v3.Y, (double)tri.v3.Z) : new Coordinate((double)tri.v3.X, (double)tri.v3.Y);
+        var c1 = b3D ? new CoordinateZ((double)tri.v1.X, (double)tri.v1.Y, (double)tri.v1.Z) : new Coordinate((double)tri.v1.X, (double)tri.v1.Y);
+        var c2 = b3D ? new CoordinateZ((double)tri.v2.X, (double)tri.v2.Y, (double)tri.v2.Z) : new Coordinate((double)tri.v2.X, (double)tri.v2.Y);
+        var c3 = b3D ? new CoordinateZ((double)tri.v3.X, (double)tri.v3.Y, (double)tri.v3.Z) : new Coordinate((double)tri.v3.X, (double)tri.v3.Y);
 
         var cs = new Coordinate[4];
         factory.PrecisionModel.MakePrecise(c1);
@@ -765,7 +765,7 @@ namespace Map3d
         int i = 0;
         foreach (var p in list)
         {
-          cs[i++] = new Coordinate((double)p.X, (double)p.Y, (double)p.Z);
+          cs[i++] = new CoordinateZ((double)p.X, (double)p.Y, (double)p.Z);
         }
 
         cs[i] = cs[0];
@@ -785,7 +785,7 @@ namespace Map3d
           int i = 0;
           foreach (var p in list)
           {
-            cs[i++] = new Coordinate((double)p.X, (double)p.Y, (double)p.Z);
+            cs[i++] = new CoordinateZ((double)p.X, (double)p.Y, (double)p.Z);
           }
 
           cs[i] = cs[0];
@@ -1432,8 +1432,8 @@ namespace Map3d
           var v1 = p.Shell.Coordinates;
           for (int i = 0; i < v1.Length - 1; i++)
           {
-            var c1 = (Coordinate)v1[i].Clone();
-            var c2 = (Coordinate)v1[i + 1].Clone();
+            var c1 = (Coordinate)v1[i].Copy();
+            var c2 = (Coordinate)v1[i + 1].Copy();
             polygonizer.Add(new LineString(new[] { c1, c2 }));
           }
           if (p.NumInteriorRings > 0)
@@ -1443,8 +1443,8 @@ namespace Map3d
               var v2 = v2s.Coordinates;
               for (int i = 0; i < v2.Length - 1; i++)
               {
-                var c1 = (Coordinate)v2[i].Clone();
-                var c2 = (Coordinate)v2[i + 1].Clone();
+                var c1 = (Coordinate)v2[i].Copy();
+                var c2 = (Coordinate)v2[i + 1].Copy();
                 polygonizer.Add(new LineString(new[] { c1, c2 }));
               }
             }
@@ -1487,7 +1487,7 @@ namespace Map3d
 
         // The clone is the fallback result, because the steps below write nulls straight into
         // ring.Coordinates.
-        var ringOld = (ILinearRing)ring.Clone();
+        var ringOld = (ILinearRing)ring.Copy();
         ring = RemoveDoubles(ring, prec);
         bool removed = false;
         // coordinateCount can be replaced further down by the size of the polygonizer's shell, so
@@ -1503,8 +1503,8 @@ namespace Map3d
           // crossing edges as invalid ring lines instead of rejecting the whole ring.
           for (int i = 0; i < ring.Coordinates.Length - 1; i++)
           {
-            var c1 = (Coordinate)ring.Coordinates[i].Clone();
-            var c2 = (Coordinate)ring.Coordinates[i + 1].Clone();
+            var c1 = (Coordinate)ring.Coordinates[i].Copy();
+            var c2 = (Coordinate)ring.Coordinates[i + 1].Copy();
             if (prec != null)
             {
               prec.MakePrecise(c1);
@@ -1533,7 +1533,7 @@ namespace Map3d
             {
               // This is a rounded clone, used only for the lookup; the original entry is the one
               // set to null.
-              var c1 = (Coordinate)ring.Coordinates[i].Clone();
+              var c1 = (Coordinate)ring.Coordinates[i].Copy();
               if (prec != null)
               {
                 prec.MakePrecise(c1);
@@ -1581,11 +1581,11 @@ namespace Map3d
                   Coordinate cc;
                   if (prec != null)
                   {
-                    cc = new Coordinate(prec.MakePrecise(c.X), prec.MakePrecise(c.Y), c.Z);
+                    cc = new CoordinateZ(prec.MakePrecise(c.X), prec.MakePrecise(c.Y), c.Z);
                   }
                   else
                   {
-                    cc = (Coordinate)c.Clone();
+                    cc = (Coordinate)c.Copy();
                   }
 
                   arr[k - i] = cc;
@@ -1663,7 +1663,7 @@ namespace Map3d
               var c = coord;
               if (prec != null)
               {
-                c = (Coordinate)c.Clone();
+                c = (Coordinate)c.Copy();
                 prec.MakePrecise(c);
               }
               cs2.Add(c);
@@ -1675,7 +1675,7 @@ namespace Map3d
           if (cs2.Count > 0)
           {
             // Last equals first might have been deleted
-            if (!cs2[0].Equals3D(cs2[cs2.Count - 1]))
+            if (!(cs2[0].Equals2D(cs2[cs2.Count - 1]) && cs2[0].Z.Equals(cs2[cs2.Count - 1].Z)))
             {
               cs2.Add(cs2[0]);
             }
@@ -1717,7 +1717,7 @@ namespace Map3d
         {
           if (b3D)
           {
-            return c1.Equals3D(c2);
+            return c1.Equals2D(c2) && c1.Z.Equals(c2.Z);
           }
           else
           {
@@ -1846,7 +1846,7 @@ namespace Map3d
 
           // The ring is closed again with a copy of the first coordinate, because the original
           // closing point may have been removed.
-          cs[cs.Length - 1] = (Coordinate)cs[0].Clone();
+          cs[cs.Length - 1] = (Coordinate)cs[0].Copy();
 
           ring = ring.Factory.CreateLinearRing(cs);
         }

@@ -13,7 +13,6 @@ using SlimMath;
 
 using Shared.CCF3;
 using Shared.Classes;
-using Shared.Constants;
 using Shared.Interfaces;
 using Matrix = Microsoft.Xna.Framework.Matrix;
 using Plane = SlimMath.Plane;
@@ -48,13 +47,29 @@ namespace MelnoNo.BasicRuntime.Overlays
             Stock,
             Static,
             Dynamic,
-            Vector
+            Vector,
+            // an overlay drawn like Vector ones, with materials and textures
+            Solid,
+            // the flag that the overlay service adds to Stock for clickable overlays; every Stock
+            // overlay can be picked, so it adds nothing to the kind
+            Clickable = Stock,
+            // the names that the desktop runtime's readers and feature layers use
+            STATIC = Static,
+            DELAUNY = Dynamic
         }
 
         public enum OverlayRenderType
         {
             Colored,
-            Textured
+            Textured,
+            // the cylinder render types that the overlay service asks for
+            TriangleStrip = Colored,
+            TriangleStripWithNormals = Textured,
+            // the names that the desktop runtime's readers use (AbstractReader.CreatePrototype
+            // makes every imported prototype textured whatever it is given)
+            BASIC = Colored,
+            ALL = Textured,
+            OrthoImage = Textured
         }
 
         #region Parenting

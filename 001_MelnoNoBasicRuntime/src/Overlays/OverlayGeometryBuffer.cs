@@ -3,12 +3,19 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using static MelnoNo.BasicRuntime.Overlays.OverlayPrototype;
 using Shared.Classes;
-using Shared.Classes.Concurrent;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {
 	public class OverlayGeometryBuffer : IDisposable
 	{
+		/// <summary>
+		/// Buffer ids by use; imported geometry lives in the NORMAL buffer.
+		/// </summary>
+		public enum UsageMapping
+		{
+			NORMAL = 0
+		}
+
 		internal Matrix Transformation { get; set; }
 		public IdxBuf Id { get; internal set; }
 		#region Graphica related

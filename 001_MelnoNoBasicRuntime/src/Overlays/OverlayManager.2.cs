@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Shared;
 using Shared.CCF3;
 using Shared.Classes;
-using Shared.Geometry;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 namespace MelnoNo.BasicRuntime.Overlays

@@ -14,7 +14,6 @@ using MelnoNo.BasicRuntime.Properties;
 using MelnoNo.BasicRuntime.Utils;
 using Shared.Classes;
 using MelnoNo.BasicRuntime.Utils.Xna;
-using Shared.Logging;
 using NetTopologySuite.IO;
 using CityViewer.XML.Types;
 using log4net;
@@ -298,7 +297,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                     {
                         // Counter-clockwise triangles are reversed so that all triangles share the
                         // same winding.
-                        if (NetTopologySuite.Algorithm.CGAlgorithms.IsCCW(arr))
+                        if (NetTopologySuite.Algorithm.Orientation.IsCCW(arr))
                         {
                             poly = (IPolygon)poly.Reverse();
                         }
@@ -324,7 +323,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 
         #region Circle
 
-        public Overlay CreateCircle(float fRadius, int segments, CoordinateSystemPlane plane, Color color, Overlay.OverlayKind kind)
+        public Overlay CreateCircle(float fRadius, int segments, CoordinateSystemPlane plane, Color color, Overlay.OverlayKind kind = Overlay.OverlayKind.Stock)
         {
 
 
@@ -422,7 +421,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 
         #region Sphere
 
-        public Overlay CreateSphere(float fRadius, Color color, Overlay.OverlayKind kind)
+        public Overlay CreateSphere(float fRadius, Color color, Overlay.OverlayKind kind = Overlay.OverlayKind.Stock)
         {
             OverlayPrototype protoType;
             // All spheres share a single prototype; the radius is applied through scaling.

@@ -16,6 +16,7 @@ using Shared.Classes;
 using Shared.Interfaces;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Point = NetTopologySuite.Geometries.Point;
+using Location = Shared.Classes.Location;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {
@@ -96,7 +97,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     // Empty geometries still produce an overlay, a single point at the current
                     // location's X and Z, so the result list keeps one entry per accepted record.
-                    arrRes.Add(InitFeatureOverlay(strPrefix, strSpecialName, new List<IPoint> { new Point(Location.Transformation.X, Location.Transformation.Z) }, clrFill, bSetToGround, kind));
+                    arrRes.Add(InitFeatureOverlay(strPrefix, strSpecialName, new List<IPoint> { new Point((double)Location.Transformation.X, (double)Location.Transformation.Z) }, clrFill, bSetToGround, kind));
                 }
                 else
                 {

@@ -2,7 +2,6 @@ using MelnoNo.BasicRuntime.Exceptions;
 using MelnoNo.BasicRuntime.Loader;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Utils;
-using CityViewer.XML.Parser;
 using CityViewer.XML.Types;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -268,7 +267,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 						// The closing coordinate repeats the first one and is skipped. The
 						// comparison is 2D when Z is missing, so NaN heights do not block the
 						// match.
-						if (i == (poly.ExteriorRing.Coordinates.Length - 1) && (double.IsNaN(coordinate.Z) ? coordinate.Equals2D(poly.ExteriorRing.Coordinates[0]) : coordinate.Equals3D(poly.ExteriorRing.Coordinates[0])))
+						if (i == (poly.ExteriorRing.Coordinates.Length - 1) && (double.IsNaN(coordinate.Z) ? coordinate.Equals2D(poly.ExteriorRing.Coordinates[0]) : (coordinate.Equals2D(poly.ExteriorRing.Coordinates[0]) && coordinate.Z.Equals(poly.ExteriorRing.Coordinates[0].Z))))
 						{
 							// Ignore last vertex, as it's just a repetition of the first one
 							break;
@@ -363,7 +362,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 							for (int i = 0; i < innerRing.Coordinates.Length; i++)
 							{
 								Coordinate coordinate = innerRing.Coordinates[i];
-								if (i == (innerRing.Coordinates.Length - 1) && (double.IsNaN(coordinate.Z) ? coordinate.Equals2D(innerRing.Coordinates[0]) : coordinate.Equals3D(innerRing.Coordinates[0])))
+								if (i == (innerRing.Coordinates.Length - 1) && (double.IsNaN(coordinate.Z) ? coordinate.Equals2D(innerRing.Coordinates[0]) : (coordinate.Equals2D(innerRing.Coordinates[0]) && coordinate.Z.Equals(innerRing.Coordinates[0].Z))))
 								{
 									// Ignore last vertex, as it's just a repetition of the first one
 									break;

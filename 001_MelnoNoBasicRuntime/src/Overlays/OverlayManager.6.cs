@@ -22,6 +22,7 @@ using Shared.CCF3;
 using CityViewer.XML.Types;
 using Shared.Classes;
 using Shared.Interfaces;
+using Location = Shared.Classes.Location;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

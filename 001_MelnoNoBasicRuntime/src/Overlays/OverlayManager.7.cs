@@ -12,13 +12,8 @@ using Shared;
 using Shared.Auth;
 using Shared.CCF3;
 using Shared.Classes;
-using Shared.DataLoader;
-using Shared.Overlays.Primitives;
 using SlimMath;
 using System.Collections;
-using Shared.ProxyClient.Exceptions;
-using Shared.UI.Classes;
-using Shared.Structs;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

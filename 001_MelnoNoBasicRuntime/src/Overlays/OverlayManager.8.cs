@@ -7,10 +7,9 @@ using MelnoNo.BasicRuntime.CCF;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
-using Shared.Classes.Tools;
+using static Shared.Classes.Tools;
 using CityViewer.XML.Types;
 using MapTools;
-using CityViewer.XML.Class;
 using System;
 using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 

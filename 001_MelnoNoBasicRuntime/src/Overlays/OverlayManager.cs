@@ -19,10 +19,8 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Matrix = Microsoft.Xna.Framework.Matrix;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 using Point = System.Drawing.Point;
-using Shared.Geometry;
 using Shared.Classes;
 using Shared.CCF3;
-using Shared.ServerInterfaces;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using Shared.Classes.Tools;
+using static Shared.Classes.Tools;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

@@ -12,6 +12,9 @@ namespace MelnoNo.BasicRuntime.Overlays
 		Circle		= 4,
 		Point		= 5,
 		Line		= 6,
-		Polygon		= 7
+		Polygon		= 7,
+		// the names that the desktop runtime's feature layers use
+		SPHERE		= Sphere,
+		CIRCLE		= Circle
 	}
 }

@@ -177,6 +177,29 @@ namespace MelnoNo.BasicRuntime.Overlays
 
     private static Thread _loadTextureThread;
 
+    /// <summary>
+    /// Loads the texture of info: on the loader thread, which starts when the first texture is
+    /// queued and ends when the queue is empty, or at once when bAsync is false.
+    /// </summary>
+    internal static void QueueLoadTexture(OverlayPrototype proto, LoadedTexture info, TextureCreationParameters createParam, bool strTextureIsTemporaryFile, Pair<FuncIn<object>, object> errorCallBack, bool bAsync)
+    {
+      if (!bAsync)
+      {
+        LoadTexture(info, OverlayPrototype.s_OverlayManager.Runtime.Device, createParam, strTextureIsTemporaryFile, null, errorCallBack);
+        return;
+      }
+      lock (_queueTextures)
+      {
+        _queueTextures.Enqueue(new QueueObject(info, null, strTextureIsTemporaryFile, errorCallBack, createParam));
+        if (_loadTextureThread == null)
+        {
+          _loadTextureThread = new Thread(LoadTextureLoop) { IsBackground = true, Name = "OverlayTextureLoader" };
+          _loadTextureThread.Start();
+        }
+      }
+    }
+
+
     private static void LoadTextureLoop()
     {
       try

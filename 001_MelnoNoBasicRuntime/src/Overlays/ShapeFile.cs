@@ -8,8 +8,6 @@ using NetTopologySuite.IO;
 
 using MapTools;
 using Shared.Classes;
-using Shared.Files;
-using Shared.Privilege;
 using NetTopologySuite.Geometries;
 
 

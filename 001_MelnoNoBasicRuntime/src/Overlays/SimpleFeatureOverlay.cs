@@ -6,6 +6,8 @@ using Shared.Classes;
 using CityViewer.XML.Types;
 using MelnoNo.BasicRuntime.CCF;
 using Microsoft.Xna.Framework;
+using Matrix = Microsoft.Xna.Framework.Matrix;
+using Vector3 = SlimMath.Vector3;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

@@ -5,6 +5,8 @@ using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.CCF;
 using SlimMath;
 using Microsoft.Xna.Framework;
+using Matrix = Microsoft.Xna.Framework.Matrix;
+using Vector3 = SlimMath.Vector3;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

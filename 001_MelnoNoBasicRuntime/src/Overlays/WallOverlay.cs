@@ -9,6 +9,9 @@ using MelnoNo.BasicRuntime.CCF;
 using Microsoft.Xna.Framework;
 using SlimMath;
 using MelnoNo.BasicRuntime.Utils;
+using Matrix = Microsoft.Xna.Framework.Matrix;
+using Vector3 = SlimMath.Vector3;
+using Ray = SlimMath.Ray;
 
 namespace MelnoNo.BasicRuntime.Overlays
 {

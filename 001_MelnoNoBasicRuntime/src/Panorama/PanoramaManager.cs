@@ -25,6 +25,7 @@ using Color=Microsoft.Xna.Framework.Graphics.Color;
 using IndexBuffer=Microsoft.Xna.Framework.Graphics.IndexBuffer;
 using Effect=MelnoNo.BasicRuntime.Effects.Effect;
 using Triple = Shared.Classes.Triple<string, string, System.Exception>;
+using SphereType = MelnoNo.BasicRuntime.Panorama.PanoramaMetaData.SphereType;
 
 namespace MelnoNo.BasicRuntime.Panorama
 {

@@ -61,7 +61,9 @@ namespace MelnoNo.BasicRuntime.Panorama
         {
             Type_1,
             Type_2,
-            Type_3
+            Type_3,
+            Full,
+            CubeBox
         }
         public SphereType _SphereType;
 
@@ -331,8 +333,8 @@ namespace MelnoNo.BasicRuntime.Panorama
 
                     if (!processed.ContainsKey(pair) && !processed.ContainsKey(pairInverse))
                     {
-                        Coordinate coord1 = new Coordinate(PicMeta.PositionX, PicMeta.PositionY, PicMeta.PositionZ);
-                        Coordinate coord2 = new Coordinate(PicMeta.NextNeighbour.PositionX, PicMeta.NextNeighbour.PositionY, PicMeta.NextNeighbour.PositionZ);
+                        Coordinate coord1 = new CoordinateZ(PicMeta.PositionX, PicMeta.PositionY, PicMeta.PositionZ);
+                        Coordinate coord2 = new CoordinateZ(PicMeta.NextNeighbour.PositionX, PicMeta.NextNeighbour.PositionY, PicMeta.NextNeighbour.PositionZ);
 
                         shapeGeoms.Add(new LineString(new[] { coord1, coord2 }));
 
@@ -349,8 +351,8 @@ namespace MelnoNo.BasicRuntime.Panorama
 
                     if (!processed.ContainsKey(pair) && !processed.ContainsKey(pairInverse))
                     {
-                        Coordinate coord1 = new Coordinate(PicMeta.PositionX, PicMeta.PositionY, PicMeta.PositionZ);
-                        Coordinate coord2 = new Coordinate(PicMeta.PrevNeighbour.PositionX, PicMeta.PrevNeighbour.PositionY, PicMeta.PrevNeighbour.PositionZ);
+                        Coordinate coord1 = new CoordinateZ(PicMeta.PositionX, PicMeta.PositionY, PicMeta.PositionZ);
+                        Coordinate coord2 = new CoordinateZ(PicMeta.PrevNeighbour.PositionX, PicMeta.PrevNeighbour.PositionY, PicMeta.PrevNeighbour.PositionZ);
 
                         shapeGeoms.Add(new LineString(new[] { coord1, coord2 }));
 

@@ -16,6 +16,7 @@ using Bitmap=System.Drawing.Bitmap;
 using Vector3=SlimMath.Vector3;
 using Path = System.IO.Path;
 using File = System.IO.File;
+using SphereType = MelnoNo.BasicRuntime.Panorama.PanoramaMetaData.SphereType;
 
 namespace MelnoNo.BasicRuntime.Panorama
 {
@@ -338,7 +339,7 @@ namespace MelnoNo.BasicRuntime.Panorama
 						threadActivate.Abort();
 						// In low memory mode the aborted thread is not waited for, so this call
 						// returns without blocking.
-						if(MemoryModeManager.CurrentMemoryMode != MemoryMode.Low)
+						if(MemoryModeManager.CurrentMemoryMode != MemoryUsageMode.Tiny)
 							threadActivate.Join();
 					}
 					

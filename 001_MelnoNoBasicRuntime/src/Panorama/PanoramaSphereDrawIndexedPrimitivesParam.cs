@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using SlimMath;
 using Shared.Classes;
-using Shared.PathManagement;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 

@@ -16,10 +16,7 @@ using Matrix = Microsoft.Xna.Framework.Matrix;
 using Vector3 = SlimMath.Vector3;
 using Ray = SlimMath.Ray;
 using Effect = MelnoNo.BasicRuntime.Effects.Effect;
-using Shared.Collection;
 using Shared.Interfaces;
-using Shared.IO;
-using Shared.Logger;
 using MelnoNo.BasicRuntime.Effects;
 using MelnoNo.BasicRuntime.Services;
 

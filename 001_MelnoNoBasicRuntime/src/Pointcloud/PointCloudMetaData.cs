@@ -1,9 +1,7 @@
 using NetTopologySuite.Geometries;
 using Shared;
 using Shared.Classes;
-using Shared.Controls;
 using Shared.Interfaces;
-using Shared.Java;
 using Shared.MemoryMapping;
 using System;
 using System.Collections.Generic;
@@ -514,7 +512,7 @@ namespace MelnoNo.BasicRuntime.Pointcloud
             {
                 if (_listMeta.Count == 1)
                 {
-                    if (_listMeta[0].Type != VertexFieldDescription.EType.BGR)
+                    if (_listMeta[0].Type != VertexFieldType.BGR)
                     {
                         throw new Exception("Can not save as pointcloud.metadata version 1.2");
                     }
@@ -572,7 +570,7 @@ namespace MelnoNo.BasicRuntime.Pointcloud
             {
                 if (_listMeta.Count == 1)
                 {
-                    if (_listMeta[0].Type != VertexFieldDescription.EType.BGR)
+                    if (_listMeta[0].Type != VertexFieldType.BGR)
                     {
                         throw new Exception("Can not save as pointcloud.metadata version 1.3");
                     }

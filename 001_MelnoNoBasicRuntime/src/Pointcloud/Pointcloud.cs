@@ -25,7 +25,9 @@ namespace MelnoNo.BasicRuntime.Pointcloud
 		Intensity_unscaled4	= 3,
 		[Obsolete]
 		Timestamp24			= 4,
-		TimestampSingle		= 5
+		TimestampSingle		= 5,
+		// position only, read by the point cloud manager as the stock position-and-colour layout
+		XYZ					= 6
 	}
 
 	/// <summary>

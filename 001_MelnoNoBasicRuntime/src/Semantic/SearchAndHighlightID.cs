@@ -9,10 +9,8 @@ using Shared.UI.Forms;
 using System.Threading;
 using System.Text;
 using System.Drawing;
-using Shared.XML.MelnoNoAddress;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Properties;
-using Shared.XML.Context;
 using SlimMath;
 using Timer = System.Threading.Timer;
 

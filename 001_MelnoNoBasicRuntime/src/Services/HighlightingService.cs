@@ -17,6 +17,7 @@ using Shared.Classes;
 using SlimMath;
 using EventArgs = System.EventArgs;
 using Vector3 = SlimMath.Vector3;
+using ModelPermission = Shared.XML.CompactCityFeature.ModelPermission;
 
 namespace MelnoNo.BasicRuntime.Services
 {

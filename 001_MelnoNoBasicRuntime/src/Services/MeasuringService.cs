@@ -13,7 +13,6 @@ using MelnoNo.BasicRuntime.Text;
 using MelnoNo.BasicRuntime.Utils.Xna;
 using CityViewer.XML.Tools;
 using log4net;
-using MapTools.Coordinates.Geodesy;
 using NetTopologySuite.Geometries;
 using Shared.Classes;
 using Shared.Interfaces;
@@ -356,7 +355,7 @@ namespace MelnoNo.BasicRuntime.Services
                         List<Coordinate> points = new List<Coordinate>();
                         foreach ( Overlay overlay in this._listNodeMarker )
                         {
-                            Coordinate geo = new Coordinate(
+                            Coordinate geo = new CoordinateZ(
                                 (double)overlay.Position.Geo.X,
                                 (double)overlay.Position.Geo.Y,
                                 (double)overlay.Position.Geo.Z);

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
 using static MelnoNo.BasicRuntime.BasicRuntime;
+using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 
 namespace MelnoNo.BasicRuntime.Shadows
 {
@@ -58,7 +59,7 @@ namespace MelnoNo.BasicRuntime.Shadows
     /// This override always throws. Depth needs the overload that takes a target, a range and a
     /// projection.
     /// </summary>
-    protected internal override void Render(ColoredRenderDelegate delRenderPreColored, TexturedRenderDelegate delRenderTextured, IDictionary<IndexBuffer, Pair<IList<AbstractRaster>>> dicRaster, ColoredRenderDelegate delRenderColored, ColoredRenderDelegate delRenderAdditionals, ColoredRenderDelegate delRenderOnTop, BasicRuntime.Environments.Environment environment, Camera camera, RenderTarget2D targetScreenshot)
+    protected internal override void Render(ColoredRenderDelegate delRenderPreColored, TexturedRenderDelegate delRenderTextured, IDictionary<IndexBuffer, Pair<IList<AbstractRaster>>> dicRaster, ColoredRenderDelegate delRenderColored, ColoredRenderDelegate delRenderAdditionals, ColoredRenderDelegate delRenderOnTop, Environments.Environment environment, Camera camera, RenderTarget2D targetScreenshot)
     {
       throw new NotImplementedException("Call overloaded method instead!");
     }

@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using Matrix = Microsoft.Xna.Framework.Matrix;
+using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 
 namespace MelnoNo.BasicRuntime.Shadows
 {

@@ -113,6 +113,9 @@ namespace MelnoNo.BasicRuntime.Streaming
             CCTTile,
             Unknown,
             CPC,
+            // the names that the download comparer uses for block geometry and block raster files
+            CCFBlock = CCG,
+            CCFRaster = CCB,
         }
 
         private int _recalculationTime = 2000;
@@ -2371,7 +2374,7 @@ namespace MelnoNo.BasicRuntime.Streaming
             if (!IsCCF3 || !StreamingRequired)
             {
                 //solang es noch alte ccfs gibt...
-                string[] ccos = _cacheManager.GetCcoFiles(ModelUuid(), true, !StreamingRequired);
+                string[] ccos = _cacheManager.GetCcoFiles(ModelUuid(), true, !StreamingRequired).ToArray();
                 foreach (string strAbsolutePath in ccos)
                 {
                     if (File.Exists(strAbsolutePath))

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Exceptions;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Utils;
-using MelnoNo.DesktopViewer.Classes;
 using MelnoNo.WebViewer;
 using MelnoNo.WebViewer.UI.General;
 using MelnoNo.WebViewer.UI.Settings;

@@ -16,23 +16,16 @@ using MelnoNo.WebViewer;
 using MelnoNo.WebViewer.UI.General;
 using MelnoNo.WebViewer.UI.Popups;
 using MelnoNo.WebViewer.UI.Tools;
-using CityViewer.XML.Metadata;
 using CityViewer.XML.Projects;
 using CityViewer.XML.Settings;
 using CityViewer.XML.Tools;
 using CityViewer.XML.Types;
-using MelnoNo.DesktopViewer.UI.Dialogs;
-using MelnoNo.DesktopViewer.UI.Help;
 using MelnoNo.DesktopViewer.UI.Settings;
 using Microsoft.Xna.Framework.Graphics;
 using Shared.Classes;
-using Shared.Classes.Controls;
 using Shared.Interfaces;
-using Shared.Internals;
 using Shared.UI.Controls;
 using Shared.UI.Forms;
-using Shared.Utility;
-using SharpMap.CoordinateSystems.Transformations;
 using WeifenLuo.WinFormsUI.Docking;
 using Color = System.Drawing.Color;
 using Graphics = System.Drawing.Graphics;
@@ -357,7 +350,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                 {
                     var flag = true;
 
-                    if (e is Classes.EventArgs<bool?> eventArgsNullableBool)
+                    if (e is Shared.Classes.EventArgs<bool?> eventArgsNullableBool)
                         if (eventArgsNullableBool.Value.HasValue)
                             if (eventArgsNullableBool.Value.Value)
                                 flag = false;
@@ -458,7 +451,7 @@ namespace MelnoNo.DesktopViewer.UI.General
             _bUserLocationTextInput = true;
         }
 
-        void OnCameraModified(object sender, Classes.EventArgs<bool> eventArgs)
+        void OnCameraModified(object sender, Shared.Classes.EventArgs<bool> eventArgs)
         {
             _wndRender.AddressInfo.Update(_runtime.Camera);
 
@@ -470,7 +463,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 
             if (InvokeRequired)
             {
-                BeginInvoke(new EventHandler<Classes.EventArgs<bool>>(OnCameraModified), sender, eventArgs);
+                BeginInvoke(new EventHandler<Shared.Classes.EventArgs<bool>>(OnCameraModified), sender, eventArgs);
                 return;
             }
 
@@ -609,11 +602,11 @@ namespace MelnoNo.DesktopViewer.UI.General
             }
         }
 
-        void OnModelLoading(object sender, Classes.EventArgs<string> eventArgs)
+        void OnModelLoading(object sender, Shared.Classes.EventArgs<string> eventArgs)
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new EventHandler<Classes.EventArgs<string>>(OnModelLoading), sender, eventArgs);
+                BeginInvoke(new EventHandler<Shared.Classes.EventArgs<string>>(OnModelLoading), sender, eventArgs);
                 return;
             }
 
@@ -630,7 +623,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                 }
 
                 if (ModelLoading != null)
-                    ModelLoading(this, new Classes.EventArgs<string>(eventArgs.Value));
+                    ModelLoading(this, new Shared.Classes.EventArgs<string>(eventArgs.Value));
             }
             catch (Exception ex)
             {
@@ -642,11 +635,11 @@ namespace MelnoNo.DesktopViewer.UI.General
             }
         }
 
-        void OnModelLoaded(object sender, Classes.EventArgs<bool> eventArgs)
+        void OnModelLoaded(object sender, Shared.Classes.EventArgs<bool> eventArgs)
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new EventHandler<Classes.EventArgs<bool>>(OnModelLoaded), sender, eventArgs);
+                BeginInvoke(new EventHandler<Shared.Classes.EventArgs<bool>>(OnModelLoaded), sender, eventArgs);
                 return;
             }
 
@@ -713,7 +706,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 
                 var modelLoaded = Runtime.Model;
 
-                ModelLoaded?.Invoke(this, new Classes.EventArgs<CityModel>(modelLoaded));
+                ModelLoaded?.Invoke(this, new Shared.Classes.EventArgs<CityModel>(modelLoaded));
 
                 if (!string.IsNullOrEmpty(modelLoaded.LegalNotice) && !string.IsNullOrEmpty(Shared.Classes.Tools.RemoveCdata(modelLoaded.LegalNotice)))
                 {

@@ -29,16 +29,13 @@ using MelnoNo.WebViewer.UI.Settings;
 using MelnoNo.WebViewer.UI.Tools.LayerSelector;
 using MelnoNo.WebViewer.UI.Tools.Measuring;
 using CityViewer.XML;
-using CityViewer.XML.Attributes;
 using CityViewer.XML.Projects;
 using CityViewer.XML.Settings;
 using CityViewer.XML.Types;
 using Shared;
 using Shared.Classes;
-using Shared.Classes.Tools;
-using Shared.UI.Controls.Metadata;
+using static Shared.Classes.Tools;
 using Shared.UI.Forms;
-using Shared.Types;
 using WeifenLuo.WinFormsUI.Docking;
 using Timer = System.Windows.Forms.Timer;
 

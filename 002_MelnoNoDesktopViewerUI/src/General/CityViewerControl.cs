@@ -18,7 +18,6 @@ namespace MelnoNo.DesktopViewer.UI.General
     using MelnoNo.DesktopViewer.UI.Tools.PoIs;
     using MelnoNo.DesktopViewer.UI.Tools.Recorder;
     using MelnoNo.DesktopViewer.UI.Tools.RoadCondition;
-    using MelnoNo.DesktopViewer.UI.Tools.SemanticInfo;
     using MelnoNo.DesktopViewer.UI.Tools.ShadowSimulation;
     using MelnoNo.DesktopViewer.UI.Tools.Stereo;
     using MelnoNo.DesktopViewer.UI.Tools.VectorData;
@@ -34,7 +33,6 @@ namespace MelnoNo.DesktopViewer.UI.General
     using CityViewer.XML.Tools;
     using log4net;
     using log4net.Core;
-    using Sharp3D.Math.Core;
     using Shared.Assembly;
     using Shared.Auth;
     using Shared.Classes;

@@ -5,9 +5,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using MelnoNo.BasicRuntime.CCF;
-using MelnoNo.DesktopViewer.UI.Classes;
 using MelnoNo.DesktopViewer.UI.General;
-using MelnoNo.Tools.DXF.GeoInfo.Classes;
 
 using log4net;
 

@@ -11,14 +11,11 @@ using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Lines;
 using MelnoNo.BasicRuntime.Exceptions;
-using MelnoNo.BasicRuntime.Lighting;
 using MelnoNo.BasicRuntime.Model;
 using MelnoNo.DesktopRuntime.Video.Formats;
 using MelnoNo.DesktopRuntime.Video;
-using MelnoNo.BasicRuntime.Texture;
 using MelnoNo.BasicRuntime.Utils.Xna;
 using System.Drawing;
-using MelnoNo.BasicRuntime.Services.Camera;
 using CityViewer.XML.Tools;
 
 namespace MelnoNo.DesktopRuntime.Services

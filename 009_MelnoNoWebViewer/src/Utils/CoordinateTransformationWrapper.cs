@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GeoAPI.Geometries;
-using GeoAPI.CoordinateSystems;
-using GeoAPI.CoordinateSystems.Transformations;
 using ProjNet.CoordinateSystems;
 using NetTopologySuite.CoordinateSystems.Transformations;
 using ProjNet.CoordinateSystems.Transformations;

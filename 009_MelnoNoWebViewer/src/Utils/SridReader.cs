@@ -1,5 +1,4 @@
-using GeoAPI.CoordinateSystems;
-using ProjNet.Converters.WellKnownText;
+using ProjNet.IO.CoordinateSystems;
 
 namespace MelnoNo.WebViewer.Utils
 {

@@ -11,6 +11,19 @@ namespace MelnoNo.WebViewer.Utils
     public class Tools
     {
         /// <summary>
+        /// True while the control is hosted by a forms designer (then no runtime is started).
+        /// </summary>
+        public static bool IsDesignMode(System.Windows.Forms.Control control)
+        {
+            if (System.ComponentModel.LicenseManager.UsageMode == System.ComponentModel.LicenseUsageMode.Designtime)
+                return true;
+            for (var c = control; c != null; c = c.Parent)
+                if (c.Site != null && c.Site.DesignMode)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
         /// Öffnet Links aus der Vertexproperty "Link"
         /// </summary>
         /// <param name="strUrl"></param>

@@ -1,5 +1,6 @@
 using System;
 using Shared.Classes;
+using Shared.Interfaces;
 
 namespace Shared.CCF3.Rastering
 {

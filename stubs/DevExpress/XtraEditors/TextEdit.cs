@@ -14,7 +14,7 @@ namespace DevExpress.XtraEditors
 
         protected TextEdit(RepositoryItemTextEdit properties, bool bMultiline)
         {
-            MaskBox = new TextBox { Dock = DockStyle.Fill, Multiline = bMultiline, BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle };
+            MaskBox = new TextBox { Multiline = bMultiline, BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle };
             if (bMultiline)
             {
                 MaskBox.ScrollBars = ScrollBars.Vertical;
@@ -28,6 +28,13 @@ namespace DevExpress.XtraEditors
         }
 
         protected override Size DefaultSize { get { return new Size(100, 20); } }
+
+        /// <summary>The inner box fills the editor.</summary>
+        protected override void OnLayout(LayoutEventArgs levent)
+        {
+            base.OnLayout(levent);
+            MaskBox.Bounds = ClientRectangle;
+        }
 
         /// <summary>The inner text box.</summary>
         public TextBox MaskBox { get; private set; }

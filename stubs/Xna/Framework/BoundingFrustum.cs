@@ -7,8 +7,6 @@ namespace Microsoft.Xna.Framework
     [Serializable]
     public class BoundingFrustum : IEquatable<BoundingFrustum>
     {
-        public const int CornerCount = 8;
-
         private Matrix _matrix;
         private readonly Plane[] _planes = new Plane[6];
 
@@ -39,13 +37,6 @@ namespace Microsoft.Xna.Framework
             p.Normalize();
             return p;
         }
-
-        public Plane Near => _planes[0];
-        public Plane Far => _planes[1];
-        public Plane Left => _planes[2];
-        public Plane Right => _planes[3];
-        public Plane Top => _planes[4];
-        public Plane Bottom => _planes[5];
 
         /// <summary>Near plane corners (top-left, top-right, bottom-right, bottom-left), then the far plane's.</summary>
         public Vector3[] GetCorners()

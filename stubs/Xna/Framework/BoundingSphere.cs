@@ -1,6 +1,5 @@
 // Stand-in for XNA Framework 3.1's BoundingSphere: real math (see README).
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework
 {
@@ -11,33 +10,6 @@ namespace Microsoft.Xna.Framework
         public float Radius;
 
         public BoundingSphere(Vector3 center, float radius) { Center = center; Radius = radius; }
-
-        /// <summary>The sphere around the points' bounding box centre (not the tightest, but containing all).</summary>
-        public static BoundingSphere CreateFromPoints(IEnumerable<Vector3> points)
-        {
-            BoundingBox box = BoundingBox.CreateFromPoints(points);
-            Vector3 center = (box.Min + box.Max) * 0.5f;
-            float r = 0f;
-            foreach (Vector3 p in points) r = Math.Max(r, Vector3.DistanceSquared(center, p));
-            return new BoundingSphere(center, (float)Math.Sqrt(r));
-        }
-
-        public static BoundingSphere CreateFromBoundingBox(BoundingBox box)
-        {
-            Vector3 center = (box.Min + box.Max) * 0.5f;
-            return new BoundingSphere(center, Vector3.Distance(center, box.Max));
-        }
-
-        public static BoundingSphere CreateMerged(BoundingSphere a, BoundingSphere b)
-        {
-            Vector3 d = b.Center - a.Center;
-            float dist = d.Length();
-            if (dist + b.Radius <= a.Radius) return a;
-            if (dist + a.Radius <= b.Radius) return b;
-            float radius = (dist + a.Radius + b.Radius) * 0.5f;
-            Vector3 center = a.Center + d * ((radius - a.Radius) / dist);
-            return new BoundingSphere(center, radius);
-        }
 
         public BoundingSphere Transform(Matrix matrix)
         {

@@ -10,8 +10,6 @@ namespace Microsoft.Xna.Framework
         public const float PiOver2 = (float)(Math.PI / 2.0);
         public const float PiOver4 = (float)(Math.PI / 4.0);
 
-        public static float ToRadians(float degrees) => degrees * (Pi / 180f);
-        public static float ToDegrees(float radians) => radians * (180f / Pi);
         public static float Clamp(float value, float min, float max) => value > max ? max : (value < min ? min : value);
         public static float Lerp(float value1, float value2, float amount) => value1 + (value2 - value1) * amount;
         public static float Max(float value1, float value2) => Math.Max(value1, value2);

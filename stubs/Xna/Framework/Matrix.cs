@@ -51,11 +51,6 @@ namespace Microsoft.Xna.Framework
             get => new Vector3(-M21, -M22, -M23);
             set { M21 = -value.X; M22 = -value.Y; M23 = -value.Z; }
         }
-        public Vector3 Backward
-        {
-            get => new Vector3(M31, M32, M33);
-            set { M31 = value.X; M32 = value.Y; M33 = value.Z; }
-        }
         public Vector3 Forward
         {
             get => new Vector3(-M31, -M32, -M33);
@@ -145,6 +140,10 @@ namespace Microsoft.Xna.Framework
             m.Right = x; m.Up = y; m.Forward = z; m.Translation = position;
             return m;
         }
+        public static void CreateWorld(ref Vector3 position, ref Vector3 forward, ref Vector3 up, out Matrix result)
+        {
+            result = CreateWorld(position, forward, up);
+        }
 
         public static Matrix CreatePerspectiveFieldOfView(float fieldOfView, float aspectRatio, float nearPlaneDistance, float farPlaneDistance)
         {
@@ -185,16 +184,6 @@ namespace Microsoft.Xna.Framework
             return m;
         }
 
-        public float Determinant()
-        {
-            float a = M33 * M44 - M34 * M43, b = M32 * M44 - M34 * M42, c = M32 * M43 - M33 * M42;
-            float d = M31 * M44 - M34 * M41, e = M31 * M43 - M33 * M41, f = M31 * M42 - M32 * M41;
-            return M11 * (M22 * a - M23 * b + M24 * c)
-                 - M12 * (M21 * a - M23 * d + M24 * e)
-                 + M13 * (M21 * b - M22 * d + M24 * f)
-                 - M14 * (M21 * c - M22 * e + M23 * f);
-        }
-
         public static Matrix Invert(Matrix m)
         {
             float[] a =
@@ -227,12 +216,6 @@ namespace Microsoft.Xna.Framework
                               inv[12] * r, inv[13] * r, inv[14] * r, inv[15] * r);
         }
         public static void Invert(ref Matrix matrix, out Matrix result) { result = Invert(matrix); }
-
-        public static Matrix Transpose(Matrix m)
-        {
-            return new Matrix(m.M11, m.M21, m.M31, m.M41, m.M12, m.M22, m.M32, m.M42,
-                              m.M13, m.M23, m.M33, m.M43, m.M14, m.M24, m.M34, m.M44);
-        }
 
         public static Matrix Multiply(Matrix a, Matrix b) => a * b;
         public static void Multiply(ref Matrix a, ref Matrix b, out Matrix result) { result = a * b; }

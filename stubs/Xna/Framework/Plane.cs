@@ -28,7 +28,6 @@ namespace Microsoft.Xna.Framework
         public static Plane Normalize(Plane value) { value.Normalize(); return value; }
 
         public float DotCoordinate(Vector3 value) => Vector3.Dot(Normal, value) + D;
-        public float DotNormal(Vector3 value) => Vector3.Dot(Normal, value);
         public float Dot(Vector4 value) => Normal.X * value.X + Normal.Y * value.Y + Normal.Z * value.Z + D * value.W;
 
         public PlaneIntersectionType Intersects(BoundingBox box)

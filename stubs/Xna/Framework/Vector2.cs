@@ -30,7 +30,6 @@ namespace Microsoft.Xna.Framework
         public static Vector2 Normalize(Vector2 value) { value.Normalize(); return value; }
         public static float Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).Length();
-        public static float DistanceSquared(Vector2 a, Vector2 b) => (a - b).LengthSquared();
         public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y));
         public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y));
         public static Vector2 Lerp(Vector2 a, Vector2 b, float amount) => a + (b - a) * amount;

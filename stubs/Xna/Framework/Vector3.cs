@@ -21,7 +21,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Right => new Vector3(1f, 0f, 0f);
         public static Vector3 Left => new Vector3(-1f, 0f, 0f);
         public static Vector3 Forward => new Vector3(0f, 0f, -1f);
-        public static Vector3 Backward => new Vector3(0f, 0f, 1f);
 
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
         public Vector3(float value) { X = value; Y = value; Z = value; }
@@ -51,7 +50,6 @@ namespace Microsoft.Xna.Framework
         public static float Distance(Vector3 a, Vector3 b) => (a - b).Length();
         public static void Distance(ref Vector3 a, ref Vector3 b, out float result) { result = (a - b).Length(); }
         public static float DistanceSquared(Vector3 a, Vector3 b) => (a - b).LengthSquared();
-        public static void DistanceSquared(ref Vector3 a, ref Vector3 b, out float result) { result = (a - b).LengthSquared(); }
 
         public static Vector3 Add(Vector3 a, Vector3 b) => a + b;
         public static void Add(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a + b; }
@@ -60,8 +58,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Multiply(Vector3 a, float s) => a * s;
         public static Vector3 Multiply(Vector3 a, Vector3 b) => a * b;
         public static void Multiply(ref Vector3 a, float s, out Vector3 result) { result = a * s; }
-        public static Vector3 Divide(Vector3 a, float s) => a / s;
-        public static Vector3 Negate(Vector3 a) => -a;
 
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
         public static void Min(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Min(a, b); }

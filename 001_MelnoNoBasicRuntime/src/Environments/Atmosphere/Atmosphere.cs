@@ -41,7 +41,7 @@ namespace MelnoNo.BasicRuntime.Environments.Atmosphere
                 return;
             _dxDevice.RenderState.DepthBufferEnable = false;
             _dxDevice.RenderState.DepthBufferWriteEnable = false;
-            _quad.Render(new Vector2(-1, -1), new Vector2(1, 1));
+            _quad.Render(new SlimMath.Vector2(-1, -1), new SlimMath.Vector2(1, 1));
         }
     }
 }

@@ -8,7 +8,7 @@ using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.DesktopViewer.UI.General;
-using MelnoNo.DesktopViewer.UI.Menu;
+using MelnoNo.DesktopViewer.UI.Tools.RoadCondition;
 using MelnoNo.WebViewer.UI;
 using MelnoNo.WebViewer.UI.Tools;
 using Microsoft.Xna.Framework.Graphics;
@@ -16,11 +16,9 @@ using Shared.Classes;
 using Shared.Interfaces.Delegates;
 using WeifenLuo.WinFormsUI.Docking;
 using EventArgs = System.EventArgs;
-using Point3D=Shared.Classes.Point3D;
 
 namespace MelnoNo.DesktopViewer
 {
-    using MelnoNo.WebViewer.UI.Tools.Measurement;
     using Control=System.Windows.Forms.Control;
     using System.Windows.Forms;
 

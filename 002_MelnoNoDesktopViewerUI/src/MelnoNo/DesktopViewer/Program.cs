@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Forms;
 using MelnoNo.DesktopViewer.UI.General;
 using CityViewer.XML.Tools;
-using GeoAPI;
 using log4net;
 using Microsoft.VisualBasic.ApplicationServices;
 using Microsoft.VisualBasic.Logging;

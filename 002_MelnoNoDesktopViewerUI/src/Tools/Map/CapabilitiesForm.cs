@@ -43,7 +43,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
 		/// Setting DocumentText raises DocumentCompleted again, so the flag keeps the transform to
 		/// a single run.
 		/// </summary>
-		private void OnDocumentCompleted(Object sender, WebBrowserDocumentCompletedEventArgs e)
+		private void OnDocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
 		{
 			if (_bSet)
 				return;

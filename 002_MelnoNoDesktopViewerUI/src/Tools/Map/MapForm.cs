@@ -19,14 +19,13 @@ using MelnoNo.DesktopViewer.Utils;
 using MelnoNo.WebViewer;
 using MelnoNo.WebViewer.Utils;
 using CityViewer.XML.Tools;
-using GeoAPI.Geometries;
 using log4net;
 using NetTopologySuite.Geometries;
 using Shared.Classes;
+using Location = Shared.Classes.Location;
 using Shared.ProxyClient.XML;
 using Shared.UI.Forms;
 
-using SharpMap.Base;
 using SharpMap.Data.Providers;
 using SharpMap.Forms;
 using SharpMap.Forms.ToolBar;

@@ -1,6 +1,4 @@
 using CityViewer.XML.Tools;
-using MapTools.Extensions;
-using MapTools.Tools;
 using Shared.ProxyClient.XML;
 using Shared.UI.Forms;
 using SharpMap.Layers;

@@ -12,7 +12,7 @@ using MelnoNo.WebViewer.Utils;
 using Shared.UI.Forms;
 using Shared.Classes;
 using MelnoNo.BasicRuntime.Domain;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.Semantic;
 using MelnoNo.BasicRuntime.Services;
@@ -101,9 +101,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectProperties
           if (triple.value2 != null && triple.value2.Count > 0)
           {
 
-            Dictionary<SemanticMetadata, Object> d = new Dictionary<SemanticMetadata, object>(triple.value2.Count);
+            Dictionary<SemanticMetadata, object> d = new Dictionary<SemanticMetadata, object>(triple.value2.Count);
 
-            foreach (Pair<SemanticMetadata, Object> p in triple.value2)
+            foreach (Pair<SemanticMetadata, object> p in triple.value2)
             {
               // Attributes whose value is null or renders as an empty string are dropped before
               // grouping, so they never appear as a line and never reach the link combo.
@@ -165,7 +165,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectProperties
               if (oid != null && oid.Tag is Feature)
               {
                 Feature oFeature = (Feature)oid.Tag;
-                foreach (Pair<String, Object> kvp in oFeature.GetAttributes())
+                foreach (Pair<String, object> kvp in oFeature.GetAttributes())
                 {
                   if (kvp.value2 != null)
                     sbContent.AppendLine(kvp.value1 + ": " + kvp.value2);

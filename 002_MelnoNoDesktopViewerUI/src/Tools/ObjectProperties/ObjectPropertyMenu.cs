@@ -5,7 +5,7 @@ using Shared.Classes;
 using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Semantic;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.DesktopRuntime.Services.Feature;
 using MelnoNo.WebViewer;
 

@@ -4,7 +4,7 @@ using Shared.Classes;
 using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Semantic;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.DesktopViewer.UI.Tools.Overlays;
 using MelnoNo.DesktopViewer.UI.Tools.PoIs;
 using MelnoNo.WebViewer;

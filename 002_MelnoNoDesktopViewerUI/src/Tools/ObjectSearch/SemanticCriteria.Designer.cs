@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using MelnoNo.DesktopViewer.Properties;
 using MelnoNo.BasicRuntime.Semantic;
-using MelnoNo.DesktopViewer.UI.Tools.DefineArea;
 using System.Globalization;
 using Shared.Semantic;
-using MelnoNo.DesktopViewer.UI.Tools.Export;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.ObjectSearch
 {

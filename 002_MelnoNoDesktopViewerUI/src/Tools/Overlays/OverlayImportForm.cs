@@ -15,7 +15,6 @@ using MelnoNo.DesktopViewer.UI.General;
 using log4net;
 using Shared.Classes;
 using Shared.UI.Forms;
-using Shared.UI.Tools;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.Overlays
 {

@@ -1,21 +1,13 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using GFramework.Algorithm;
 using GFramework.WinForm;
 using BruTile.Web;
 using MelnoNo.BasicRuntime;
-using MelnoNo.BasicRuntime.Overlay;
-using MelnoNo.DesktopViewer.UI.Main;
 using SlimMath;
 using MelnoNo.DesktopViewer.UI.General;
-using MelnoNo.DesktopViewer.UI.Tools.Overlays.Points;
-using MelnoNo.KML;
-using MelnoNo.Utilities;
 using Shared.Assembly;
 using Shared.Classes;
-using MelnoNo._Utilities;
-using ____Tools.Algorithm;
 using MelnoNo.BasicRuntime.CCF;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.Overlays {

@@ -1,6 +1,6 @@
 using System;
 using MelnoNo.BasicRuntime.Overlays;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.Overlays {
     /// <summary>

@@ -8,7 +8,6 @@ using MelnoNo.BasicRuntime;
 using Shared.Classes;
 using Shared.UI.Forms;
 
-using MelnoNo.DesktopViewer.Classes;
 
 using MelnoNo.BasicRuntime.Services;
 
@@ -23,7 +22,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Panorama
 
     public class PanoramaOptionsForm : TemplateDialogForm
     {
-        private readonly BasicRuntime _runtime;
+        private readonly BasicRuntime.BasicRuntime _runtime;
         private readonly PanoramaPictureController _picController;
         private readonly PanoramaService _svcPanorama;
         private readonly PointcloudPanoramaSettings _settings;
@@ -50,7 +49,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Panorama
         private CheckBox _checkActivatedSphere;
 
 
-        internal PanoramaOptionsForm(BasicRuntime runtime, PanoramaPictureController picController, PointcloudPanoramaSettings settings)
+        internal PanoramaOptionsForm(BasicRuntime.BasicRuntime runtime, PanoramaPictureController picController, PointcloudPanoramaSettings settings)
         {
             _bInitializing = true;
 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Panorama;
-using MelnoNo.BasicRuntime.Runtime;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.WebViewer.UI.Tools;
 using CityViewer.XML.Tools;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using MelnoNo.DesktopRuntime.Services;
 using MelnoNo.DesktopViewer.Properties;
-using GeoAPI.Geometries;
 using log4net;
 using Shared.UI.Forms;
 

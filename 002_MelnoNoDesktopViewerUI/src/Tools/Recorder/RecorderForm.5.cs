@@ -4,15 +4,10 @@ using Microsoft.Xna.Framework;
 using Shared;
 using Shared.Classes;
 using MelnoNo.DesktopViewer.Properties;
-using BasicCamera = GFramework.Cameras.BasicCamera;
 using Color = System.Drawing.Color;
 using Binding = System.Windows.Forms.Binding;
-using BruTile.Wms;
-using MelnoNo.DesktopViewer.Graphics.Hud.Layer;
-using Shared.Classes.Serialization;
 using Newtonsoft.Json;
 namespace MelnoNo.DesktopViewer.UI.Tools.Recorder {
-  [System.Runtime.InteropServices.ComVisible(false)]
   internal partial class RecorderForm : TemplateToolWindow {
     #region Types
 

@@ -26,15 +26,13 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Recorder
 	using MelnoNo.BasicRuntime.Services;
 	using MelnoNo.DesktopRuntime.Services;
 	using MelnoNo.DesktopRuntime.Video;
-	using MelnoNo.DesktopViewer.Config.Output;
 	using MelnoNo.DesktopViewer.Properties;
 	using MelnoNo.DesktopViewer.UI.General;
 
-	using GeoAPI.Geometries;
 
 	using log4net;
 
-	using MapTools.ShapeLib;
+	using static MapTools.ShapeLib;
 
 	using NetTopologySuite.Geometries;
 
@@ -529,7 +527,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Recorder
 					attList.Add(new Triple<Type, string, object>(typeof(float), "DirY", aTag.value2.Y));
 					attList.Add(new Triple<Type, string, object>(typeof(float), "DirZ", aTag.value2.Z));
 
-					GeoAPI.Geometries.Coordinate aPoint = new GeoAPI.Geometries.Coordinate(Convert.ToDouble(aTag.value1.Geo.X), Convert.ToDouble(aTag.value1.Geo.Y), Convert.ToDouble(aTag.value1.Geo.Z));
+					Coordinate aPoint = new Coordinate(Convert.ToDouble(aTag.value1.Geo.X), Convert.ToDouble(aTag.value1.Geo.Y), Convert.ToDouble(aTag.value1.Geo.Z));
 					locs.Add(GeometryFactory.Default.CreatePoint(aPoint));
 					atts.Add(attList);
 				}

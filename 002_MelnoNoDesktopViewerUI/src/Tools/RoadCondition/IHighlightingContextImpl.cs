@@ -1,4 +1,4 @@
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using System;
 using System.Drawing;
 

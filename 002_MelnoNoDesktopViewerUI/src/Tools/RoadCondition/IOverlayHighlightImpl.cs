@@ -1,4 +1,4 @@
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 {

@@ -17,13 +17,11 @@ using MelnoNo.BasicRuntime;
 using MelnoNo.BasicRuntime.Hud;
 using MelnoNo.BasicRuntime.Panorama;
 using MelnoNo.BasicRuntime.Utils;
-using MelnoNo.BasicRuntime.Utils.RouteManager;
+using static MelnoNo.BasicRuntime.Utils.RouteManager;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.DesktopViewer.Properties;
-using MelnoNo.DesktopViewer.Runtime;
 using MelnoNo.DesktopViewer.UI.General;
-using MelnoNo.DesktopViewer.UI.Tools.MeasureTool;
 using MelnoNo.DesktopViewer.UI.Tools.Panorama;
 using MelnoNo.WebViewer.UI.Tools;
 
@@ -31,7 +29,6 @@ using CityViewer.XML;
 using CityViewer.XML.Types;
 
 using Shared.Classes;
-using Shared.Extensions;
 using Shared.UI.Controls.ColorChooser;
 
 using Matrix = Microsoft.Xna.Framework.Matrix;

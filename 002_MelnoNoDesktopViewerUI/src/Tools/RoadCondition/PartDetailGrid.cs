@@ -1,8 +1,6 @@
 #define Trace
 
 using MelnoNo.BasicRuntime.Overlays;
-using Shared.Base;
-using Shared.Base.Extensions;
 using Shared.UI.Forms;
 using System;
 using System.Collections.Generic;

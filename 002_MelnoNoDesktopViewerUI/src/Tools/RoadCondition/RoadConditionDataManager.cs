@@ -12,11 +12,10 @@ using MelnoNo.BasicRuntime;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Utils.Xna;
 
-using GeoAPI.Geometries;
 
 using log4net;
 
-using MapTools.ShapeLib;
+using static MapTools.ShapeLib;
 
 using Microsoft.Xna.Framework.Graphics;
 
@@ -26,7 +25,6 @@ using Newtonsoft.Json.Linq;
 using Shared.Classes;
 using Shared.ProxyClient;
 using Shared.UI.Forms;
-using Shared.XmlSerializer;
 
 using CityViewer.XML.Types;
 

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
 using System.Windows.Forms;
-using MapTools.ShapeLib;
+using static MapTools.ShapeLib;
 using Shared.Classes;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using MelnoNo.BasicRuntime.Domain;
-using MelnoNo.BasicRuntime.Modules.Transportation;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 {

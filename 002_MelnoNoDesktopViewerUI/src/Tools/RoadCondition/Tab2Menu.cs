@@ -6,7 +6,6 @@ using System.Windows.Forms;
 namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 {
     using System.Runtime.InteropServices;
-    using MelnoNo.DesktopViewer.Street;
 
     [ComVisible(false)]
     partial class Tab2Menu : ContextMenuStrip

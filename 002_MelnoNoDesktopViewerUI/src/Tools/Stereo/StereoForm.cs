@@ -15,7 +15,6 @@ using log4net;
 using Shared.Classes;
 using Shared.UI.Forms;
 
-using EventArgs = Shared.Classes.EventArgs;
 
 // ReSharper disable LocalizableElement
 namespace MelnoNo.DesktopViewer.UI.Tools.Stereo

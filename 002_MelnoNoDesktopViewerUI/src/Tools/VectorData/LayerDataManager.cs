@@ -8,7 +8,6 @@ using MelnoNo.BasicRuntime.Utils;
 using MelnoNo.DesktopRuntime.Services.Feature;
 using MelnoNo.DesktopViewer.Properties;
 using CityViewer.XML.Tools;
-using GeoAPI.Geometries;
 using NetTopologySuite.IO;
 using Shared.Classes;
 using Shared.UI.Forms;

@@ -14,7 +14,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
-using CityViewer.XML.Tools.VectorDataSettings;
+using static CityViewer.XML.Tools.VectorDataSettings;
 
 namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
 {

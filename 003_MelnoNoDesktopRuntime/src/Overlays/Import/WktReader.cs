@@ -10,8 +10,6 @@ using MelnoNo.DesktopRuntime.Properties;
 using log4net;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using GeoAPI;
-using GeoAPI.Geometries;
 using NetTopologySuite;
 using NetTopologySuite.Geometries;
 using Shared.Classes;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
-using GeoAPI.Geometries;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using System.IO;

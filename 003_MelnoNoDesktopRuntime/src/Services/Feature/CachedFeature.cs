@@ -6,7 +6,6 @@ using CityViewer.XML.Tools;
 using Shared.Classes;
 using CityViewer.XML.Types;
 
-using GeoAPI.Geometries;
 
 using SlimMath;
 using MelnoNo.BasicRuntime.Overlays;

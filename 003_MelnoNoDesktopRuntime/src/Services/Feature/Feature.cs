@@ -5,12 +5,13 @@ using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Text;
 using Shared.Classes;
 using Shared.CCF3;
-using Shared.Runtime;
 using SlimMath;
 using MelnoNo.BasicRuntime.Overlays;
 using CityViewer.XML.Tools;
 using CityViewer.XML.Types;
 using Microsoft.Xna.Framework;
+using MathHelper = Microsoft.Xna.Framework.MathHelper;
+using Vector3 = SlimMath.Vector3;
 
 namespace MelnoNo.DesktopRuntime.Services.Feature
 {

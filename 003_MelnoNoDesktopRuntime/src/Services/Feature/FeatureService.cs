@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using MelnoNo.BasicRuntime.CCF;
+using MelnoNo.BasicRuntime.Domain;
+using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Text;
 using CityViewer.XML.Tools;
@@ -19,6 +21,9 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
     {
         public delegate void FeatureLayerCreatedCallback(string strName, string strSource, int iLayerIndex);
         public delegate void FeatureLayerCreationFailedCallback(string strName, string strSource);
+
+        /// <summary>Feature overlays are static overlays; picking tests those only.</summary>
+        private static readonly CollisionParam FeatureCollisionParam = new CollisionParam(false, false, false, true, false, false, null);
 
         private FeatureTool _tool;
 
@@ -80,6 +85,20 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                 set(layer);
             }
         }
+
+        /// <summary>
+        /// The feature whose overlay is hit first at the given point of the view, or null.
+        /// </summary>
+        public Feature TryGetFeature(int iX, int iY)
+        {
+            Overlay overlay = Model.TestCollision(iX, iY, FeatureCollisionParam, out _, out _) as Overlay;
+            return overlay == null ? null : overlay.Tag as Feature;
+        }
+
+        /// <summary>
+        /// Features are keyed by the SpatiaLite table's PK_UID column, the one source kind.
+        /// </summary>
+        public string GetFeatureLayerIdAttributeName(int iLayer) { return Get(iLayer, l => "PK_UID"); }
 
         public string GetFeatureLayerName(int iLayer) { return Get(iLayer, l => l.Name); }
         public string GetFeatureLayerTitle(int iLayer) { return Get(iLayer, l => l.Title); }

@@ -5,7 +5,6 @@ using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Text;
 using MelnoNo.BasicRuntime.Utils;
-using MelnoNo.DesktopRuntime.Services.Process;
 using CityViewer.XML.Tools;
 using log4net;
 using Shared;

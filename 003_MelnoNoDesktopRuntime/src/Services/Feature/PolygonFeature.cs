@@ -1,6 +1,5 @@
 using SlimMath;
 using Shared.Classes;
-using MelnoNo.BasicRuntime.Services.Feature;
 
 namespace MelnoNo.DesktopRuntime.Services.Feature {
     public class PolygonFeature : Feature {

@@ -10,6 +10,7 @@ using MelnoNo.WebViewer.Properties;
 using MelnoNo.WebViewer.Utils;
 using log4net;
 using NetTopologySuite.Geometries;
+using Location = Shared.Classes.Location;
 using Shared.Classes;
 
 namespace MelnoNo.WebViewer.UI.General
@@ -145,12 +146,12 @@ namespace MelnoNo.WebViewer.UI.General
                     var geoOrigin = new[] { Convert.ToDouble(_camera.Position.Geo.X), Convert.ToDouble(_camera.Position.Geo.Y) };
                     // In UTM mode, eastings above 32,000,000 are reduced by it before
                     // transforming, e.g. 32,512,000 becomes 512,000.
-                    if (MelnoNo.BasicRuntime.Location.IsUTM && geoOrigin[0] > 32000000)
+                    if (Shared.Classes.Location.IsUTM && geoOrigin[0] > 32000000)
                         geoOrigin[0] -= 32000000;
 
                     // 4326 is WGS 84 longitude/latitude; a result that is not a point sends no
                     // request.
-                    var pt = CoordinateTransformationWrapper.TransformGeometry(new NetTopologySuite.Geometries.Point(geoOrigin[0], geoOrigin[1]), _iSrid, 4326) as GeoAPI.Geometries.IPoint;
+                    var pt = CoordinateTransformationWrapper.TransformGeometry(new NetTopologySuite.Geometries.Point(geoOrigin[0], geoOrigin[1]), _iSrid, 4326) as IPoint;
                     if (pt != null)
                         _svcInfo.GetAddressInfo(pt.X, pt.Y);
                 }

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
-using MelnoNo.BasicRuntime.Boundaries;
 using MelnoNo.BasicRuntime.Effects;
 using MelnoNo.BasicRuntime.Environments;
 using MelnoNo.WebViewer.Properties;
@@ -79,7 +78,7 @@ namespace MelnoNo.WebViewer.UI.Settings
 
         private void OnLoad(object sender, EventArgs e)
         {
-            if (Tools.IsDesignMode(this))
+            if (Utils.Tools.IsDesignMode(this))
             {
                 return;
             }

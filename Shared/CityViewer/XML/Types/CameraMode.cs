@@ -5,7 +5,8 @@ namespace CityViewer.XML.Types
     /// </summary>
     public enum CameraMode
     {
-        Free = 0,
+        Perspective = 0,
+        Free,
         FREEFLY = Free,
         Fly,
         Helicopter,
@@ -27,5 +28,14 @@ namespace CityViewer.XML.Types
         Screenshot,
         Background,
         RestrictCameraToModelTop,
+        Street,
+        Orbital,
+        Walk,
+        Stereo,
+        Stereo3D,
+        Flight,
+        Earth,
+        CAMERA_MODE_PEDESTRIAN = Pedestrian,
+        CAMERA_MODE_FREELOOK = Free,
     }
 }

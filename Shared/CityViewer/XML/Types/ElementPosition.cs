@@ -13,5 +13,8 @@ namespace CityViewer.XML.Types
         bgTOP_LEFT,
         bgBOTTOM_LEFT,
         bgENTIRE_SCREEN,
+        TopRight = rTOP_RIGHT,
+        BottomRight = rBOTTOM_RIGHT,
+        BottomLeft = bgBOTTOM_LEFT,
     }
 }

@@ -25,5 +25,12 @@ namespace CityViewer.XML.Types
         SimpleFeatureLine = Line,
         SimpleFeatureFace = Polygon,
         PolyExtruded = Polygon | Extruded,
+        Polyon = Polygon,
+        NONE = None,
+        STYLE_WIREFRAME_FLAG = 2048,
+        STYLE_POLYGON_FLAG = Polygon,
+        STYLE_LINEOUT_FLAG = 4096,
+        STYLE_LINEIN_FLAG = 8192,
+        STYLE_LINEINOUT_FLAG = STYLE_LINEOUT_FLAG | STYLE_LINEIN_FLAG,
     }
 }

@@ -11,11 +11,10 @@ namespace Microsoft.Xna.Framework.Content
 
         public ContentManager(IServiceProvider serviceProvider, string rootDirectory)
         {
-            ServiceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
+            if (serviceProvider == null) throw new ArgumentNullException(nameof(serviceProvider));
             RootDirectory = rootDirectory ?? throw new ArgumentNullException(nameof(rootDirectory));
         }
 
-        public IServiceProvider ServiceProvider { get; private set; }
         public string RootDirectory { get; set; }
 
         public virtual T Load<T>(string assetName)

@@ -31,8 +31,6 @@ namespace Microsoft.Xna.Framework.Graphics
             return (byte)(value * 255f + 0.5f);
         }
 
-        public uint PackedValue { get => _packedValue; set => _packedValue = value; }
-
         public byte A { get => (byte)(_packedValue >> 24); set => _packedValue = (_packedValue & 0x00FFFFFFu) | ((uint)value << 24); }
         public byte R { get => (byte)(_packedValue >> 16); set => _packedValue = (_packedValue & 0xFF00FFFFu) | ((uint)value << 16); }
         public byte G { get => (byte)(_packedValue >> 8); set => _packedValue = (_packedValue & 0xFFFF00FFu) | ((uint)value << 8); }
@@ -55,8 +53,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         private static Color Packed(uint argb) => new Color { _packedValue = argb };
 
-        public static Color TransparentBlack => Packed(0x00000000);
-        public static Color TransparentWhite => Packed(0x00FFFFFF);
         public static Color Black => Packed(0xFF000000);
         public static Color White => Packed(0xFFFFFFFF);
         public static Color Gray => Packed(0xFF808080);

@@ -39,6 +39,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public bool CheckDepthStencilMatch(DeviceType deviceType, SurfaceFormat adapterFormat, SurfaceFormat renderTargetFormat,
                                            DepthFormat depthStencilFormat) => true;
 
+        public bool CheckDeviceMultiSampleType(DeviceType deviceType, SurfaceFormat surfaceFormat, bool isFullScreen, MultiSampleType sampleType)
+            => CheckDeviceMultiSampleType(deviceType, surfaceFormat, isFullScreen, sampleType, out int _);
+
         /// <summary>Multisampling: none only (the stand-in draws no samples).</summary>
         public bool CheckDeviceMultiSampleType(DeviceType deviceType, SurfaceFormat surfaceFormat, bool isFullScreen,
                                                MultiSampleType sampleType, out int qualityLevels)

@@ -7,13 +7,12 @@ namespace Microsoft.Xna.Framework.Graphics
     public class GraphicsDevice : IDisposable
     {
         private PresentationParameters _presentationParameters;
-        private readonly RenderTarget[] _renderTargets = new RenderTarget[4];
 
         public GraphicsDevice(GraphicsAdapter adapter, DeviceType deviceType, IntPtr renderWindowHandle, PresentationParameters presentationParameters)
         {
             if (adapter == null) throw new ArgumentNullException(nameof(adapter));
             if (presentationParameters == null) throw new ArgumentNullException(nameof(presentationParameters));
-            CreationParameters = new GraphicsDeviceCreationParameters(adapter, deviceType, renderWindowHandle);
+            CreationParameters = new GraphicsDeviceCreationParameters(adapter, deviceType);
             GraphicsDeviceCapabilities = adapter.GetCapabilities(deviceType);
             RenderState = new RenderState();
             SamplerStates = new SamplerStateCollection();
@@ -55,7 +54,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void SetRenderTarget(int renderTargetIndex, RenderTarget2D renderTarget)
         {
-            _renderTargets[renderTargetIndex] = renderTarget;
             if (renderTargetIndex == 0)
             {
                 int width = renderTarget != null ? renderTarget.Width : Math.Max(1, _presentationParameters.BackBufferWidth);
@@ -63,8 +61,6 @@ namespace Microsoft.Xna.Framework.Graphics
                 Viewport = new Viewport { X = 0, Y = 0, Width = width, Height = height, MinDepth = 0f, MaxDepth = 1f };
             }
         }
-
-        public RenderTarget GetRenderTarget(int renderTargetIndex) => _renderTargets[renderTargetIndex];
 
         public void Clear(Color color) { CheckUsable(); }
         public void Clear(ClearOptions options, Color color, float depth, int stencil) { CheckUsable(); }

@@ -5,15 +5,13 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public sealed class GraphicsDeviceCreationParameters
     {
-        internal GraphicsDeviceCreationParameters(GraphicsAdapter adapter, DeviceType deviceType, IntPtr focusWindowHandle)
+        internal GraphicsDeviceCreationParameters(GraphicsAdapter adapter, DeviceType deviceType)
         {
             Adapter = adapter;
             DeviceType = deviceType;
-            FocusWindowHandle = focusWindowHandle;
         }
 
         public GraphicsAdapter Adapter { get; private set; }
         public DeviceType DeviceType { get; private set; }
-        public IntPtr FocusWindowHandle { get; private set; }
     }
 }

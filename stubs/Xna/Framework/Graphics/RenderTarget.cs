@@ -3,13 +3,12 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public abstract class RenderTarget : GraphicsResource
     {
-        protected RenderTarget(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format,
+        protected RenderTarget(GraphicsDevice graphicsDevice, int width, int height, SurfaceFormat format,
                                MultiSampleType multiSampleType, int multiSampleQuality, RenderTargetUsage usage)
             : base(graphicsDevice)
         {
             Width = width;
             Height = height;
-            LevelCount = numberLevels;
             Format = format;
             MultiSampleType = multiSampleType;
             MultiSampleQuality = multiSampleQuality;
@@ -18,7 +17,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public int LevelCount { get; private set; }
         public SurfaceFormat Format { get; private set; }
         public MultiSampleType MultiSampleType { get; private set; }
         public int MultiSampleQuality { get; private set; }

@@ -18,7 +18,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format,
                               MultiSampleType multiSampleType, int multiSampleQuality, RenderTargetUsage usage)
-            : base(graphicsDevice, width, height, numberLevels, format, multiSampleType, multiSampleQuality, usage)
+            : base(graphicsDevice, width, height, format, multiSampleType, multiSampleQuality, usage)
         {
             _texture = new Texture2D(graphicsDevice, width, height, numberLevels, TextureUsage.None, format);
         }

@@ -7,7 +7,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public TextureAddressMode AddressU { get; set; } = TextureAddressMode.Wrap;
         public TextureAddressMode AddressV { get; set; } = TextureAddressMode.Wrap;
-        public TextureAddressMode AddressW { get; set; } = TextureAddressMode.Wrap;
         public TextureFilter MagFilter { get; set; } = TextureFilter.Point;
         public TextureFilter MinFilter { get; set; } = TextureFilter.Point;
         public TextureFilter MipFilter { get; set; } = TextureFilter.None;

@@ -9,14 +9,10 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         protected Texture(GraphicsDevice graphicsDevice) : base(graphicsDevice) { }
 
-        public int LevelCount { get; protected set; }
-        public TextureFilter AutoGenerateFilterType { get; set; }
-
         /// <summary>Mip levels are not kept by this stand-in: nothing to generate.</summary>
         public void GenerateMipMaps(TextureFilter filterType)
         {
             ThrowIfDisposed();
-            AutoGenerateFilterType = filterType;
         }
 
         public abstract void Save(string filename, ImageFileFormat format);

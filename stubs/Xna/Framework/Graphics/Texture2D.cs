@@ -23,7 +23,6 @@ namespace Microsoft.Xna.Framework.Graphics
             if (height <= 0) throw new ArgumentOutOfRangeException(nameof(height));
             Width = width;
             Height = height;
-            LevelCount = numberLevels <= 0 ? 1 : numberLevels;
             TextureUsage = usage;
             Format = format;
             _data = new DataStore(LevelSize(width, height, format));
@@ -107,7 +106,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 {
                     using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
                         g.DrawImage(source, 0, 0, width, height);
-                    Texture2D tex = new Texture2D(graphicsDevice, width, height, creationParameters.MipLevels, creationParameters.TextureUsage, SurfaceFormat.Color);
+                    Texture2D tex = new Texture2D(graphicsDevice, width, height, creationParameters.MipLevels, TextureUsage.None, SurfaceFormat.Color);
                     tex.SetData(ReadBgra(bmp));
                     return tex;
                 }

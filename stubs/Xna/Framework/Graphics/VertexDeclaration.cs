@@ -16,10 +16,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public VertexElement[] GetVertexElements() => (VertexElement[])_elements.Clone();
 
         /// <summary>The size of one vertex of the given stream: the end of its last element.</summary>
-        public static int GetVertexStrideSize(VertexElement[] elements, int stream)
+        public int GetVertexStrideSize(int stream)
         {
             int size = 0;
-            foreach (VertexElement e in elements)
+            foreach (VertexElement e in _elements)
                 if (e.Stream == stream) size = Math.Max(size, e.Offset + e.Size);
             return size;
         }

@@ -14,7 +14,6 @@ namespace Microsoft.Xna.Framework.Graphics
             VertexElementFormat = elementFormat;
             VertexElementMethod = elementMethod;
             VertexElementUsage = elementUsage;
-            UsageIndex = usageIndex;
         }
 
         public short Stream { get; set; }
@@ -22,7 +21,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public VertexElementFormat VertexElementFormat { get; set; }
         public VertexElementMethod VertexElementMethod { get; set; }
         public VertexElementUsage VertexElementUsage { get; set; }
-        public byte UsageIndex { get; set; }
 
         /// <summary>The element's size in bytes.</summary>
         internal int Size

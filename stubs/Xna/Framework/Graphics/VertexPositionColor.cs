@@ -24,5 +24,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public static int SizeInBytes => 16;
+
+        public static bool operator ==(VertexPositionColor a, VertexPositionColor b) => a.Position == b.Position && a.Color == b.Color;
+        public static bool operator !=(VertexPositionColor a, VertexPositionColor b) => !(a == b);
+        public override bool Equals(object obj) => obj is VertexPositionColor v && this == v;
+        public override int GetHashCode() => Position.GetHashCode() ^ Color.GetHashCode();
     }
 }

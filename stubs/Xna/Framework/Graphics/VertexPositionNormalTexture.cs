@@ -27,5 +27,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public static int SizeInBytes => 32;
+
+        public static bool operator ==(VertexPositionNormalTexture a, VertexPositionNormalTexture b) => a.Position == b.Position && a.Normal == b.Normal && a.TextureCoordinate == b.TextureCoordinate;
+        public static bool operator !=(VertexPositionNormalTexture a, VertexPositionNormalTexture b) => !(a == b);
+        public override bool Equals(object obj) => obj is VertexPositionNormalTexture v && this == v;
+        public override int GetHashCode() => Position.GetHashCode() ^ Normal.GetHashCode() ^ TextureCoordinate.GetHashCode();
     }
 }

@@ -24,5 +24,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public static int SizeInBytes => 20;
+
+        public static bool operator ==(VertexPositionTexture a, VertexPositionTexture b) => a.Position == b.Position && a.TextureCoordinate == b.TextureCoordinate;
+        public static bool operator !=(VertexPositionTexture a, VertexPositionTexture b) => !(a == b);
+        public override bool Equals(object obj) => obj is VertexPositionTexture v && this == v;
+        public override int GetHashCode() => Position.GetHashCode() ^ TextureCoordinate.GetHashCode();
     }
 }

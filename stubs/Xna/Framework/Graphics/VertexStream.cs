@@ -6,13 +6,11 @@ namespace Microsoft.Xna.Framework.Graphics
         internal VertexStream() { }
 
         public VertexBuffer VertexBuffer { get; private set; }
-        public int OffsetInBytes { get; private set; }
         public int VertexStride { get; private set; }
 
         public void SetSource(VertexBuffer vb, int offsetInBytes, int vertexStride)
         {
             VertexBuffer = vb;
-            OffsetInBytes = offsetInBytes;
             VertexStride = vertexStride;
         }
     }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using MelnoNo.DesktopViewer.Properties;
-using GeoAPI.Geometries;
 using Shared.Classes;
 
 #endregion

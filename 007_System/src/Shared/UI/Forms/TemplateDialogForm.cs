@@ -41,5 +41,12 @@ namespace Shared.UI.Forms
             MinimizeBox = false;
             ShowInTaskbar = false;
         }
+
+        /// <summary>The description line of the header.</summary>
+        public string Description
+        {
+            get { return _lblDescription.Text; }
+            set { _lblDescription.Text = value; }
+        }
     }
 }

@@ -16,7 +16,6 @@ using log4net;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Geometry;
 using SlimMath;
-using GeoAPI.Geometries;
 using CityViewer.XML.Tools;
 using MelnoNo.WebViewer.Properties;
 using MelnoNo.BasicRuntime.Services;
@@ -1490,7 +1489,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                         {
                             var m = row.Tag as Measurement;
                             List<Location> listNodes = new List<Location>(m.Nodes);
-                            List<GeoAPI.Geometries.Coordinate> listCoords = new List<GeoAPI.Geometries.Coordinate>();
+                            List<Coordinate> listCoords = new List<Coordinate>();
                             double 
                                 dMin = double.MaxValue,
                                 dMax = double.MinValue;
@@ -1512,14 +1511,14 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                 var zDist = dMin + (dMax - dMin) / 2;
 
                                 foreach (Location node in listNodes)
-                                    listCoords.Add(new GeoAPI.Geometries.Coordinate(Convert.ToDouble(node.Geo.X),
+                                    listCoords.Add(new NetTopologySuite.Geometries.CoordinateZ(Convert.ToDouble(node.Geo.X),
                                                                                     Convert.ToDouble(node.Geo.Y),
                                                                                     zDist));
                             }
                             else
                             {
                                 foreach (Location node in listNodes)
-                                    listCoords.Add(new GeoAPI.Geometries.Coordinate(Convert.ToDouble(node.Geo.X),
+                                    listCoords.Add(new NetTopologySuite.Geometries.CoordinateZ(Convert.ToDouble(node.Geo.X),
                                                                                     Convert.ToDouble(node.Geo.Y),
                                                                                     Convert.ToDouble(node.Geo.Z)));
                             }
@@ -1528,8 +1527,8 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             // NetTopologySuite rejects a ring that is not closed or has too few
                             // points. That exception ends the whole export through the catch
                             // below, and no file write is attempted.
-                            GeoAPI.Geometries.ILinearRing lr = NetTopologySuite.Geometries.GeometryFactory.Default.CreateLinearRing(listCoords.ToArray());
-                            GeoAPI.Geometries.IPolygon poly = NetTopologySuite.Geometries.GeometryFactory.Default.CreatePolygon(lr, null);
+                            ILinearRing lr = NetTopologySuite.Geometries.GeometryFactory.Default.CreateLinearRing(listCoords.ToArray());
+                            IPolygon poly = NetTopologySuite.Geometries.GeometryFactory.Default.CreatePolygon(lr, null);
 
                             listPolygons.Add(poly);
                             listMinMaxHeights.Add(new Pair<double>(dMin, dMax));
@@ -1578,7 +1577,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
 
                     if (sfd.ShowDialog(this) == DialogResult.OK)
                     {
-                        List<GeoAPI.Geometries.IPoint> listPoints = new List<IPoint>();
+                        List<IPoint> listPoints = new List<IPoint>();
                         List<IList<Triple<Type, string, Object>>> listMetadata = new List<IList<Triple<Type, string, object>>>();
 
                         string[] meta = new string[_gvMeasurements.Columns.Count];
@@ -1611,9 +1610,9 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
 
                             foreach (Location l in listNodes)
                             {
-                                GeoAPI.Geometries.Coordinate coord;
+                                Coordinate coord;
 
-                                coord = new GeoAPI.Geometries.Coordinate(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(l.Geo.Z));
+                                coord = new NetTopologySuite.Geometries.CoordinateZ(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(l.Geo.Z));
                                 listPoints.Add(NetTopologySuite.Geometries.GeometryFactory.Default.CreatePoint(coord));
 
                                 // All points of one measurement share the same attribute list
@@ -1670,18 +1669,18 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             var m = row.Tag as Measurement;
                             List<Location> listNodes = new List<Location>(m.Nodes);
 
-                            List<GeoAPI.Geometries.Coordinate> listCoords = new List<GeoAPI.Geometries.Coordinate>();
+                            List<Coordinate> listCoords = new List<Coordinate>();
                             double
                                 dMin = double.MaxValue,
                                 dMax = double.MinValue;
-                            GeoAPI.Geometries.ILineString poly;
+                            ILineString poly;
 
                             foreach (Location node in listNodes)
                             {
                                 dMin = Math.Min(dMin, (double)node.Geo.Z);
                                 dMax = Math.Max(dMax, (double)node.Geo.Z);
 
-                                GeoAPI.Geometries.Coordinate coord = new GeoAPI.Geometries.Coordinate(Convert.ToDouble(node.Geo.X),
+                                Coordinate coord = new NetTopologySuite.Geometries.CoordinateZ(Convert.ToDouble(node.Geo.X),
                                                                         Convert.ToDouble(node.Geo.Y),
                                                                         Convert.ToDouble(node.Geo.Z));
                                 listCoords.Add(coord);

@@ -10,7 +10,7 @@ using MelnoNo.BasicRuntime.Geometry;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Semantic;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.WebViewer.Utils;
 using MelnoNo.WebViewer.Properties;
 using Shared.Classes;

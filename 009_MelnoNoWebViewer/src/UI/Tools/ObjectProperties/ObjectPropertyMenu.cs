@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Semantic;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.WebViewer.Utils;
 using Shared.Classes;
 using Shared.Semantic;
@@ -178,7 +178,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
         protected virtual void OnLinkClicked(object sender, System.EventArgs e)
         {
             // The model's URL is passed along, presumably as the base for resolving the link.
-            Tools.OpenLink((sender as ToolStripMenuItem).Tag as string, this._ctrlViewer.Runtime.Model.Url);
+            Utils.Tools.OpenLink((sender as ToolStripMenuItem).Tag as string, this._ctrlViewer.Runtime.Model.Url);
             CleanUp();
         }
 

@@ -5,12 +5,11 @@ using System.Windows.Forms;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Geometry;
-using MelnoNo.BasicRuntime.Locations;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Semantic;
 using MelnoNo.BasicRuntime.Semantic.Databases;
 using MelnoNo.BasicRuntime.Services;
-using MelnoNo.BasicRuntime.Services.HighlightingService;
+using static MelnoNo.BasicRuntime.Services.HighlightingService;
 using MelnoNo.WebViewer.Properties;
 using MelnoNo.WebViewer.UI.General;
 using CityViewer.XML.Constants;
@@ -18,7 +17,6 @@ using CityViewer.XML.Settings;
 using Shared.Auth;
 using Shared.CCF3;
 using Shared.Classes;
-using Shared.Exceptions;
 using Shared.Interfaces;
 using Shared.Semantic;
 using Shared.UI.Forms;
@@ -138,7 +136,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
         /// </summary>
         protected virtual ObjectPropertyMenu CreateObjectPropertyMenu()
         {
-            return new ObjectPropertyMenu(_ctrlViewer)
+            return new ObjectPropertyMenu(_ctrlViewer, this)
                        {
                            PropertysEntry = OpenMenuIfNoMouseOver, 
                            ShowPropertyForm = _showPropertyForm

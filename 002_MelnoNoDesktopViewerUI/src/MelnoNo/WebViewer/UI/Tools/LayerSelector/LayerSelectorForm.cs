@@ -19,8 +19,6 @@ using log4net;
 using Shared.CCF3;
 using Shared.Classes;
 using Shared.UI.Forms;
-using EventArgs=Shared.Classes.EventArgs;
-using Graphics=MapTools.Graphics;
 
 namespace MelnoNo.WebViewer.UI.Tools.LayerSelector
 {

@@ -6,7 +6,6 @@ using MelnoNo.DesktopViewer.UI.Tools.Measuring;
 using MelnoNo.WebViewer.Properties;
 using CityViewer.XML.Constants;
 using CityViewer.XML.Tools;
-using GeoAPI.Geometries;
 using log4net;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
@@ -3075,7 +3074,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                 double innerMaxZ = Double.MinValue;
 
                                 ConformingDelaunayTriangulationBuilder bld = new ConformingDelaunayTriangulationBuilder();
-                                List<GeoAPI.Geometries.IPoint> sites = new List<GeoAPI.Geometries.IPoint>();
+                                List<IPoint> sites = new List<IPoint>();
 
                                 foreach (Location node in  m.Nodes)
                                 {
@@ -3093,9 +3092,9 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                 {
                                     foreach (IGeometry geo in polys.Geometries)
                                     {
-                                        if (geo is GeoAPI.Geometries.IPolygon)
+                                        if (geo is IPolygon)
                                         {
-                                            Coordinate[] coords = ((GeoAPI.Geometries.IPolygon)geo).Coordinates;
+                                            Coordinate[] coords = ((IPolygon)geo).Coordinates;
                                             // A triangle polygon's shell has four coordinates, the
                                             // last repeating the first; any other polygon is
                                             // skipped.
@@ -3189,7 +3188,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                     // The first vertex is repeated to close the ring that
                                     // CreateLinearRing requires.
                                     var coordinates = new IVertex[] { triangle.v1, triangle.v2, triangle.v3, triangle.v1 };
-                                    List<GeoAPI.Geometries.Coordinate> coords = new List<GeoAPI.Geometries.Coordinate>(4);
+                                    List<Coordinate> coords = new List<Coordinate>(4);
                                     Double minHeight = Double.MaxValue;
                                     Double maxHeight = Double.MinValue;
 
@@ -3203,7 +3202,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                     {
                                         foreach (var coordinate in coordinates)
                                         {
-                                            coords.Add(new GeoAPI.Geometries.Coordinate(Convert.ToDouble(coordinate.X),
+                                            coords.Add(new Coordinate(Convert.ToDouble(coordinate.X),
                                                 Convert.ToDouble(coordinate.Y), Convert.ToDouble(coordinate.Z)));
                                         }
                                     }
@@ -3214,7 +3213,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                         // always calls with bUseZ true.
                                         foreach (Location loc in coordinates)
                                         {
-                                            coords.Add(new GeoAPI.Geometries.Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y)));
+                                            coords.Add(new Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y)));
                                         }
                                     }
 
@@ -3230,7 +3229,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                 double innerMaxZ = Double.MinValue;
 
                                 ConformingDelaunayTriangulationBuilder bld = new ConformingDelaunayTriangulationBuilder();
-                                List<GeoAPI.Geometries.IPoint> sites = new List<GeoAPI.Geometries.IPoint>();
+                                List<IPoint> sites = new List<IPoint>();
 
                                 foreach (Location node in m.Nodes)
                                 {

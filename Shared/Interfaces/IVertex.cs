@@ -1,4 +1,4 @@
-namespace Shared.Classes
+namespace Shared.Interfaces
 {
     /// <summary>
     /// A point in geo coordinates (decimal precision).

@@ -1,0 +1,162 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+using MelnoNo.WebViewer;
+using WebViewer;
+
+namespace WebViewerHost
+{
+    /// <summary>
+    /// Does a browser page's part for the WebViewer control, and no more: puts the control in a
+    /// form, calls its IWebViewerAccess members as the page's script would and prints what they
+    /// return and the events (IWebViewerNETEvents) that the control raises.
+    /// Usage: WebViewerHost.exe [model path or URL] [--wait seconds]
+    /// </summary>
+    internal static class Program
+    {
+        private static WebViewerControl _ctrl;
+        private static IWebViewerAccess _page;
+        private static string _strModel;
+        private static int _iWaitSeconds = 5;
+        private static bool _bScriptDone;
+
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--wait" && i + 1 < args.Length)
+                    _iWaitSeconds = int.Parse(args[++i], CultureInfo.InvariantCulture);
+                else
+                    _strModel = args[i];
+            }
+
+            var form = new Form { Text = "WebViewerHost", ClientSize = new Size(1024, 700) };
+            _ctrl = new WebViewerControl { Dock = DockStyle.Fill };
+            _page = _ctrl;
+            Subscribe(_ctrl);
+            form.Controls.Add(_ctrl);
+
+            // the page closes after the script ran and the wait is over (time for a screenshot)
+            var timerEnd = new Timer { Interval = 1000 };
+            int iTicks = 0;
+            timerEnd.Tick += (s, e) =>
+            {
+                if (++iTicks >= 120 || (_bScriptDone && iTicks >= _iWaitSeconds))
+                {
+                    timerEnd.Stop();
+                    Print("closing the page");
+                    form.Close();
+                }
+            };
+            form.Shown += (s, e) => timerEnd.Start();
+            Application.Run(form);
+            return 0;
+        }
+
+        private static void Subscribe(IWebViewerNETEvents ev)
+        {
+            ev.InitializationCompleteEvent += () => { Print("event InitializationCompleteEvent"); RunScriptStart(); };
+            ev.InitializationFailedEvent += () => { Print("event InitializationFailedEvent"); _bScriptDone = true; };
+            ev.ModelLoadedEvent += () => { Print("event ModelLoadedEvent"); RunScriptModel(); };
+            ev.ModelLoadingFailedEvent += () => { Print("event ModelLoadingFailedEvent"); _bScriptDone = true; };
+            ev.ModelClosedEvent += () => Print("event ModelClosedEvent");
+            ev.CameraModifiedEvent += (x, y, z, a) => Print(string.Format(CultureInfo.InvariantCulture, "event CameraModifiedEvent {0:0.###} {1:0.###} {2:0.###} angle {3:0.#}", x, y, z, a));
+            ev.ObjectSelectedEvent += id => Print("event ObjectSelectedEvent " + id);
+            ev.MeasurementStartedEvent += id => Print("event MeasurementStartedEvent " + id);
+            ev.MeasurementFinishedEvent += id => Print("event MeasurementFinishedEvent " + id);
+            ev.MeasurementDeletedEvent += id => Print("event MeasurementDeletedEvent " + id);
+            ev.MeasurementUpdatedEvent += id => Print("event MeasurementUpdatedEvent " + id);
+            ev.MeasurementCanceledEvent += () => Print("event MeasurementCanceledEvent");
+        }
+
+        /// <summary>What the page's script does once the control reports it is ready.</summary>
+        private static void RunScriptStart()
+        {
+            Call("GetVersion()", () => _page.GetVersion());
+            Call("IsModelLoaded()", () => _page.IsModelLoaded());
+
+            // a setting: set, then read back through the matching getter
+            Call("SetBool(CS_SHOW_COMPASS, true)", () => _page.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true));
+            Call("GetBool(CS_SHOW_COMPASS)", () => _page.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
+            Call("SetFloat(CS_FIELD_OF_VIEW, 60)", () => _page.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 60f));
+            Call("GetFloat(CS_FIELD_OF_VIEW)", () => _page.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW));
+            Call("SetColor(CS_UNTEXTURED_SURFACE_COLOR, 200, 180, 160, 255)", () => _page.SetColor(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR, 200, 180, 160, 255));
+            Call("GetColorRed/Green/Blue(CS_UNTEXTURED_SURFACE_COLOR)", () => _page.GetColorRed(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR) + " "
+                + _page.GetColorGreen(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR) + " " + _page.GetColorBlue(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR));
+            Call("ShowToolbar(UI_TOOLBAR_CAMERA, 1)", () => _page.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1));
+            Call("IsToolbarShown(UI_TOOLBAR_CAMERA)", () => _page.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
+
+            if (string.IsNullOrEmpty(_strModel))
+            {
+                Print("no model given: WebViewerHost.exe <model> [--wait seconds]");
+                _bScriptDone = true;
+                return;
+            }
+            Call("LoadModel(" + _strModel + ")", () => _page.LoadModel(_strModel));
+        }
+
+        /// <summary>What the page's script does once the model is loaded.</summary>
+        private static void RunScriptModel()
+        {
+            Call("IsModelLoaded()", () => _page.IsModelLoaded());
+            double x = 0, y = 0, z = 0;
+            Call("GetCameraPosition", () => Position(out x, out y, out z));
+            Call("GetCameraDirection", () => Format(_page.GetCameraDirectionX(), _page.GetCameraDirectionY(), _page.GetCameraDirectionZ()));
+
+            // navigate: a new position, a step forward, a turn, then read where the camera is
+            Call("SetCameraPosition(x + 10, y + 10, z + 5)", () => _page.SetCameraPosition(x + 10, y + 10, z + 5));
+            Call("GetCameraPosition", () => Position(out _, out _, out _));
+            Call("MoveForwardBackward(5)", () => _page.MoveForwardBackward(5f));
+            Call("RotateLeftRight(0.5)", () => _page.RotateLeftRight(0.5f));
+            Call("GetCameraPosition", () => Position(out _, out _, out _));
+            Call("SetCameraTarget(x, y, z)", () => _page.SetCameraTarget(x, y, z));
+            Call("GetCameraDirection", () => Format(_page.GetCameraDirectionX(), _page.GetCameraDirectionY(), _page.GetCameraDirectionZ()));
+            Call("GetCameraHeightAboveGround()", () => _page.GetCameraHeightAboveGround());
+
+            // a wall through the model's middle (X,Y pairs)
+            string strWall = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", x - 20, y, x + 20, y);
+            Call("SetWall(" + strWall + ", 10, 1, 255, 0, 0)", () => _page.SetWall(strWall, 10f, 1f, 255, 0, 0));
+            Call("SetWallHeight(15)", () => _page.SetWallHeight(15f));
+            Call("ShowWall(1)", () => _page.ShowWall(1));
+            _bScriptDone = true;
+        }
+
+        private static string Position(out double x, out double y, out double z)
+        {
+            x = _page.GetCameraPositionX();
+            y = _page.GetCameraPositionY();
+            z = _page.GetCameraPositionZ();
+            return Format(x, y, z);
+        }
+
+        private static string Format(double x, double y, double z)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:0.###} {1:0.###} {2:0.###}", x, y, z);
+        }
+
+        private static void Call(string strCall, Action call)
+        {
+            Call(strCall, () => { call(); return "done"; });
+        }
+
+        private static void Call(string strCall, Func<object> call)
+        {
+            try
+            {
+                Print(strCall + " -> " + Convert.ToString(call(), CultureInfo.InvariantCulture));
+            }
+            catch (Exception ex)
+            {
+                Print(strCall + " threw " + ex.GetType().Name + ": " + ex.Message);
+            }
+        }
+
+        private static void Print(string strLine)
+        {
+            Console.WriteLine(strLine);
+            Console.Out.Flush();
+        }
+    }
+}
