@@ -96,9 +96,9 @@ namespace Shared.Classes
         /// The entries of a named link list: value1 the name, value2 the link. An entry "&lt;a;b&gt;"
         /// splits at its last ';' (else its first ','); an entry without separator is a link.
         /// </summary>
-        public static List<Pair<string, string>> NamedLinksToList(string text)
+        public static List<Pair<string>> NamedLinksToList(string text)
         {
-            List<Pair<string, string>> result = new List<Pair<string, string>>();
+            List<Pair<string>> result = new List<Pair<string>>();
             if (string.IsNullOrEmpty(text))
                 return result;
             foreach (Match m in Regex.Matches(text, "<([^<>]*)>"))
@@ -108,9 +108,9 @@ namespace Shared.Classes
                 if (idx < 0)
                     idx = entry.IndexOf(',');
                 if (idx < 0)
-                    result.Add(new Pair<string, string>(string.Empty, entry.Trim()));
+                    result.Add(new Pair<string>(string.Empty, entry.Trim()));
                 else
-                    result.Add(new Pair<string, string>(entry.Substring(0, idx).Trim(), entry.Substring(idx + 1).Trim()));
+                    result.Add(new Pair<string>(entry.Substring(0, idx).Trim(), entry.Substring(idx + 1).Trim()));
             }
             return result;
         }

@@ -8,15 +8,18 @@ namespace Shared.Classes
     /// </summary>
     public class KeyEventHandler<TKey, TArgs>
     {
-        private readonly Dictionary<TKey, KeyEvent<TKey, TArgs>> _handlers = new Dictionary<TKey, KeyEvent<TKey, TArgs>>();
+        /// <summary>A handler registered under a key.</summary>
+        public delegate void Handler(object sender, TKey key, TArgs args);
 
-        public KeyEvent<TKey, TArgs> this[TKey key]
+        private readonly Dictionary<TKey, Handler> _handlers = new Dictionary<TKey, Handler>();
+
+        public Handler this[TKey key]
         {
             get
             {
                 lock (_handlers)
                 {
-                    KeyEvent<TKey, TArgs> handler;
+                    Handler handler;
                     _handlers.TryGetValue(key, out handler);
                     return handler;
                 }
@@ -42,7 +45,7 @@ namespace Shared.Classes
         /// <summary>Calls the handlers of the key; none there is an error.</summary>
         public void Invoke(TKey key, object sender, TArgs args)
         {
-            KeyEvent<TKey, TArgs> handler = this[key];
+            Handler handler = this[key];
             if (handler == null)
                 throw new KeyNotFoundException("No handler for " + key);
             handler(sender, key, args);
@@ -51,7 +54,7 @@ namespace Shared.Classes
         /// <summary>Calls the handlers of the key if there are any; returns whether there were.</summary>
         public bool TryInvoke(TKey key, object sender, TArgs args = default(TArgs))
         {
-            KeyEvent<TKey, TArgs> handler = this[key];
+            Handler handler = this[key];
             if (handler == null)
                 return false;
             handler(sender, key, args);

@@ -28,7 +28,7 @@ namespace Shared.Classes
             if (ReferenceEquals(this, obj))
                 return true;
             Pair<T1, T2> other = obj as Pair<T1, T2>;
-            if (other == null)
+            if (other == null || other.GetType() != GetType())
                 return false;
             return EqualityComparer<T1>.Default.Equals(value1, other.value1)
                 && EqualityComparer<T2>.Default.Equals(value2, other.value2);

@@ -5,13 +5,12 @@ using System.Globalization;
 namespace Shared.Classes
 {
     /// <summary>
-    /// Three values held together; equal when all three values are equal.
+    /// Three values held together: a pair with a third value. Equal when all three values are
+    /// equal.
     /// </summary>
     [Serializable]
-    public class Triple<T1, T2, T3>
+    public class Triple<T1, T2, T3> : Pair<T1, T2>
     {
-        public T1 value1;
-        public T2 value2;
         public T3 value3;
 
         public Triple()
@@ -19,32 +18,22 @@ namespace Shared.Classes
         }
 
         public Triple(T1 value1, T2 value2, T3 value3)
+            : base(value1, value2)
         {
-            this.value1 = value1;
-            this.value2 = value2;
             this.value3 = value3;
         }
 
         public override bool Equals(object obj)
         {
-            if (ReferenceEquals(this, obj))
-                return true;
-            Triple<T1, T2, T3> other = obj as Triple<T1, T2, T3>;
-            if (other == null)
-                return false;
-            return EqualityComparer<T1>.Default.Equals(value1, other.value1)
-                && EqualityComparer<T2>.Default.Equals(value2, other.value2)
-                && EqualityComparer<T3>.Default.Equals(value3, other.value3);
+            return base.Equals(obj) && EqualityComparer<T3>.Default.Equals(value3, ((Triple<T1, T2, T3>)obj).value3);
         }
 
         public override int GetHashCode()
         {
             unchecked
             {
-                int h1 = value1 == null ? 0 : EqualityComparer<T1>.Default.GetHashCode(value1);
-                int h2 = value2 == null ? 0 : EqualityComparer<T2>.Default.GetHashCode(value2);
                 int h3 = value3 == null ? 0 : EqualityComparer<T3>.Default.GetHashCode(value3);
-                return (((h1 * 397) ^ h2) * 397) ^ h3;
+                return (base.GetHashCode() * 397) ^ h3;
             }
         }
 
@@ -55,15 +44,14 @@ namespace Shared.Classes
         }
 
         /// <summary>Reads the text of <see cref="ToString"/>; null if it does not fit the types.</summary>
-        public static Triple<T1, T2, T3> TryParse(string text)
+        public static new Triple<T1, T2, T3> TryParse(string text)
         {
-            string[] parts = Pair<T1, T2>.SplitValues(text, 3);
+            string[] parts = SplitValues(text, 3);
             if (parts == null)
                 return null;
             try
             {
-                return new Triple<T1, T2, T3>(Pair<T1, T2>.ConvertValue<T1>(parts[0]),
-                    Pair<T1, T2>.ConvertValue<T2>(parts[1]), Pair<T1, T2>.ConvertValue<T3>(parts[2]));
+                return new Triple<T1, T2, T3>(ConvertValue<T1>(parts[0]), ConvertValue<T2>(parts[1]), ConvertValue<T3>(parts[2]));
             }
             catch (Exception)
             {

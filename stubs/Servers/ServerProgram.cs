@@ -1,4 +1,4 @@
-// Starts the replacement servers: mono Stubs.dll feedback-server PORT FOLDER | update-server PORT FOLDER
+// Starts the replacement servers: mono Stubs.dll feedback-server PORT FOLDER | update-server PORT FOLDER | wms-server PORT FOLDER
 using System;
 using System.Threading;
 
@@ -11,7 +11,7 @@ namespace Stubs.Servers
             int port;
             if (args.Length != 3 || !int.TryParse(args[1], out port))
             {
-                Console.Error.WriteLine("usage: mono Stubs.dll feedback-server|update-server PORT FOLDER");
+                Console.Error.WriteLine("usage: mono Stubs.dll feedback-server|update-server|wms-server PORT FOLDER");
                 return 2;
             }
             SmallHttpServer server;
@@ -19,6 +19,7 @@ namespace Stubs.Servers
             {
                 case "feedback-server": server = new FeedbackServer(port, args[2]); break;
                 case "update-server": server = new UpdateServer(port, args[2]); break;
+                case "wms-server": server = new WmsServer(port, args[2]); break;
                 default: Console.Error.WriteLine("unknown server " + args[0]); return 2;
             }
             server.Start();

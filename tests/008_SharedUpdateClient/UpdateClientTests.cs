@@ -83,7 +83,7 @@ namespace Tests.SharedUpdateClient
             using (UpdateForm form = SearchNow("1.0.0", 100))
             using (new Ui.DialogWatcher(dialog =>
             {
-                if (dialog is DownloadProgressForm) return false;
+                if (dialog is global::Shared.UpdateClient.Forms.DownloadProgressForm) return false;
                 if (dialog is TemplateMessageBox)
                 {
                     Ui.Get<SimpleButton>(dialog, "_btnMiddle").PerformClick();

@@ -9,6 +9,8 @@ namespace MelnoNo.BasicRuntime.Geometry
 	{
 		XZ = 0,
 		XY = 1, 
-		YZ = 2
+		YZ = 2,
+		// the name that the desktop runtime's feature layers use
+		XY_PLANE = XY
 	}
 }

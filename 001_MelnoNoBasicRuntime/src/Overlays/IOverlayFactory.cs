@@ -81,7 +81,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 		/// </summary>
 		Overlay CreateStaticOverlay					( string name, OverlayPrototype geom, int iVariant, Location position, Vector3 orientation, Vector3 scaling, bool ignoreBalancePoint, Matrix world );
 		Overlay CreateOverlayCopy					( string name, Overlay ov, Overlay.OverlayKind kind);
-        Overlay CreateBorderedBox                   ( BoundingBox3D box, Color color, BoxGeometryCenterPosition type, Overlay.OverlayKind kind);
+        Overlay CreateBorderedBox                   ( BoundingBox3D box, Color color, BoxGeometryCenterPosition type = BoxGeometryCenterPosition.Center, Overlay.OverlayKind kind = Overlay.OverlayKind.Stock);
 		/// <summary>
 		/// The first index array in the pair is 16-bit and the second is 32-bit, so a mesh with
 		/// more vertices than ushort can address can use the int array.
@@ -100,7 +100,7 @@ namespace MelnoNo.BasicRuntime.Overlays
         /// needed.
         /// </summary>
         Overlay CreatePolygonDelauny                ( IList<Coordinate> points, Color color, Overlay.OverlayKind kind );
-        Overlay CreateSphere                        ( float fRadius, Color color, Overlay.OverlayKind kind );
+        Overlay CreateSphere                        ( float fRadius, Color color, Overlay.OverlayKind kind = Overlay.OverlayKind.Stock );
         Overlay CreateCircle                        ( float fRadius, int segments, CoordinateSystemPlane plane, Color color, Overlay.OverlayKind kind);
 		Overlay CreateCylinder						( Location start, Location end, float fRadius, int segments, Color color, Overlay.OverlayKind kind, Overlay.OverlayRenderType type );
 		/// <summary>

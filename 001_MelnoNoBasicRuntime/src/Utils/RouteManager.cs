@@ -37,7 +37,9 @@ namespace MelnoNo.BasicRuntime.Utils
         {
             Stopped,
             Navigating,
-            Paused
+            Paused,
+            // the name that the desktop runtime's recorder uses
+            Playing = Navigating
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                     var adbPos = new[] { Convert.ToDouble(_camera.Position.Geo.X), Convert.ToDouble(_camera.Position.Geo.Y) };
                     // In UTM mode, 32000000 is removed from larger X values before reprojection,
                     // e.g. 32500000 becomes 500000.
-                    if (MelnoNo.BasicRuntime.Location.IsUTM && adbPos[0] > 32000000)
+                    if (Shared.Classes.Location.IsUTM && adbPos[0] > 32000000)
                         adbPos[0] -= 32000000;
                     // Reprojects this one X/Y pair in place with no Z, from the model projection
                     // to WGS 1984 longitude/latitude.

@@ -42,7 +42,7 @@ namespace MelnoNo.DesktopViewer.UI.General
         {
             // Skipped in the designer. Also runs only once, because later calls find _runtime
             // already set.
-            if (!Tools.IsDesignMode(this) && _runtime == null)
+            if (!Shared.Classes.Tools.IsDesignMode(this) && _runtime == null)
             {
                 ViewerSettings settings = ViewerSettings.GetInstance();
 
@@ -820,7 +820,7 @@ namespace MelnoNo.DesktopViewer.UI.General
             ToolStripTextBox txt = (ToolStripTextBox)sender;
             if (!String.IsNullOrEmpty(txt.Text))
             {
-                Tools.GetDecimals(txt.Text, out decVs, false);
+                Shared.Classes.Tools.GetDecimals(txt.Text, out decVs, false);
             }
 
             // Only three numbers (easting northing height) or six numbers (position plus

@@ -652,7 +652,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 					// When the temporary check reports true, a failure message is shown and the
 					// open dialog is reopened asynchronously. BeginInvoke lets the current
 					// FormClosed handler return first.
-					if (this.CheckOpenTemporaryZcf(openForm.FileName))
+					if (CheckOpenTemporaryZcf(openForm.FileName))
 					{
 						String failed = Resources.strLoadingFailedTip.Replace("%%%", openForm.FileName).Replace(@"\n", Environment.NewLine);
 						// Failed to load the model

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using log4net;
-using MelnoNo.DesktopViewer.Resources;
+using MelnoNo.DesktopViewer.EmbeddedResources;
 using CityViewer.XML.Settings;
 using Shared.UI.Forms;
 

@@ -36,7 +36,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools
 
             Presentation,
 
-            SearchInformation
+            SearchInformation,
+
+            Invalid
         }
 
         #region FIELDS
@@ -50,6 +52,25 @@ namespace MelnoNo.DesktopViewer.UI.Tools
         #endregion
 
         #region PROPERTIES
+
+        /// <summary>
+        /// The window's font look, as the designer code of some tools sets it; it applies to the
+        /// window when it changes.
+        /// </summary>
+        protected DevExpress.Utils.AppearanceObject Appearance
+        {
+            get
+            {
+                if (_appearance == null)
+                {
+                    _appearance = new DevExpress.Utils.AppearanceObject();
+                    _appearance.Changed += (s, e) => _appearance.ApplyTo(this);
+                }
+                return _appearance;
+            }
+        }
+
+        private DevExpress.Utils.AppearanceObject _appearance;
 
         internal static CityViewer.XML.Projects.CityViewerProject Project { get; set; }
         public static bool CurrentlySavingProject { get; set; }

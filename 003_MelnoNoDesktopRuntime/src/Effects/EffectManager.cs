@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using MelnoNo.BasicRuntime.Effects;
+using Effect = MelnoNo.BasicRuntime.Effects.Effect;
 using System.Windows.Forms;
 using MelnoNo.DesktopRuntime.Effects.Pencil;
 using MelnoNo.DesktopRuntime.Effects.Hatching;

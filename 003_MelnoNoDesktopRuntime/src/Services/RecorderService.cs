@@ -11,7 +11,6 @@ using MelnoNo.BasicRuntime.Services;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Lines;
 using MelnoNo.BasicRuntime.Exceptions;
-using MelnoNo.BasicRuntime.Model;
 using MelnoNo.DesktopRuntime.Video.Formats;
 using MelnoNo.DesktopRuntime.Video;
 using MelnoNo.BasicRuntime.Utils.Xna;

@@ -313,7 +313,7 @@ namespace MelnoNo.BasicRuntime.Overlays.Import
 		#endregion
 
 		protected OverlayPrototype CreatePrototype(
-			string strName, Overlay.OverlayRenderType textured, OverlayGeometryBuffer[] overlayGeometryBuffers)
+			string strName, Overlay.OverlayRenderType textured, params OverlayGeometryBuffer[] overlayGeometryBuffers)
 		{
 			// The prototype is always created as Textured, whatever the textured argument says.
 			OverlayPrototype proto = new OverlayPrototype(strName, Overlay.OverlayRenderType.Textured);

@@ -24,6 +24,7 @@ using MelnoNo.DesktopViewer.Properties;
 using MelnoNo.WebViewer.Utils;
 using NetTopologySuite;
 using RuntimeConstants = CityViewer.XML.Tools.RuntimeConstants;
+using Tools = Shared.Classes.Tools;
 using ShutdownMode = Microsoft.VisualBasic.ApplicationServices.ShutdownMode;
 using UnhandledExceptionEventArgs = Microsoft.VisualBasic.ApplicationServices.UnhandledExceptionEventArgs;
 

@@ -747,7 +747,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
                 GeoVector3 geo = _ctrlViewer.Runtime.Camera.Position.Geo;
                 // Camera coordinates are in Location.SRID and are transformed to 4326 before the
                 // lookup. X and Y are passed on as they come out of the transformation.
-                IPoint point = CoordinateTransformationWrapper.TransformGeometry(new NetTopologySuite.Geometries.Point((double)geo.X, (double)geo.Y), Location.SRID, 4326) as IPoint;
+                IPoint point = CoordinateTransformationWrapper.TransformGeometry(new NetTopologySuite.Geometries.Point((double)geo.X, (double)geo.Y), Shared.Classes.Location.SRID, 4326) as IPoint;
 
                 _formProgress = new ProgressForm(MelnoNo.DesktopViewer.Properties.Resources.strPleaseWait, ProgressBarStyle.Marquee, true);
                 _svcOsmInfo.AddressInfoReady += SvcOsmInfoOnAddressInfoReady;

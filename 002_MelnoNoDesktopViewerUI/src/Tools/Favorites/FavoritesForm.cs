@@ -349,7 +349,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Favorites
 				cols.Add(new Triple<Type, string, object>(typeof(float), "DirX", data.value2.X));
 				cols.Add(new Triple<Type, string, object>(typeof(float), "DirY", data.value2.Y));
 				cols.Add(new Triple<Type, string, object>(typeof(float), "DirZ", data.value2.Z));
-				var coord = new Coordinate(Convert.ToDouble(bi.Position.Geo.X), 
+				var coord = new CoordinateZ(Convert.ToDouble(bi.Position.Geo.X), 
 											Convert.ToDouble(bi.Position.Geo.Y),
 											Convert.ToDouble(bi.Position.Geo.Z));
 
@@ -397,11 +397,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Favorites
 
 			// The template archive is extracted into the target directory before the page is
 			// written, so its files sit next to favorites.html.
-			using (Stream resource = Resources.ResourceManager.GetBinaryResourceStream("fav_template.7z"))
+			using (Stream resource = EmbeddedResources.ResourceManager.GetBinaryResourceStream("fav_template.7z"))
 				using (var sze = new SevenZipExtractor(resource))
 						sze.ExtractArchive(Path.GetDirectoryName(strFilename));
 
-            string strFileContent = Resources.ResourceManager.GetTextResource("favorites.html");
+            string strFileContent = EmbeddedResources.ResourceManager.GetTextResource("favorites.html");
 			// The template takes three placeholders: the model name twice, then the link list.
 			strFileContent = String.Format(System.Globalization.CultureInfo.InvariantCulture, strFileContent,
                 HttpUtility.HtmlEncode(_ctrlViewer.Runtime.Model.ModelName),

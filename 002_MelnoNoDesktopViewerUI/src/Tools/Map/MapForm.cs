@@ -553,7 +553,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
                     var loc = _ctrlViewer.Runtime.Camera.Position.Geo;
                     // The point starts at the camera's geo position, in model coordinates.
                     // UpdateCameraPosition below overwrites it with map coordinates.
-                    var coord = new Coordinate((double)loc.X, (double)loc.Y, 0);
+                    var coord = new CoordinateZ((double)loc.X, (double)loc.Y, 0);
                     if(Shared.Classes.Location.IsUTM)
                         if (coord.X > 32000000)
                             coord.X -= 32000000;
@@ -872,7 +872,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
                 if (Shared.Classes.Location.IsUTM)
                     if (geom.Coordinate.X > 32000000)
                     {
-                        geom = (IGeometry)geom.Clone();
+                        geom = (IGeometry)geom.Copy();
                         foreach (var coord in geom.Coordinates)
                         {
                             coord.X -= 32000000;

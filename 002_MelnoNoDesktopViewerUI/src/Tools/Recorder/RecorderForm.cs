@@ -527,7 +527,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Recorder
 					attList.Add(new Triple<Type, string, object>(typeof(float), "DirY", aTag.value2.Y));
 					attList.Add(new Triple<Type, string, object>(typeof(float), "DirZ", aTag.value2.Z));
 
-					Coordinate aPoint = new Coordinate(Convert.ToDouble(aTag.value1.Geo.X), Convert.ToDouble(aTag.value1.Geo.Y), Convert.ToDouble(aTag.value1.Geo.Z));
+					Coordinate aPoint = new CoordinateZ(Convert.ToDouble(aTag.value1.Geo.X), Convert.ToDouble(aTag.value1.Geo.Y), Convert.ToDouble(aTag.value1.Geo.Z));
 					locs.Add(GeometryFactory.Default.CreatePoint(aPoint));
 					atts.Add(attList);
 				}

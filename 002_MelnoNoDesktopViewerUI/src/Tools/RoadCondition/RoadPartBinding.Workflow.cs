@@ -18,7 +18,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         /// The two MARKED values keep internal and external marks apart.
         /// </summary>
         MARKED_intern,
-        MARKED_extern
+        MARKED_extern,
+        /// <summary>
+        /// No status given yet: the same as TODO.
+        /// </summary>
+        NONE = TODO
 
     }
     /// <summary>

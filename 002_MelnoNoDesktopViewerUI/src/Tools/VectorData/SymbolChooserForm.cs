@@ -36,7 +36,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                     {
                         // The selected item's Index is passed as the symbol number, relying on
                         // items being added in the same order as the images.
-                        aSymbol = MelnoNo.DesktopViewer.Resources.ResourceManager.GetSymbolStream(_lvSymbol.SelectedItems[0].Index);
+                        aSymbol = MelnoNo.DesktopViewer.EmbeddedResources.ResourceManager.GetSymbolStream(_lvSymbol.SelectedItems[0].Index);
                     }
                 }
                 else
@@ -102,7 +102,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
 
         private void OnFormLoad(object sender, System.EventArgs e)
         {
-            var aSymbols = MelnoNo.DesktopViewer.Resources.ResourceManager.GetSymbols();
+            var aSymbols = MelnoNo.DesktopViewer.EmbeddedResources.ResourceManager.GetSymbols();
 
             // Images must be in the image list before items reference them by index.
             foreach (var aImage in aSymbols)

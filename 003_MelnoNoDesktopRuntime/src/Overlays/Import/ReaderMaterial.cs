@@ -87,7 +87,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
             {
                 hashArray[i++] = tArr[j];
             }
-            byte[] hashVal = Shared.Classes.Tools.MD5Hash.ComputeHash(hashArray);
+            string hashVal = Shared.Classes.Tools.MD5Hash.ComputeHash(hashArray);
             return hashVal.GetHashCode();
         }
 

@@ -146,7 +146,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
         /// </summary>
         public static IVertex GetGeoReference(string strFilename, string strLibraryPath, out int iSrid)
         {
-            GeoVector3 offset = new GeoVector3(0,0,0);
+            GeoVector3 offset = new GeoVector3();
             iSrid=0;
             // The native call fills a 512-character buffer with "X Y Z SRID" separated by single
             // spaces, parsed with the invariant culture. Any other shape leaves a zero offset and
@@ -838,8 +838,8 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
                 if (iWindingDirection == 2)
                 {
                     // will be triangulated cityengine requires cw vertex sorting
-                    foreach (List<VertexPositionNormalTexture> listVertices in listRings)
-                        listVertices.Reverse();
+                    foreach (List<VertexPositionNormalTexture> listRing in listRings)
+                        listRing.Reverse();
                 }
 
                 // A surface whose outer ring is open or has fewer than three vertices is skipped

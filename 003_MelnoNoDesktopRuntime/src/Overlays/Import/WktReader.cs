@@ -75,7 +75,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
         }
         static Coordinate GetCoord(netDxf.Vector3 v)
         {
-            return new Coordinate(v.X, v.Y, v.Z);
+            return new CoordinateZ(v.X, v.Y, v.Z);
 
         }
 

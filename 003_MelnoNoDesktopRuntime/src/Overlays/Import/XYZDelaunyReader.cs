@@ -137,7 +137,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
                                 Double.TryParse(strSplit[2], NumberStyles.Any, CultureInfo.InvariantCulture, out z);
 
                                 if (x != 0 && y != 0 && z != 0)
-                                    coordinates.Add(new Coordinate(x, y, z));
+                                    coordinates.Add(new NetTopologySuite.Geometries.CoordinateZ(x, y, z));
                             }
                         }
                     }

@@ -141,7 +141,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                 Location pLoc=new Location(pOwner.vecOriginalPoints[i]);
                 // ErrorInValue is passed as the accepted quality here, and a result of exactly
                 // ErrorInValue leaves the slot untouched.
-                float h = pModel.GetLevelAboveMeanSea(pLoc, out quality, Quality: HeightReturnQuality.ErrorInValue);
+                float h = pModel.GetLevelAboveMeanSea(pLoc, out quality, iMaxHeightType: HeightReturnQuality.ErrorInValue);
                 if (quality == HeightReturnQuality.NoError)
                     pOwner.vecDGMHeight[i] = h;
                 else 

@@ -380,13 +380,13 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 								// entry is still removed from the cache.
 								switch (pCachedFeature.pGeom.Dimension)
 								{
-									case GeoAPI.Geometries.Dimension.Point:
+									case Dimension.Point:
 										pFeature = BuildPointFeature(pCachedFeature, listOverlays);
 										break;
-									case GeoAPI.Geometries.Dimension.Curve:
+									case Dimension.Curve:
 										pFeature = BuildLineFeature(pCachedFeature, listOverlays);
 										break;
-									case GeoAPI.Geometries.Dimension.Surface:
+									case Dimension.Surface:
 										pFeature = BuildPolygonFeature(pCachedFeature, listOverlays);
 										break;
 								}
@@ -1546,7 +1546,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 					dMinHeight = Math.Max(dMinHeight, (double)pOverlay.Position.Geo.Z);
 				}
 
-				GeoAPI.Geometries.IPoint pCentroid = cFeat.pGeom.Centroid;
+				IPoint pCentroid = cFeat.pGeom.Centroid;
 				Location pos = new Location(pCentroid.X, pCentroid.Y, dMinHeight);
                 pFeature.pLabel = m_pFeatureTool._TextRenderingManager.CreateText("POINT", cFeat.strLabel, pos, false);
 				pFeature.pLabel.Visible = m_bVisible && m_bLabelsVisible;
@@ -1623,7 +1623,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 			Feature pFeature = new PolygonFeature(this);
 			pFeature.Id = cFeat.strId;
 			pFeature.strLabel = cFeat.strLabel;
-			GeoAPI.Geometries.IPoint pCentroid = cFeat.pGeom.Centroid;
+			IPoint pCentroid = cFeat.pGeom.Centroid;
 			Location pos = new Location(pCentroid.X, pCentroid.Y, pCentroid.Z);
 			if (!string.IsNullOrEmpty(cFeat.strLabel))
 			{

@@ -8,7 +8,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 {
     /// <summary>
     /// A source of feature layers, such as one database file. Layers created from it register
-    /// under their name and unregister on Dispose; RefCount is the number still registered. Its Id
+    /// under their name and unregister on Dispose; RefCount counts those still registered. Its Id
     /// is the source string it was created with, which FeatureTool uses as its cache key.
     /// </summary>
     internal abstract class FeatureSource : IDisposable
@@ -17,6 +17,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
         protected readonly object m_csSource = new object();
         protected readonly Dictionary<string, FeatureLayer> m_mapLayers = new Dictionary<string, FeatureLayer>();
         protected bool m_bInitialized;
+        protected int m_iReferenceCount;
 
         protected FeatureSource(string pszSource)
         {
@@ -29,7 +30,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 
         public int RefCount
         {
-            get { lock (m_csSource) { return m_mapLayers.Count; } }
+            get { return m_iReferenceCount; }
         }
 
         public abstract FEATURE_SOURCE_TYPE Type { get; }
@@ -50,7 +51,10 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
         {
             lock (m_csSource)
             {
-                m_mapLayers.Remove(pLayer.Name);
+                if (m_mapLayers.Remove(pLayer.Name))
+                {
+                    m_iReferenceCount--;
+                }
             }
         }
 

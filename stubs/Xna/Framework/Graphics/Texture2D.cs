@@ -162,6 +162,8 @@ namespace Microsoft.Xna.Framework.Graphics
             }
             byte[] pixels = new byte[Width * Height * 4];
             _data.Get(0, pixels, 0, pixels.Length, 1);
+            if (Format == SurfaceFormat.Bgr32)
+                for (int i = 3; i < pixels.Length; i += 4) pixels[i] = 255; // X8R8G8B8: the fourth byte is unused
             using (Bitmap bmp = new Bitmap(Width, Height, PixelFormat.Format32bppArgb))
             {
                 BitmapData bd = bmp.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);

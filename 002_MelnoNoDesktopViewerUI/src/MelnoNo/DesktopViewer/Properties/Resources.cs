@@ -916,6 +916,16 @@ namespace MelnoNo.DesktopViewer.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
+        public static System.Drawing.Bitmap imgGlobe16 {
+            get {
+                object obj = ResourceManager.GetObject("imgGlobe16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
         public static System.Drawing.Bitmap imgHand16 {
             get {
                 object obj = ResourceManager.GetObject("imgHand16", resourceCulture);
@@ -1419,6 +1429,26 @@ namespace MelnoNo.DesktopViewer.Properties {
         public static System.Drawing.Bitmap imgPlay16 {
             get {
                 object obj = ResourceManager.GetObject("imgPlay16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap imgPoints16 {
+            get {
+                object obj = ResourceManager.GetObject("imgPoints16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap imgPointsGlobe16 {
+            get {
+                object obj = ResourceManager.GetObject("imgPointsGlobe16", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -1937,6 +1967,12 @@ namespace MelnoNo.DesktopViewer.Properties {
             }
         }
         
+        public static string strEnterGroupName {
+            get {
+                return ResourceManager.GetString("strEnterGroupName", resourceCulture);
+            }
+        }
+        
         public static string strError {
             get {
                 return ResourceManager.GetString("strError", resourceCulture);
@@ -2227,6 +2263,18 @@ namespace MelnoNo.DesktopViewer.Properties {
             }
         }
         
+        public static string strLayerPanorama {
+            get {
+                return ResourceManager.GetString("strLayerPanorama", resourceCulture);
+            }
+        }
+        
+        public static string strLayerPointcloud {
+            get {
+                return ResourceManager.GetString("strLayerPointcloud", resourceCulture);
+            }
+        }
+        
         public static string strLayerTerrain {
             get {
                 return ResourceManager.GetString("strLayerTerrain", resourceCulture);
@@ -2248,6 +2296,12 @@ namespace MelnoNo.DesktopViewer.Properties {
         public static string strLayerVariants {
             get {
                 return ResourceManager.GetString("strLayerVariants", resourceCulture);
+            }
+        }
+        
+        public static string strLayerVectordata {
+            get {
+                return ResourceManager.GetString("strLayerVectordata", resourceCulture);
             }
         }
         
@@ -2440,6 +2494,12 @@ namespace MelnoNo.DesktopViewer.Properties {
         public static string strNoWriteAccess {
             get {
                 return ResourceManager.GetString("strNoWriteAccess", resourceCulture);
+            }
+        }
+        
+        public static string strObjectPropertiesDescription {
+            get {
+                return ResourceManager.GetString("strObjectPropertiesDescription", resourceCulture);
             }
         }
         

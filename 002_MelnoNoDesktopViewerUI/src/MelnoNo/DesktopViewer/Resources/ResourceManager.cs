@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 
-namespace MelnoNo.DesktopViewer.Resources
+namespace MelnoNo.DesktopViewer.EmbeddedResources
 {
     /// <summary>
     /// Class for handling/managing the embedded resources.

@@ -12,6 +12,7 @@ namespace Shared.UI.Forms
     public class ProgressForm : Form
     {
         private readonly ProgressBar _progress;
+        private readonly Label _detail;
 
         public ProgressForm(string strText, ProgressBarStyle style, bool bCancelable)
             : this(strText, style, 0, 100, bCancelable)
@@ -25,18 +26,47 @@ namespace Shared.UI.Forms
             StartPosition = FormStartPosition.CenterParent;
             MaximizeBox = MinimizeBox = ShowInTaskbar = false;
             ControlBox = bCancelable;
-            ClientSize = new Size(320, bCancelable ? 96 : 64);
+            ClientSize = new Size(320, bCancelable ? 116 : 84);
 
             var label = new Label { Text = strText, Location = new Point(12, 10), AutoSize = true };
             _progress = new ProgressBar { Style = style, Minimum = iMinimum, Maximum = iMaximum, Location = new Point(12, 32), Size = new Size(296, 20), MarqueeAnimationSpeed = 30 };
+            _detail = new Label { Location = new Point(12, 58), Size = new Size(296, 20), AutoEllipsis = true };
             Controls.Add(label);
             Controls.Add(_progress);
+            Controls.Add(_detail);
             if (bCancelable)
             {
-                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(233, 62), Size = new Size(75, 24) };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(233, 84), Size = new Size(75, 24) };
                 Controls.Add(cancel);
                 CancelButton = cancel;
             }
+        }
+
+        /// <summary>
+        /// The worker that reports to this window; it is aborted when the user closes the window
+        /// before the worker has finished.
+        /// </summary>
+        public System.Threading.Thread ClosingThread { get; set; }
+
+        /// <summary>A line of detail under the bar (what is being done).</summary>
+        public string Detail
+        {
+            get { return _detail.Text; }
+            set
+            {
+                if (InvokeRequired)
+                {
+                    BeginInvoke(new Action(() => Detail = value));
+                    return;
+                }
+                _detail.Text = value;
+            }
+        }
+
+        /// <summary>Closes the window from a worker thread (the same as Close).</summary>
+        public void CloseFromThread()
+        {
+            Close();
         }
 
         /// <summary>True once the window was closed, by the user or by Close.</summary>
@@ -71,18 +101,26 @@ namespace Shared.UI.Forms
                 BeginInvoke(new Action(Close));
                 return;
             }
+            _bClosedByCode = true;
             base.Close();
         }
+
+        private bool _bClosedByCode;
 
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
             if (IsClosed)
+            {
+                _bClosedByCode = true;
                 base.Close();
+            }
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            if (!IsClosed && !_bClosedByCode && ClosingThread != null && ClosingThread.IsAlive && ClosingThread != System.Threading.Thread.CurrentThread)
+                ClosingThread.Abort();
             IsClosed = true;
             base.OnFormClosed(e);
         }

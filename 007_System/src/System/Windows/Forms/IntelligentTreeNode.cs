@@ -24,7 +24,7 @@ namespace System.Windows.Forms
         /// CheckBox = 1
         /// RadioButton = 2
         /// </summary>
-        public enum NodeType { None = 0, CheckBox = 1, RadioButton = 2 };
+        public enum NodeType { None = 0, CheckBox = 1, RadioButton = 2, Normal = None, Standard = None, FolderNode = None, CheckNode = CheckBox, CheckBoxOnLeft = CheckBox, RadioNode = RadioButton };
 
         /// <summary>
         /// Gets the type of this node. Valid values are found in IntelligentTreeNode.NodeType Enum

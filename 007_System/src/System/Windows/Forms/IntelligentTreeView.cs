@@ -37,6 +37,24 @@ namespace System.Windows.Forms
                 _selectedNodes.RemoveAll(n => n.TreeView != this);
                 return _selectedNodes.AsReadOnly();
             }
+            set
+            {
+                // Null (or an empty list) clears the selection.
+                foreach (var node in _selectedNodes.ToArray())
+                {
+                    if (value == null || !value.Contains(node)) Unselect(node);
+                }
+                if (value == null) return;
+                foreach (var node in value)
+                {
+                    if (node.TreeView == this && !_selectedNodes.Contains(node))
+                    {
+                        _selectedNodes.Add(node);
+                        node.BackColor = SystemColors.Highlight;
+                        node.ForeColor = SystemColors.HighlightText;
+                    }
+                }
+            }
         }
 
         protected override void OnBeforeSelect(TreeViewCancelEventArgs e)

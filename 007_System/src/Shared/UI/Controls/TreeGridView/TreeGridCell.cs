@@ -14,13 +14,28 @@ namespace Shared.UI.Controls.TreeGridView
             get { return OwningRow as TreeGridNode; }
         }
 
-        private int ImageWidth
+        /// <summary>The node's image: from the grid's image list, else the column's default image.</summary>
+        private Image NodeImage
         {
             get
             {
                 var grid = DataGridView as TreeGridView;
                 var node = Node;
-                return grid != null && grid.ImageList != null && node != null && node.ImageIndex >= 0 ? grid.ImageList.ImageSize.Width + 2 : 0;
+                if (node == null)
+                    return null;
+                if (grid != null && grid.ImageList != null && node.ImageIndex >= 0 && node.ImageIndex < grid.ImageList.Images.Count)
+                    return grid.ImageList.Images[node.ImageIndex];
+                var column = OwningColumn as TreeGridColumn;
+                return column != null ? column.DefaultNodeImage : null;
+            }
+        }
+
+        private int ImageWidth
+        {
+            get
+            {
+                var image = NodeImage;
+                return image != null ? image.Width + 2 : 0;
             }
         }
 
@@ -50,12 +65,9 @@ namespace Shared.UI.Controls.TreeGridView
                 graphics.DrawLine(Pens.Black, x + 2, y + Glyph / 2, x + Glyph - 3, y + Glyph / 2);
                 if (!node.IsExpanded) graphics.DrawLine(Pens.Black, x + Glyph / 2, y + 2, x + Glyph / 2, y + Glyph - 3);
             }
-            var grid = DataGridView as TreeGridView;
-            if (grid != null && grid.ImageList != null && node.ImageIndex >= 0 && node.ImageIndex < grid.ImageList.Images.Count)
-            {
-                var image = grid.ImageList.Images[node.ImageIndex];
+            var image = NodeImage;
+            if (image != null)
                 graphics.DrawImage(image, cellBounds.Left + node.Level * Indent, cellBounds.Top + (cellBounds.Height - image.Height) / 2, image.Width, image.Height);
-            }
         }
     }
 }

@@ -9,5 +9,8 @@ namespace Shared.UI.Controls.TreeGridView
         {
             CellTemplate = new TreeGridCell();
         }
+
+        /// <summary>The image drawn for nodes that have no image index (none when null).</summary>
+        public System.Drawing.Image DefaultNodeImage { get; set; }
     }
 }

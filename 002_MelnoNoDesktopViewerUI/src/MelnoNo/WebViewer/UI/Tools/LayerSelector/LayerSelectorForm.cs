@@ -12,7 +12,7 @@ using MelnoNo.BasicRuntime.Services;
 using MelnoNo.DesktopRuntime.Services.Feature;
 using MelnoNo.DesktopViewer.UI.General;
 using MelnoNo.DesktopViewer.UI.Tools;
-using MelnoNo.WebViewer.Properties;
+using MelnoNo.DesktopViewer.Properties;
 using CityViewer.XML.Settings;
 using CityViewer.XML.Tools;
 using log4net;

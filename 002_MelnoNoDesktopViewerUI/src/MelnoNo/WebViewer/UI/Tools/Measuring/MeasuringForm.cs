@@ -15,6 +15,7 @@ using netDxf.Entities;
 using netDxf.Header;
 using netDxf.Tables;
 using Shared.Classes;
+using Location = Shared.Classes.Location;
 using Shared.Interfaces;
 using Shared.UI.Controls.ColorChooser;
 using Shared.UI.Forms;
@@ -1271,7 +1272,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             {
                                 foreach (Location loc in poly)
                                 {
-                                    coords.Add(new Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z)));
+                                    coords.Add(new CoordinateZ(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z)));
                                 }
                             }
                             else
@@ -1281,7 +1282,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                 double height = minHeight + ((maxHeight - minHeight) / 2);
                                 foreach (Location loc in poly)
                                 {
-                                    coords.Add(new Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), height));
+                                    coords.Add(new CoordinateZ(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), height));
                                 }
                             }
 
@@ -1354,7 +1355,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
 
                             foreach (Location loc in new List<Location>(((MelnoNo.BasicRuntime.Services.MeasuringService.Measurement)row.Tag).Nodes))
                             {
-                                Coordinate coord = new Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z));
+                                Coordinate coord = new CoordinateZ(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z));
                                 points.Add(NetTopologySuite.Geometries.GeometryFactory.Default.CreatePoint(coord));
                                 // The same rowData list instance is shared by all points of one
                                 // measurement.
@@ -1404,7 +1405,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             {
                                 minHeight = Math.Min(minHeight, (double)loc.Geo.Z);
                                 maxHeight = Math.Max(maxHeight, (double)loc.Geo.Z);
-                                Coordinate coord = new Coordinate(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z));
+                                Coordinate coord = new CoordinateZ(Convert.ToDouble(loc.Geo.X), Convert.ToDouble(loc.Geo.Y), Convert.ToDouble(loc.Geo.Z));
                                 coords.Add(coord);
                             }
                             
@@ -2949,7 +2950,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                         {
                             if (!bWritePlanarLine)
                             {
-                                lineString.Add(new Coordinate(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(l.Geo.Z)));
+                                lineString.Add(new CoordinateZ(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(l.Geo.Z)));
                             }
                             minX = Math.Min(minX, l.Geo.X);
                             minY = Math.Min(minY, l.Geo.Y);
@@ -2961,7 +2962,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             decimal planarHeight = (maxZ + minZ) / 2;
                             foreach (Location l in ((MelnoNo.BasicRuntime.Services.MeasuringService.Measurement)row.Tag).Nodes)
                             {
-                                lineString.Add(new Coordinate(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(planarHeight)));
+                                lineString.Add(new CoordinateZ(Convert.ToDouble(l.Geo.X), Convert.ToDouble(l.Geo.Y), Convert.ToDouble(planarHeight)));
                             }
                         }
                         metadata.Add(metaFeature);
@@ -3202,7 +3203,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                                     {
                                         foreach (var coordinate in coordinates)
                                         {
-                                            coords.Add(new Coordinate(Convert.ToDouble(coordinate.X),
+                                            coords.Add(new CoordinateZ(Convert.ToDouble(coordinate.X),
                                                 Convert.ToDouble(coordinate.Y), Convert.ToDouble(coordinate.Z)));
                                         }
                                     }
