@@ -4,7 +4,8 @@ namespace Shared.CCF3
 {
     /// <summary>
     /// The header of a streamed city model (the model.ccm file), as the runtime reads it from
-    /// either format version: its name, identity, block range and start view.
+    /// either format version: its name, identity, block range (the streamer sets it for
+    /// an empty range) and start view.
     /// </summary>
     public interface ICompactCityModel
     {
@@ -13,10 +14,10 @@ namespace Shared.CCF3
         string CityModelName { get; }
         string CityModelDescription { get; }
 
-        int BlocksMinX { get; }
-        int BlocksMaxX { get; }
-        int BlocksMinZ { get; }
-        int BlocksMaxZ { get; }
+        int BlocksMinX { get; set; }
+        int BlocksMaxX { get; set; }
+        int BlocksMinZ { get; set; }
+        int BlocksMaxZ { get; set; }
 
         bool HasStartLocation();
         Location GetStartPosition();

@@ -10,8 +10,8 @@ namespace Shared.Classes
     /// The window functions the viewer calls by handle (user32 style). There is no user32 under
     /// Mono, so each is done with Windows Forms on the control that owns the handle: a message
     /// that is sent runs the control's WndProc on its thread (Invoke; posted: BeginInvoke).
-    /// Functions without a Windows Forms counterpart (scroll positions, queue peeking, flashing,
-    /// FPU reset) do nothing and report so.
+    /// Functions without a Windows Forms counterpart (scroll positions, flashing, FPU reset) do
+    /// nothing and report so; see PeekMessage for the message queue.
     /// </summary>
     public static class Native
     {
@@ -94,10 +94,21 @@ namespace Shared.Classes
             return true;
         }
 
-        /// <summary>No access to the message queue here: reports that no message waits.</summary>
+        private const int PmRemove = 1;
+
+        /// <summary>
+        /// The message queue cannot be looked into here. Asked to remove a message (PM_REMOVE),
+        /// none is given (false); asked only whether one waits, the answer is yes, so a loop that
+        /// runs until input arrives hands control back to the message loop after each pass.
+        /// </summary>
         public static bool PeekMessage(ref Message msg, HandleRef hWnd, int filterMin, int filterMax, int remove)
         {
-            return false;
+            return PeekMessage(ref msg, hWnd.Handle, filterMin, filterMax, remove);
+        }
+
+        public static bool PeekMessage(ref Message msg, IntPtr hWnd, int filterMin, int filterMax, int remove)
+        {
+            return (remove & PmRemove) == 0;
         }
 
         public static bool GetClientRect(IntPtr hWnd, ref Rect rect)

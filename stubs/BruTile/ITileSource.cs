@@ -5,8 +5,6 @@ namespace BruTile
     /// <summary>A source of 256 px Web Mercator tiles (level z, column x, row y counted from the top).</summary>
     public interface ITileSource
     {
-        string Name { get; }
-
         /// <summary>The tile image bytes, or null when the tile can't be had.</summary>
         byte[] GetTile(int level, int col, int row);
     }

@@ -49,6 +49,7 @@ namespace WeifenLuo.WinFormsUI.Docking
             }
         }
 
+        /// <summary>Where the content is shown; setting Hidden hides it, another state shows it there.</summary>
         [Browsable(false)]
         public DockState DockState
         {
@@ -58,8 +59,7 @@ namespace WeifenLuo.WinFormsUI.Docking
                 if (value == DockState.Unknown || value == _dockState) return;
                 if (value == DockState.Hidden) { Hide(); return; }
                 if (_dockPanel == null) throw new InvalidOperationException("The content has no DockPanel.");
-                _dockPanel.Place(this, value);
-                SetState(value);
+                Show(_dockPanel, value);
             }
         }
 

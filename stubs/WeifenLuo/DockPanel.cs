@@ -35,12 +35,6 @@ namespace WeifenLuo.WinFormsUI.Docking
 
         public DocumentStyle DocumentStyle { get; set; }
 
-        /// <summary>The contents that were shown in this panel and not closed.</summary>
-        public IList<IDockContent> Contents
-        {
-            get { return _contents.Cast<IDockContent>().ToList(); }
-        }
-
         /// <summary>The content shown in the document area, if any.</summary>
         public IDockContent ActiveDocument
         {

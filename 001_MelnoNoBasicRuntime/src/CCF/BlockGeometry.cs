@@ -19,6 +19,7 @@ using System.Xml.Serialization;
 
 using Shared.XML;
 using Shared.Interfaces;
+using Shared.Xml.CompactCityGeometry;
 using Shared.CCF3;
 using Shared.CCF3.CCG;
 using System.Collections;

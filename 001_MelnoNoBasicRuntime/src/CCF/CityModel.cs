@@ -48,6 +48,7 @@ using GeoVert = Shared.Classes.GeoVector3;
 using CompactCityModel = Shared.CCF3.CompactCityModel;
 using CompactCityModel_2 = Shared.XML.CompactCityModel;
 using MelnoNo.BasicRuntime.Shadows;
+using Shared.XML.CompactCityFeature;
 
 
 namespace MelnoNo.BasicRuntime.CCF
@@ -2008,8 +2009,8 @@ namespace MelnoNo.BasicRuntime.CCF
 
         internal void LoadPanoramaAndPointcloud()
         {
-            bool bLoadPointcloud = ServiceManager.Permissions.Contains(CompactCityFeature.ModelPermission.EnableColoredPointcloud);
-            bool bLoadPanorama = ServiceManager.Permissions.Contains(CompactCityFeature.ModelPermission.EnablePanorama);
+            bool bLoadPointcloud = ServiceManager.Permissions.Contains(ModelPermission.EnableColoredPointcloud);
+            bool bLoadPanorama = ServiceManager.Permissions.Contains(ModelPermission.EnablePanorama);
             // Loading runs on a background thread only when the service permissions allow point
             // clouds or panoramas.
             if (bLoadPanorama | bLoadPointcloud)

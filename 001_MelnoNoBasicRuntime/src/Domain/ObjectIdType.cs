@@ -29,6 +29,12 @@ namespace MelnoNo.BasicRuntime.Domain
         /// <summary>
         /// A point on a pointcloud
         /// </summary>
-        PointOnPointCloud
+        PointOnPointCloud,
+
+        // the names that the desktop viewer's object tools use (p002)
+        BUILDING_ID = Building,
+        OVERLAY_ID = Overlay,
+        LodX = Building,
+        InstancedLodX = Building
     }
 }

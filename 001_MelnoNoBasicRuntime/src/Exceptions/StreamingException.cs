@@ -13,7 +13,9 @@ namespace MelnoNo.BasicRuntime.Exceptions
 		public enum ErrorStatus
 		{
 			TimeOut, ModelOutOfSync,
-			Unknown, AuthenticationFailed, ConnectionError, CcfError, CcmError, FileNotFound
+			Unknown, AuthenticationFailed, ConnectionError, CcfError, CcmError, FileNotFound,
+			// the name that the desktop viewer uses (p002)
+			NetworkError = ConnectionError
 		}
 
 		#endregion

@@ -55,7 +55,11 @@ namespace MelnoNo.BasicRuntime.Overlays
             Clickable = Stock,
             // the names that the desktop runtime's readers and feature layers use
             STATIC = Static,
-            DELAUNY = Dynamic
+            DELAUNY = Dynamic,
+            // the names that the desktop viewer's tools use (p002): the user's own overlays, and the
+            // model's pickable footprints
+            User = Dynamic,
+            FOOTPRINT = Stock
         }
 
         public enum OverlayRenderType

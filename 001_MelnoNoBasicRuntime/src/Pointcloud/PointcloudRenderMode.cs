@@ -11,6 +11,8 @@ namespace MelnoNo.BasicRuntime.PointCloud
 	public enum PointcloudRenderMode
 	{
 		Natural	= 0,
-		Height	= 1
+		Height	= 1,
+		// the name that the desktop viewer's point cloud options use (p002)
+		HeightCodedGaussAlpha = Height
 	}
 }

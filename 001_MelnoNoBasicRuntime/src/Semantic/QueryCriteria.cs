@@ -20,7 +20,10 @@ namespace MelnoNo.BasicRuntime.Semantic
 			/// <summary>
 			/// OR
 			/// </summary>
-			OR
+			OR,
+			// the names that the desktop viewer's object search uses (p002)
+			And = AND,
+			Or = OR
 		}
 
 		/// <summary>
@@ -55,7 +58,21 @@ namespace MelnoNo.BasicRuntime.Semantic
 			/// <summary>
 			/// like compare operator
 			/// </summary>
-			MATCHES
+			MATCHES,
+			// the names that the desktop viewer's object search uses (p002): its SQL gives GREATER_THAN ">",
+			// GREATER ">=", LESS_THAN "<", LESS "<=", MATCHES "like"
+			Equal = EQUALS,
+			Equals = EQUALS,
+			NotEqual = NOT_EQUAL,
+			NotEquals = NOT_EQUAL,
+			Greater = GREATER_THAN,
+			GreaterEqual = GREATER,
+			GreaterEquals = GREATER,
+			Less = LESS_THAN,
+			LessEqual = LESS,
+			LessEquals = LESS,
+			Like = MATCHES,
+			Contains = MATCHES
 		}
 		#endregion
 

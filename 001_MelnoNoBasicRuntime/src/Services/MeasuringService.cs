@@ -876,7 +876,16 @@ namespace MelnoNo.BasicRuntime.Services
 
             Wall,
             TwoPoints,
-            TIN
+            TIN,
+
+            // the names that the measuring windows of the desktop viewer and the browser control use (p002)
+            ReferencePoints = Points,
+            Distance = LineDistance,
+            Height = LineHeight,
+            Path = PolyLine,
+            Triangle = TIN,
+            TrianglePatch = TIN,
+            BoundingBox = TwoPoints
         }
 
         /// <summary>

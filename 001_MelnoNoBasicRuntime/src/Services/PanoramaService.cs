@@ -50,7 +50,7 @@ namespace MelnoNo.BasicRuntime.Services
 		/// <summary>
 		/// A null argument keeps the current value. When both are null, nothing is changed.
 		/// </summary>
-		public void SetPlacemarkStyle(bool? bCircles, float? fRadius)
+		public void SetPlacemarkStyle(bool? bCircles, float? fRadius = null)
 		{
 			if (!bCircles.HasValue && !fRadius.HasValue)
 			{

@@ -14,6 +14,7 @@ using log4net;
 using Shared.Classes;
 using Shared.XML;
 using ModelPermission = Shared.XML.CompactCityFeature.ModelPermission;
+using Shared.XML.CompactCityFeature;
 
 namespace MelnoNo.BasicRuntime.Services
 {

@@ -1318,11 +1318,11 @@ namespace MelnoNo.BasicRuntime.Streaming
                     string ccmHash;
                     try
                     {
-                        ccmHash = ((XML.CompactCityFeature)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature), XML.CompactCityFeature.GetSerializer())).CCMHash;
+                        ccmHash = ((XML.CompactCityFeature.CompactCityFeature)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature.CompactCityFeature), XML.CompactCityFeature.CompactCityFeature.GetSerializer())).CCMHash;
                     }
                     catch (NotAuthenticException)
                     {
-                        ccmHash = ((XML.CompactCityFeatureOld)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeatureOld))).CCMHash;
+                        ccmHash = ((XML.CompactCityFeature.CompactCityFeatureOld)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature.CompactCityFeatureOld))).CCMHash;
                     }
 
                     ICompactCityModel ccf_3_ccm;
@@ -1587,15 +1587,15 @@ namespace MelnoNo.BasicRuntime.Streaming
 
             Paths.SetFullFilePermissions(_Queue.UnzipPath() + strCcmFile);
 
-            XML.CompactCityFeature ccfCcm = null;
-            XML.CompactCityFeatureOld ccfCcmOld = null;
+            XML.CompactCityFeature.CompactCityFeature ccfCcm = null;
+            XML.CompactCityFeature.CompactCityFeatureOld ccfCcmOld = null;
             try
             {
-                ccfCcm = (XML.CompactCityFeature)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature), XML.CompactCityFeature.GetSerializer());
+                ccfCcm = (XML.CompactCityFeature.CompactCityFeature)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature.CompactCityFeature), XML.CompactCityFeature.CompactCityFeature.GetSerializer());
             }
             catch (NotAuthenticException)
             {
-                ccfCcmOld = (XML.CompactCityFeatureOld)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeatureOld));
+                ccfCcmOld = (XML.CompactCityFeature.CompactCityFeatureOld)auth.LoadFile(strCcfFile, typeof(XML.CompactCityFeature.CompactCityFeatureOld));
             }
             string strCcfCCMHash = ccfCcm != null ? ccfCcm.CCMHash : ccfCcmOld.CCMHash;
             string strDecCcmHash = StreamingQueue.GetMd5Hash(abDecCcm);

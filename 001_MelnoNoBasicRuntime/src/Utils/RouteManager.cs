@@ -39,7 +39,10 @@ namespace MelnoNo.BasicRuntime.Utils
             Navigating,
             Paused,
             // the name that the desktop runtime's recorder uses
-            Playing = Navigating
+            Playing = Navigating,
+            // the names that the desktop viewer's road condition view uses (p002)
+            Started = Navigating,
+            NeverStarted = Stopped
         }
 
         /// <summary>

@@ -50,8 +50,7 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isNewlyCreatedAndNotOwned;
 
-            if (Mutex != null)
-                Mutex.Close();
+            ReleaseSingleInstanceLock();
 
             Mutex = new Mutex(true, MutexName, out isNewlyCreatedAndNotOwned);
 
@@ -73,10 +72,13 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isSingleInstance;
 
-            if (Mutex != null)
-                Mutex.Close();
+            ReleaseSingleInstanceLock();
 
             Mutex = new Mutex(true, MutexName, out isSingleInstance);
+            // An owned mutex outlives its closed handle where the runtime keeps the owner's
+            // reference (Mono), so it is released first.
+            if (isSingleInstance)
+                Mutex.ReleaseMutex();
             Mutex.Close();
             Mutex = null;
             return isSingleInstance;
@@ -92,6 +94,8 @@ namespace MelnoNo.WebViewer.Utils
         {
             if (Mutex != null)
             {
+                try { Mutex.ReleaseMutex(); }
+                catch (ApplicationException) { } // not owned by this thread (another instance holds it)
                 Mutex.Close();
                 Mutex = null;
             }

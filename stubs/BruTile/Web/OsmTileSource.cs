@@ -26,13 +26,8 @@ namespace BruTile.Web
             _credentials = credentials;
         }
 
-        public string Name
-        {
-            get { return _request.Source.ToString(); }
-        }
-
         /// <summary>Milliseconds a tile request may take.</summary>
-        public int Timeout { get; set; } = 5000;
+        private const int Timeout = 5000;
 
         public byte[] GetTile(int level, int col, int row)
         {

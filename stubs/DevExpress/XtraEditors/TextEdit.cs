@@ -43,8 +43,9 @@ namespace DevExpress.XtraEditors
 
         public override string Text
         {
-            get { return MaskBox.Text; }
-            set { MaskBox.Text = value; }
+            // Mono's Control constructor reads Text before the inner box exists.
+            get { return MaskBox != null ? MaskBox.Text : string.Empty; }
+            set { if (MaskBox != null) MaskBox.Text = value; }
         }
 
         public object EditValue

@@ -52,11 +52,6 @@ namespace SharpMap.Layers
         {
             lock (this) return this.ToList().ToArray();
         }
-
-        public ILayer this[string layerName]
-        {
-            get { return this.FirstOrDefault(l => l.LayerName == layerName); }
-        }
     }
 
     /// <summary>Layers whose data change often; TouchTimer asks every map to redraw them, at most once per Interval.</summary>

@@ -404,11 +404,11 @@ namespace MelnoNo.DesktopViewer
 				if (Directory.Exists(Paths.ProductTempPath))
 				{
 					int i = 0;
-					string strDestinationDirectory = Paths.ProductTempPath.TrimEnd(new[] {'\\'}) + "_old" + i++;
+					string strDestinationDirectory = Paths.ProductTempPath.TrimEnd(new[] {'\\', '/'}) + "_old" + i++;
 					// Counts up until a name is found that does not exist yet.
 					while (Directory.Exists(strDestinationDirectory))
 					{
-						strDestinationDirectory = Paths.ProductTempPath + "_old" + i++;
+						strDestinationDirectory = Paths.ProductTempPath.TrimEnd(new[] {'\\', '/'}) + "_old" + i++;
 					}
 
 					//retry move temp directory

@@ -369,9 +369,25 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
 		});
 
 
+		/// <summary>
+		/// Each record of the shape file becomes one feature overlay, named after the file.
+		/// </summary>
 		protected override void Read(Microsoft.Xna.Framework.Graphics.GraphicsDevice dxDevice, string strFilename, OverlayImportInfo info)
 		{
-			
+			try
+			{
+				var overlays = new List<Overlay>(_overlayFactory.CreateFeaturesFromShapefile(strFilename, System.IO.Path.GetFileNameWithoutExtension(strFilename), Color.Orange, Overlay.OverlayKind.Dynamic));
+				if (overlays.Count > 0)
+				{
+					info.Overlays = overlays;
+					info.Prototypes = overlays.ConvertAll(o => o.Prototype);
+				}
+			}
+			catch (Exception ex)
+			{
+				LogManager.GetLogger(GetType()).Error("Overlay import failed", ex);
+				info.Exception = ex;
+			}
 		}
 
 		public override void Dispose()

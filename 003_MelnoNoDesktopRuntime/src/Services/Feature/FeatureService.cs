@@ -51,7 +51,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
             _tool = new FeatureTool(runtime, runtime.GetOverlayFactory(), textManager);
         }
 
-        protected internal override void Dispose()
+        protected override void Dispose()
         {
             _tool.Dispose();
             base.Dispose();

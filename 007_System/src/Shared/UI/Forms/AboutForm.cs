@@ -4,10 +4,14 @@ using System.Windows.Forms;
 namespace Shared.UI.Forms
 {
     /// <summary>
-    /// Shows a program's name, version and build, copyright, company and description.
+    /// Shows a program's name, version and build, copyright, company and description; a double click
+    /// on the name raises OnProductDoubleClick.
     /// </summary>
     public class AboutForm : Form
     {
+        /// <summary>Raised when the product name is double-clicked.</summary>
+        public event System.EventHandler OnProductDoubleClick;
+
         public AboutForm(string strProduct, string strVersion, string strCopyright, string strCompany, string strDescription, int iBuild)
         {
             Text = "About " + strProduct;
@@ -17,6 +21,7 @@ namespace Shared.UI.Forms
             ClientSize = new Size(380, 220);
             var title = new Label { Text = strProduct, Location = new Point(12, 12), AutoSize = true };
             title.Font = new Font(title.Font.FontFamily, 12f, FontStyle.Bold);
+            title.DoubleClick += (s, e) => OnProductDoubleClick?.Invoke(this, e);
             var info = new Label
             {
                 Text = "Version " + strVersion + " (build " + iBuild + ")\n" + strCopyright + "\n" + strCompany,

@@ -11,7 +11,6 @@ using MelnoNo.WebViewer.Utils;
 using Shared.Classes;
 using Shared.Semantic;
 using Converter = Shared.Classes.Converter;
-using EventArgs = Shared.Classes.EventArgs;
 
 
 namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties

@@ -1,0 +1,32 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+using Runtime = MelnoNo.DesktopRuntime.DesktopRuntime;
+
+namespace Tests.DesktopRuntime
+{
+    public class DesktopRuntimeTests
+    {
+        [Fact]
+        public void DesktopRuntimeHandsItsOwnManagersToTheBasicRuntime()
+        {
+            using (var form = new Form { Width = 320, Height = 240 })
+            {
+                form.Show();
+                Runtime runtime = Runtime.GetInstance("p003-test", form.Handle, 0);
+                try
+                {
+                    Assert.IsType<MelnoNo.DesktopRuntime.Effects.EffectManager>(runtime.EffectManager);
+                    Assert.IsType<MelnoNo.DesktopRuntime.Hud.HudManager>(runtime.Hud);
+                    Assert.IsType<MelnoNo.DesktopRuntime.Services.ServiceManager>(runtime.ServiceManager);
+                    // the runtime is created once; later calls return it
+                    Assert.Same(runtime, Runtime.GetInstance("other", IntPtr.Zero, 0));
+                }
+                finally
+                {
+                    runtime.Dispose();
+                }
+            }
+        }
+    }
+}

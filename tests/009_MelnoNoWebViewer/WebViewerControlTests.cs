@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using MelnoNo.WebViewer;
+using WebViewer;
+using Xunit;
+
+namespace Tests.MelnoNoWebViewer
+{
+    /// <summary>
+    /// The browser control driven as a page's script drives it: through IWebViewerAccess, with
+    /// the IWebViewerNETEvents it raises, in a form that stands in for the browser.
+    /// </summary>
+    public class WebViewerControlTests
+    {
+        /// <summary>A shown form holding an initialized control; the events it raised, in order.</summary>
+        private sealed class Page : IDisposable
+        {
+            public readonly Form Form = new Form { Width = 800, Height = 600 };
+            public readonly WebViewerControl Control = new WebViewerControl { Dock = DockStyle.Fill };
+            public readonly List<string> Events = new List<string>();
+
+            public Page()
+            {
+                IWebViewerNETEvents ev = Control;
+                ev.InitializationCompleteEvent += () => Events.Add("InitializationComplete");
+                ev.InitializationFailedEvent += () => Events.Add("InitializationFailed");
+                ev.ModelLoadedEvent += () => Events.Add("ModelLoaded");
+                ev.ModelLoadingFailedEvent += () => Events.Add("ModelLoadingFailed");
+                ev.ModelClosedEvent += () => Events.Add("ModelClosed");
+                Form.Controls.Add(Control);
+                Form.Show();
+                Assert.True(Ui.WaitFor(() => Events.Contains("InitializationComplete") || Events.Contains("InitializationFailed"), 20000));
+            }
+
+            public IWebViewerAccess Access
+            {
+                get { return Control; }
+            }
+
+            public void Dispose()
+            {
+                Form.Close();
+                Form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ControlInitializesInItsHostAndAnswersTheSafetyQuery()
+        {
+            using (var page = new Page())
+            {
+                Assert.Equal(new[] { "InitializationComplete" }, page.Events);
+                Guid iid = typeof(IWebViewerAccess).GUID;
+                int iSupported, iEnabled;
+                Assert.Equal(0, page.Control.GetInterfaceSafetyOptions(ref iid, out iSupported, out iEnabled));
+                Assert.Equal(3, iSupported & 3);
+                Assert.False(string.IsNullOrEmpty(page.Access.GetVersion()));
+            }
+        }
+
+        [Fact]
+        public void SettingsAreReadBackThroughTheirGetters()
+        {
+            using (var page = new Page())
+            {
+                page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true);
+                Assert.True(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
+                page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, false);
+                Assert.False(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
+
+                page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 60f);
+                Assert.Equal(60f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
+                // the field of view is clamped to 1..120 degrees
+                page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 500f);
+                Assert.Equal(120f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
+
+                page.Access.SetColor(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR, 10, 20, 30, 255);
+                Assert.Equal(new[] { 10, 20, 30 }, new[]
+                {
+                    page.Access.GetColorRed(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
+                    page.Access.GetColorGreen(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
+                    page.Access.GetColorBlue(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR)
+                });
+            }
+        }
+
+        [Fact]
+        public void AnUnknownSettingIdReadsZeroOrThrowsWhenAsked()
+        {
+            using (var page = new Page())
+            {
+                // an unknown id reads 0; once unknown ids are to throw, the page gets the error
+                Assert.Equal(0, page.Access.GetInteger(424242));
+                page.Access.SetBool(CONFIG_SETTING.CS_THROW_ERROR_ON_UNKNOWN_CONSTANT, true);
+                Assert.ThrowsAny<Exception>(() => page.Access.GetInteger(424242));
+                Assert.Equal("", page.Access.GetLayerName((int)LAYER.TYPE.LAYER_BASIC, 0));
+            }
+        }
+
+        [Fact]
+        public void ToolbarsAreShownAndHiddenById()
+        {
+            using (var page = new Page())
+            {
+                page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1);
+                Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
+                page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 0);
+                Assert.Equal(0, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
+            }
+        }
+
+        [Fact]
+        public void AWallNeedsTwoPoints()
+        {
+            using (var page = new Page())
+            using (var watcher = new Ui.DialogWatcher())
+            {
+                // the wall's points are parsed before the model is asked for; one point is refused
+                page.Access.LoadModelWithWall(Path.Combine(Ui.NewFolder(), "missing.zcf"), "10,20", 5f, 1f, 255, 0, 0);
+                Assert.True(Ui.WaitFor(() => watcher.Seen.Count > 0, 5000));
+                Assert.Contains(Ui.Res(typeof(WebViewerControl), "strInvalidWallDefinition"),
+                    string.Join("|", watcher.Seen.ConvertAll(f => f.Text + " " + Describe(f))));
+            }
+        }
+
+        private static string Describe(Form form)
+        {
+            var sb = new global::System.Text.StringBuilder();
+            foreach (Control c in form.Controls)
+                Collect(c, sb);
+            return sb.ToString();
+        }
+
+        private static void Collect(Control c, global::System.Text.StringBuilder sb)
+        {
+            sb.Append(c.Text).Append(' ');
+            foreach (Control child in c.Controls)
+                Collect(child, sb);
+        }
+    }
+}
