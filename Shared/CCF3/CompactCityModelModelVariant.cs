@@ -9,7 +9,8 @@ namespace Shared.CCF3
     public class CompactCityModelModelVariant : List<CompactCityModelModelVariant.Variant>
     {
         /// <summary>
-        /// A named variant and the object kinds its geometry uses.
+        /// A named variant and the object kinds its geometry uses (none for a variant that the
+        /// runtime adds, such as a missing COMMON).
         /// </summary>
         public class Variant
         {
@@ -18,11 +19,6 @@ namespace Shared.CCF3
 
             [XmlAttribute]
             public ObjectTypeBits UsedObjectTypes { get; set; }
-
-            public Variant()
-            {
-                UsedObjectTypes = ObjectTypeBits.ALL;
-            }
 
             [XmlIgnore]
             public ObjectType UsedObjectTypesEnum

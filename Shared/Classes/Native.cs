@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -60,13 +62,49 @@ namespace Shared.Classes
 
         private static Control _captured;
 
+        // Mono keeps every NativeWindow of a handle (the control's own and, e.g., one that
+        // AssignHandle'd it) in NativeWindow.window_collection; its static WndProc hands a message
+        // to them as the message loop does.
+        private static readonly MethodInfo MonoDispatch = typeof(NativeWindow)
+            .GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
+            .FirstOrDefault(m => m.Name == "WndProc" && m.GetParameters().Length == 4);
+
         private static Control Find(IntPtr handle)
         {
-            return handle == IntPtr.Zero ? null : Control.FromHandle(handle);
+            if (handle == IntPtr.Zero)
+                return null;
+            try
+            {
+                return Control.FromHandle(handle);
+            }
+            catch (InvalidCastException)
+            {
+                // Mono, several windows on the handle: the table holds a list; take its control.
+                Hashtable windows = WindowCollectionField == null ? null : WindowCollectionField.GetValue(null) as Hashtable;
+                IEnumerable list = windows == null ? null : windows[handle] as IEnumerable;
+                if (list == null)
+                    return null;
+                foreach (object window in list)
+                {
+                    FieldInfo owner = window == null ? null : window.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
+                    Control c = owner == null ? null : owner.GetValue(window) as Control;
+                    if (c != null)
+                        return c;
+                }
+                return null;
+            }
         }
+
+        private static readonly FieldInfo WindowCollectionField =
+            typeof(NativeWindow).GetField("window_collection", BindingFlags.Static | BindingFlags.NonPublic);
 
         private static IntPtr Dispatch(Control c, IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam)
         {
+            if (MonoDispatch != null)
+            {
+                object message = Enum.ToObject(MonoDispatch.GetParameters()[1].ParameterType, msg);
+                return (IntPtr)MonoDispatch.Invoke(null, new object[] { hwnd, message, wParam, lParam });
+            }
             object[] args = { System.Windows.Forms.Message.Create(hwnd, msg, wParam, lParam) };
             WndProcMethod.Invoke(c, args);
             return ((System.Windows.Forms.Message)args[0]).Result;

@@ -13,6 +13,9 @@ namespace Tests.DesktopRuntime
             using (var form = new Form { Width = 320, Height = 240 })
             {
                 form.Show();
+                // the runtime is a singleton: one that an earlier test left open would be returned
+                MelnoNo.BasicRuntime.BasicRuntime.Instance?.Dispose();
+                MelnoNo.BasicRuntime.BasicRuntime.Instance = null;
                 Runtime runtime = Runtime.GetInstance("p003-test", form.Handle, 0);
                 try
                 {

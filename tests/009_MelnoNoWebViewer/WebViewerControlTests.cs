@@ -12,10 +12,21 @@ namespace Tests.MelnoNoWebViewer
     /// The browser control driven as a page's script drives it: through IWebViewerAccess, with
     /// the IWebViewerNETEvents it raises, in a form that stands in for the browser.
     /// </summary>
-    public class WebViewerControlTests
+    public class WebViewerControlTests : IClassFixture<WebViewerControlTests.Page>
     {
-        /// <summary>A shown form holding an initialized control; the events it raised, in order.</summary>
-        private sealed class Page : IDisposable
+        private readonly Page page;
+
+        public WebViewerControlTests(Page page)
+        {
+            this.page = page;
+            page.Events.Clear();
+        }
+
+        /// <summary>
+        /// A shown form holding an initialized control, one for all tests as in a browser process
+        /// (the runtime is one per process); the events it raised, in order.
+        /// </summary>
+        public sealed class Page : IDisposable
         {
             public readonly Form Form = new Form { Width = 800, Height = 600 };
             public readonly WebViewerControl Control = new WebViewerControl { Dock = DockStyle.Fill };
@@ -31,8 +42,11 @@ namespace Tests.MelnoNoWebViewer
                 ev.ModelClosedEvent += () => Events.Add("ModelClosed");
                 Form.Controls.Add(Control);
                 Form.Show();
-                Assert.True(Ui.WaitFor(() => Events.Contains("InitializationComplete") || Events.Contains("InitializationFailed"), 20000));
+                Ui.WaitFor(() => Events.Contains("InitializationComplete") || Events.Contains("InitializationFailed"), 20000);
+                Initialization = string.Join(",", Events);
             }
+
+            public string Initialization { get; private set; }
 
             public IWebViewerAccess Access
             {
@@ -49,9 +63,8 @@ namespace Tests.MelnoNoWebViewer
         [Fact]
         public void ControlInitializesInItsHostAndAnswersTheSafetyQuery()
         {
-            using (var page = new Page())
             {
-                Assert.Equal(new[] { "InitializationComplete" }, page.Events);
+                Assert.Equal("InitializationComplete", page.Initialization);
                 Guid iid = typeof(IWebViewerAccess).GUID;
                 int iSupported, iEnabled;
                 Assert.Equal(0, page.Control.GetInterfaceSafetyOptions(ref iid, out iSupported, out iEnabled));
@@ -63,7 +76,6 @@ namespace Tests.MelnoNoWebViewer
         [Fact]
         public void SettingsAreReadBackThroughTheirGetters()
         {
-            using (var page = new Page())
             {
                 page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true);
                 Assert.True(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
@@ -89,7 +101,6 @@ namespace Tests.MelnoNoWebViewer
         [Fact]
         public void AnUnknownSettingIdReadsZeroOrThrowsWhenAsked()
         {
-            using (var page = new Page())
             {
                 // an unknown id reads 0; once unknown ids are to throw, the page gets the error
                 Assert.Equal(0, page.Access.GetInteger(424242));
@@ -102,7 +113,6 @@ namespace Tests.MelnoNoWebViewer
         [Fact]
         public void ToolbarsAreShownAndHiddenById()
         {
-            using (var page = new Page())
             {
                 page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1);
                 Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
@@ -112,9 +122,57 @@ namespace Tests.MelnoNoWebViewer
         }
 
         [Fact]
+        public void AModelThatCannotBeReadRaisesLoadingFailedAndNavigationStaysIdle()
+        {
+            {
+                string strMissing = Path.Combine(Ui.NewFolder(), "missing.zcf");
+                page.Access.LoadModel(strMissing);
+                Assert.True(Ui.WaitFor(() => page.Events.Contains("ModelLoadingFailed") || page.Events.Contains("ModelLoaded"), 20000));
+                Assert.Contains("ModelLoadingFailed", page.Events);
+                Assert.Equal(0, page.Access.IsModelLoaded());
+
+                // without a model the camera calls change nothing and read 0
+                page.Access.SetCameraPosition(100, 200, 30);
+                page.Access.MoveForwardBackward(5f);
+                Assert.Equal(0.0, page.Access.GetCameraPositionX());
+                Assert.Equal(-1, page.Access.StartMeasurement(0, 1f, 255, 0, 0, 0));
+            }
+        }
+
+        [Fact]
+        public void DialogsOpenByTheirIds()
+        {
+            using (var watcher = new Ui.DialogWatcher())
+            {
+                page.Access.Open(USER_INTERFACE.UI_DIALOG_SETTINGS_COLLISION);
+                page.Access.Open(USER_INTERFACE.UI_DIALOG_SETTINGS_KEYS);
+                Assert.True(Ui.WaitFor(() => watcher.Seen.Count >= 2, 5000));
+                Assert.Equal(new[] { "CollisionForm", "ControlsForm" }, watcher.Seen.ConvertAll(f => f.GetType().Name));
+            }
+        }
+
+        [Fact]
+        public void ScriptMessagesGoToTheLogAtTheirLevel()
+        {
+            string strMarker = "page says " + Guid.NewGuid().ToString("N");
+            page.Access.Log((int)LOG.TYPE_ERROR, strMarker);
+            global::Shared.Log.log4netConfigurator.FlushBuffers();
+            string strLine = Array.Find(ReadShared(global::Shared.Log.log4netConfigurator.LogFilePhysical), l => l.Contains(strMarker));
+            Assert.NotNull(strLine);
+            Assert.Contains("ERROR", strLine);
+            Assert.Contains("JavaScript", strLine);
+        }
+
+        private static string[] ReadShared(string strFile)
+        {
+            using (var fs = new FileStream(strFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(fs))
+                return reader.ReadToEnd().Split('\n');
+        }
+
+        [Fact]
         public void AWallNeedsTwoPoints()
         {
-            using (var page = new Page())
             using (var watcher = new Ui.DialogWatcher())
             {
                 // the wall's points are parsed before the model is asked for; one point is refused

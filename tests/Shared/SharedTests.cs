@@ -7,7 +7,7 @@ using CityViewer.XML.Tools;
 using Shared.Classes;
 using Xunit;
 
-namespace Tests.Shared
+namespace Tests.SharedClasses
 {
     public class LocationTests
     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using MelnoNo.BasicRuntime.CCF;
 using MelnoNo.BasicRuntime.Geometry;
+using MelnoNo.BasicRuntime.Utils;
 using Shared.Classes;
 using Shared.Interfaces;
 using Shared.Interfaces.Delegates;
@@ -41,7 +42,15 @@ namespace MelnoNo.BasicRuntime.Services
         /// <summary>Raised when a flight or jump has ended or was stopped.</summary>
         public event EventHandler NavigationStopped;
 
-        public ViewerState Status { get; private set; } = ViewerState.Deactive;
+        private ViewerState _status = ViewerState.Deactive;
+        private RouteManager _route;
+
+        /// <summary>Active while a flight runs; while a route plays (Play with a listener) the route's status.</summary>
+        public ViewerState Status
+        {
+            get { return _status == ViewerState.Deactive && _route != null ? _route.Status : _status; }
+            private set { _status = value; }
+        }
 
         internal FlightService(CityModel model, BasicRuntime runtime) : base(ModelPermission.None, model)
         {
@@ -114,6 +123,41 @@ namespace MelnoNo.BasicRuntime.Services
         public void Stop()
         {
             Finish(false);
+            _route?.Stop();
+        }
+
+        #endregion
+        #region Route playing (handed on to the RouteManager)
+
+        private RouteManager Route
+        {
+            get { return _route ?? (_route = RouteManager.GetInstance(_runtime)); }
+        }
+
+        /// <summary>Camera speed of a played route in m/s.</summary>
+        public float CameraSpeed
+        {
+            get { return Route.CameraSpeed; }
+            set { Route.CameraSpeed = value; }
+        }
+
+        /// <summary>Plays a route through the waypoints at CameraSpeed; the listener gets the frames and status changes.</summary>
+        public void Play(RouteManager.IRouteManagerListener listener, IList<Location> wayPoints)
+        {
+            Finish(false);
+            Route.Stop();
+            Route.SetWaypoints(new List<Location>(wayPoints));
+            Route.Play(listener);
+        }
+
+        public void Pause()
+        {
+            _route?.Pause();
+        }
+
+        public void Resume()
+        {
+            _route?.Resume();
         }
 
         #endregion
@@ -213,6 +257,12 @@ namespace MelnoNo.BasicRuntime.Services
         protected internal override void Dispose()
         {
             Finish(false);
+            if (_route != null)
+            {
+                _route.Stop();
+                _route.Dispose();
+                _route = null;
+            }
             _runtime = null;
             base.Dispose();
         }

@@ -42,7 +42,10 @@ namespace MelnoNo.BasicRuntime.Utils
             Playing = Navigating,
             // the names that the desktop viewer's road condition view uses (p002)
             Started = Navigating,
-            NeverStarted = Stopped
+            NeverStarted = Stopped,
+            // the names that the first commit's FlightService status (ViewerState) uses
+            Deactive = Stopped,
+            Active = Navigating
         }
 
         /// <summary>

@@ -947,9 +947,12 @@ namespace MelnoNo.DesktopViewer.UI.General
                 // under the calling assembly's revision key.
                 ToolStripManager.LoadSettings(form, "Brightwater_" + Paths.GetAssemblyRevision(Assembly.GetExecutingAssembly()));
                 // Move all Toolbars to the bottom because we reversed the locations
-                foreach (ToolStrip ts in _tscMainContainer.TopToolStripPanel.Controls)
+                // (Mono's control enumerator throws once a strip leaves the collection; .NET's goes on
+                // at the next index, so every second strip moves. This loop does the same on both.)
+                Control.ControlCollection tops = _tscMainContainer.TopToolStripPanel.Controls;
+                for (int i = 0; i < tops.Count; i++)
                 {
-                    ts.Parent = _tscMainContainer.BottomToolStripPanel;
+                    tops[i].Parent = _tscMainContainer.BottomToolStripPanel;
                 }
 
                 ToolStripManager.LoadSettings(form, "Brightwater_" + Paths.GetAssemblyRevision(Assembly.GetCallingAssembly()));
@@ -958,7 +961,13 @@ namespace MelnoNo.DesktopViewer.UI.General
                 // and made visible, so the user can never lose it.
                 if (_stripMainMenu.Parent != _tscMainContainer.TopToolStripPanel)
                 {
+                    // (Mono's panel does not grow for a strip added after the others, so the menu
+                    // would be cut off below them: it is put back as the first strip.)
+                    Control[] others = new Control[tops.Count];
+                    tops.CopyTo(others, 0);
+                    tops.Clear();
                     _stripMainMenu.Parent = _tscMainContainer.TopToolStripPanel;
+                    tops.AddRange(others);
                 }
                 if (!_stripMainMenu.Visible)
                 {

@@ -1,13 +1,19 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using MelnoNo.BasicRuntime.CCF;
+using MelnoNo.BasicRuntime.Domain;
 using MelnoNo.BasicRuntime.Streaming;
 using Shared.CCF3;
+using SlimMath;
 using Xunit;
+using Runtime = MelnoNo.BasicRuntime.BasicRuntime;
 
 namespace Tests.MelnoNoBasicRuntime.Model
 {
     // The model's files are named after their block ("X_Y.ccg"), the streamer reads the index back
-    // from the name, and the loader looks blocks up by index; model parts are found again from the
-    // address text a serialized object id holds.
+    // from the name, and the loader looks blocks up by index; a serialized object id finds its
+    // model part again by the address text and its segment by the index text.
     public class ModelUrlAndBlockIndexTests
     {
         [Theory]
@@ -34,40 +40,57 @@ namespace Tests.MelnoNoBasicRuntime.Model
         public void TextureNameOfASegmentNamesItsBlockAndCell()
         {
             var idx = new BlockSegmentIdx(new BlockIdx(-2, 5), 3, 0);
-            string name = idx + ".cct";
+            string name = idx + ".segment.cct";
             var descr = new StreamingManager.CcfFileDescription(StreamingManager.GetCcfFileTypeFromName(name), -2, 5, 3, 0, ModelUrl.MainURL);
 
-            Assert.Equal("-2_5_3_0.cct", name);
+            Assert.Equal("-2_5_3_0.segment.cct", name);
             Assert.Equal(StreamingManager.CCFFileType.CCTSegment, descr.Type);
             Assert.Equal(new BlockIdx(-2, 5), new BlockIdx(name));
             Assert.Equal(idx, new BlockSegmentIdx(new BlockIdx(descr.BlockIndexX, descr.BlockIndexZ), new LocalSegmentIdx(descr.IndexX, descr.IndexZ)));
         }
 
         [Fact]
-        public void ModelPartIsFoundAgainFromItsAddressText()
+        public void PickedObjectIdRoundTripsThroughItsText()
         {
-            ModelUrl part = ModelUrl.GetInstance("http://127.0.0.1/models/part2/model.ccf");
-            var urls = new List<ModelUrl> { ModelUrl.MainURL, part };
-
-            foreach (ModelUrl url in urls)
+            string dir = Path.Combine(Path.GetTempPath(), "ccf3-id-" + Guid.NewGuid().ToString("N"));
+            BlockGeometry block = null;
+            Exception failure;
+            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(dir), r =>
             {
-                string text = "" + url.Url;   // as an object id stores it
-                ModelUrl found = null;
-                foreach (ModelUrl candidate in urls)
-                    if (candidate.Equals(text))
-                        found = candidate;
-                Assert.Same(url, found);
-            }
-            Assert.Same(part, ModelUrl.GetInstance(part.Url));
-            Assert.Same(ModelUrl.MainURL, ModelUrl.GetInstance(null));
-        }
+                var loaded = r.Model.BlockManager.ModelLoader.LoadedBlocksByIndex;
+                lock (loaded)
+                    loaded.TryGetValue(new BlockIdx(1, 1), out block);
+                return block != null && block.CollisionLoaded;
+            }, out failure);
+            try
+            {
+                Assert.Null(failure);
+                CityModel model = runtime.Model;
+                float fDist;
+                var hit = (SegmentTriangleId)model.BlockManager.CollisionManager.Collision(
+                    new Ray(new Vector3(4, 20, 6), new Vector3(0, -1, 0)), new CollisionParam(true, false, false), out fDist);
 
-        [Fact]
-        public void SegmentIndexTextRoundTrips()
-        {
-            var idx = new GlobalSegmentIdx(-17, 4);
-            Assert.Equal(idx, new GlobalSegmentIdx(idx.ToString()));
-            Assert.NotEqual(new GlobalGridIdx(1, 1, 0), new GlobalGridIdx(1, 1, GlobalGridIdx.NoVariant));
+                // as a hidden object is kept in a project: the model part by its address text, the
+                // segment by its index text
+                var back = (BuildingId)model.DeserializeIObjectId("id", model.SerializeIObjectId(hit));
+
+                Assert.Same(ModelUrl.MainURL, back.ParentId.Url);
+                Assert.Equal(hit.ParentSegmentIndex, back.ParentId.ParentSegmentIndex);
+                Assert.Equal(hit.Index, back.ParentId.Index);
+            }
+            finally
+            {
+                if (runtime != null)
+                    runtime.Dispose();
+                try
+                {
+                    Directory.Delete(dir, true);
+                }
+                catch (IOException)
+                {
+                    // the cache may still hold a file open for a moment
+                }
+            }
         }
     }
 }

@@ -9,18 +9,18 @@ using Feature = Shared.XML.CompactCityFeature.CompactCityFeature;
 namespace Tests.MelnoNoBasicRuntime.Model
 {
     /// <summary>
-    /// Writes a small model in format 3: the model file (test.ccf) naming the hash of the header and the
-    /// application that may open it (ApplicationId),
-    /// and in its folder "model" the header (model.ccm) and, for block 1_1, the geometry (1_1.ccg)
-    /// and buffers (1_1.ccb) of one variant: segment 0_0 with one square (two triangles from
-    /// (0,0,0) to (10,0,10), up axis Y) belonging to object "house-1".
+    /// Writes a small model in format 3: the model file (test.ccf) naming the hash of the header
+    /// and the application that may open it (ApplicationId), and in its folder "model" the header
+    /// (model.ccm) and, for block 1_1, the geometry (1_1.ccg) and buffers (1_1.ccb) of one
+    /// variant: segment 0_0 with one square (two triangles from (0,0,0) to (10,0,10), up axis Y)
+    /// belonging to object "house-1".
     /// </summary>
     internal static class SmallModelWriter
     {
         public const string ObjectId = "house-1";
         public const string ApplicationId = "Tests";
 
-        public static CompactCityModel Header()
+        private static CompactCityModel Header()
         {
             return new CompactCityModel
             {
@@ -37,7 +37,7 @@ namespace Tests.MelnoNoBasicRuntime.Model
                 BlocksMaxZ = 1,
                 ModelTransformation = new CompactCityModel.ModelTransformationType { OriginTranslation = "350000,5600000,0", UpDirection = "0,1,0" },
                 BoundingBox = new CompactCityModel.BoundingBoxType { Center = "50,5,50", Width = 100m, Height = 10m, Depth = 100m },
-                GeometryVariants = new CompactCityModelModelVariant { new CompactCityModelModelVariant.Variant { Name = "COMMON" } },
+                GeometryVariants = new CompactCityModelModelVariant { new CompactCityModelModelVariant.Variant { Name = "COMMON", UsedObjectTypes = ObjectTypeBits.Polygon } },
                 Blocks = new List<CompactCityModelBlock> { new CompactCityModelBlock { IndexX = 1, IndexY = 1, BlockMinY = 0f, BlockMaxY = 10f } }
             };
         }

@@ -62,11 +62,6 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
             _tool.CreateLayerAsync(strName, strSource, layerAttributes, strLabelAttribute, strHeightAttribute, strScaleAttribute, strColorAttribute, strActionAttribute, strSymbolAttribute, sourceType, strUserPwd, bHideInitially);
         }
 
-        public int CreateFeatureLayer(string strName, string strSource, List<Pair<string, int>> layerAttributes, string strLabelAttribute, string strHeightAttribute, string strScaleAttribute, string strColorAttribute, string strActionAttribute, string strSymbolAttribute, FEATURE_SOURCE_TYPE sourceType, string strUserPwd, bool bHideInitially)
-        {
-            return _tool.CreateLayer(strName, strSource, layerAttributes, strLabelAttribute, strHeightAttribute, strScaleAttribute, strColorAttribute, strActionAttribute, strSymbolAttribute, sourceType, strUserPwd, bHideInitially);
-        }
-
         public bool RemoveFeatureLayer(int iLayer) { return _tool.RemoveLayer(iLayer); }
         public int GetFeatureLayerCount() { return _tool.LayerCount; }
         public int GetLayerIndex(string strName) { return _tool.GetLayerIndex(strName); }

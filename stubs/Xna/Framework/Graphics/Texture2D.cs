@@ -41,6 +41,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 case SurfaceFormat.Dxt3:
                 case SurfaceFormat.Dxt5: return Math.Max(1, (width + 3) / 4) * Math.Max(1, (height + 3) / 4) * 16;
                 case SurfaceFormat.Alpha8: return width * height;
+                case SurfaceFormat.Bgr24: return width * height * 3;
                 case SurfaceFormat.Bgr565:
                 case SurfaceFormat.Bgra5551:
                 case SurfaceFormat.Bgra4444:

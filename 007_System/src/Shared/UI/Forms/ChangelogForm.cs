@@ -31,6 +31,8 @@ namespace Shared.UI.Forms
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom, Height = 28 };
             Controls.Add(text);
             Controls.Add(ok);
+            // shown modeless too (Show(owner)), where DialogResult alone does not close the form
+            ok.Click += delegate { if (!Modal) Close(); };
             AcceptButton = CancelButton = ok;
         }
 

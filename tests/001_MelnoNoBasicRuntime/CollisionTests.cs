@@ -1,0 +1,76 @@
+using System;
+using MelnoNo.BasicRuntime.CCF;
+using MelnoNo.BasicRuntime.Domain;
+using MelnoNo.BasicRuntime.Geometry;
+using MelnoNo.BasicRuntime.Overlays;
+using Shared.CCF3;
+using SlimMath;
+using Tests.MelnoNoBasicRuntime.Model;
+using Xunit;
+using Runtime = MelnoNo.BasicRuntime.BasicRuntime;
+
+namespace Tests.MelnoNoBasicRuntime
+{
+    /// <summary>
+    /// Picking: a ray through the opened small model hits the triangles of its square, through
+    /// the collision manager, and names the object they belong to; a ray beside it hits nothing.
+    /// A box overlay placed on the model is picked the same way.
+    /// </summary>
+    public class CollisionTests : ModelFolderTest
+    {
+        [Fact]
+        public void RayPicksTheSquaresTriangles()
+        {
+            Exception failure;
+            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1))?.CollisionLoaded == true, out failure);
+            BlockGeometry block = OpenedModel.LoadedBlock(runtime, new BlockIdx(1, 1));
+            try
+            {
+                Assert.Null(failure);
+                Assert.NotNull(block);
+                CityModel model = runtime.Model;
+                var param = new CollisionParam(true, false, false);
+                float fDist;
+
+                IObjectId hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4, 20, 6), new Vector3(0, -1, 0)), param, out fDist);
+                Assert.NotNull(hit);
+                Assert.Equal(20f, fDist, 3);
+                Assert.Equal(SmallModelWriter.ObjectId, model.GetSemanticGroupId(hit).value1);
+
+                Assert.Null(model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(14, 20, 6), new Vector3(0, -1, 0)), param, out fDist));
+                Assert.Equal(float.MaxValue, fDist);
+            }
+            finally
+            {
+                if (runtime != null)
+                    runtime.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RayPicksABoxOverlay()
+        {
+            Exception failure;
+            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1)) != null, out failure);
+            try
+            {
+                Assert.Null(failure);
+                CityModel model = runtime.Model;
+                var box = new BoundingBox3D(new Vector3(2, 0, 2), new Vector3(8, 10, 8));
+                var overlay = model.OverlayManager.CreateBox(box, Microsoft.Xna.Framework.Graphics.Color.Red, BoxGeometryCenterPosition.Center, Overlay.OverlayKind.Stock);
+                var param = new CollisionParam(false, false, true);
+                float fDist;
+
+                IObjectId hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4, 20, 6), new Vector3(0, -1, 0)), param, out fDist);
+                Assert.NotNull(hit);
+                Assert.Equal(10f, fDist, 3);
+                Assert.Same(overlay, hit);
+            }
+            finally
+            {
+                if (runtime != null)
+                    runtime.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading;
+using System.Windows.Forms;
+using MelnoNo.DesktopViewer.UI.General;
+using Xunit;
+
+namespace Tests.DesktopViewer
+{
+    /// <summary>
+    /// The main window (CityViewerForm with its CityViewerControl) opens, and every enabled item of
+    /// its menus and toolbars runs without an exception: the windows they open are closed again,
+    /// an exception form (the program's last-chance handler) counts as a failure.
+    /// </summary>
+    public class MainWindowTests
+    {
+        // Ends the program, closes the model, or restarts and leaves the test's process.
+        private static readonly HashSet<string> Skipped = new HashSet<string> { "_itemExit", "_itemClose", "_itemCloseProject" };
+
+        [Fact]
+        public void MenusAndToolbarsOpenTheirWindowsWithoutExceptions()
+        {
+            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
+            EnsureEntryAssembly();
+            var failures = new List<string>();
+            var opened = new List<string>();
+            ThreadExceptionEventHandler onThreadException = (s, e) => failures.Add("thread exception: " + e.Exception);
+            Application.ThreadException += onThreadException;
+            Func<Form, bool> answer = form =>
+            {
+                string strType = form.GetType().Name;
+                // (the feedback form is also a window of the Help menu)
+                if (strType == "ExceptionForm")
+                    failures.Add(strType + ": " + AllText(form));
+                return true;
+            };
+            CityViewerForm main = null;
+            try
+            {
+                // the start-up windows (changelog, tips) are closed, the main window stays
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && answer(f)))
+                {
+                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                    main.Show();
+                    Ui.WaitFor(() => false, 3000);
+                }
+                Assert.True(main.Visible, "main window not shown (disposed: " + main.IsDisposed + "); " + string.Join("; ", failures));
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                var menu = Ui.Get<MenuStrip>(control, "_stripMainMenu");
+                var container = Ui.Get<ToolStripContainer>(control, "_tscMainContainer");
+                // the main menu is shown, inside its panel (not cut off below the toolbars)
+                Assert.True(menu.Visible && menu.Parent == container.TopToolStripPanel && menu.Bottom <= container.TopToolStripPanel.Height,
+                    "menu at " + menu.Bounds + " in a panel of height " + container.TopToolStripPanel.Height);
+                Assert.Equal("File", menu.Items[0].Text);
+
+                var items = new List<ToolStripItem>();
+                foreach (ToolStripMenuItem top in menu.Items.OfType<ToolStripMenuItem>().Where(i => i.Available))
+                    Collect(top, items);
+                foreach (ToolStrip strip in container.TopToolStripPanel.Controls.OfType<ToolStrip>().Where(s => !(s is MenuStrip) && s.Visible))
+                    items.AddRange(strip.Items.OfType<ToolStripButton>().Where(b => b.Available && b.Enabled));
+                Assert.True(items.Count > 20, "only " + items.Count + " menu items and buttons");
+
+                foreach (ToolStripItem item in items)
+                {
+                    if (Skipped.Contains(item.Name) || !item.Enabled)
+                        continue;
+                    string strItem = !string.IsNullOrEmpty(item.Name) ? item.Name : !string.IsNullOrEmpty(item.Text) ? item.Text : item.ToolTipText;
+                    using (var watcher = new Ui.DialogWatcher(answer))
+                    {
+                        int iBefore = failures.Count;
+                        try
+                        {
+                            item.PerformClick();
+                        }
+                        catch (Exception ex)
+                        {
+                            failures.Add(strItem + ": " + ex);
+                        }
+                        Ui.WaitFor(() => false, 400);
+                        for (int i = iBefore; i < failures.Count; i++)
+                            failures[i] = strItem + " -> " + failures[i];
+                        opened.AddRange(watcher.Seen.Select(f => strItem + " -> " + f.GetType().Name));
+                        // closed dialogs (ShowDialog) are not disposed (the tool windows are kept for reuse); Mono's finalizer of their tool
+                        // strip hosts fails once the display is gone and ends the runner
+                        foreach (Form form in watcher.Seen.Where(f => !f.IsDisposed && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+                            form.Dispose();
+                    }
+                }
+                Console.WriteLine("opened: " + string.Join(", ", opened));
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine + Environment.NewLine, failures));
+            }
+            finally
+            {
+                Application.ThreadException -= onThreadException;
+                if (main != null)
+                {
+                    using (new Ui.DialogWatcher())
+                    {
+                        main.Close();
+                        Ui.WaitFor(() => false, 500);
+                    }
+                    main.Dispose();
+                }
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        /// <summary>
+        /// The control reads its version and settings from Assembly.GetEntryAssembly(), which is null
+        /// in the runner's test domain: an empty program is run in the domain once, which makes it
+        /// the entry assembly (Mono sets the domain's entry assembly on its first ExecuteAssembly).
+        /// </summary>
+        internal static void EnsureEntryAssembly()
+        {
+            if (Assembly.GetEntryAssembly() != null)
+                return;
+            string strDir = Ui.NewFolder();
+            var name = new AssemblyName("DesktopViewerTestEntry");
+            AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, strDir);
+            ModuleBuilder module = builder.DefineDynamicModule(name.Name, name.Name + ".exe");
+            TypeBuilder type = module.DefineType("Program", TypeAttributes.Public);
+            MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            type.CreateType();
+            builder.SetEntryPoint(main);
+            builder.Save(name.Name + ".exe");
+            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(strDir, name.Name + ".exe"));
+        }
+
+        /// <summary>The leaves below a menu item; drop-downs are opened first, as some fill themselves then.</summary>
+        private static void Collect(ToolStripMenuItem item, List<ToolStripItem> leaves)
+        {
+            if (!item.HasDropDownItems)
+            {
+                leaves.Add(item);
+                return;
+            }
+            item.ShowDropDown();
+            Ui.WaitFor(() => false, 50);
+            foreach (ToolStripMenuItem child in item.DropDownItems.OfType<ToolStripMenuItem>().Where(i => i.Available).ToList())
+                Collect(child, leaves);
+            item.HideDropDown();
+        }
+
+        private static string AllText(Control control)
+        {
+            var parts = new List<string> { control.Text };
+            foreach (Control child in control.Controls)
+                parts.Add(AllText(child));
+            string strText = string.Join(" | ", parts.Where(p => !string.IsNullOrWhiteSpace(p)));
+            return strText.Length > 1500 ? strText.Substring(0, 1500) : strText;
+        }
+    }
+}
