@@ -289,10 +289,11 @@ namespace Shared.Classes
             }
         }
 
-        /// <summary>MD5 of a file's content as lower-case hex.</summary>
-        public static string GetMD5HashAsString(string strFile)
+        /// <summary>MD5 of the text (UTF-8) as lower-case hex: the key of a file known by its name
+        /// before it is downloaded (an extra such as "extras/compass.png", a "basic.ccq").</summary>
+        public static string GetMD5HashAsString(string str)
         {
-            using (Stream s = new FileStream(strFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (Stream s = new MemoryStream(Encoding.UTF8.GetBytes(str)))
                 return MD5Hash.ComputeHash(s);
         }
 

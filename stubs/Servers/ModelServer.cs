@@ -1,21 +1,21 @@
-// Replacement model streaming server (the product's model servers can't be had): serves a model
-// folder, laid out as on disk (NAME.ccf, model/model.ccm, model/X_Y.ccg ...), over HTTP as the
-// runtime's streaming path fetches it: the model file and every ".z.." file that is asked for where
-// only its ".c.." file lies are sent packed in a 7z archive (the client unpacks what it downloads
-// with 7z), other files as they are; a Range header is answered with that part of the file.
+// Replacement model streaming server (the product's model servers can't be had): publishes a model
+// folder as laid out on disk (NAME.ccf, model/model.ccm, model/X_Y.ccg ...) in the form that the
+// runtime streams: each model file packed in a 7z archive (model/X_Y.zcg for model/X_Y.ccg,
+// model/model.zcm for the header, the model file under its own name), the header's entries naming
+// the size of the packed file that is served, the model file naming the hash of that header.
+// Other files go as they are; a Range header is answered with that part of the file.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text.RegularExpressions;
+using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
 
 namespace Stubs.Servers
 {
     public class ModelServer : SmallHttpServer
     {
         private readonly string _strFolder;
-        // packed files by path, so that every range of a file is cut from the same bytes
-        private readonly Dictionary<string, Tuple<DateTime, byte[]>> _dicPacked = new Dictionary<string, Tuple<DateTime, byte[]>>();
 
         public ModelServer(int port, string strFolder) : base(port)
         {
@@ -52,50 +52,77 @@ namespace Stubs.Servers
             return response;
         }
 
-        /// <summary>The bytes sent for path: the file itself, or packed as the client expects it; null when there is none.</summary>
+        /// <summary>The bytes sent for path, packed and published as the client expects them; null when there is none.</summary>
         private byte[] Content(string path)
         {
-            string name = Path.GetFileName(path);
             string ext = Path.GetExtension(path).ToLowerInvariant();
             if (File.Exists(path))
-            {
-                if (ext == ".ccf" && !IsArchive(path))
-                    return Packed(path);
-                return File.ReadAllBytes(path);
-            }
+                return ext == ".ccf" && !IsArchive(path) ? SevenZip(Path.GetFileName(path), PublishedCcf(path)) : File.ReadAllBytes(path);
             // X.zcm, X.zcg, X.zcb ... that the folder holds only unpacked as X.ccm, X.ccg, X.ccb ...
-            if (ext.StartsWith(".z") && ext.Length > 2)
+            string unpacked = Unpacked(path);
+            if (unpacked == null)
+                return null;
+            return SevenZip(Path.GetFileName(unpacked), Path.GetFileName(unpacked) == "model.ccm" ? PublishedCcm(unpacked) : File.ReadAllBytes(unpacked));
+        }
+
+        private static string Unpacked(string path)
+        {
+            string ext = Path.GetExtension(path).ToLowerInvariant();
+            if (!ext.StartsWith(".z") || ext.Length < 3)
+                return null;
+            string unpacked = Path.ChangeExtension(path, ".c" + ext.Substring(2));
+            return File.Exists(unpacked) ? unpacked : null;
+        }
+
+        /// <summary>The model file, naming the hash of the header that is served.</summary>
+        private static byte[] PublishedCcf(string path)
+        {
+            string ccm = Path.Combine(Path.GetDirectoryName(path), "model", "model.ccm");
+            var doc = new XmlDocument();
+            doc.Load(path);
+            XmlNode hash = doc.DocumentElement == null ? null : doc.DocumentElement["CCMHash"];
+            if (hash == null || !File.Exists(ccm))
+                return File.ReadAllBytes(path);
+            using (MD5 md5 = MD5.Create())
+                hash.InnerText = BitConverter.ToString(md5.ComputeHash(PublishedCcm(ccm)));
+            return Bytes(doc);
+        }
+
+        /// <summary>The header, each entry whose file lies unpacked beside it naming the size of that file packed.</summary>
+        private static byte[] PublishedCcm(string path)
+        {
+            var doc = new XmlDocument();
+            doc.Load(path);
+            foreach (XmlElement entry in doc.SelectNodes("//*[@name and @size and @cchash]"))
             {
-                string unpacked = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(name) + ".c" + ext.Substring(2));
-                if (File.Exists(unpacked))
-                    return Packed(unpacked);
+                string unpacked = Unpacked(Path.Combine(Path.GetDirectoryName(path), entry.GetAttribute("name")));
+                if (unpacked != null)
+                    entry.SetAttribute("size", SevenZip(Path.GetFileName(unpacked), File.ReadAllBytes(unpacked)).Length.ToString());
             }
-            return null;
+            return Bytes(doc);
+        }
+
+        private static byte[] Bytes(XmlDocument doc)
+        {
+            using (var ms = new MemoryStream())
+            {
+                doc.Save(ms);
+                return ms.ToArray();
+            }
         }
 
         private static bool IsArchive(string path)
         {
-            var head = new byte[4];
+            var head = new byte[2];
             using (FileStream fs = File.OpenRead(path))
                 fs.Read(head, 0, head.Length);
             return (head[0] == 'P' && head[1] == 'K') || (head[0] == 0x37 && head[1] == 'z');
         }
 
-        private byte[] Packed(string path)
-        {
-            DateTime written = File.GetLastWriteTimeUtc(path);
-            lock (_dicPacked)
-            {
-                Tuple<DateTime, byte[]> packed;
-                if (!_dicPacked.TryGetValue(path, out packed) || packed.Item1 != written)
-                    _dicPacked[path] = packed = Tuple.Create(written, SevenZip(Path.GetFileName(path), File.ReadAllBytes(path)));
-                return packed.Item2;
-            }
-        }
-
         /// <summary>
         /// A 7z archive holding the one file stored (the "copy" method): the signature header, the
         /// file's bytes, and the header that describes them (7z's format description, 7zFormat.txt).
+        /// It holds no time, so a file is packed to the same bytes for each range that is asked.
         /// </summary>
         private static byte[] SevenZip(string name, byte[] content)
         {
@@ -107,6 +134,8 @@ namespace Stubs.Servers
             header.WriteByte(0x07); header.WriteByte(0x0B); Number(header, 1); header.WriteByte(0x00);   // UnPackInfo: one folder
             Number(header, 1); header.WriteByte(0x01); header.WriteByte(0x00);   // one coder, id 00 (copy)
             header.WriteByte(0x0C); Number(header, content.Length); header.WriteByte(0x00);
+            header.WriteByte(0x08); header.WriteByte(0x0A); header.WriteByte(0x01);   // SubStreamsInfo: the file's CRC
+            header.Write(BitConverter.GetBytes(Crc32(content)), 0, 4); header.WriteByte(0x00);
             header.WriteByte(0x00);                                     // end of MainStreamsInfo
             header.WriteByte(0x05); Number(header, 1);                  // FilesInfo: one file
             byte[] abName = Encoding.Unicode.GetBytes(name + "\0");

@@ -22,12 +22,9 @@ namespace SlimMath
 
         public ContainmentType Contains(ref Vector3 point) => this.ToXna().Contains(point.ToXna()).ToSlim();
         public ContainmentType Contains(ref BoundingBox box) => this.ToXna().Contains(box.ToXna()).ToSlim();
-        public ContainmentType Contains(ref BoundingSphere sphere) => this.ToXna().Contains(sphere.ToXna()).ToSlim();
 
         public bool Intersects(ref Ray ray) => ray.Intersects(ref this);
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
-        public bool Intersects(ref BoundingBox box) => this.ToXna().Intersects(box.ToXna());
-        public bool Intersects(ref BoundingSphere sphere) => this.ToXna().Intersects(sphere.ToXna());
 
         public static bool operator ==(BoundingBox a, BoundingBox b) => a.Minimum == b.Minimum && a.Maximum == b.Maximum;
         public static bool operator !=(BoundingBox a, BoundingBox b) => !(a == b);

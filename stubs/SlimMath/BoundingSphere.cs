@@ -16,14 +16,9 @@ namespace SlimMath
             Radius = radius;
         }
 
-        public ContainmentType Contains(ref Vector3 point) => this.ToXna().Contains(point.ToXna()).ToSlim();
-        public ContainmentType Contains(ref BoundingBox box) => this.ToXna().Contains(box.ToXna()).ToSlim();
-        public ContainmentType Contains(ref BoundingSphere sphere) => this.ToXna().Contains(sphere.ToXna()).ToSlim();
 
         public bool Intersects(ref Ray ray) => ray.Intersects(ref this);
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
-        public bool Intersects(ref BoundingSphere sphere) => this.ToXna().Intersects(sphere.ToXna());
-        public bool Intersects(ref BoundingBox box) => box.ToXna().Intersects(this.ToXna());
 
         public static bool operator ==(BoundingSphere a, BoundingSphere b) => a.Center == b.Center && a.Radius == b.Radius;
         public static bool operator !=(BoundingSphere a, BoundingSphere b) => !(a == b);

@@ -64,12 +64,9 @@ namespace SlimMath
         /// <summary>The inverse, computed by the XNA stand-in's Matrix (same layout).</summary>
         public static Matrix Invert(Matrix m) => FromXna(Microsoft.Xna.Framework.Matrix.Invert(ToXna(m)));
 
-        public static void Invert(ref Matrix value, out Matrix result) { result = Invert(value); }
-
         public void Invert() { this = Invert(this); }
 
         public static Matrix Multiply(Matrix left, Matrix right) => left * right;
-        public static void Multiply(ref Matrix left, ref Matrix right, out Matrix result) { result = left * right; }
 
         public static Matrix operator *(Matrix left, Matrix right) => FromXna(ToXna(left) * ToXna(right));
 

@@ -31,7 +31,6 @@ namespace SlimMath
             if (len > 1e-6f) { Normal /= len; D /= len; }
         }
 
-        public bool Intersects(ref Ray ray) => ray.Intersects(ref this);
         public bool Intersects(ref Ray ray, out float distance) => ray.Intersects(ref this, out distance);
 
         public static bool operator ==(Plane a, Plane b) => a.Normal == b.Normal && a.D == b.D;

@@ -58,16 +58,13 @@ namespace SlimMath
         }
 
         public static Vector3 Normalize(Vector3 value) { value.Normalize(); return value; }
-        public static void Normalize(ref Vector3 value, out Vector3 result) { result = Normalize(value); }
 
         public static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        public static void Dot(ref Vector3 a, ref Vector3 b, out float result) { result = Dot(a, b); }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         }
-        public static void Cross(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Cross(a, b); }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).Length;
 
@@ -93,7 +90,6 @@ namespace SlimMath
                                v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33 + m.M43,
                                v.X * m.M14 + v.Y * m.M24 + v.Z * m.M34 + m.M44);
         }
-        public static void Transform(ref Vector3 v, ref Matrix m, out Vector4 result) { result = Transform(v, m); }
 
         /// <summary>(X, Y, Z, 0) times the matrix.</summary>
         public static Vector3 TransformNormal(Vector3 n, Matrix m)
@@ -102,7 +98,6 @@ namespace SlimMath
                                n.X * m.M12 + n.Y * m.M22 + n.Z * m.M32,
                                n.X * m.M13 + n.Y * m.M23 + n.Z * m.M33);
         }
-        public static void TransformNormal(ref Vector3 n, ref Matrix m, out Vector3 result) { result = TransformNormal(n, m); }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

@@ -14,11 +14,37 @@ namespace WeifenLuo.WinFormsUI.Docking
 
         public DockContent()
         {
+            // Hosted as a child from the start: Mono recreates the handles of a form and of all its
+            // controls when TopLevel changes (Windows only reparents them), and a content's control
+            // handle may already be in native hands when it is docked (the 3D view's render target).
+            // Shown on its own (Show/ShowDialog without a panel) it becomes a top-level window again.
+            TopLevel = false;
             ShowHint = DockState.Document;
             DockAreas = DockAreas.Float | DockAreas.DockLeft | DockAreas.DockRight | DockAreas.DockTop | DockAreas.DockBottom | DockAreas.Document;
         }
 
         public event EventHandler DockStateChanged;
+
+        protected override void SetVisibleCore(bool value)
+        {
+            if (value && !TopLevel && Parent == null)
+                TopLevel = true;
+            base.SetVisibleCore(value);
+        }
+
+        public new DialogResult ShowDialog()
+        {
+            if (!TopLevel && Parent == null)
+                TopLevel = true;
+            return base.ShowDialog();
+        }
+
+        public new DialogResult ShowDialog(IWin32Window owner)
+        {
+            if (!TopLevel && Parent == null)
+                TopLevel = true;
+            return base.ShowDialog(owner);
+        }
 
         /// <summary>The state used when Show(DockPanel) is called without one.</summary>
         [DefaultValue(DockState.Document)]

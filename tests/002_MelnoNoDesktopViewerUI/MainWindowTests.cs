@@ -98,12 +98,17 @@ namespace Tests.DesktopViewer
                 Application.ThreadException -= onThreadException;
                 if (main != null)
                 {
+                    var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                    var toolWindows = control == null ? new List<WeifenLuo.WinFormsUI.Docking.DockContent>() : new List<WeifenLuo.WinFormsUI.Docking.DockContent>(control.DockWindows);
                     using (new Ui.DialogWatcher())
                     {
                         main.Close();
                         Ui.WaitFor(() => false, 500);
                     }
                     main.Dispose();
+                    foreach (Form form in toolWindows.Cast<Form>().Concat(Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly)).ToList())
+                        if (!form.IsDisposed)
+                            form.Dispose();
                 }
                 GC.Collect();
                 GC.WaitForPendingFinalizers();

@@ -34,6 +34,8 @@ namespace Tests.MelnoNoWebViewer
 
             public Page()
             {
+                // the runtime is a singleton: one that an earlier test left open would be used
+                DisposeRuntime();
                 IWebViewerNETEvents ev = Control;
                 ev.InitializationCompleteEvent += () => Events.Add("InitializationComplete");
                 ev.InitializationFailedEvent += () => Events.Add("InitializationFailed");
@@ -57,6 +59,13 @@ namespace Tests.MelnoNoWebViewer
             {
                 Form.Close();
                 Form.Dispose();
+                DisposeRuntime();
+            }
+
+            private static void DisposeRuntime()
+            {
+                MelnoNo.BasicRuntime.BasicRuntime.Instance?.Dispose();
+                MelnoNo.BasicRuntime.BasicRuntime.Instance = null;
             }
         }
 

@@ -76,7 +76,6 @@ namespace Microsoft.Xna.Framework
             }
             return intersects ? ContainmentType.Intersects : ContainmentType.Contains;
         }
-        public void Contains(ref BoundingBox box, out ContainmentType result) { result = Contains(box); }
 
         public ContainmentType Contains(BoundingSphere sphere)
         {
@@ -91,10 +90,8 @@ namespace Microsoft.Xna.Framework
             }
             return intersects ? ContainmentType.Intersects : ContainmentType.Contains;
         }
-        public void Contains(ref BoundingSphere sphere, out ContainmentType result) { result = Contains(sphere); }
 
         public bool Intersects(BoundingBox box) => Contains(box) != ContainmentType.Disjoint;
-        public void Intersects(ref BoundingBox box, out bool result) { result = Intersects(box); }
         public bool Intersects(BoundingSphere sphere) => Contains(sphere) != ContainmentType.Disjoint;
 
         /// <summary>The distance along the ray to where it enters the frustum, or null.</summary>

@@ -48,7 +48,6 @@ namespace Microsoft.Xna.Framework
 
         public bool Intersects(BoundingBox box) => box.Intersects(this);
         public float? Intersects(Ray ray) => ray.Intersects(this);
-        public void Intersects(ref Ray ray, out float? result) { result = ray.Intersects(this); }
         public PlaneIntersectionType Intersects(Plane plane) => plane.Intersects(this);
 
         public static bool operator ==(BoundingSphere a, BoundingSphere b) => a.Center == b.Center && a.Radius == b.Radius;

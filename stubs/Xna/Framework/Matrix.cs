@@ -64,7 +64,6 @@ namespace Microsoft.Xna.Framework
             return m;
         }
         public static Matrix CreateTranslation(Vector3 position) => CreateTranslation(position.X, position.Y, position.Z);
-        public static void CreateTranslation(ref Vector3 position, out Matrix result) { result = CreateTranslation(position); }
 
         public static Matrix CreateScale(float x, float y, float z)
         {
@@ -108,7 +107,6 @@ namespace Microsoft.Xna.Framework
             m.M31 = xz - c * xz + s * y; m.M32 = yz - c * yz - s * x; m.M33 = zz + c * (1f - zz);
             return m;
         }
-        public static void CreateFromAxisAngle(ref Vector3 axis, float angle, out Matrix result) { result = CreateFromAxisAngle(axis, angle); }
 
         /// <summary>Roll about Z, then pitch about X, then yaw about Y.</summary>
         public static Matrix CreateFromYawPitchRoll(float yaw, float pitch, float roll)
@@ -125,10 +123,6 @@ namespace Microsoft.Xna.Framework
                               x.Y, y.Y, z.Y, 0f,
                               x.Z, y.Z, z.Z, 0f,
                               -Vector3.Dot(x, cameraPosition), -Vector3.Dot(y, cameraPosition), -Vector3.Dot(z, cameraPosition), 1f);
-        }
-        public static void CreateLookAt(ref Vector3 cameraPosition, ref Vector3 cameraTarget, ref Vector3 cameraUpVector, out Matrix result)
-        {
-            result = CreateLookAt(cameraPosition, cameraTarget, cameraUpVector);
         }
 
         public static Matrix CreateWorld(Vector3 position, Vector3 forward, Vector3 up)
@@ -215,10 +209,8 @@ namespace Microsoft.Xna.Framework
                               inv[8] * r, inv[9] * r, inv[10] * r, inv[11] * r,
                               inv[12] * r, inv[13] * r, inv[14] * r, inv[15] * r);
         }
-        public static void Invert(ref Matrix matrix, out Matrix result) { result = Invert(matrix); }
 
         public static Matrix Multiply(Matrix a, Matrix b) => a * b;
-        public static void Multiply(ref Matrix a, ref Matrix b, out Matrix result) { result = a * b; }
         public static Matrix Multiply(Matrix a, float s) => a * s;
 
         public static Matrix operator *(Matrix a, Matrix b)

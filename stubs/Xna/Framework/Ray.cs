@@ -21,7 +21,6 @@ namespace Microsoft.Xna.Framework
             if (tMax < 0f) return null;
             return tMin > 0f ? tMin : 0f;
         }
-        public void Intersects(ref BoundingBox box, out float? result) { result = Intersects(box); }
 
         private static bool Slab(float origin, float dir, float min, float max, ref float tMin, ref float tMax)
         {
@@ -45,7 +44,6 @@ namespace Microsoft.Xna.Framework
             if (closestSq > rSq) return null;
             return b - (float)Math.Sqrt((rSq - closestSq) / dirLenSq);
         }
-        public void Intersects(ref BoundingSphere sphere, out float? result) { result = Intersects(sphere); }
 
         public float? Intersects(Plane plane)
         {
@@ -55,7 +53,6 @@ namespace Microsoft.Xna.Framework
             if (t < 0f) return null;
             return t;
         }
-        public void Intersects(ref Plane plane, out float? result) { result = Intersects(plane); }
 
         public float? Intersects(BoundingFrustum frustum) => frustum.Intersects(this);
 

@@ -36,10 +36,8 @@ namespace Microsoft.Xna.Framework
         }
 
         public static Vector3 Normalize(Vector3 value) { value.Normalize(); return value; }
-        public static void Normalize(ref Vector3 value, out Vector3 result) { result = Normalize(value); }
 
         public static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        public static void Dot(ref Vector3 a, ref Vector3 b, out float result) { result = Dot(a, b); }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
@@ -48,21 +46,15 @@ namespace Microsoft.Xna.Framework
         public static void Cross(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Cross(a, b); }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).Length();
-        public static void Distance(ref Vector3 a, ref Vector3 b, out float result) { result = (a - b).Length(); }
         public static float DistanceSquared(Vector3 a, Vector3 b) => (a - b).LengthSquared();
 
         public static Vector3 Add(Vector3 a, Vector3 b) => a + b;
-        public static void Add(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a + b; }
         public static Vector3 Subtract(Vector3 a, Vector3 b) => a - b;
-        public static void Subtract(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = a - b; }
         public static Vector3 Multiply(Vector3 a, float s) => a * s;
         public static Vector3 Multiply(Vector3 a, Vector3 b) => a * b;
-        public static void Multiply(ref Vector3 a, float s, out Vector3 result) { result = a * s; }
 
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
-        public static void Min(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Min(a, b); }
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
-        public static void Max(ref Vector3 a, ref Vector3 b, out Vector3 result) { result = Max(a, b); }
         public static Vector3 Clamp(Vector3 v, Vector3 min, Vector3 max) => Min(Max(v, min), max);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float amount) => a + (b - a) * amount;
 

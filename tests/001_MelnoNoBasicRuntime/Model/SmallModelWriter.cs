@@ -73,7 +73,11 @@ namespace Tests.MelnoNoBasicRuntime.Model
         private static CompactCityModelEntry Entry(string folder, string name)
         {
             string path = Path.Combine(folder, name);
-            return new CompactCityModelEntry { name = name.Replace(".cc", ".zc"), cchash = Md5(path), size = new FileInfo(path).Length };
+            // the hash that the streaming path checks a downloaded file's content against
+            string hash;
+            using (FileStream fs = File.OpenRead(path))
+                hash = Shared.Classes.Tools.GetMD5HashAsString(fs);
+            return new CompactCityModelEntry { name = name.Replace(".cc", ".zc"), cchash = hash, size = new FileInfo(path).Length };
         }
 
         private static string Md5(string path)
