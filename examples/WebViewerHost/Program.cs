@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Windows.Forms;
 using MelnoNo.WebViewer;
 using WebViewer;
@@ -31,6 +32,9 @@ namespace WebViewerHost
                 else
                     _strModel = args[i];
             }
+            // a page hands the control a URL or a full path
+            if (_strModel != null && File.Exists(_strModel))
+                _strModel = Path.GetFullPath(_strModel);
 
             var form = new Form { Text = "WebViewerHost", ClientSize = new Size(1024, 700) };
             _ctrl = new WebViewerControl { Dock = DockStyle.Fill };
@@ -103,24 +107,40 @@ namespace WebViewerHost
             Call("IsModelLoaded()", () => _page.IsModelLoaded());
             double x = 0, y = 0, z = 0;
             Call("GetCameraPosition", () => Position(out x, out y, out z));
-            Call("GetCameraDirection", () => Format(_page.GetCameraDirectionX(), _page.GetCameraDirectionY(), _page.GetCameraDirectionZ()));
+            Call("GetCameraDirection", () => Direction());
 
             // navigate: a new position, a step forward, a turn, then read where the camera is
-            Call("SetCameraPosition(x + 10, y + 10, z + 5)", () => _page.SetCameraPosition(x + 10, y + 10, z + 5));
+            // (the sample model lies west and north of its start corner: geo X falls, Y grows)
+            Call("SetCameraPosition(x - 50, y + 20, z + 5)", () => _page.SetCameraPosition(x - 50, y + 20, z + 5));
             Call("GetCameraPosition", () => Position(out _, out _, out _));
             Call("MoveForwardBackward(5)", () => _page.MoveForwardBackward(5f));
-            Call("RotateLeftRight(0.5)", () => _page.RotateLeftRight(0.5f));
             Call("GetCameraPosition", () => Position(out _, out _, out _));
-            Call("SetCameraTarget(x, y, z)", () => _page.SetCameraTarget(x, y, z));
-            Call("GetCameraDirection", () => Format(_page.GetCameraDirectionX(), _page.GetCameraDirectionY(), _page.GetCameraDirectionZ()));
-            Call("GetCameraHeightAboveGround()", () => _page.GetCameraHeightAboveGround());
+            Call("RotateLeftRight(0.5)", () => _page.RotateLeftRight(0.5f));
+            Call("GetCameraDirection", () => Direction());
+            Call("SetCameraTarget(x - 50, y + 50, z - 20)", () => _page.SetCameraTarget(x - 50, y + 50, z - 20));
+            Call("GetCameraDirection", () => Direction());
 
-            // a wall through the model's middle (X,Y pairs)
-            string strWall = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", x - 20, y, x + 20, y);
-            Call("SetWall(" + strWall + ", 10, 1, 255, 0, 0)", () => _page.SetWall(strWall, 10f, 1f, 255, 0, 0));
-            Call("SetWallHeight(15)", () => _page.SetWallHeight(15f));
-            Call("ShowWall(1)", () => _page.ShowWall(1));
-            _bScriptDone = true;
+            // the blocks around the camera load while the page's message loop runs: the ground
+            // height and the wall's base are known once they are in
+            var timerLoaded = new Timer { Interval = 3000 };
+            timerLoaded.Tick += (s, e) =>
+            {
+                timerLoaded.Stop();
+                Call("GetCameraHeightAboveGround()", () => _page.GetCameraHeightAboveGround());
+
+                // a wall across the model's middle (X,Y pairs)
+                string strWall = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", x - 20, y + 50, x - 80, y + 50);
+                Call("SetWall(" + strWall + ", 10, 1, 255, 0, 0)", () => _page.SetWall(strWall, 10f, 1f, 255, 0, 0));
+                Call("SetWallHeight(15)", () => _page.SetWallHeight(15f));
+                Call("ShowWall(1)", () => _page.ShowWall(1));
+                _bScriptDone = true;
+            };
+            timerLoaded.Start();
+        }
+
+        private static string Direction()
+        {
+            return Format(_page.GetCameraDirectionX(), _page.GetCameraDirectionY(), _page.GetCameraDirectionZ());
         }
 
         private static string Position(out double x, out double y, out double z)

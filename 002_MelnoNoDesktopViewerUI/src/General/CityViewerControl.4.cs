@@ -57,6 +57,14 @@ namespace MelnoNo.DesktopViewer.UI.General
                     throw new RuntimeException();
                 }
 
+                // (Mono makes a new handle for the render target when its form is docked below,
+                // where Windows only reparents the window: the runtime is moved to the new one.)
+                _wndRender.RenderTarget.HandleCreated += delegate
+                {
+                    if (_runtime != null)
+                        _runtime.RenderControlHandle = _wndRender.RenderTarget.Handle;
+                };
+
                 // Input is enabled before the event handlers are attached and before the layout is
                 // restored.
                 InputEnabled = true;

@@ -220,7 +220,7 @@ namespace CityViewer.XML.Settings
 
         #region Camera and navigation
 
-        public CameraMode CameraMode { get; set; } = CameraMode.Perspective;
+        public CameraMode CameraMode { get; set; } = CameraMode.Exploration_Orbit_Model;
 
         /// <summary>Vertical field of view in radians.</summary>
         public float FieldOfView { get; set; } = (float)(Math.PI / 4);
