@@ -4,8 +4,10 @@ set -u
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build CityViewer.sln -nologo -v:q -clp:ErrorsOnly || exit 1
-runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -parallel none -xml bin/test-results.xml
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+rm -f bin/test-results.xml
+# -noappdomain: under Mono, unloading the test domain can time out in WinForms finalizers
+timeout 1800 xvfb-run -a mono "$runner" bin/Tests.dll -noshadow -noappdomain -parallel none -xml bin/test-results.xml
 rc=$?
 python3 - bin/test-results.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
