@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using MelnoNo.WebViewer;
+using Shared.XML.CompactCityFeature;
+using Tests.MelnoNoBasicRuntime.Model;
 using WebViewer;
 using Xunit;
 
@@ -145,6 +147,48 @@ namespace Tests.MelnoNoWebViewer
                 page.Access.MoveForwardBackward(5f);
                 Assert.Equal(0.0, page.Access.GetCameraPositionX());
                 Assert.Equal(-1, page.Access.StartMeasurement(0, 1f, 255, 0, 0, 0));
+            }
+        }
+
+        [Fact]
+        public void ALoadedModelIsNavigatedAndTheCameraReadBack()
+        {
+            // the small test model, granted to this control's application id
+            string strCcf = SmallModelWriter.Write(Ui.NewFolder());
+            var serializer = CompactCityFeature.GetSerializer();
+            CompactCityFeature feature;
+            using (FileStream fs = File.OpenRead(strCcf))
+                feature = (CompactCityFeature)serializer.Deserialize(fs);
+            feature.ApplicationRecords[0].Id = "WebViewer";
+            using (FileStream fs = File.Create(strCcf))
+                serializer.Serialize(fs, feature);
+
+            page.Access.LoadModel(strCcf);
+            try
+            {
+                Assert.True(Ui.WaitFor(() => page.Events.Contains("ModelLoaded") || page.Events.Contains("ModelLoadingFailed"), 20000));
+                Assert.Equal(1, page.Access.IsModelLoaded());
+                // the perspective camera (the user's settings, shared with other tests, may hold another)
+                page.Access.SetInteger(CONFIG_SETTING.CS_CAMERA_MODE, (int)CityViewer.XML.Types.CameraMode.Exploration_Orbit_Model);
+
+                // above the model's square (model X 0..10 lies west of the origin's easting)
+                page.Access.SetCameraPosition(349995, 5600005, 20);
+                Assert.Equal(349995, page.Access.GetCameraPositionX(), 2);
+                Assert.Equal(5600005, page.Access.GetCameraPositionY(), 2);
+                Assert.Equal(20, page.Access.GetCameraPositionZ(), 2);
+
+                // a step forward moves the camera along its (unit) direction, here towards a target
+                page.Access.SetCameraTarget(350005, 5600015, 20);
+                double dx = page.Access.GetCameraDirectionX(), dy = page.Access.GetCameraDirectionY(), dz = page.Access.GetCameraDirectionZ();
+                Assert.Equal(1.0, Math.Sqrt(dx * dx + dy * dy + dz * dz), 3);
+                page.Access.MoveForwardBackward(5f);
+                Assert.Equal(349995 + 5 * dx, page.Access.GetCameraPositionX(), 2);
+                Assert.Equal(5600005 + 5 * dy, page.Access.GetCameraPositionY(), 2);
+                Assert.Equal(20 + 5 * dz, page.Access.GetCameraPositionZ(), 2);
+            }
+            finally
+            {
+                page.Access.CloseModel();
             }
         }
 

@@ -1,7 +1,8 @@
 namespace CityViewer.XML.Types
 {
     /// <summary>
-    /// How the camera moves and projects.
+    /// How the camera moves and projects. The runtime's camera moves in the Exploration_* modes and
+    /// Topological; the viewers' names for the same modes stand as aliases of them.
     /// </summary>
     public enum CameraMode
     {
@@ -10,27 +11,27 @@ namespace CityViewer.XML.Types
         FREEFLY = Free,
         Fly,
         Helicopter,
-        Plane,
-        Pedestrian,
         Exploration_Walk,
+        Pedestrian = Exploration_Walk,
+        Walk = Exploration_Walk,
         Exploration_Orbit,
+        Plane = Exploration_Orbit,
+        Orbital = Exploration_Orbit,
         Exploration_Orbit_Model,
         Straddle,
         ROUTE_NAV,
         Custom,
-        Ortho,
-        Orthogonal = Ortho,
-        Orthographic = Ortho,
-        TOPVIEW,
         Topological,
+        Ortho = Topological,
+        Orthogonal = Topological,
+        Orthographic = Topological,
+        TOPVIEW = Topological,
         Isometric,
         FournPi,
         Screenshot,
         Background,
         RestrictCameraToModelTop,
         Street,
-        Orbital,
-        Walk,
         Stereo,
         Stereo3D,
         Flight,
