@@ -7,6 +7,7 @@ using System.Reflection.Emit;
 using System.Threading;
 using System.Windows.Forms;
 using MelnoNo.DesktopViewer.UI.General;
+using Tests.MelnoNoBasicRuntime.Model;
 using Xunit;
 
 namespace Tests.DesktopViewer
@@ -23,6 +24,22 @@ namespace Tests.DesktopViewer
 
         [Fact]
         public void MenusAndToolbarsOpenTheirWindowsWithoutExceptions()
+        {
+            ClickMenusAndToolbars(null);
+        }
+
+        /// <summary>With a model open (granted to the program's application id), the items that were disabled without one.</summary>
+        [Fact]
+        public void WithAModelTheItemsItEnablesOpenTheirWindowsWithoutExceptions()
+        {
+            ClickMenusAndToolbars(SmallModelWriter.Write(Ui.NewFolder(), "CityViewer"));
+        }
+
+        /// <summary>
+        /// Opens the main window and clicks its enabled items; with strModel, it then opens that model
+        /// and clicks only the items that the model enabled.
+        /// </summary>
+        private static void ClickMenusAndToolbars(string strModel)
         {
             string dummy = Ui.TempRoot; // settings of the program below the tests' folder
             EnsureEntryAssembly();
@@ -41,8 +58,8 @@ namespace Tests.DesktopViewer
             CityViewerForm main = null;
             try
             {
-                // the start-up windows (changelog, tips) are closed, the main window stays
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && answer(f)))
+                // the start-up windows (changelog, tips) are closed, the main window and its docked windows (the render target) stay
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent) && answer(f)))
                 {
                     main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
                     main.Show();
@@ -57,12 +74,34 @@ namespace Tests.DesktopViewer
                     "menu at " + menu.Bounds + " in a panel of height " + container.TopToolStripPanel.Height);
                 Assert.Equal("File", menu.Items[0].Text);
 
-                var items = new List<ToolStripItem>();
-                foreach (ToolStripMenuItem top in menu.Items.OfType<ToolStripMenuItem>().Where(i => i.Available))
-                    Collect(top, items);
-                foreach (ToolStrip strip in container.TopToolStripPanel.Controls.OfType<ToolStrip>().Where(s => !(s is MenuStrip) && s.Visible))
-                    items.AddRange(strip.Items.OfType<ToolStripButton>().Where(b => b.Available && b.Enabled));
-                Assert.True(items.Count > 20, "only " + items.Count + " menu items and buttons");
+                Func<List<ToolStripItem>> collectAll = () =>
+                {
+                    var all = new List<ToolStripItem>();
+                    foreach (ToolStripMenuItem top in menu.Items.OfType<ToolStripMenuItem>().Where(i => i.Available))
+                        Collect(top, all);
+                    foreach (ToolStrip strip in container.TopToolStripPanel.Controls.OfType<ToolStrip>().Where(s => !(s is MenuStrip) && s.Visible))
+                        all.AddRange(strip.Items.OfType<ToolStripButton>().Where(b => b.Available));
+                    return all;
+                };
+                List<ToolStripItem> items = collectAll();
+                Assert.True(items.Count(i => i.Enabled) > 20, "only " + items.Count(i => i.Enabled) + " menu items and buttons");
+                if (strModel != null)
+                {
+                    var disabled = new HashSet<ToolStripItem>(items.Where(i => !i.Enabled));
+                    bool bLoaded = false;
+                    Exception loadFailure = null;
+                    control.ModelLoaded += (s, e) => bLoaded = true;
+                    control.Runtime.ModelLoadingFailed += (s, e) => loadFailure = e.Value.value2;
+                    using (new Ui.DialogWatcher(answer))
+                    {
+                        control.LoadModel(strModel);
+                        Ui.WaitFor(() => bLoaded || loadFailure != null, 15000);
+                        Assert.True(bLoaded, "model not loaded: " + loadFailure + "; " + string.Join("; ", failures));
+                        Ui.WaitFor(() => false, 500);
+                    }
+                    items = collectAll().Where(disabled.Contains).ToList();
+                    Assert.True(items.Count(i => i.Enabled) > 3, "only " + items.Count(i => i.Enabled) + " items enabled by the model");
+                }
 
                 foreach (ToolStripItem item in items)
                 {

@@ -43,9 +43,9 @@ namespace Tests.MelnoNoBasicRuntime.Model
         }
 
         /// <summary>
-        /// Writes the model below folder and returns the path of its model file.
+        /// Writes the model below folder, granted to strApplicationId, and returns the path of its model file.
         /// </summary>
-        public static string Write(string folder)
+        public static string Write(string folder, string strApplicationId = ApplicationId)
         {
             string modelFolder = Path.Combine(folder, "model");
             Directory.CreateDirectory(modelFolder);
@@ -62,9 +62,9 @@ namespace Tests.MelnoNoBasicRuntime.Model
                 CompactCityModel.GetSerializer().Serialize(fs, header);
 
             string ccfPath = Path.Combine(folder, "test.ccf");
-            // the model may be opened by the application "Tests"
+            // the model may be opened by the application (by default "Tests")
             var feature = new Feature { CCMHash = Md5(ccmPath) };
-            feature.ApplicationRecords.Add(new ApplicationFeatureRecord { Id = ApplicationId });
+            feature.ApplicationRecords.Add(new ApplicationFeatureRecord { Id = strApplicationId });
             using (FileStream fs = File.Create(ccfPath))
                 Feature.GetSerializer().Serialize(fs, feature);
             return ccfPath;
