@@ -1049,7 +1049,9 @@ namespace MelnoNo.BasicRuntime
         /// Static so it can be used without a camera. The Farplane cap reads the most recently
         /// constructed camera, if there is one.
         /// </summary>
-        public static void GetFocusBoxValues(BoundingBox3D box, Location start, out Location locPosition, out SlimMath.Vector3 vecDirection, bool bOrientateNorthAfterNavigation = false)
+        /// <param name="forcePerspective">The values are those of the perspective camera, whatever
+        /// mode the camera is in; a caller that sets up a new view asks for that explicitly.</param>
+        public static void GetFocusBoxValues(BoundingBox3D box, Location start, out Location locPosition, out SlimMath.Vector3 vecDirection, bool bOrientateNorthAfterNavigation = false, bool forcePerspective = false)
         {
             SlimMath.Vector3 center = box.Center.Model;
             var radius = box.SphereRadius;

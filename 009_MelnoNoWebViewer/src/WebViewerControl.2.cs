@@ -428,7 +428,7 @@ namespace MelnoNo.WebViewer
                 Location locStart;
                 SlimMath.Vector3 vDirection;
                 BasicRuntime.Geometry.BoundingBox3D inputBox = new BasicRuntime.Geometry.BoundingBox3D(new Location(dBoxCenterX,dBoxCenterY,dBoxCenterZ).Model, (float)dBoxWidth, (float)dBoxHeight, (float)dBoxDepth);
-                Camera.GetFocusBoxValues(inputBox, null, out locStart, out vDirection);
+                Camera.GetFocusBoxValues(inputBox, null, out locStart, out vDirection, forcePerspective: true);
                 Location locTarget = new Location(locStart.Model + vDirection);
 
                 if (_runtime != null)

@@ -19,15 +19,6 @@ namespace Shared.Classes
             _key = Encoding.UTF8.GetBytes(key);
         }
 
-        public void Encipher(ref string text)
-        {
-            byte[] plain = Encoding.UTF8.GetBytes(text);
-            byte[] data = new byte[(plain.Length + 7) / 8 * 8];
-            Array.Copy(plain, data, plain.Length);
-            Process(true, data);
-            text = Tools.ByteArrayToHEXString(data);
-        }
-
         /// <summary>Turns the hex cipher text back into the text; throws FormatException for text that is no cipher text.</summary>
         public void Decipher(ref string text)
         {

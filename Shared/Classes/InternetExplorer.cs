@@ -12,24 +12,16 @@ namespace Shared.Classes
     /// </summary>
     public static class InternetExplorer
     {
-        private static bool _bNotRunningInInternetExplorer;
-
         /// <summary>Always false: there is no protected mode here.</summary>
         public static bool IsInProtecteMode
         {
             get { return false; }
         }
 
-        /// <summary>Whether the host was declared not to be Internet Explorer.</summary>
-        public static bool IsNotRunningInInternetExplorer
-        {
-            get { return _bNotRunningInInternetExplorer; }
-        }
-
-        /// <summary>Declares that the control is not hosted by Internet Explorer (desktop program, other browser).</summary>
+        /// <summary>Declares that the control is not hosted by Internet Explorer (desktop program,
+        /// other browser); as there is no protected mode here, nothing depends on it.</summary>
         public static void SetNotRunningInInternetExplorer()
         {
-            _bNotRunningInInternetExplorer = true;
         }
 
         /// <summary>The browser's version; null, as no Internet Explorer is installed.</summary>

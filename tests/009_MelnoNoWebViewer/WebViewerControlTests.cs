@@ -74,80 +74,70 @@ namespace Tests.MelnoNoWebViewer
         [Fact]
         public void ControlInitializesInItsHostAndAnswersTheSafetyQuery()
         {
-            {
-                Assert.Equal("InitializationComplete", page.Initialization);
-                Guid iid = typeof(IWebViewerAccess).GUID;
-                int iSupported, iEnabled;
-                Assert.Equal(0, page.Control.GetInterfaceSafetyOptions(ref iid, out iSupported, out iEnabled));
-                Assert.Equal(3, iSupported & 3);
-                Assert.False(string.IsNullOrEmpty(page.Access.GetVersion()));
-            }
+            Assert.Equal("InitializationComplete", page.Initialization);
+            Guid iid = typeof(IWebViewerAccess).GUID;
+            int iSupported, iEnabled;
+            Assert.Equal(0, page.Control.GetInterfaceSafetyOptions(ref iid, out iSupported, out iEnabled));
+            Assert.Equal(3, iSupported & 3);
+            Assert.False(string.IsNullOrEmpty(page.Access.GetVersion()));
         }
 
         [Fact]
         public void SettingsAreReadBackThroughTheirGetters()
         {
+            page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true);
+            Assert.True(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
+            page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, false);
+            Assert.False(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
+
+            page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 60f);
+            Assert.Equal(60f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
+            // the field of view is clamped to 1..120 degrees
+            page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 500f);
+            Assert.Equal(120f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
+
+            page.Access.SetColor(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR, 10, 20, 30, 255);
+            Assert.Equal(new[] { 10, 20, 30 }, new[]
             {
-                page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true);
-                Assert.True(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
-                page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, false);
-                Assert.False(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
-
-                page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 60f);
-                Assert.Equal(60f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
-                // the field of view is clamped to 1..120 degrees
-                page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 500f);
-                Assert.Equal(120f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
-
-                page.Access.SetColor(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR, 10, 20, 30, 255);
-                Assert.Equal(new[] { 10, 20, 30 }, new[]
-                {
-                    page.Access.GetColorRed(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
-                    page.Access.GetColorGreen(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
-                    page.Access.GetColorBlue(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR)
-                });
-            }
+                page.Access.GetColorRed(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
+                page.Access.GetColorGreen(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
+                page.Access.GetColorBlue(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR)
+            });
         }
 
         [Fact]
         public void AnUnknownSettingIdReadsZeroOrThrowsWhenAsked()
         {
-            {
-                // an unknown id reads 0; once unknown ids are to throw, the page gets the error
-                Assert.Equal(0, page.Access.GetInteger(424242));
-                page.Access.SetBool(CONFIG_SETTING.CS_THROW_ERROR_ON_UNKNOWN_CONSTANT, true);
-                Assert.ThrowsAny<Exception>(() => page.Access.GetInteger(424242));
-                Assert.Equal("", page.Access.GetLayerName((int)LAYER.TYPE.LAYER_BASIC, 0));
-            }
+            // an unknown id reads 0; once unknown ids are to throw, the page gets the error
+            Assert.Equal(0, page.Access.GetInteger(424242));
+            page.Access.SetBool(CONFIG_SETTING.CS_THROW_ERROR_ON_UNKNOWN_CONSTANT, true);
+            Assert.ThrowsAny<Exception>(() => page.Access.GetInteger(424242));
+            Assert.Equal("", page.Access.GetLayerName((int)LAYER.TYPE.LAYER_BASIC, 0));
         }
 
         [Fact]
         public void ToolbarsAreShownAndHiddenById()
         {
-            {
-                page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1);
-                Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
-                page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 0);
-                Assert.Equal(0, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
-            }
+            page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1);
+            Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
+            page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 0);
+            Assert.Equal(0, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
         }
 
         [Fact]
         public void AModelThatCannotBeReadRaisesLoadingFailedAndNavigationStaysIdle()
         {
-            {
-                string strMissing = Path.Combine(Ui.NewFolder(), "missing.zcf");
-                page.Access.LoadModel(strMissing);
-                Assert.True(Ui.WaitFor(() => page.Events.Contains("ModelLoadingFailed") || page.Events.Contains("ModelLoaded"), 20000));
-                Assert.Contains("ModelLoadingFailed", page.Events);
-                Assert.Equal(0, page.Access.IsModelLoaded());
+            string strMissing = Path.Combine(Ui.NewFolder(), "missing.zcf");
+            page.Access.LoadModel(strMissing);
+            Assert.True(Ui.WaitFor(() => page.Events.Contains("ModelLoadingFailed") || page.Events.Contains("ModelLoaded"), 20000));
+            Assert.Contains("ModelLoadingFailed", page.Events);
+            Assert.Equal(0, page.Access.IsModelLoaded());
 
-                // without a model the camera calls change nothing and read 0
-                page.Access.SetCameraPosition(100, 200, 30);
-                page.Access.MoveForwardBackward(5f);
-                Assert.Equal(0.0, page.Access.GetCameraPositionX());
-                Assert.Equal(-1, page.Access.StartMeasurement(0, 1f, 255, 0, 0, 0));
-            }
+            // without a model the camera calls change nothing and read 0
+            page.Access.SetCameraPosition(100, 200, 30);
+            page.Access.MoveForwardBackward(5f);
+            Assert.Equal(0.0, page.Access.GetCameraPositionX());
+            Assert.Equal(-1, page.Access.StartMeasurement(0, 1f, 255, 0, 0, 0));
         }
 
         [Fact]

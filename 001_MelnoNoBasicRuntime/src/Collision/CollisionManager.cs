@@ -2592,8 +2592,8 @@ namespace MelnoNo.BasicRuntime.Collision
                     iIndex: relativIndex, // Index des Fläche (also Dreiecks) als Dreiecks-Nummer relativ zum Segment
                     iVariant: s.Variant, // aktuelle Version des Segments (der Straße)
                     pos1: loc, // Koordinate des Vertex, der zum Idx gehört
-                    pos2: null, // Wenn ein neues Segmen über der Straße liegt (Die Straßenbrücke), ist diese der Parent, ansonsten null
-                    pos3: null,
+                    pos2: null, // zweiter Eckpunkt des Dreiecks: hier nicht bekannt (der Parent wird mit SetParentIdx gesetzt)
+                    pos3: null, // dritter Eckpunkt des Dreiecks: hier nicht bekannt
                     url: s.Url, // Version, Dateiname, Ordner
                     globalSegmentIdx: s.IdxGlobal // globale id des Segments (eindeutig im System), Zahl im Ordner/Dateinamen
                 );

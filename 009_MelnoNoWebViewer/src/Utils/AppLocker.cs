@@ -50,7 +50,8 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isNewlyCreatedAndNotOwned;
 
-            ReleaseSingleInstanceLock();
+            if (Mutex != null)
+                Mutex.Close();
 
             Mutex = new Mutex(true, MutexName, out isNewlyCreatedAndNotOwned);
 
@@ -72,7 +73,8 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isSingleInstance;
 
-            ReleaseSingleInstanceLock();
+            if (Mutex != null)
+                Mutex.Close();
 
             Mutex = new Mutex(true, MutexName, out isSingleInstance);
             // An owned mutex outlives its closed handle where the runtime keeps the owner's

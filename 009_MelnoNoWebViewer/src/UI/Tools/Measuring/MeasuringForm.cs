@@ -560,19 +560,19 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                 MeasuringService.MeasuringMode mode;
 
                 if (sender == _itemReferencePoints)
-                    mode = MeasuringService.MeasuringMode.Points;
+                    mode = MeasuringService.MeasuringMode.ReferencePoints;
                 else if (sender == _itemLineOfSight)
                     mode = MeasuringService.MeasuringMode.LineOfSight;
                 else if (sender == _itemDistance)
-                    mode = MeasuringService.MeasuringMode.LineDistance;
+                    mode = MeasuringService.MeasuringMode.Distance;
                 else if (sender == _itemHeight)
-                    mode = MeasuringService.MeasuringMode.LineHeight;
+                    mode = MeasuringService.MeasuringMode.Height;
                 else if (sender == _itemPath)
-                    mode = MeasuringService.MeasuringMode.PolyLine;
+                    mode = MeasuringService.MeasuringMode.Path;
                 else if (sender == _itemArea)
                     mode = MeasuringService.MeasuringMode.Area;
                 else if (sender == _itemTrianglePatch)
-                    mode = MeasuringService.MeasuringMode.TIN;
+                    mode = MeasuringService.MeasuringMode.TrianglePatch;
                 else if (sender == _itemWall)
                     mode = MeasuringService.MeasuringMode.Wall;
                 else
@@ -845,28 +845,28 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
 
                 switch (args.Value.Mode)
                 {
-                    case MeasuringService.MeasuringMode.Points:
+                    case MeasuringService.MeasuringMode.ReferencePoints:
                         modeText = _itemReferencePoints.Text;
                         break;
                     case MeasuringService.MeasuringMode.Area:
                         modeText = _itemArea.Text;
                         break;
-                    case MeasuringService.MeasuringMode.PolyLine:
+                    case MeasuringService.MeasuringMode.Path:
                         modeText = _itemPath.Text;
                         break;
                     case MeasuringService.MeasuringMode.LineOfSight:
                         modeText = _itemLineOfSight.Text;
                         break;
-                    case MeasuringService.MeasuringMode.LineDistance:
+                    case MeasuringService.MeasuringMode.Distance:
                         modeText = _itemDistance.Text;
                         break;
-                    case MeasuringService.MeasuringMode.LineHeight:
+                    case MeasuringService.MeasuringMode.Height:
                         modeText = _itemHeight.Text;
                         break;
                     case MeasuringService.MeasuringMode.Wall:
                         modeText = _itemWall.Text;
                         break;
-                    case MeasuringService.MeasuringMode.TIN:
+                    case MeasuringService.MeasuringMode.TrianglePatch:
                         modeText = _itemTrianglePatch.Text;
                         break;
                     // An unexpected mode breaks into an attached debugger. Otherwise it is listed
@@ -1078,8 +1078,8 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             switch (mode)
                             {
                                 case MeasuringService.MeasuringMode.LineOfSight:
-                                case MeasuringService.MeasuringMode.LineDistance:
-                                case MeasuringService.MeasuringMode.LineHeight:
+                                case MeasuringService.MeasuringMode.Distance:
+                                case MeasuringService.MeasuringMode.Height:
                                     _svcMeasuring.Cancel();
                                     break;
                                 default:
@@ -1393,13 +1393,13 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                         // Reference points count as points and triangles. Area counts as polygons
                         // and triangles, wall as polygons, and a triangle patch as points and
                         // triangles.
-                        case MeasuringService.MeasuringMode.Points:
+                        case MeasuringService.MeasuringMode.ReferencePoints:
                             bPoints = true;
                             bTriangles = true;
                             break;
-                        case MeasuringService.MeasuringMode.LineDistance:
-                        case MeasuringService.MeasuringMode.LineHeight:
-                        case MeasuringService.MeasuringMode.PolyLine:
+                        case MeasuringService.MeasuringMode.Distance:
+                        case MeasuringService.MeasuringMode.Height:
+                        case MeasuringService.MeasuringMode.Path:
                             bPolyLines = true;
                             break;
                         case MeasuringService.MeasuringMode.Wall:
@@ -1409,7 +1409,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             bPolygons =
                             bTriangles = true;
                             break;
-                        case MeasuringService.MeasuringMode.TIN:
+                        case MeasuringService.MeasuringMode.TrianglePatch:
                             bPoints = 
                             bTriangles = true;
                             break;

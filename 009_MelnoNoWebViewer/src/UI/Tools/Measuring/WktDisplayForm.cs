@@ -18,7 +18,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
     /// LINESTRING.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
-    internal class WktDisplayForm : TemplateDialogForm
+    public class WktDisplayForm : TemplateDialogForm
     {
         private readonly TextBox _textWkt;
 
