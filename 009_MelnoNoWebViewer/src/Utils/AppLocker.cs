@@ -50,8 +50,7 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isNewlyCreatedAndNotOwned;
 
-            if (Mutex != null)
-                Mutex.Close();
+            ReleaseSingleInstanceLock();
 
             Mutex = new Mutex(true, MutexName, out isNewlyCreatedAndNotOwned);
 
@@ -73,8 +72,7 @@ namespace MelnoNo.WebViewer.Utils
         {
             bool isSingleInstance;
 
-            if (Mutex != null)
-                Mutex.Close();
+            ReleaseSingleInstanceLock();
 
             Mutex = new Mutex(true, MutexName, out isSingleInstance);
             // An owned mutex outlives its closed handle where the runtime keeps the owner's
