@@ -10,6 +10,178 @@ namespace MelnoNo.DesktopViewer.UI.General
   public partial class CityViewerControl : UserControl, ICityViewerControl
   {
     #region Components
+    /// <summary>
+    /// Only the top panel of this container is visible, so every tool strip is placed there; the
+    /// order they are added sets their initial arrangement.
+    /// </summary>
+    private ToolStripContainer                     _tscMainContainer;
+    /// <summary>
+    /// The main menu item order is fixed by the AddRange call in InitializeComponent, not by the
+    /// order of these fields.
+    /// </summary>
+    private MenuStrip                              _stripMainMenu;
+    private ToolStrip                              _stripModel;
+    private ToolStrip                              _stripCamera;
+    private ToolStrip                              _stripDisplay;
+    private ToolStrip                              _stripLocation;
+    /// <summary>
+    /// The status strip is added to the control directly rather than to the tool strip container,
+    /// and its sizing grip is turned off.
+    /// </summary>
+    private StatusStrip                            _stripStatus;
+    /// <summary>
+    /// No items are added to this strip here, so it stays empty until code elsewhere fills it.
+    /// </summary>
+    private ToolStrip                              _stripTools;
+    private ToolStrip                              _stripLastLocations;
+    private ToolStripMenuItem                      _menuFile;
+    private ToolStripMenuItem                      _itemOpen;
+    private ToolStripMenuItem                      _itemClose;
+    private ToolStripSeparator                     toolStripMenuItem7;
+    private ToolStripMenuItem                      _itemOpenProject;
+    private ToolStripMenuItem                      _itemRecentlyOpenedProjects;
+    private ToolStripMenuItem                      _itemProjectProperties;
+    private ToolStripMenuItem                      _itemSaveProject;
+    private ToolStripMenuItem                      _itemSaveProjectAs;
+    private ToolStripMenuItem                      _itemCloseProject;
+    private ToolStripSeparator                     toolStripSeparator2;
+    private ToolStripMenuItem                      _itemScreenshot;
+    private ToolStripSeparator                     toolStripMenuItem1;
+    private ToolStripMenuItem                      _itemExit;
+    private ToolStripMenuItem                      _menuModel;
+    private ToolStripMenuItem _itemModelInfo;
+    private ToolStripSeparator                     toolStripMenuItem12;
+    private ToolStripMenuItem                      _itemLayerSelection;
+    private ToolStripMenuItem                      _menuDisplay;
+    private ToolStripMenuItem                      _itemDisplayOptions;
+    private ToolStripSeparator                     toolStripMenuItem9;
+    private ToolStripMenuItem _itemDisplayMode;
+    private ToolStripMenuItem                      _itemSolid;
+    private ToolStripMenuItem                      _itemWireframe;
+    private ToolStripMenuItem                      _itemVertices;
+    private ToolStripMenuItem                      _itemFaceOrientation;
+    private ToolStripMenuItem                      _itemShowFrontFaces;
+    private ToolStripMenuItem                      _itemShowBackFaces;
+    private ToolStripMenuItem                      _itemShowFrontAndBackFaces;
+    private ToolStripSeparator                     toolStripMenuItem2;
+    private ToolStripMenuItem _itemShowAddressInfo;
+    private ToolStripMenuItem _itemShowCompass;
+    private ToolStripMenuItem _itemShowLegend;
+    private ToolStripSeparator                     toolStripMenuItem14;
+    private ToolStripMenuItem                      _itemAlwaysOnTop;
+    private ToolStripMenuItem                      _menuCamera;
+    private ToolStripMenuItem _itemControls;
+    private ToolStripSeparator                     toolStripMenuItem5;
+    private ToolStripMenuItem                      _itemPlanePerspective;
+    private ToolStripMenuItem                      _itemPedPerspective;
+    private ToolStripMenuItem                      _itemOrtho;
+    private ToolStripSeparator                     toolStripMenuItem13;
+    private ToolStripMenuItem                      _itemResetCam;
+    private ToolStripMenuItem                      _itemNorthCam;
+    private ToolStripSeparator                     toolStripMenuItem8;
+    private ToolStripMenuItem                      _itemCollision;
+    private ToolStripMenuItem                      _menuTools;
+    private ToolStripMenuItem                      _itemToolbars;
+    private ToolStripMenuItem                      _itemDisplayBar;
+    private ToolStripMenuItem                      _itemLocationBar;
+    private ToolStripMenuItem                      _itemCameraBar;
+    private ToolStripMenuItem                      _itemTools;
+    private ToolStripMenuItem                      _itemModel;
+    private ToolStripMenuItem                      _itemLastLocations;
+    private ToolStripSeparator                     toolStripMenuItem4;
+    private ToolStripMenuItem                      _itemAnalysisTools;
+    private ToolStripMenuItem                      _itemPresentationTools;
+    private ToolStripMenuItem                      _itemSearchTools;
+    private ToolStripMenuItem                      _itemVisualizationTools;
+    private ToolStripMenuItem                      _menuSettings;
+    private ToolStripMenuItem                      _itemProxy;
+    private ToolStripMenuItem                      _itemCache;
+    private ToolStripSeparator                     toolStripMenuItem3;
+    private ToolStripMenuItem                      _itemAssociations;
+    private ToolStripMenuItem                      _menuHelp;
+    private ToolStripMenuItem                      _itemHelp;
+    private ToolStripSeparator                     toolStripMenuItem10;
+    private ToolStripMenuItem                      _itemUpdates;
+    private ToolStripSeparator                     toolStripMenuItem6;
+    private ToolStripMenuItem _itemFeedback;
+    private ToolStripSeparator                     toolStripMenuItem11;
+    private ToolStripMenuItem                      _itemChangelog;
+    private ToolStripSeparator                     toolStripSeparator9;
+    private ToolStripMenuItem                      _itemAbout;
+    private ToolStripMenuItem _menuDebug;
+    private ToolStripMenuItem                      _itemDebugWindow;
+    /// <summary>
+    /// The plane, pedestrian and ortho buttons share OnCameraModeClick with the matching Camera
+    /// menu items. That handler must therefore tell the five senders apart by identity, not by
+    /// sender type.
+    /// </summary>
+    private ToolStripButton                        _tsBtnPlane;
+    private ToolStripButton                        _tsBtnPedestrian;
+    private ToolStripButton                        _tsBtnOrtho;
+    private ToolStripSeparator                     toolStripSeparator6;
+    private ToolStripSeparator                     toolStripSeparator3;
+    private ToolStripButton                        _tsBtnResetCamera;
+    /// <summary>
+    /// The solid, wireframe and vertices buttons and menu items all route to
+    /// OnPresentationModeClick. Adding a new mode means wiring both a button and a menu item to it.
+    /// </summary>
+    private ToolStripButton                        _tsBtnSolid;
+    private ToolStripButton                        _tsBtnWireframe;
+    private ToolStripButton                        _tsBtnVertices;
+    private ToolStripSeparator                     toolStripSeparator1;
+    /// <summary>
+    /// The front, back and both buttons share OnCullModeBtnClick with the three face-orientation
+    /// menu items.
+    /// </summary>
+    private ToolStripButton                        _tsBtnFront;
+    private ToolStripButton                        _tsBtnBack;
+    private ToolStripButton                        _tsBtnBoth;
+    private ToolStripSeparator                     toolStripSeparator5;
+    private ToolStripButton                        _tsBtnShowAddressInfo;
+    private ToolStripButton                        _tsBtnShowCompass;
+    private ToolStripButton                        _tsBtnShowLegend;
+    private ToolStripSeparator                     toolStripSeparator7;
+    private ToolStripButton                        _tsBtnAlwaysOnTop;
+    private ToolStripButton                        _tsBtnCollision;
+    private ToolStripButton                        _tsBtnModelInfo;
+    private ToolStripSeparator                     toolStripSeparator8;
+    private ToolStripButton                        _tsBtnLayerSelector;
+    /// <summary>
+    /// The easting, northing and height boxes all raise OnStripLocationTextChanged, so that handler
+    /// fires on every keystroke in any of the three.
+    /// </summary>
+    private ToolStripTextBox                       _textEasting;
+    private ToolStripTextBox                       _textNorthing;
+    private ToolStripTextBox                       _textHeight;
+    private ToolStripSeparator                     toolStripSeparator4;
+    private ToolStripButton                        _tsBtnJumpPosition;
+    /// <summary>
+    /// With AutoToolTip off, the tooltip comes from ToolTipText rather than from the button's Text.
+    /// </summary>
+    private ToolStripButton _tsBtnCopyLocation;
+    /// <summary>
+    /// DropDownList style allows only entries already in the list to be selected; free text cannot
+    /// be typed in. Selecting an entry raises OnSelectedStartLocationIndexChanged.
+    /// </summary>
+    private ToolStripComboBox                      _tsComboLastLocations;
+    /// <summary>
+    /// CheckOnClick toggles Checked on each click, and no Click handler is wired here, so other
+    /// code has to read its Checked state.
+    /// </summary>
+    private ToolStripButton                        _tsBtnAutoJump;
+    private ToolStripStatusLabel                   _tslProject;
+    private ToolStripStatusLabel                   _tslModel;
+    /// <summary>
+    /// Spring makes this label take all width the other status items leave free.
+    /// </summary>
+    private ToolStripStatusLabel                   _tslDescription;
+    private ToolStripStatusLabel                   _tslPedHeight;
+    /// <summary>
+    /// Shows the loading image next to its text; unlike the other status labels, its DisplayStyle
+    /// is left at the default.
+    /// </summary>
+    private ToolStripStatusLabel                   _tslLoading;
+    private ToolStripProgressBar                   _tspOperation;
     #endregion Components
 
     #region Initialize Components
@@ -394,6 +566,7 @@ namespace MelnoNo.DesktopViewer.UI.General
       ent.ApplyResources(this._menuHelp, "_menuHelp");
       this._menuHelp.DropDownItems.AddRange(new ToolStripItem[] { this._itemHelp, this.toolStripMenuItem10, this._itemUpdates, this.toolStripMenuItem6, this._itemFeedback, this.toolStripMenuItem11, this._itemChangelog, this.toolStripSeparator9, this._itemAbout });
       this._menuHelp.Name = "_menuHelp";
+      this._menuHelp.DropDownItems.Insert(1, new ToolStripMenuItem(ent.GetString("_itemTips.Text"), Resources.imgLightbulbOn16, this.OnTipsItemClick) { Name = "_itemTips" });
       ent.ApplyResources(this._itemHelp, "_itemHelp");
       this._itemHelp.Image = Resources.imgHelp16;
       this._itemHelp.Name = "_itemHelp";

@@ -275,274 +275,6 @@ namespace MelnoNo.DesktopViewer.UI.General
 
         private bool m_bDisposed;
 
-        #region forms ... meh!
-
-        private StatusStrip _stripStatus;
-
-        private ToolStripContainer _tscMainContainer;
-
-        private ToolStripStatusLabel _tslModel;
-
-        private ToolStripStatusLabel _tslDescription;
-
-        #endregion
-
-        #region toolstrip: main menu
-
-        protected MenuStrip _stripMainMenu;
-
-        protected ToolStripMenuItem _menuFile;
-
-        protected ToolStripMenuItem _itemOpen;
-
-        private ToolStripMenuItem _itemClose;
-
-        protected ToolStripSeparator toolStripSeparator2;
-
-        protected ToolStripMenuItem _itemScreenshot;
-
-        protected ToolStripSeparator toolStripMenuItem1;
-
-        protected ToolStripMenuItem _itemExit;
-
-        protected ToolStripMenuItem _menuDisplay;
-
-        private ToolStripMenuItem _itemDisplayOptions;
-
-        private ToolStripSeparator toolStripMenuItem9;
-
-        protected ToolStripMenuItem _itemDisplayMode;
-
-        protected ToolStripMenuItem _itemSolid;
-
-        protected ToolStripMenuItem _itemWireframe;
-
-        protected ToolStripMenuItem _itemVertices;
-
-        private ToolStripSeparator toolStripMenuItem2;
-
-        private ToolStripMenuItem _menuTools;
-
-        private ToolStripSeparator toolStripMenuItem4;
-
-        private ToolStripMenuItem _menuSettings;
-
-        private ToolStripMenuItem _itemProxy;
-
-        private ToolStripMenuItem _itemCache;
-
-        private ToolStripSeparator toolStripMenuItem3;
-
-        private ToolStripMenuItem _itemAssociations;
-
-        protected ToolStripMenuItem _menuHelp;
-
-        private ToolStripMenuItem _itemUpdates;
-
-        private ToolStripSeparator toolStripMenuItem6;
-
-        private ToolStripMenuItem _itemFeedback;
-
-        private ToolStripSeparator toolStripMenuItem11;
-
-        private ToolStripMenuItem _itemChangelog;
-
-        protected ToolStripMenuItem _itemAbout;
-
-        #endregion
-
-        #region toolstrip: location bar
-
-        private ToolStrip _stripLocation;
-
-        protected ToolStripTextBox _textEasting;
-
-        protected ToolStripTextBox _textNorthing;
-
-        protected ToolStripTextBox _textHeight;
-
-        private ToolStripSeparator toolStripSeparator4;
-
-        #endregion
-
-        #region toolstrip: display bar
-
-        private ToolStrip _stripDisplay;
-
-        private ToolStripButton _tsBtnSolid;
-
-        private ToolStripButton _tsBtnWireframe;
-
-        private ToolStripButton _tsBtnVertices;
-
-        private ToolStripSeparator toolStripSeparator1;
-
-        private ToolStripMenuItem _itemToolbars;
-
-        private ToolStripMenuItem _itemDisplayBar;
-
-        private ToolStripMenuItem _itemLocationBar;
-
-        private ToolStripSeparator toolStripSeparator5;
-
-        private ToolStripButton _tsBtnFront;
-
-        private ToolStripButton _tsBtnBack;
-
-        private ToolStripButton _tsBtnBoth;
-
-        #endregion
-
-        #region toolstrip: camera bar
-
-        private ToolStrip _stripCamera;
-
-        private ToolStripButton _tsBtnOrtho;
-
-        private ToolStripMenuItem _itemCameraBar;
-
-        private ToolStripStatusLabel _tslPedHeight;
-
-        #endregion
-
-        #region toolstrip: tools bar
-
-        private ToolStrip _stripTools;
-
-        private ToolStripMenuItem _itemTools;
-
-        private ToolStripButton _tsBtnCopyLocation;
-
-        private ToolStripButton _tsBtnJumpPosition;
-
-        #endregion
-
-        private ToolStripSeparator toolStripMenuItem7;
-
-        private ToolStripMenuItem _itemOpenProject;
-
-        private ToolStripMenuItem _itemSaveProject;
-
-        private ToolStripMenuItem _itemSaveProjectAs;
-
-        private ToolStripMenuItem _itemCloseProject;
-
-        private ToolStripMenuItem _itemAlwaysOnTop;
-
-        private ToolStripButton _tsBtnResetCamera;
-
-        private ToolStripMenuItem _itemShowCompass;
-
-        private ToolStripSeparator toolStripMenuItem14;
-
-        private ToolStripButton _tsBtnPlane;
-
-        private ToolStripButton _tsBtnPedestrian;
-
-        private ToolStripSeparator toolStripSeparator6;
-
-        protected ToolStripMenuItem _menuCamera;
-
-        private ToolStripMenuItem _itemPlanePerspective;
-
-        private ToolStripMenuItem _itemPedPerspective;
-
-        protected ToolStripMenuItem _itemOrtho;
-
-        private ToolStripSeparator toolStripMenuItem13;
-
-        protected ToolStripMenuItem _itemResetCam;
-
-        private ToolStripMenuItem _itemFaceOrientation;
-
-        private ToolStripMenuItem _itemShowFrontFaces;
-
-        private ToolStripMenuItem _itemShowBackFaces;
-
-        private ToolStripMenuItem _itemShowFrontAndBackFaces;
-
-        private ToolStripSeparator toolStripMenuItem8;
-
-        private ToolStripButton _tsBtnCollision;
-
-        private ToolStripSeparator toolStripSeparator3;
-
-        private ToolStripButton _tsBtnShowCompass;
-
-        private ToolStripSeparator toolStripSeparator7;
-
-        private ToolStripButton _tsBtnAlwaysOnTop;
-
-        protected ToolStripMenuItem _itemControls;
-
-        private ToolStripMenuItem _itemCollision;
-
-        private ToolStripSeparator toolStripMenuItem5;
-
-        private ToolStripMenuItem _menuDebug;
-
-        private ToolStripMenuItem _itemDebugWindow;
-
-        private ToolStripMenuItem _itemHelp;
-
-        private ToolStripSeparator toolStripMenuItem10;
-
-        private ToolStripMenuItem _menuModel;
-
-        private ToolStripMenuItem _itemModel;
-
-        private ToolStripMenuItem _itemModelInfo;
-
-        private ToolStripSeparator toolStripMenuItem12;
-
-        private ToolStrip _stripModel;
-
-        private ToolStripButton _tsBtnShowLegend;
-
-        private ToolStripMenuItem _itemShowLegend;
-
-        private ToolStripMenuItem _itemLayerSelection;
-
-        private ToolStripButton _tsBtnLayerSelector;
-
-        private ToolStripButton _tsBtnModelInfo;
-
-        private ToolStripSeparator toolStripSeparator8;
-
-        private ToolStripProgressBar _tspOperation;
-
-        private ToolStripMenuItem _itemAnalysisTools;
-
-        private ToolStripMenuItem _itemVisualizationTools;
-
-        private ToolStripMenuItem _itemPresentationTools;
-
-        private ToolStripMenuItem _itemSearchTools;
-
-        private ToolStripStatusLabel _tslLoading;
-
-        private ToolStrip _stripLastLocations;
-
-        private ToolStripButton _tsBtnAutoJump;
-
-        private ToolStripComboBox _tsComboLastLocations;
-
-        private ToolStripMenuItem _itemLastLocations;
-
-        private ToolStripMenuItem _itemShowAddressInfo;
-
-        private ToolStripButton _tsBtnShowAddressInfo;
-
-        private ToolStripMenuItem _itemProjectProperties;
-
-        private ToolStripStatusLabel _tslProject;
-
-        private ToolStripMenuItem _itemRecentlyOpenedProjects;
-
-        protected ToolStripMenuItem _itemNorthCam;
-
-        private ToolStripSeparator toolStripSeparator9;
-
         /// <summary>
         /// Gets or sets dock windows.
         /// </summary>
@@ -973,6 +705,28 @@ namespace MelnoNo.DesktopViewer.UI.General
                 {
                     _stripMainMenu.Visible = true;
                 }
+
+                // (Mono sizes a tool strip text box by its text, an empty one 0 px wide: the
+                // location boxes keep at least their width.)
+                foreach (ToolStripTextBox box in new[] { _textEasting, _textNorthing, _textHeight })
+                    box.TextBox.MinimumSize = new System.Drawing.Size(box.Width, 0);
+
+                // (Mono's panel places a strip shown later over the others and does not grow for
+                // it: the panel's strips are added again, in their order, when one is shown.)
+                bool bRearranging = false;
+                EventHandler onStripShown = (s, e) =>
+                {
+                    if (bRearranging || !((Control)s).Visible) return;
+                    bRearranging = true;
+                    Control[] all = new Control[tops.Count];
+                    tops.CopyTo(all, 0);
+                    tops.Clear();
+                    tops.AddRange(all);
+                    _tscMainContainer.TopToolStripPanel.PerformLayout();
+                    bRearranging = false;
+                };
+                foreach (ToolStrip strip in new[] { _stripModel, _stripCamera, _stripDisplay, _stripLocation, _stripTools, _stripLastLocations })
+                    strip.VisibleChanged += onStripShown;
 
                 // Stores the location bar's restored visibility for later use.
                 _bShowLocation = _stripLocation.Visible;
