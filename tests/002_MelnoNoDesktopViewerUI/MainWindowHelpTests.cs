@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using MelnoNo.DesktopViewer.UI.General;
+using Xunit;
+
+namespace Tests.DesktopViewer
+{
+    /// <summary>The tips, shown at the start, can be opened again from the main window's Help menu.</summary>
+    public class MainWindowHelpTests
+    {
+        [Fact]
+        public void HelpMenuOpensTheTips()
+        {
+            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
+            MainWindowTests.EnsureEntryAssembly();
+            CityViewerForm main = null;
+            try
+            {
+                // the start-up windows (changelog, tips) are closed
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+                {
+                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                    main.Show();
+                    Ui.WaitFor(() => false, 3000);
+                }
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                var menuHelp = Ui.Get<ToolStripMenuItem>(control, "_menuHelp");
+                ToolStripItem tips = menuHelp.DropDownItems.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Tips");
+                Assert.NotNull(tips);
+
+                using (var watcher = new Ui.DialogWatcher())
+                {
+                    tips.PerformClick();
+                    Ui.WaitFor(() => false, 500);
+                    Assert.Contains(watcher.Seen, f => f is TipsForm);
+                    foreach (Form form in watcher.Seen)
+                        form.Dispose();
+                }
+            }
+            finally
+            {
+                if (main != null)
+                {
+                    using (new Ui.DialogWatcher())
+                    {
+                        main.Close();
+                        Ui.WaitFor(() => false, 500);
+                    }
+                    main.Dispose();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                        form.Dispose();
+                }
+            }
+        }
+    }
+}
