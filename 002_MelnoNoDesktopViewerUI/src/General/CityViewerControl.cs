@@ -706,6 +706,11 @@ namespace MelnoNo.DesktopViewer.UI.General
                     _stripMainMenu.Visible = true;
                 }
 
+                // (A strip parked in the hidden bottom panel still counts itself as shown, so its
+                // Toolbars item would hide it at the first click: it is marked hidden.)
+                foreach (Control strip in _tscMainContainer.BottomToolStripPanel.Controls)
+                    strip.Visible = false;
+
                 // (Mono sizes a tool strip text box by its text, an empty one 0 px wide: the
                 // location boxes keep at least their width.)
                 foreach (ToolStripTextBox box in new[] { _textEasting, _textNorthing, _textHeight })
