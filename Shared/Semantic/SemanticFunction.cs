@@ -1,21 +1,17 @@
 namespace Shared.Semantic
 {
     /// <summary>
-    /// The meaning of a semantic attribute (id, address part, POI field, ...).
+    /// The meaning of a semantic attribute (id, address part, POI field, ...), stored as a byte in
+    /// a semantic database's metadata. The parts of the code name the same meaning differently:
+    /// the names after the first block are aliases.
     /// </summary>
     public enum SemanticFunction
     {
         None = 0,
         ID,
-        Id,
-        UNIQUEID,
-        GUID,
-        Identifies,
         Address,
         Street,
-        StreetName,
         HouseNumber,
-        Housenumber,
         HouseIndex,
         ZipCode,
         City,
@@ -27,5 +23,13 @@ namespace Shared.Semantic
         Veranstaltung,
         parken,
         Thematic_DataOfTheParentObject,
+
+        // the object's id, which joins the semantic and the basic database
+        Id = ID,
+        UNIQUEID = ID,
+        GUID = ID,
+        Identifies = ID,
+        StreetName = Street,
+        Housenumber = HouseNumber,
     }
 }
