@@ -71,7 +71,13 @@ namespace WeifenLuo.WinFormsUI.Docking
                 if (_dockPanel == value) return;
                 if (_dockPanel != null) _dockPanel.Detach(this);
                 _dockPanel = value;
-                if (_dockPanel != null) _dockPanel.Register(this);
+                if (_dockPanel != null)
+                {
+                    _dockPanel.Register(this);
+                    // as the library's content handler does (it positions the docked form's window), the
+                    // handle exists from then on, also while the content is hidden
+                    if (!IsHandleCreated) CreateHandle();
+                }
             }
         }
 

@@ -35,6 +35,13 @@ namespace MelnoNo.BasicRuntime.Domain
         BUILDING_ID = Building,
         OVERLAY_ID = Overlay,
         LodX = Building,
-        InstancedLodX = Building
+        InstancedLodX = Building,
+
+        // the names that the browser control's object tools use (p009)
+        GML = Building,
+        CityObject = Building,
+        Attribute = BuildingTriangle,
+        SurfaceId = BuildingTriangle,
+        Terrain = TerrainTriangle
     }
 }

@@ -17,6 +17,7 @@ using Vector3=SlimMath.Vector3;
 using Path = System.IO.Path;
 using File = System.IO.File;
 using SphereType = MelnoNo.BasicRuntime.Panorama.PanoramaMetaData.SphereType;
+using MemoryMode = MelnoNo.BasicRuntime.Utils.MemoryUsageMode;
 
 namespace MelnoNo.BasicRuntime.Panorama
 {
@@ -339,7 +340,7 @@ namespace MelnoNo.BasicRuntime.Panorama
 						threadActivate.Abort();
 						// In low memory mode the aborted thread is not waited for, so this call
 						// returns without blocking.
-						if(MemoryModeManager.CurrentMemoryMode != MemoryUsageMode.Tiny)
+						if(MemoryModeManager.CurrentMemoryMode != MemoryMode.Low)
 							threadActivate.Join();
 					}
 					

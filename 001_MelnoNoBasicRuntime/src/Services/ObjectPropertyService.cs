@@ -199,7 +199,7 @@ namespace MelnoNo.BasicRuntime.Services
                 oId = Model.TestCollision(iX, iY, param, out height);
                 if (oId != null)
                 {
-                    if (oId.Type == ObjectIdType.Building)
+                    if (oId.Type == ObjectIdType.Building || oId.Type == ObjectIdType.BuildingTriangle)
                     {
                         CheckPrequisites(oId.Url);
                         var gId = Model.GetSemanticGroupId(oId);

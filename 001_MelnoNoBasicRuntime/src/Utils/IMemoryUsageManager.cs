@@ -45,6 +45,10 @@ namespace MelnoNo.BasicRuntime.Utils
 	/// <summary>
 	/// the name the model loader reads for NoLimit
 	/// </summary>
-		High = NoLimit
+		High = NoLimit,
+	/// <summary>
+	/// the name the panorama pictures read for Tiny
+	/// </summary>
+		Low = Tiny
 	}
 }

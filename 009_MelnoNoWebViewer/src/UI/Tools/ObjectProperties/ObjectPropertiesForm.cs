@@ -201,7 +201,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
             {
               // With no semantics the ID is asked from ObjectPropertyService, and only for GML and
               // attribute ids. If the service or the ID is missing, nothing is added.
-              if (triple.value1.Type == ObjectIdType.Building)
+              if (triple.value1.Type == ObjectIdType.GML || triple.value1.Type == ObjectIdType.Attribute)
               {
                 ObjectPropertyService   serv  = _ctrlViewer.Runtime.Model.ServiceManager.TryActivateService<ObjectPropertyService>();
                 if (serv != null)

@@ -394,7 +394,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
                                 highlight = _hoSelection = _ctxHighlighting.AddOverlay(ov, ViewerConstants.BoundingBoxActiveColor);
                                 bInvalidate = true;
                             }
-                            else if (oId.Type == ObjectIdType.BuildingTriangle || oId.Type == ObjectIdType.Building)
+                            else if (oId.Type == ObjectIdType.SurfaceId || oId.Type == ObjectIdType.CityObject)
                             {
                                 if (_ctxHighlighting != null)
                                 {
@@ -458,7 +458,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
 						    // Fallback for buildings and surfaces with no ID metadata: the string
 						    // comes from the property service, but only if an ObjectIdService can
 						    // be activated on the model.
-						    if (objId == null && (oId.Type == ObjectIdType.BuildingTriangle || oId.Type == ObjectIdType.Building))
+						    if (objId == null && (oId.Type == ObjectIdType.SurfaceId || oId.Type == ObjectIdType.CityObject))
 						    {
                                 var osv = _ctrlViewer.Runtime.Model.ServiceManager.TryActivateService<ObjectIdService>();
                                 if (osv != null)
@@ -588,7 +588,7 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
                         bCancelEvent = true;
                     }
                 }
-                else if (oId != null && oId.Type == ObjectIdType.TerrainTriangle)
+                else if (oId != null && oId.Type == ObjectIdType.Terrain)
                 {
                     if (ViewerSettings.GetInstance().NavigateToTerrainOnDoubleClick)
                     {       // in general the select point has a negative offset to the camera position 
