@@ -2409,6 +2409,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
             // MeasuringForm
             //
             resources.ApplyResources(this, "$this");
+            Controls.Add(_pnlContent);
             Description = "Mess- und Markierwerkzeug";
             Name = "MeasuringForm";
             ApplyHelpResources(resources, this, "$this");
