@@ -15,6 +15,8 @@ namespace GFramework.WinForm
     {
         private static readonly Regex Tokens = new Regex(@"<(/?)(\w+)([^>]*)>|[^<]+", RegexOptions.Compiled);
         private static readonly Regex Attributes = new Regex(@"(\w+)\s*=\s*[""']?([^""'\s>]*)", RegexOptions.Compiled);
+        // a word is measured with its trailing space, which keeps the words of a line apart
+        private static readonly StringFormat Measuring = new StringFormat(StringFormat.GenericTypographic) { FormatFlags = StringFormat.GenericTypographic.FormatFlags | StringFormatFlags.MeasureTrailingSpaces };
 
         public GMarkupLabel()
         {
@@ -107,7 +109,7 @@ namespace GFramework.WinForm
                 foreach (var word in Regex.Split(words, @"(?<= )"))
                 {
                     if (word.Length == 0) continue;
-                    var size = g.MeasureString(word, font, PointF.Empty, StringFormat.GenericTypographic);
+                    var size = g.MeasureString(word, font, PointF.Empty, Measuring);
                     if (x + size.Width > width - Padding.Right && x > Padding.Left)
                     {
                         x = Padding.Left;
