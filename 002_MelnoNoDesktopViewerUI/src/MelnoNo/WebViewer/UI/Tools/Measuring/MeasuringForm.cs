@@ -1342,9 +1342,9 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                             i = 0;
                             foreach (DataGridViewCell cell in row.Cells)
                             {
-                                // The ++i skips the first cell, which holds the visibility
-                                // checkbox, and keeps the type and name columns. Each cell's name
-                                // comes from columnNames at index i - 1.
+                                // The ++i skips the first two cells, the visibility checkbox and
+                                // the type, and keeps the name column. Each cell's name comes
+                                // from columnNames at index i - 1.
                                 if (++i >= 3)
                                 {
                                     // ToString is called on each cell value, so an empty cell
