@@ -68,17 +68,21 @@ namespace WeifenLuo.WinFormsUI.Docking
             get { return _dockPanel; }
             set
             {
-                if (_dockPanel == value) return;
-                if (_dockPanel != null) _dockPanel.Detach(this);
-                _dockPanel = value;
-                if (_dockPanel != null)
-                {
-                    _dockPanel.Register(this);
-                    // as the library's content handler does (it positions the docked form's window), the
-                    // handle exists from then on, also while the content is hidden
-                    if (!IsHandleCreated) CreateHandle();
-                }
+                SetDockPanel(value);
+                // as the library's content handler does (it positions the docked form's window), the
+                // handle exists from then on, also while the content is hidden. Show does not come this
+                // way: Mono recreates a form's handle when its parent changes, so a handle made before
+                // the content is placed would be made twice.
+                if (_dockPanel != null && !IsHandleCreated) CreateHandle();
             }
+        }
+
+        private void SetDockPanel(DockPanel value)
+        {
+            if (_dockPanel == value) return;
+            if (_dockPanel != null) _dockPanel.Detach(this);
+            _dockPanel = value;
+            if (_dockPanel != null) _dockPanel.Register(this);
         }
 
         /// <summary>Where the content is shown; setting Hidden hides it, another state shows it there.</summary>
@@ -112,7 +116,7 @@ namespace WeifenLuo.WinFormsUI.Docking
         public void Show(DockPanel dockPanel, DockState dockState)
         {
             if (dockPanel == null) throw new ArgumentNullException(nameof(dockPanel));
-            DockPanel = dockPanel;
+            SetDockPanel(dockPanel);
             if (dockState == DockState.Unknown || dockState == DockState.Hidden) dockState = ShowHint;
             _dockPanel.Place(this, dockState);
             SetState(dockState);
