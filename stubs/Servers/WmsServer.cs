@@ -2,7 +2,8 @@
 // 1.1.1 on 127.0.0.1 whose layers are the shapefiles of a folder. GetCapabilities lists them,
 // GetMap draws the asked layers for the box with the SharpMap stand-in (reprojected from the
 // shapefile's .prj, EPSG:4326 when it has none, to the asked EPSG:4326, EPSG:3857 or UTM system),
-// GetLegendGraphic draws a layer's colour and name.
+// GetLegendGraphic draws a layer's colour and name. A tile path ".../{z}/{x}/{y}.png" (as the map's tile
+// sources ask, through a proxy setting pointing here) is a GetMap of all layers for that Web Mercator tile.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -43,6 +44,15 @@ namespace Stubs.Servers
         {
             var query = HttpUtility.ParseQueryString(request.Url.Query);
             Func<string, string> q = key => query.AllKeys.Where(k => k != null && k.Equals(key, StringComparison.OrdinalIgnoreCase)).Select(k => query[k]).FirstOrDefault();
+            var tile = System.Text.RegularExpressions.Regex.Match(request.Url.AbsolutePath, @"/(\d+)/(\d+)/(\d+)\.(png|jpe?g)$");
+            if (tile.Success)
+            {
+                int z = int.Parse(tile.Groups[1].Value), x = int.Parse(tile.Groups[2].Value), y = int.Parse(tile.Groups[3].Value);
+                double size = 2 * 20037508.342789244 / (1 << z), left = -20037508.342789244 + x * size, top = 20037508.342789244 - y * size;
+                string box = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", left, top - size, left + size, top);
+                var args = new Dictionary<string, string> { { "LAYERS", string.Join(",", LayerNames) }, { "SRS", "EPSG:3857" }, { "BBOX", box }, { "FORMAT", "image/" + tile.Groups[4].Value } };
+                return GetMap(key => args.TryGetValue(key, out string v) ? v : null);
+            }
             string strRequest = q("REQUEST") ?? "GetCapabilities";
             switch (strRequest.ToLowerInvariant())
             {

@@ -48,7 +48,7 @@ namespace MelnoNo.BasicRuntime.Services
             protected override string GenerateInfoRequestUrl(decimal decLat, decimal decLon)
             {
                 StringBuilder b = new StringBuilder();
-                b.Append(BaseURL).Append("/");
+                b.Append(CityViewer.XML.Settings.ViewerSettings.GetDefaultInstance().AddressSearchUrl ?? BaseURL).Append("/");
                 b.Append(InfoFunctionURL);
                 b.Append(InfoOtherParams);
                 b.Append(string.Format(InfoLatLon, 

@@ -41,7 +41,7 @@ namespace MelnoNo.BasicRuntime.Services
             protected override string GenerateRequestUrl(string strAddress)
             {
                 StringBuilder b = new StringBuilder();
-                b.Append(BaseURL).Append("/");
+                b.Append(CityViewer.XML.Settings.ViewerSettings.GetDefaultInstance().AddressSearchUrl ?? BaseURL).Append("/");
                 b.Append(FunctionURL);
 
                 string strName = strAddress.Replace(' ', '+');

@@ -18,6 +18,11 @@ namespace Shared.FeedbackClient.Forms
   public class FeedbackForm : TemplateDialogForm
   {
     public const string FeedbackBaseUrl = "https://feedback.example/Services/FeedbackService.ashx?action=submit";
+    /// <summary>The viewer settings' FeedbackUrl, else FeedbackBaseUrl.</summary>
+    static string ServerUrl
+    {
+      get { return CityViewer.XML.Settings.ViewerSettings.GetDefaultInstance().FeedbackUrl ?? FeedbackBaseUrl; }
+    }
     const string MailRegExPattern = @"^[\w\.-]{1,}@[\w\.-]{2,}\.\w{2,3}$";
 
     readonly Exception _exError;
@@ -109,7 +114,7 @@ namespace Shared.FeedbackClient.Forms
       m_txtBuild.Text = Convert.ToString(iBuild);
       _bDevMode = bDevMode;
       _textServer.Visible = _lblServer.Visible = _bDevMode;
-      _textServer.Text = FeedbackBaseUrl;
+      _textServer.Text = ServerUrl;
       ShowIcon = _bDevMode;
 
       m_btnProxy.Visible = bStandalone;      
@@ -198,7 +203,7 @@ namespace Shared.FeedbackClient.Forms
           if (_bDevMode)
             request = ProxySettings.GetInstance().GetWebRequest(_textServer.Text);
           else
-            request = ProxySettings.GetInstance().GetWebRequest(FeedbackBaseUrl);
+            request = ProxySettings.GetInstance().GetWebRequest(ServerUrl);
           // The cast assumes ProxySettings returns an HttpWebRequest, so only http and https URLs
           // work here, including the dev-mode server text.
           HttpWebRequest requestHttp = (HttpWebRequest)request;

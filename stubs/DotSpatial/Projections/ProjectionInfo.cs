@@ -21,6 +21,16 @@ namespace DotSpatial.Projections
             "PARAMETER[\"false_easting\",{2}],PARAMETER[\"false_northing\",0],UNIT[\"metre\",1,AUTHORITY[\"EPSG\",\"9001\"]]," +
             "AUTHORITY[\"EPSG\",\"{3}\"]]";
 
+        // WGS 84 / UTM as WKT with the projection's class name: ProjNET's own WGS84_UTM writes the
+        // projection's name ("UTM32N") there, which its factory can't read back and transform.
+        private const string WgsUtm =
+            "PROJCS[\"WGS 84 / UTM zone {0}{1}\",GEOGCS[\"WGS 84\",DATUM[\"WGS_1984\",SPHEROID[\"WGS 84\",6378137,298.257223563," +
+            "AUTHORITY[\"EPSG\",\"7030\"]],AUTHORITY[\"EPSG\",\"6326\"]],PRIMEM[\"Greenwich\",0,AUTHORITY[\"EPSG\",\"8901\"]]," +
+            "UNIT[\"degree\",0.0174532925199433,AUTHORITY[\"EPSG\",\"9122\"]],AUTHORITY[\"EPSG\",\"4326\"]],PROJECTION[\"Transverse_Mercator\"]," +
+            "PARAMETER[\"latitude_of_origin\",0],PARAMETER[\"central_meridian\",{2}],PARAMETER[\"scale_factor\",0.9996]," +
+            "PARAMETER[\"false_easting\",500000],PARAMETER[\"false_northing\",{3}],UNIT[\"metre\",1,AUTHORITY[\"EPSG\",\"9001\"]]," +
+            "AXIS[\"Easting\",EAST],AXIS[\"Northing\",NORTH],AUTHORITY[\"EPSG\",\"{4}\"]]";
+
         internal ProjectionInfo(CoordinateSystem cs, int epsg)
         {
             CoordinateSystem = cs;
@@ -40,11 +50,11 @@ namespace DotSpatial.Projections
             else if (code == 3857 || code == 900913)
                 cs = ProjectedCoordinateSystem.WebMercator;
             else if (code > 32600 && code <= 32660)
-                cs = ProjectedCoordinateSystem.WGS84_UTM(code - 32600, true);
+                cs = Utm(code - 32600, true, code);
             else if (code > 32700 && code <= 32760)
-                cs = ProjectedCoordinateSystem.WGS84_UTM(code - 32700, false);
+                cs = Utm(code - 32700, false, code);
             else if (code >= 25828 && code <= 25838)
-                cs = ProjectedCoordinateSystem.WGS84_UTM(code - 25800, true);
+                cs = Utm(code - 25800, true, code);
             else if (code >= 31466 && code <= 31469)
             {
                 int zone = code - 31464;
@@ -58,6 +68,11 @@ namespace DotSpatial.Projections
             if (cs == null)
                 throw new ArgumentOutOfRangeException(nameof(code), code, "Unknown EPSG code.");
             return new ProjectionInfo(cs, code);
+        }
+
+        private static CoordinateSystem Utm(int zone, bool north, int code)
+        {
+            return Parse(string.Format(CultureInfo.InvariantCulture, WgsUtm, zone, north ? "N" : "S", zone * 6 - 183, north ? 0 : 10000000, code));
         }
 
         private static CoordinateSystem Parse(string wkt)

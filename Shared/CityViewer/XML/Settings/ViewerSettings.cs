@@ -216,6 +216,12 @@ namespace CityViewer.XML.Settings
 
         public bool AutomaticallyJumpToLastLocation { get; set; }
 
+        /// <summary>Where feedback and error reports go; empty: FeedbackForm.FeedbackBaseUrl.</summary>
+        public string FeedbackUrl { get; set; }
+
+        /// <summary>The geocoder (Nominatim) of the address search and address info; empty: its BaseURL.</summary>
+        public string AddressSearchUrl { get; set; }
+
         #endregion
 
         #region Camera and navigation
