@@ -2,7 +2,7 @@
 // 1.1.1 on 127.0.0.1 whose layers are the shapefiles of a folder. GetCapabilities lists them,
 // GetMap draws the asked layers for the box with the SharpMap stand-in (reprojected from the
 // shapefile's .prj, EPSG:4326 when it has none, to the asked EPSG:4326, EPSG:3857 or UTM system),
-// GetLegendGraphic draws a layer's colour and name. A tile path ".../{z}/{x}/{y}.png" (as the map's tile
+// GetLegendGraphic draws a layer's colour and name (all layers' for the root layer's style). A tile path ".../{z}/{x}/{y}.png" (as the map's tile
 // sources ask, through a proxy setting pointing here) is a GetMap of all layers for that Web Mercator tile.
 using System;
 using System.Collections.Generic;
@@ -104,22 +104,14 @@ namespace Stubs.Servers
                 w.WriteStartElement("Layer");
                 w.WriteElementString("Title", "Layers");
                 foreach (var srs in Systems) w.WriteElementString("SRS", srs);
+                Style(w, strUrl, "", 20 * Math.Max(1, LayerNames.Count));
                 foreach (var name in LayerNames)
                 {
                     w.WriteStartElement("Layer");
                     w.WriteAttributeString("queryable", "0");
                     w.WriteElementString("Name", name);
                     w.WriteElementString("Title", name);
-                    w.WriteStartElement("Style");
-                    w.WriteElementString("Name", "default");
-                    w.WriteElementString("Title", "default");
-                    w.WriteStartElement("LegendURL");
-                    w.WriteAttributeString("width", "120");
-                    w.WriteAttributeString("height", "20");
-                    w.WriteElementString("Format", "image/png");
-                    Resource(w, strUrl + "SERVICE=WMS&REQUEST=GetLegendGraphic&FORMAT=image/png&LAYER=" + Uri.EscapeDataString(name));
-                    w.WriteEndElement();
-                    w.WriteEndElement();
+                    Style(w, strUrl, name, 20);
                     w.WriteEndElement();
                 }
                 w.WriteEndElement();
@@ -127,6 +119,21 @@ namespace Stubs.Servers
                 w.WriteEndElement();
             }
             return sb.ToString();
+        }
+
+        /// <summary>A default style whose legend is GetLegendGraphic of the layer (all layers: "").</summary>
+        private static void Style(XmlWriter w, string strUrl, string name, int height)
+        {
+            w.WriteStartElement("Style");
+            w.WriteElementString("Name", "default");
+            w.WriteElementString("Title", "default");
+            w.WriteStartElement("LegendURL");
+            w.WriteAttributeString("width", "120");
+            w.WriteAttributeString("height", height.ToString(CultureInfo.InvariantCulture));
+            w.WriteElementString("Format", "image/png");
+            Resource(w, strUrl + "SERVICE=WMS&REQUEST=GetLegendGraphic&FORMAT=image/png&LAYER=" + Uri.EscapeDataString(name));
+            w.WriteEndElement();
+            w.WriteEndElement();
         }
 
         private static void Resource(XmlWriter w, string strHref)
@@ -209,18 +216,23 @@ namespace Stubs.Servers
 
         private SmallHttpResponse Legend(string strLayer)
         {
-            int i = LayerNames.IndexOf(strLayer ?? string.Empty);
-            if (i < 0)
+            var names = LayerNames;
+            // no layer named: the legend of all layers (the root layer's style), one row each
+            var shown = string.IsNullOrEmpty(strLayer) ? names : new List<string> { strLayer };
+            if (shown.Any(n => names.IndexOf(n) < 0))
                 return SmallHttpResponse.Text(400, "unknown layer " + strLayer);
-            using (var bmp = new Bitmap(120, 20))
+            using (var bmp = new Bitmap(120, 20 * Math.Max(1, shown.Count)))
             {
                 using (var g = Graphics.FromImage(bmp))
-                using (var brush = new SolidBrush(LayerColors[i % LayerColors.Length]))
                 using (var font = new Font(FontFamily.GenericSansSerif, 8f))
                 {
                     g.Clear(Color.White);
-                    g.FillRectangle(brush, 2, 4, 16, 12);
-                    g.DrawString(strLayer, font, Brushes.Black, 22, 3);
+                    for (int row = 0; row < shown.Count; row++)
+                        using (var brush = new SolidBrush(LayerColors[names.IndexOf(shown[row]) % LayerColors.Length]))
+                        {
+                            g.FillRectangle(brush, 2, 20 * row + 4, 16, 12);
+                            g.DrawString(shown[row], font, Brushes.Black, 22, 20 * row + 3);
+                        }
                 }
                 return Image(bmp, "image/png");
             }
