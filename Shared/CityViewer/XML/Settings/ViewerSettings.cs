@@ -216,10 +216,10 @@ namespace CityViewer.XML.Settings
 
         public bool AutomaticallyJumpToLastLocation { get; set; }
 
-        /// <summary>Where feedback and error reports go; empty: FeedbackForm.FeedbackBaseUrl.</summary>
+        /// <summary>Where feedback and error reports go; absent: FeedbackForm.FeedbackBaseUrl.</summary>
         public string FeedbackUrl { get; set; }
 
-        /// <summary>The geocoder (Nominatim) of the address search and address info; empty: its BaseURL.</summary>
+        /// <summary>The geocoder (Nominatim) of the address search and address info; absent: its BaseURL.</summary>
         public string AddressSearchUrl { get; set; }
 
         #endregion
