@@ -10,7 +10,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
     /// <summary>
     /// The road condition workspace's config.xml: the shapefile column names that the data manager
     /// reads and the default street height. The workspace is the folder of the file; the shape is
-    /// Shape/do_not_replace_this.shp in it, the sections lie below Streets. The column indices and
+    /// Shape/do_not_replace_this.shp.shp in it (the login copies each file of the chosen shapefile
+    /// as do_not_replace_this.shp + its extension), the sections lie below Streets. The column indices and
     /// the street, section and part lists are filled while working and are not saved.
     /// </summary>
     [Serializable()]
@@ -19,7 +20,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
     public class Configuration
     {
         private const string ShapeFolder = "Shape";
-        private const string ShapeFile = "do_not_replace_this.shp";
+        private const string ShapeFile = "do_not_replace_this.shp.shp";
 
         [XmlIgnore]
         public Dictionary<string, Street> _dicStreetSections;

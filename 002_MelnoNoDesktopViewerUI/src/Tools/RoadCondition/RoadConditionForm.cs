@@ -2081,6 +2081,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 				StreetPart part = (StreetPart)_gvParts.Rows[args.RowIndex].Tag;
 				_Highlighter.AddHighLight(part.Overlay);
+				// The part's condition is entered in a wizard: its condition values, or with Shift its grade (note).
+				IWizardForm wizard = (Control.ModifierKeys & Keys.Shift) != 0 ? (IWizardForm)new NoteWizardForm(_form) : new ZWWizardForm(_form);
+				wizard.SetPart(new StreetPartBinding(args.RowIndex, part));
+				((Form)wizard).Show(_form);
 			}
 
 			public void RefreshGridView(StreetSection section)

@@ -17,9 +17,11 @@ namespace CityViewer.XML.Types
         Extruded = 32,
         Arrow = 64,
         CenterWidthLine = 128,
-        LineStringPolygon = 256,
-        Outline_Black = 512,
-        Outline_Gray50 = 1024,
+        // A polygon filled and bordered (fill and border colour), and the outline render styles of
+        // such polygons: the bits that OverlayManager and SimpleFeatureOverlay test.
+        LineStringPolygon = 256 | Polygon | Stroked | Filled,
+        Outline_Black = 512 | Polygon | Stroked,
+        Outline_Gray50 = 1024 | Polygon | Stroked,
 
         SimpleFeaturePoint = Point,
         SimpleFeatureLine = Line,

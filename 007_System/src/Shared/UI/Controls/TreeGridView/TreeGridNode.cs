@@ -13,7 +13,7 @@ namespace Shared.UI.Controls.TreeGridView
 
         internal TreeGridView Grid { get; set; }
 
-        /// <summary>The cell values given when the node was added, set when its row is first shown.</summary>
+        /// <summary>The cell values given when the node was added, set when it joins a grid.</summary>
         internal object[] PendingValues { get; set; }
 
         public TreeGridNodeCollection Nodes { get; private set; }

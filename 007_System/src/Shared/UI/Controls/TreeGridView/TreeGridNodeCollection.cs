@@ -44,9 +44,11 @@ namespace Shared.UI.Controls.TreeGridView
             }
         }
 
+        /// <summary>The node and its children join the grid, and get their cells (of its columns) then.</summary>
         private static void Attach(TreeGridNode node, TreeGridView grid)
         {
             node.Grid = grid;
+            if (grid != null && node.Cells.Count == 0) node.CreateCells(grid, node.PendingValues ?? new object[0]);
             foreach (var child in node.Nodes) Attach(child, grid);
         }
 
