@@ -40,8 +40,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         [XmlIgnore]
         public string Path { get; set; }
 
+        /// <summary>Writes the section to strPath, making its street folder if missing (the save writes a fresh Streets folder).</summary>
         public void Save(string strPath)
         {
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(strPath));
             var ser = new XmlSerializer(typeof(StreetSection));
             using (var fs = new FileStream(strPath, FileMode.Create))
             {
