@@ -313,7 +313,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                     // translucent layers.
                     var backColor = Color.FromArgb(255, layerWrapper.ColorRed, layerWrapper.ColorGreen, layerWrapper.ColorBlue);
                     DataGridViewButtonCell cell = (DataGridViewButtonCell)row.Cells[2];
-                    cell.FlatStyle = FlatStyle.Popup;
+                    // Flat, not Popup: Mono's DataGridViewButtonCell refuses Popup ("FlatStyle cannot be set to Popup").
+                    cell.FlatStyle = FlatStyle.Flat;
                     cell.Style.BackColor = backColor;
                     cell.Style.SelectionBackColor = backColor;
                     
