@@ -26,8 +26,9 @@ namespace Shared.Classes
             Z = z;
         }
 
+        /// <summary>A 2D point's missing height (NaN, as NetTopologySuite gives it) is taken as 0.</summary>
         public GeoVector3(double x, double y, double z)
-            : this((decimal)x, (decimal)y, (decimal)z)
+            : this((decimal)x, (decimal)y, double.IsNaN(z) ? 0m : (decimal)z)
         {
         }
 

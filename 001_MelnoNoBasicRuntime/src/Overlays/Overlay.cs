@@ -53,8 +53,9 @@ namespace MelnoNo.BasicRuntime.Overlays
             // the flag that the overlay service adds to Stock for clickable overlays; every Stock
             // overlay can be picked, so it adds nothing to the kind
             Clickable = Stock,
-            // the names that the desktop runtime's readers and feature layers use
-            STATIC = Static,
+            // the names that the desktop runtime's readers and feature layers use; a feature
+            // layer's overlays are made at run time with no model variant, as Stock ones are
+            STATIC = Stock,
             DELAUNY = Dynamic,
             // the names that the desktop viewer's tools use (p002): the user's own overlays, and the
             // model's pickable footprints
