@@ -10,6 +10,28 @@ namespace System.Windows.Forms
     /// </summary>
     public class IntelligentTreeView : TreeView
     {
+        /// <summary>
+        /// The state images that IntelligentTreeNode.UpdateImageIndex picks: 0 check box off,
+        /// 1 check box on, 2 radio button off, 3 radio button on.
+        /// </summary>
+        public IntelligentTreeView()
+        {
+            StateImageList = new ImageList { ImageSize = new Size(16, 16) };
+            for (int i = 0; i < 4; i++)
+            {
+                var image = new Bitmap(16, 16);
+                using (Graphics g = Graphics.FromImage(image))
+                {
+                    ButtonState state = i % 2 == 1 ? ButtonState.Checked : ButtonState.Normal;
+                    if (i < 2)
+                        ControlPaint.DrawCheckBox(g, 1, 1, 14, 14, state | ButtonState.Flat);
+                    else
+                        ControlPaint.DrawRadioButton(g, 1, 1, 14, 14, state);
+                }
+                StateImageList.Images.Add(image);
+            }
+        }
+
         internal void FireBeforeCheckEvent(IntelligentTreeNode node)
         {
             OnBeforeCheck(new TreeViewCancelEventArgs(node, false, TreeViewAction.Unknown));
