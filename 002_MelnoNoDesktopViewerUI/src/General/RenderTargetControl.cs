@@ -110,6 +110,17 @@ namespace MelnoNo.DesktopViewer.UI.General
 				}
 				return base.IsInputKey(keyData);
 			}
+
+			/// <summary>
+			/// Mono sends no WM_SIZE; the runtime's RenderWindowWrapper on this handle resizes the
+			/// device on it, so a size change is sent as WM_SIZE (client width and height).
+			/// </summary>
+			protected override void OnSizeChanged(EventArgs e)
+			{
+				base.OnSizeChanged(e);
+				if (IsHandleCreated)
+					Native.SendMessage(Handle, 5, IntPtr.Zero, (IntPtr)((ClientSize.Height << 16) | (ClientSize.Width & 0xFFFF)));
+			}
 		}
 	}
 }
