@@ -15,7 +15,7 @@ namespace CityViewer.XML.Types
         Pedestrian = Exploration_Walk,
         Walk = Exploration_Walk,
         Exploration_Orbit,
-        Plane = Exploration_Orbit,
+        Plane = Exploration_Orbit_Model,
         Orbital = Exploration_Orbit,
         Exploration_Orbit_Model,
         Straddle,
