@@ -479,7 +479,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                 Properties.Settings.Default.WindowState = WindowState;
                 Properties.Settings.Default.Save();
 
-                ToolStripManager.SaveSettings(this, "Sample_" + Shared.Assembly.Paths.GetAssemblyRevision(System.Reflection.Assembly.GetExecutingAssembly()));
+                ToolStripManager.SaveSettings(this, "Brightwater_" + Shared.Assembly.Paths.GetAssemblyRevision(System.Reflection.Assembly.GetExecutingAssembly()));
                 
                 if (_ctrlViewer != null)
                 {
