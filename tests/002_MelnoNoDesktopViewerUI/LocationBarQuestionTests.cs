@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using MelnoNo.DesktopViewer.UI.General;
+using Xunit;
+
+namespace Tests.DesktopViewer
+{
+    /// <summary>
+    /// Three numbers typed into the location bar's easting field ask whether to jump there: the
+    /// question's title is the jump button's tool tip, its lines name each value; No keeps the easting.
+    /// </summary>
+    public class LocationBarQuestionTests
+    {
+        [Fact]
+        public void TypedCoordinatesAskToJumpUnderTheJumpTitle()
+        {
+            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
+            MainWindowTests.EnsureEntryAssembly();
+            CityViewerForm main = null;
+            try
+            {
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+                {
+                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                    main.Show();
+                    Ui.WaitFor(() => false, 3000);
+                }
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                var easting = Ui.Get<ToolStripTextBox>(control, "_textEasting");
+
+                using (var watcher = new Ui.DialogWatcher())
+                {
+                    easting.Text = "350150.5 5600050 90";
+                    Ui.WaitFor(() => watcher.Seen.Count > 0, 3000);
+                    Form question = Assert.Single(watcher.Seen);
+                    Assert.Equal("Jump to location", question.Text);
+                    Ui.WaitFor(() => easting.Text == "350150.5", 3000);
+                }
+                Assert.Equal("350150.5", easting.Text);
+            }
+            finally
+            {
+                if (main != null)
+                {
+                    using (new Ui.DialogWatcher())
+                    {
+                        main.Close();
+                        Ui.WaitFor(() => false, 500);
+                    }
+                    main.Dispose();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                        form.Dispose();
+                }
+            }
+        }
+    }
+}

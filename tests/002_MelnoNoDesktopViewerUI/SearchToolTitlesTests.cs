@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using MelnoNo.DesktopViewer.UI.General;
+using Xunit;
+
+namespace Tests.DesktopViewer
+{
+    /// <summary>The main window's Tools > Search tools menu names the object and address searches plainly.</summary>
+    public class SearchToolTitlesTests
+    {
+        [Fact]
+        public void SearchToolsMenuNamesTheSearches()
+        {
+            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
+            MainWindowTests.EnsureEntryAssembly();
+            CityViewerForm main = null;
+            try
+            {
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+                {
+                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                    main.Show();
+                    Ui.WaitFor(() => false, 3000);
+                }
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                var menu = Ui.Get<MenuStrip>(control, "_stripMainMenu");
+                var texts = menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
+                    .SelectMany(m => m.DropDownItems.OfType<ToolStripItem>()).Select(i => i.Text).ToList();
+                Assert.Contains("Object search", texts);
+                Assert.Contains("Address search", texts);
+                Assert.DoesNotContain(texts, t => t != null && t.EndsWith(" search form"));
+            }
+            finally
+            {
+                if (main != null)
+                {
+                    using (new Ui.DialogWatcher())
+                    {
+                        main.Close();
+                        Ui.WaitFor(() => false, 500);
+                    }
+                    main.Dispose();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                        form.Dispose();
+                }
+            }
+        }
+    }
+}
