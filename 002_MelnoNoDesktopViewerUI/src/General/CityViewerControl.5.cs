@@ -447,6 +447,9 @@ namespace MelnoNo.DesktopViewer.UI.General
             _textEasting.Text = locPosition.Geo.X.ToString("0.00", CultureInfo.InvariantCulture);
             _textNorthing.Text = locPosition.Geo.Y.ToString("0.00", CultureInfo.InvariantCulture);
             _textHeight.Text = locPosition.Geo.Z.ToString("0.00", CultureInfo.InvariantCulture);
+            _decEasting = locPosition.Geo.X;
+            _decNorthing = locPosition.Geo.Y;
+            _decHeight = locPosition.Geo.Z;
 
             _bUserLocationTextInput = true;
         }
