@@ -106,6 +106,15 @@ namespace WeifenLuo.WinFormsUI.Docking
             get { return _dockState == DockState.Hidden || _dockState == DockState.Unknown; }
         }
 
+        /// <summary>Shows the content again in its panel, where it was last shown; without a panel, as a window.</summary>
+        public new void Show()
+        {
+            if (_dockPanel != null)
+                Show(_dockPanel);
+            else
+                base.Show();
+        }
+
         /// <summary>Shows the content where it was last shown, or else as ShowHint says.</summary>
         public void Show(DockPanel dockPanel)
         {
