@@ -44,21 +44,27 @@ namespace Shared.Classes
             }
         }
 
-        /// <summary>"(value1, value2)", numbers in invariant culture; TryParse reads it back.</summary>
+        /// <summary>
+        /// "value1_value2", numbers in invariant culture, so a name built from it ends in value2 (as
+        /// the overlay part files' names do); TryParse reads it back.
+        /// </summary>
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", value1, value2);
+            return string.Format(CultureInfo.InvariantCulture, "{0}_{1}", value1, value2);
         }
 
-        /// <summary>Reads the text of <see cref="ToString"/>; null if it does not fit the types.</summary>
+        /// <summary>
+        /// Reads the text of <see cref="ToString"/>, split at the last "_"; null if it does not fit
+        /// the types.
+        /// </summary>
         public static Pair<T1, T2> TryParse(string text)
         {
-            string[] parts = SplitValues(text, 2);
-            if (parts == null)
+            int idx = text == null ? -1 : text.LastIndexOf('_');
+            if (idx < 0)
                 return null;
             try
             {
-                return new Pair<T1, T2>(ConvertValue<T1>(parts[0]), ConvertValue<T2>(parts[1]));
+                return new Pair<T1, T2>(ConvertValue<T1>(text.Substring(0, idx)), ConvertValue<T2>(text.Substring(idx + 1)));
             }
             catch (Exception)
             {

@@ -7,9 +7,11 @@ namespace MelnoNo.BasicRuntime.Overlays
     public enum ImplicitGeometryScaleType
     {
         NoScale,
-        Normal = NoScale,
         NoScaleXY_ScaleZ,
         ScaleWidthAndHeight,
-        ScaleHeightOnly
+        // Overlay.GetShapeData writes sizes (scale times the prototype's box), which the loader
+        // turns back into the scale by dividing by the box.
+        Normal = ScaleWidthAndHeight,
+        ScaleHeightOnly = ScaleWidthAndHeight + 1
     }
 }

@@ -649,7 +649,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 
         public SimpleFeatureOverlay CreateFeatureFromShapefile(string strPath, string strName, Color color, bool bSetToGround, Overlay.OverlayKind kind)
         {
-            throw new NotImplementedException("SimpleFeatureOverlay CreateFeatureFromShapefile(string strPath, string strName, Color color, bool bSetToGround)");
+            return (SimpleFeatureOverlay)CreateFeatureFromShapefile(strPath, strName, color, DefaultStyle, DefaultLineWidth, bSetToGround, kind);
         }
 
 

@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MelnoNo.BasicRuntime.Overlays;
+using MelnoNo.BasicRuntime.Services;
+using Shared.XML.CompactCityFeature;
+using Xunit;
+
+namespace Tests.DesktopRuntime
+{
+    /// <summary>
+    /// User overlays saved as .cco through the overlay service, as the overlay form's Save does,
+    /// and loaded back as its Load does: the geometry parts are found again and the saved sizes
+    /// give back the overlay's scale.
+    /// </summary>
+    public class OverlaySaveLoadTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "p003-ccosave-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(_dir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        /// <summary>Saves the prototype's overlays as NAME.cco and loads the file back (on the loader's thread).</summary>
+        private static Overlay SaveAndLoad(OverlayService svc, OverlayPrototype prototype, string dir, string name)
+        {
+            string cco = Path.Combine(dir, name + ".cco");
+            svc.SaveUserCco(prototype, cco);
+            Assert.True(File.Exists(cco));
+
+            var before = svc.Overlays.Values.SelectMany(l => l).ToList();
+            svc.LoadUserCco(cco);
+            var watch = Stopwatch.StartNew();
+            Overlay loaded = null;
+            while (loaded == null && watch.ElapsedMilliseconds < 20000)
+            {
+                Thread.Sleep(100);
+                loaded = svc.Overlays.Values.SelectMany(l => l).FirstOrDefault(o => !before.Contains(o));
+            }
+            Assert.NotNull(loaded);
+            return loaded;
+        }
+
+        private void Run(Action<OverlayService, Overlay> check)
+        {
+            string shp = OverlayShapefileImportTests.WriteShapefile(_dir);
+            OpenedDesktopModel.Run(_dir, new[] { ModelPermission.OVERLAY }, runtime =>
+            {
+                var svc = runtime.ServiceManager.ActivateService<OverlayService>();
+                check(svc, OverlayShapefileImportTests.Import(svc, shp, "parcels").Overlays.Single());
+            });
+        }
+
+        [Fact]
+        public void SavedOverlaysLoadBack()
+        {
+            Run((svc, imported) =>
+            {
+                Overlay loaded = SaveAndLoad(svc, imported.Prototype, _dir, "parcels-saved");
+                Assert.Equal(imported.Prototype.Parts.Values.Single().Count, loaded.Prototype.Parts.Values.Single().Count);
+                Assert.Equal(10f, loaded.BoundingBox.Width, 3);
+                Assert.Equal(6f, loaded.BoundingBox.Depth, 3);
+            });
+        }
+
+        [Fact]
+        public void ScaleStaysAfterSaveLoadSaveLoad()
+        {
+            Run((svc, imported) =>
+            {
+                Overlay first = SaveAndLoad(svc, imported.Prototype, _dir, "first");
+                Overlay second = SaveAndLoad(svc, first.Prototype, _dir, "second");
+                foreach (Overlay loaded in new[] { first, second })
+                {
+                    Assert.Equal(1f, loaded.Scaling.X, 3);
+                    Assert.Equal(1f, loaded.Scaling.Y, 3);
+                    Assert.Equal(1f, loaded.Scaling.Z, 3);
+                }
+            });
+        }
+    }
+}
