@@ -32,6 +32,9 @@ namespace GFramework.WinForm
             }
         }
 
+        // Typographic measuring without dropping a word's trailing space, so words keep their gaps.
+        private static readonly StringFormat Measuring = new StringFormat(StringFormat.GenericTypographic) { FormatFlags = StringFormat.GenericTypographic.FormatFlags | StringFormatFlags.MeasureTrailingSpaces };
+
         private sealed class Run
         {
             public string Text;
@@ -107,7 +110,7 @@ namespace GFramework.WinForm
                 foreach (var word in Regex.Split(words, @"(?<= )"))
                 {
                     if (word.Length == 0) continue;
-                    var size = g.MeasureString(word, font, PointF.Empty, StringFormat.GenericTypographic);
+                    var size = g.MeasureString(word, font, PointF.Empty, Measuring);
                     if (x + size.Width > width - Padding.Right && x > Padding.Left)
                     {
                         x = Padding.Left;
