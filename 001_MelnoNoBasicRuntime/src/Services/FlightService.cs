@@ -103,9 +103,10 @@ namespace MelnoNo.BasicRuntime.Services
             NavigateTo(destination, dir, !bAnimate);
         }
 
-        /// <summary>Flies through the waypoints, each leg taking fSecondsPerLeg; without
-        /// bUseDirections the camera looks along the route.</summary>
-        public void Play(FlightService service, IList<Pair<Location, Vector3>> listWaypoints, bool bUseDirections, float fSecondsPerLeg)
+        /// <summary>Flies through the waypoints, each leg taking fMillisecondsPerLeg (as the viewer
+        /// setting FlightServiceAnimationTime gives it); without bUseDirections the camera looks
+        /// along the route.</summary>
+        public void Play(FlightService service, IList<Pair<Location, Vector3>> listWaypoints, bool bUseDirections, float fMillisecondsPerLeg)
         {
             var positions = new List<Location>();
             var directions = new List<Vector3>();
@@ -117,7 +118,7 @@ namespace MelnoNo.BasicRuntime.Services
                 directions.Add(bUseDirections || along.Length < 1e-6f ? wp.value2 : Vector3.Normalize(along));
                 last = wp.value1.Model;
             }
-            (service ?? this).Start(positions, directions, false, null, fSecondsPerLeg);
+            (service ?? this).Start(positions, directions, false, null, fMillisecondsPerLeg / 1000f);
         }
 
         public void Stop()

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using MelnoNo.DesktopRuntime.Services;
+using MelnoNo.DesktopViewer.UI.Tools.Recorder;
+using MelnoNo.DesktopViewer.UI.General;
+using Shared.Classes;
+using Shared.XML.CompactCityFeature;
+using SlimMath;
+using Tests.MelnoNoBasicRuntime.Model;
+using Xunit;
+
+namespace Tests.DesktopViewer
+{
+    /// <summary>
+    /// The recorder window of the main window, with a model that grants the recorder: key frames
+    /// added at three camera places, the flight saved, cleared, loaded back and flown to a key
+    /// frame, played back, and recorded to an AVI whose header is read back; MP4 refuses.
+    /// </summary>
+    public class RecorderTests
+    {
+        [Fact]
+        public void FlightIsSavedLoadedPlayedAndRecordedToAvi()
+        {
+            string dir = Ui.NewFolder();
+            string ccf = SmallModelWriter.Write(dir, "CityViewer");
+            var serializer = CompactCityFeature.GetSerializer();
+            CompactCityFeature feature;
+            using (FileStream fs = File.OpenRead(ccf))
+                feature = (CompactCityFeature)serializer.Deserialize(fs);
+            feature.ApplicationRecords[0].Grant.Add(ModelPermission.Recorder.ToString());
+            using (FileStream fs = File.Create(ccf))
+                serializer.Serialize(fs, feature);
+
+            MainWindowTests.EnsureEntryAssembly();
+            var messages = new List<string>();
+            // message boxes are noted and closed; the tool windows (dock contents) stay
+            Func<Form, bool> answer = f => { if (f is WeifenLuo.WinFormsUI.Docking.DockContent) return false; messages.Add(f.GetType().Name + ": " + string.Join(" ", f.Controls.Cast<Control>().SelectMany(Texts))); return true; };
+            CityViewerForm main = null;
+            try
+            {
+                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+                {
+                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                    main.Show();
+                    Ui.WaitFor(() => false, 2000);
+                }
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                bool bLoaded = false;
+                control.ModelLoaded += (s, e) => bLoaded = true;
+                using (new Ui.DialogWatcher(answer))
+                {
+                    control.LoadModel(ccf);
+                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded: " + string.Join("; ", messages));
+                    control.ShowRecorderTool();
+                    Ui.WaitFor(() => false, 500);
+                }
+                // an error box of any step is noted (and closed) instead of blocking the test
+                using (new Ui.DialogWatcher(answer))
+                {
+                    var form = Ui.Get<RecorderForm>(control, "_formRecorder");
+                    var recorder = Ui.Get<RecorderService>(form, "_svcRecorder");
+                    Assert.NotNull(recorder);
+                    var grid = Ui.Get<DataGridView>(form, "_gvWaypoints");
+                    var camera = control.Runtime.Camera;
+
+                    // three key frames at the camera's places
+                    Location start = camera.Position;
+                    foreach (var offset in new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 3), new Vector3(4, 0, 3) })
+                    {
+                        camera.Position = new Location(start.Model + offset);
+                        Ui.Get<Button>(form, "_btnAdd").PerformClick();
+                    }
+                    Assert.Equal(3, grid.Rows.Count);
+                    Assert.Equal(7f, recorder.RouteLengthMeter, 0);
+
+                    // the flight saved, cleared, loaded back and flown to its second key frame
+                    string flight = Path.Combine(dir, "flight.shp");
+                    Ui.Call(form, "SaveWaypoints", flight);
+                    Ui.Call(form, "ClearWaypoints");
+                    Assert.Equal(0, grid.Rows.Count);
+                    Ui.Call(form, "LoadWaypoints", flight);
+                    Assert.Equal(3, grid.Rows.Count);
+                    Ui.Call(form, "UpdateServiceWaypoints");
+                    Assert.Equal(7f, recorder.RouteLengthMeter, 0);
+                    camera.Position = start;
+                    Ui.Call(form, "OnGridViewCellDoubleClick", grid, new DataGridViewCellEventArgs(0, 1));
+                    Assert.True(Ui.WaitFor(() => Vector3.Distance(camera.Position.Model, start.Model + new Vector3(0, 0, 3)) < 0.01f, 10000),
+                        "camera at " + camera.Position.Model + " " + string.Join(" / ", messages));
+
+                    // played back: the recorder plays, then stops again
+                    var statuses = new List<RecorderService.RecorderStatus>();
+                    recorder.StatusChanged += (s, e) => statuses.Add(e.Value);
+                    // the recording pane opened, as its header's click does
+                    Ui.Get<VIBlend.WinForms.Controls.vNavPane>(form, "_npRecorder").SelectedItem = Ui.Get<VIBlend.WinForms.Controls.vNavPaneItem>(form, "_npiRecording");
+                    Ui.WaitFor(() => false, 200);
+                    Ui.Get<Button>(form, "_btnPlay").PerformClick();
+                    Assert.True(Ui.WaitFor(() => statuses.Contains(RecorderService.RecorderStatus.Playing) && recorder.Status == RecorderService.RecorderStatus.Stopped, 60000), string.Join(",", statuses) + " " + recorder.Status);
+
+                    // recorded to AVI with the codec configured; MP4 refuses (its encoder is missing)
+                    var combo = Ui.Get<ComboBox>(form, "_comboWriter");
+                    var output = Ui.Get<TextBox>(form, "_textOutput");
+                    Ui.Get<NumericUpDown>(form, "_udVideoWidth").Value = 160;
+                    Ui.Get<NumericUpDown>(form, "_udVideoHeight").Value = 120;
+                    combo.SelectedIndex = Enumerable.Range(0, combo.Items.Count).First(i => combo.Items[i].ToString().Contains(".mp4"));
+                    output.Text = Path.Combine(dir, "clip.mp4");
+                    Ui.Get<Button>(form, "_btnRecord").PerformClick();
+                    Ui.WaitFor(() => recorder.Status == RecorderService.RecorderStatus.Stopped && messages.Count > 0, 10000);
+
+                    combo.SelectedIndex = Enumerable.Range(0, combo.Items.Count).First(i => combo.Items[i].ToString().Contains(".avi"));
+                    output.Text = Path.Combine(dir, "clip.avi");
+                    Ui.Get<Button>(form, "_btnConfigureCodec").PerformClick();
+                    bool bFinished = false;
+                    recorder.RecordingFinished += (s, e) => bFinished = true;
+                    Ui.Get<Button>(form, "_btnRecord").PerformClick();
+                    Assert.True(Ui.WaitFor(() => bFinished, 60000), string.Join("; ", messages));
+                    Ui.WaitFor(() => false, 500);
+                    Assert.False(File.Exists(Path.Combine(dir, "clip.mp4")));
+                    Assert.Contains(messages, m => m.Contains("libx264"));
+
+                    byte[] avi = File.ReadAllBytes(Path.Combine(dir, "clip.avi"));
+                    Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
+                    Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
+                    Assert.Equal(recorder.OverallFrames, BitConverter.ToInt32(avi, 32 + 16));
+                    Assert.True(recorder.OverallFrames > 1);
+                    Assert.Equal(160, BitConverter.ToInt32(avi, 32 + 32));
+                    Assert.Equal(120, BitConverter.ToInt32(avi, 32 + 36));
+                }
+            }
+            finally
+            {
+                if (main != null)
+                {
+                    using (new Ui.DialogWatcher())
+                    {
+                        main.Close();
+                        Ui.WaitFor(() => false, 500);
+                        main.Dispose();
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                            if (!f.IsDisposed)
+                                f.Dispose();
+                        Ui.WaitFor(() => false, 500);
+                    }
+                }
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        private static IEnumerable<string> Texts(Control c)
+        {
+            return new[] { c.Text }.Concat(c.Controls.Cast<Control>().SelectMany(Texts));
+        }
+    }
+}
