@@ -30,23 +30,27 @@ namespace Tests.DesktopRuntime
             }
         }
 
-        /// <summary>Saves the prototype's overlays as NAME.cco and loads the file back (on the loader's thread).</summary>
-        private static Overlay SaveAndLoad(OverlayService svc, OverlayPrototype prototype, string dir, string name)
+        /// <summary>
+        /// Saves the prototype's overlays as the overlay form's Save names the file (after the
+        /// prototype), removes them as its Remove does, and loads the file back (on the loader's
+        /// thread): the prototype is read again from the file.
+        /// </summary>
+        private static Overlay SaveAndLoad(OverlayService svc, OverlayPrototype prototype, string dir)
         {
-            string cco = Path.Combine(dir, name + ".cco");
+            Directory.CreateDirectory(dir);
+            string cco = Path.Combine(dir, prototype.Name + ".cco");
             svc.SaveUserCco(prototype, cco);
             Assert.True(File.Exists(cco));
+            foreach (Overlay overlay in svc.Overlays[prototype].ToList())
+                overlay.Dispose();
+            Assert.Empty(svc.Overlays);
 
-            var before = svc.Overlays.Values.SelectMany(l => l).ToList();
             svc.LoadUserCco(cco);
             var watch = Stopwatch.StartNew();
-            Overlay loaded = null;
-            while (loaded == null && watch.ElapsedMilliseconds < 20000)
-            {
+            while (svc.Overlays.Count == 0 && watch.ElapsedMilliseconds < 20000)
                 Thread.Sleep(100);
-                loaded = svc.Overlays.Values.SelectMany(l => l).FirstOrDefault(o => !before.Contains(o));
-            }
-            Assert.NotNull(loaded);
+            Overlay loaded = svc.Overlays.Values.SelectMany(l => l).Single();
+            Assert.NotSame(prototype, loaded.Prototype);
             return loaded;
         }
 
@@ -65,8 +69,9 @@ namespace Tests.DesktopRuntime
         {
             Run((svc, imported) =>
             {
-                Overlay loaded = SaveAndLoad(svc, imported.Prototype, _dir, "parcels-saved");
-                Assert.Equal(imported.Prototype.Parts.Values.Single().Count, loaded.Prototype.Parts.Values.Single().Count);
+                int iParts = imported.Prototype.Parts.Values.Single().Count;
+                Overlay loaded = SaveAndLoad(svc, imported.Prototype, Path.Combine(_dir, "saved"));
+                Assert.Equal(iParts, loaded.Prototype.Parts.Values.Single().Count);
                 Assert.Equal(10f, loaded.BoundingBox.Width, 3);
                 Assert.Equal(6f, loaded.BoundingBox.Depth, 3);
             });
@@ -77,8 +82,8 @@ namespace Tests.DesktopRuntime
         {
             Run((svc, imported) =>
             {
-                Overlay first = SaveAndLoad(svc, imported.Prototype, _dir, "first");
-                Overlay second = SaveAndLoad(svc, first.Prototype, _dir, "second");
+                Overlay first = SaveAndLoad(svc, imported.Prototype, Path.Combine(_dir, "first"));
+                Overlay second = SaveAndLoad(svc, first.Prototype, Path.Combine(_dir, "second"));
                 foreach (Overlay loaded in new[] { first, second })
                 {
                     Assert.Equal(1f, loaded.Scaling.X, 3);
