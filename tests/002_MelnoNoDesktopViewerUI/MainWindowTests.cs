@@ -176,6 +176,21 @@ namespace Tests.DesktopViewer
             AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(strDir, name.Name + ".exe"));
         }
 
+        /// <summary>Closes the main window (its questions answered) and disposes what it left open.</summary>
+        internal static void CloseMainWindow(CityViewerForm main)
+        {
+            if (main == null)
+                return;
+            using (new Ui.DialogWatcher())
+            {
+                main.Close();
+                Ui.WaitFor(() => false, 500);
+            }
+            main.Dispose();
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                form.Dispose();
+        }
+
         /// <summary>The leaves below a menu item; drop-downs are opened first, as some fill themselves then.</summary>
         private static void Collect(ToolStripMenuItem item, List<ToolStripItem> leaves)
         {

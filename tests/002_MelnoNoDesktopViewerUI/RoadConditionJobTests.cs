@@ -83,17 +83,7 @@ namespace Tests.DesktopViewer
             }
             finally
             {
-                if (main != null)
-                {
-                    using (new Ui.DialogWatcher())
-                    {
-                        main.Close();
-                        Ui.WaitFor(() => false, 500);
-                    }
-                    main.Dispose();
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
-                        form.Dispose();
-                }
+                MainWindowTests.CloseMainWindow(main);
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }
