@@ -30,10 +30,7 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 2000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    bool bLoaded = false;
-                    control.ModelLoaded += (s, e) => bLoaded = true;
-                    control.LoadModel(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(FavoritesDirectionTests).Assembly.Location), "../examples/sample-model/sample.ccf")));
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
 
                     // Camera > Plane, then turn the camera as a mouse drag does
                     Ui.Call(control, "OnCameraModeClick", Ui.Get<System.Windows.Forms.ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);

@@ -30,10 +30,7 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 3000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    bool bLoaded = false;
-                    control.ModelLoaded += (s, e) => bLoaded = true;
-                    control.LoadModel(strModel);
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, strModel);
                     if (!Ui.Get<ToolStrip>(control, "_stripLocation").Visible)
                         Ui.Get<ToolStripMenuItem>(control, "_itemLocationBar").PerformClick();
                     Ui.WaitFor(() => false, 500);

@@ -176,6 +176,21 @@ namespace Tests.DesktopViewer
             AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(strDir, name.Name + ".exe"));
         }
 
+        /// <summary>The README's sample model, beside bin/.</summary>
+        internal static string SampleModel
+        {
+            get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MainWindowTests).Assembly.Location), "../examples/sample-model/sample.ccf")); }
+        }
+
+        /// <summary>Loads a model into the main window's viewer, as File > Open does, and waits until it is loaded.</summary>
+        internal static void LoadModelAndWait(CityViewerControl control, string strModel)
+        {
+            bool bLoaded = false;
+            control.ModelLoaded += (s, e) => bLoaded = true;
+            control.LoadModel(strModel);
+            Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+        }
+
         /// <summary>Closes the main window (its questions answered) and disposes what it left open.</summary>
         internal static void CloseMainWindow(CityViewerForm main)
         {

@@ -45,10 +45,7 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 2000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    bool bLoaded = false;
-                    control.ModelLoaded += (s, e) => bLoaded = true;
-                    control.LoadModel(ccf);
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, ccf);
                     control.ShowMeasuringTool();
                     Ui.WaitFor(() => false, 300);
                 }

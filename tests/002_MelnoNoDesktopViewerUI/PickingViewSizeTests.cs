@@ -28,10 +28,7 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 2000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    bool bLoaded = false;
-                    control.ModelLoaded += (s, e) => bLoaded = true;
-                    control.LoadModel(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(PickingViewSizeTests).Assembly.Location), "../examples/sample-model/sample.ccf")));
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
 
                     main.Size = new Size(1300, 900);
                     Control area = Ui.Get<RenderTargetControl>(control, "_wndRender").RenderTarget;
