@@ -182,6 +182,20 @@ namespace Tests.DesktopViewer
             get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MainWindowTests).Assembly.Location), "../examples/sample-model/sample.ccf")); }
         }
 
+        /// <summary>Writes the tests' small model into the folder, its CityViewer record granting the permission.</summary>
+        internal static string WriteModelGranting(string strFolder, Shared.XML.CompactCityFeature.ModelPermission permission)
+        {
+            string ccf = SmallModelWriter.Write(strFolder, "CityViewer");
+            var serializer = Shared.XML.CompactCityFeature.CompactCityFeature.GetSerializer();
+            Shared.XML.CompactCityFeature.CompactCityFeature feature;
+            using (FileStream fs = File.OpenRead(ccf))
+                feature = (Shared.XML.CompactCityFeature.CompactCityFeature)serializer.Deserialize(fs);
+            feature.ApplicationRecords[0].Grant.Add(permission.ToString());
+            using (FileStream fs = File.Create(ccf))
+                serializer.Serialize(fs, feature);
+            return ccf;
+        }
+
         /// <summary>Loads a model into the main window's viewer, as File > Open does, and waits until it is loaded.</summary>
         internal static void LoadModelAndWait(CityViewerControl control, string strModel)
         {

@@ -26,14 +26,7 @@ namespace Tests.DesktopViewer
         public void MeasuredPathIsWrittenAsDxfPolyline()
         {
             string folder = Ui.NewFolder();
-            string ccf = SmallModelWriter.Write(folder, "CityViewer");
-            var serializer = CompactCityFeature.GetSerializer();
-            CompactCityFeature feature;
-            using (FileStream fs = File.OpenRead(ccf))
-                feature = (CompactCityFeature)serializer.Deserialize(fs);
-            feature.ApplicationRecords[0].Grant.Add(ModelPermission.MEASURING.ToString());
-            using (FileStream fs = File.Create(ccf))
-                serializer.Serialize(fs, feature);
+            string ccf = MainWindowTests.WriteModelGranting(folder, ModelPermission.MEASURING);
 
             MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;

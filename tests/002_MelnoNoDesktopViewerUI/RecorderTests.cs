@@ -26,14 +26,7 @@ namespace Tests.DesktopViewer
         public void FlightIsSavedLoadedPlayedAndRecordedToAvi()
         {
             string dir = Ui.NewFolder();
-            string ccf = SmallModelWriter.Write(dir, "CityViewer");
-            var serializer = CompactCityFeature.GetSerializer();
-            CompactCityFeature feature;
-            using (FileStream fs = File.OpenRead(ccf))
-                feature = (CompactCityFeature)serializer.Deserialize(fs);
-            feature.ApplicationRecords[0].Grant.Add(ModelPermission.Recorder.ToString());
-            using (FileStream fs = File.Create(ccf))
-                serializer.Serialize(fs, feature);
+            string ccf = MainWindowTests.WriteModelGranting(dir, ModelPermission.Recorder);
 
             MainWindowTests.EnsureEntryAssembly();
             var messages = new List<string>();
