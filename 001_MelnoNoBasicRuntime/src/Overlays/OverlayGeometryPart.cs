@@ -249,9 +249,9 @@ namespace MelnoNo.BasicRuntime.Overlays
                 int iPrimitiveCount = br.ReadInt32();
                 int iBaseVertex = br.ReadInt32();
                 int iStartIndex = br.ReadInt32();
-                // The minimum vertex index is not stored. -1 equals MinVertexIndexNotSet, so it is
-                // computed again from the indices.
-                int iMinVertexIndex = NoTextureOrMaterial;
+                // The minimum vertex index is not stored; the parts are built with 0 (or with indices
+                // from 0 on), and the stored vertex count counts from there.
+                int iMinVertexIndex = 0;
                 DrawPrimitivesParams = new int[1][];
                 SetDrawPrimitivesParams(0, iBaseVertex, iMinVertexIndex, iNumVertices, iStartIndex, iPrimitiveCount);
 

@@ -36,15 +36,7 @@ namespace Microsoft.Xna.Framework.Graphics
             if (startIndex < 0 || elementCount < 0 || startIndex + elementCount > data.Length)
                 throw new ArgumentOutOfRangeException(nameof(elementCount));
             if (offsetInBytes < 0 || (elementCount > 0 && offsetInBytes + (elementCount - 1) * stride + size > _bytes.Length))
-            {
-                // A read may ask for more than lies behind the offset (an overlay part read back from
-                // a .cco reads its whole vertex count from its lowest index on): it gets the elements
-                // that lie inside, and the rest of data stays as it was.
-                if (write || offsetInBytes < 0 || offsetInBytes > _bytes.Length)
-                    throw new InvalidOperationException("The data does not fit the resource's size.");
-                int available = _bytes.Length - offsetInBytes;
-                elementCount = available < size ? 0 : (available - size) / stride + 1;
-            }
+                throw new InvalidOperationException("The data does not fit the resource's size.");
             GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
             try
             {
