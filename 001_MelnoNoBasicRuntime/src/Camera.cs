@@ -1187,6 +1187,9 @@ namespace MelnoNo.BasicRuntime
             _locStartTargetLookAt = locStartLookAtTarget;
 
             InitStartPos();
+            // Reset derives the map (Topological) view's up vector from this heading, which a camera
+            // first used in the map view never got; a perspective start sets it again in Reset.
+            _vecDirection = NorthDirection;
             Reset();
 
             FireFrustumModifiedEvend();
