@@ -30,6 +30,8 @@ namespace Tests.DesktopViewer
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
                     bool bLoaded = false;
                     control.ModelLoaded += (s, e) => bLoaded = true;
+                    // the perspective view, whatever camera mode earlier runs left in the settings
+                    Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
                     control.LoadModel(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(PickingViewSizeTests).Assembly.Location), "../examples/sample-model/sample.ccf")));
                     Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
 
