@@ -106,6 +106,12 @@ namespace WeifenLuo.WinFormsUI.Docking
             get { return _dockState == DockState.Hidden || _dockState == DockState.Unknown; }
         }
 
+        /// <summary>Shows the content in its panel as Show(DockPanel) does; without a panel as a form of its own.</summary>
+        public new void Show()
+        {
+            if (_dockPanel == null) base.Show(); else Show(_dockPanel);
+        }
+
         /// <summary>Shows the content where it was last shown, or else as ShowHint says.</summary>
         public void Show(DockPanel dockPanel)
         {
