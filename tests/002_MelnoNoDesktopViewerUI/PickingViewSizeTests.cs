@@ -28,6 +28,8 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 2000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                    // the perspective view, whatever camera mode earlier runs left in the settings
+                    Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
                     MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
 
                     main.Size = new Size(1300, 900);
