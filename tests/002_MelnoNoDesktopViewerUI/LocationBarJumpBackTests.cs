@@ -30,6 +30,8 @@ namespace Tests.DesktopViewer
                     main.Show();
                     Ui.WaitFor(() => false, 3000);
                     var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                    // the perspective view, whatever camera mode earlier runs left in the settings
+                    Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), System.EventArgs.Empty);
                     MainWindowTests.LoadModelAndWait(control, strModel);
                     if (!Ui.Get<ToolStrip>(control, "_stripLocation").Visible)
                         Ui.Get<ToolStripMenuItem>(control, "_itemLocationBar").PerformClick();
