@@ -15,17 +15,10 @@ namespace Tests.DesktopViewer
         [Fact]
         public void TypedCoordinatesAskToJumpUnderTheJumpTitle()
         {
-            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 3000);
-                }
+                main = MainWindowTests.OpenMainWindow();
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
                 var easting = Ui.Get<ToolStripTextBox>(control, "_textEasting");
 

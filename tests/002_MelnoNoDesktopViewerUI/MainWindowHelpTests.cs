@@ -12,18 +12,10 @@ namespace Tests.DesktopViewer
         [Fact]
         public void HelpMenuOpensTheTips()
         {
-            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                // the start-up windows (changelog, tips) are closed
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 3000);
-                }
+                main = MainWindowTests.OpenMainWindow();
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
                 var menuHelp = Ui.Get<ToolStripMenuItem>(control, "_menuHelp");
                 ToolStripItem tips = menuHelp.DropDownItems.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Tips");

@@ -176,6 +176,20 @@ namespace Tests.DesktopViewer
             AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(strDir, name.Name + ".exe"));
         }
 
+        /// <summary>Opens the main window as the program starts it; the start-up windows (changelog, tips) are closed.</summary>
+        internal static CityViewerForm OpenMainWindow()
+        {
+            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
+            EnsureEntryAssembly();
+            using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
+            {
+                var main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
+                main.Show();
+                Ui.WaitFor(() => false, 3000);
+                return main;
+            }
+        }
+
         /// <summary>The README's sample model, beside bin/.</summary>
         internal static string SampleModel
         {

@@ -12,17 +12,10 @@ namespace Tests.DesktopViewer
         [Fact]
         public void SearchToolsMenuNamesTheSearches()
         {
-            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 3000);
-                }
+                main = MainWindowTests.OpenMainWindow();
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
                 var menu = Ui.Get<MenuStrip>(control, "_stripMainMenu");
                 var texts = menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
