@@ -2,15 +2,13 @@ namespace Shared.Classes
 {
     /// <summary>
     /// A coordinate axis; used for the model's up axis (<see cref="Location.UpAxis"/>). The
-    /// other names are aliases: the Y-up names all stand for Y, the Z-up names for Z. X joins Y:
-    /// the code asks for X where it means the Y-up models, whose model X is the negated geo X
-    /// (the basic database's boxes swap their X bounds then).
+    /// other names are aliases: the Y-up names all stand for Y, the Z-up names for Z.
     /// </summary>
     public enum CoordinateSystemAxis
     {
+        X = 0,
         Y = 1,
         Z = 2,
-        X = Y,
 
         PositiveY = Y,
         YAxis = Y,

@@ -42,7 +42,7 @@ namespace MelnoNo.BasicRuntime.Semantic.Databases
             max.Z = ( decimal_t )reader[ "maxZ" ] + BoundingBoxEpsilon;
 
             Location minL = new Location( min ), maxL = new Location( max );
-            if (Location.UpAxis == CoordinateSystemAxis.X)
+            if (Location.UpAxis == CoordinateSystemAxis.XfromYZ)
             {
                 var tmpX = minL.ModelX;
                 minL.ModelX = maxL.ModelX;
