@@ -42,17 +42,6 @@ namespace Shared.UI.Forms
             ShowInTaskbar = false;
         }
 
-        /// <summary>Escape closes the dialog, also one without a Close button (tips, legal notice).</summary>
-        protected override bool ProcessDialogKey(Keys keyData)
-        {
-            if (keyData == Keys.Escape)
-            {
-                Close();
-                return true;
-            }
-            return base.ProcessDialogKey(keyData);
-        }
-
         /// <summary>The description line of the header.</summary>
         public string Description
         {
