@@ -100,6 +100,7 @@ namespace MelnoNo.DesktopViewer.UI.General
     private ToolStripMenuItem                      _itemAssociations;
     private ToolStripMenuItem                      _menuHelp;
     private ToolStripMenuItem                      _itemHelp;
+    private ToolStripMenuItem                      _itemTips;
     private ToolStripSeparator                     toolStripMenuItem10;
     private ToolStripMenuItem                      _itemUpdates;
     private ToolStripSeparator                     toolStripMenuItem6;
@@ -263,6 +264,7 @@ namespace MelnoNo.DesktopViewer.UI.General
       this._itemAssociations = new ToolStripMenuItem();
       this._menuHelp = new ToolStripMenuItem();
       this._itemHelp = new ToolStripMenuItem();
+      this._itemTips = new ToolStripMenuItem();
       this.toolStripMenuItem10 = new ToolStripSeparator();
       this._itemUpdates = new ToolStripMenuItem();
       this.toolStripMenuItem6 = new ToolStripSeparator();
@@ -564,13 +566,16 @@ namespace MelnoNo.DesktopViewer.UI.General
       this._itemAssociations.Name = "_itemAssociations";
       this._itemAssociations.Click += new EventHandler(this.OnAssociationsItemClick);
       ent.ApplyResources(this._menuHelp, "_menuHelp");
-      this._menuHelp.DropDownItems.AddRange(new ToolStripItem[] { this._itemHelp, this.toolStripMenuItem10, this._itemUpdates, this.toolStripMenuItem6, this._itemFeedback, this.toolStripMenuItem11, this._itemChangelog, this.toolStripSeparator9, this._itemAbout });
+      this._menuHelp.DropDownItems.AddRange(new ToolStripItem[] { this._itemHelp, this._itemTips, this.toolStripMenuItem10, this._itemUpdates, this.toolStripMenuItem6, this._itemFeedback, this.toolStripMenuItem11, this._itemChangelog, this.toolStripSeparator9, this._itemAbout });
       this._menuHelp.Name = "_menuHelp";
-      this._menuHelp.DropDownItems.Insert(1, new ToolStripMenuItem(ent.GetString("_itemTips.Text"), Resources.imgLightbulbOn16, this.OnTipsItemClick) { Name = "_itemTips" });
       ent.ApplyResources(this._itemHelp, "_itemHelp");
       this._itemHelp.Image = Resources.imgHelp16;
       this._itemHelp.Name = "_itemHelp";
       this._itemHelp.Click += new EventHandler(this.OnHelpItemClick);
+      ent.ApplyResources(this._itemTips, "_itemTips");
+      this._itemTips.Image = Resources.imgLightbulbOn16;
+      this._itemTips.Name = "_itemTips";
+      this._itemTips.Click += new EventHandler(this.OnTipsItemClick);
       ent.ApplyResources(this.toolStripMenuItem10, "toolStripMenuItem10");
       this.toolStripMenuItem10.Name = "toolStripMenuItem10";
       ent.ApplyResources(this._itemUpdates, "_itemUpdates");

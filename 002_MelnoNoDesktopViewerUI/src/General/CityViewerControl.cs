@@ -689,15 +689,22 @@ namespace MelnoNo.DesktopViewer.UI.General
 
                 ToolStripManager.LoadSettings(form, "Brightwater_" + Paths.GetAssemblyRevision(Assembly.GetCallingAssembly()));
 
+                // The top panel's strips, taken out to be added again (see below).
+                Func<Control[]> takeTops = () =>
+                {
+                    Control[] all = new Control[tops.Count];
+                    tops.CopyTo(all, 0);
+                    tops.Clear();
+                    return all;
+                };
+
                 // Whatever the saved settings say, the main menu is forced back into the top panel
                 // and made visible, so the user can never lose it.
                 if (_stripMainMenu.Parent != _tscMainContainer.TopToolStripPanel)
                 {
                     // (Mono's panel does not grow for a strip added after the others, so the menu
                     // would be cut off below them: it is put back as the first strip.)
-                    Control[] others = new Control[tops.Count];
-                    tops.CopyTo(others, 0);
-                    tops.Clear();
+                    Control[] others = takeTops();
                     _stripMainMenu.Parent = _tscMainContainer.TopToolStripPanel;
                     tops.AddRange(others);
                 }
@@ -723,10 +730,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                 {
                     if (bRearranging || !((Control)s).Visible) return;
                     bRearranging = true;
-                    Control[] all = new Control[tops.Count];
-                    tops.CopyTo(all, 0);
-                    tops.Clear();
-                    tops.AddRange(all);
+                    tops.AddRange(takeTops());
                     _tscMainContainer.TopToolStripPanel.PerformLayout();
                     bRearranging = false;
                 };

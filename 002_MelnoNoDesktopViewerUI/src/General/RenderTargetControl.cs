@@ -102,6 +102,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 		/// </summary>
 		private class KeyInputLabel : Label
 		{
+			private const int WmSize = 5;
 			protected override bool IsInputKey(Keys keyData)
 			{
 				if (keyData == Keys.Up || keyData == Keys.Down || keyData == Keys.Left || keyData == Keys.Right)
@@ -119,7 +120,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 			{
 				base.OnSizeChanged(e);
 				if (IsHandleCreated)
-					Native.SendMessage(Handle, 5, IntPtr.Zero, (IntPtr)((ClientSize.Height << 16) | (ClientSize.Width & 0xFFFF)));
+					Native.SendMessage(Handle, WmSize, IntPtr.Zero, (IntPtr)((ClientSize.Height << 16) | (ClientSize.Width & 0xFFFF)));
 			}
 		}
 	}
