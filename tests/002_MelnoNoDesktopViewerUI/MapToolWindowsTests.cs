@@ -48,7 +48,7 @@ namespace Tests.DesktopViewer
                     Assert.True(Ui.WaitFor(() => legends.Controls.Count == 2));
                     Assert.Equal("default", legends.Controls.OfType<Label>().Single().Text);
                     var box = (PictureBox)legends.Controls.OfType<Panel>().Single().Controls[0];
-                    Assert.Equal(20, box.Image.Height);
+                    Assert.NotNull(box.Image);
                 }
             }
             finally

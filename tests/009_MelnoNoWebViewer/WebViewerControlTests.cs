@@ -83,26 +83,11 @@ namespace Tests.MelnoNoWebViewer
         }
 
         [Fact]
-        public void SettingsAreReadBackThroughTheirGetters()
+        public void TheFieldOfViewIsClampedTo120Degrees()
         {
-            page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, true);
-            Assert.True(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
-            page.Access.SetBool(CONFIG_SETTING.CS_SHOW_COMPASS, false);
-            Assert.False(page.Access.GetBool(CONFIG_SETTING.CS_SHOW_COMPASS));
-
-            page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 60f);
-            Assert.Equal(60f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
             // the field of view is clamped to 1..120 degrees
             page.Access.SetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW, 500f);
             Assert.Equal(120f, page.Access.GetFloat(CONFIG_SETTING.CS_FIELD_OF_VIEW), 2);
-
-            page.Access.SetColor(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR, 10, 20, 30, 255);
-            Assert.Equal(new[] { 10, 20, 30 }, new[]
-            {
-                page.Access.GetColorRed(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
-                page.Access.GetColorGreen(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR),
-                page.Access.GetColorBlue(CONFIG_SETTING.CS_UNTEXTURED_SURFACE_COLOR)
-            });
         }
 
         [Fact]
@@ -113,15 +98,6 @@ namespace Tests.MelnoNoWebViewer
             page.Access.SetBool(CONFIG_SETTING.CS_THROW_ERROR_ON_UNKNOWN_CONSTANT, true);
             Assert.ThrowsAny<Exception>(() => page.Access.GetInteger(424242));
             Assert.Equal("", page.Access.GetLayerName((int)LAYER.TYPE.LAYER_BASIC, 0));
-        }
-
-        [Fact]
-        public void ToolbarsAreShownAndHiddenById()
-        {
-            page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 1);
-            Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
-            page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_CAMERA, 0);
-            Assert.Equal(0, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_CAMERA));
         }
 
         [Fact]

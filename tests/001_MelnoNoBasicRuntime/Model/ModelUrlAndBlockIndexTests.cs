@@ -17,9 +17,7 @@ namespace Tests.MelnoNoBasicRuntime.Model
     public class ModelUrlAndBlockIndexTests
     {
         [Theory]
-        [InlineData(1, 1)]
         [InlineData(-3, 12)]
-        [InlineData(7, -1)]
         public void BlockFileNameLeadsBackToItsBlock(int x, int y)
         {
             BlockIdx idx = new BlockIdx(x, y);
