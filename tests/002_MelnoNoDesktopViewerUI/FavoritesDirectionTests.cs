@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MelnoNo.BasicRuntime.Billboards;
@@ -19,46 +18,34 @@ namespace Tests.DesktopViewer
         [Fact]
         public void AFavoriteKeepsTheCamerasDirection()
         {
-            string dummy = Ui.TempRoot;
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 2000);
-                    var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
+                main = MainWindowTests.OpenMainWindow();
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
 
-                    // Camera > Plane, then turn the camera as a mouse drag does
-                    Ui.Call(control, "OnCameraModeClick", Ui.Get<System.Windows.Forms.ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
-                    control.Runtime.Camera.Modify(0, 0, 0, 0.5f, -0.2f);
-                    Vector3 dir = control.Runtime.Camera.Direction;
-                    Assert.True(Math.Abs(dir.X) > 0.1f, "camera direction " + dir);
+                // Camera > Plane, then turn the camera as a mouse drag does
+                Ui.Call(control, "OnCameraModeClick", Ui.Get<System.Windows.Forms.ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
+                control.Runtime.Camera.Modify(0, 0, 0, 0.5f, -0.2f);
+                Vector3 dir = control.Runtime.Camera.Direction;
+                Assert.True(Math.Abs(dir.X) > 0.1f, "camera direction " + dir);
 
-                    object favorites = Ui.Get<object>(control, "_formFavorites");
-                    Ui.Call(favorites, "OnAddBtnClick", null, EventArgs.Empty);
-                    var markers = Ui.Get<Billboard>(favorites, "_bbFavorites");
-                    Func<Vector3> saved = () => ((Pair<string, Vector3>)markers.Instances.Cast<Billboard.BillboardInstance>().Single().Tag).value2;
-                    Assert.True((saved() - dir).Length < 1e-4f, "added " + saved() + ", camera " + dir);
+                object favorites = Ui.Get<object>(control, "_formFavorites");
+                Ui.Call(favorites, "OnAddBtnClick", null, EventArgs.Empty);
+                var markers = Ui.Get<Billboard>(favorites, "_bbFavorites");
+                Func<Vector3> saved = () => ((Pair<string, Vector3>)markers.Instances.Cast<Billboard.BillboardInstance>().Single().Tag).value2;
+                Assert.True((saved() - dir).Length < 1e-4f, "added " + saved() + ", camera " + dir);
 
-                    string strFile = Path.Combine(Ui.NewFolder(), "favorites.shp");
-                    Ui.Call(favorites, "SaveFavorites", strFile);
-                    markers.ClearInstances();
-                    Ui.Call(favorites, "LoadFavorites", strFile);
-                    Assert.True((saved() - dir).Length < 1e-4f, "loaded " + saved() + ", camera " + dir);
-                }
+                string strFile = Path.Combine(Ui.NewFolder(), "favorites.shp");
+                Ui.Call(favorites, "SaveFavorites", strFile);
+                markers.ClearInstances();
+                Ui.Call(favorites, "LoadFavorites", strFile);
+                Assert.True((saved() - dir).Length < 1e-4f, "loaded " + saved() + ", camera " + dir);
             }
             finally
             {
-                if (main != null)
-                {
-                    using (new Ui.DialogWatcher())
-                        main.Close();
-                    main.Dispose();
-                }
+                MainWindowTests.CloseMainWindow(main);
             }
         }
     }

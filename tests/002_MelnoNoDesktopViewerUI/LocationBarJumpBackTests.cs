@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
@@ -18,48 +17,41 @@ namespace Tests.DesktopViewer
         [Fact]
         public void BarShowsTheCameraAfterAJumpBack()
         {
-            string dummy = Ui.TempRoot; // settings of the program below the tests' folder
-            MainWindowTests.EnsureEntryAssembly();
             string strModel = SmallModelWriter.Write(Ui.NewFolder(), "CityViewer");
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 3000);
-                    var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    // the perspective view, whatever camera mode earlier runs left in the settings
-                    Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), System.EventArgs.Empty);
-                    MainWindowTests.LoadModelAndWait(control, strModel);
-                    if (!Ui.Get<ToolStrip>(control, "_stripLocation").Visible)
-                        Ui.Get<ToolStripMenuItem>(control, "_itemLocationBar").PerformClick();
-                    Ui.WaitFor(() => false, 500);
+                main = MainWindowTests.OpenMainWindow();
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                // the perspective view, whatever camera mode earlier runs left in the settings
+                Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), System.EventArgs.Empty);
+                MainWindowTests.LoadModelAndWait(control, strModel);
+                if (!Ui.Get<ToolStrip>(control, "_stripLocation").Visible)
+                    Ui.Get<ToolStripMenuItem>(control, "_itemLocationBar").PerformClick();
+                Ui.WaitFor(() => false, 500);
 
-                    var easting = Ui.Get<ToolStripTextBox>(control, "_textEasting");
-                    Location camera = control.Runtime.Camera.Position;
-                    var start = new Location(camera.Geo.X + 5, camera.Geo.Y, camera.Geo.Z);
-                    control.Runtime.Camera.Position = start; // the bar follows the camera
-                    string strStart = start.Geo.X.ToString("0.00", CultureInfo.InvariantCulture);
-                    Assert.True(Ui.WaitFor(() => easting.Text == strStart, 1000), "bar at " + easting.Text);
-                    Ui.WaitFor(() => false, 300);
+                var easting = Ui.Get<ToolStripTextBox>(control, "_textEasting");
+                Location camera = control.Runtime.Camera.Position;
+                var start = new Location(camera.Geo.X + 5, camera.Geo.Y, camera.Geo.Z);
+                control.Runtime.Camera.Position = start; // the bar follows the camera
+                string strStart = start.Geo.X.ToString("0.00", CultureInfo.InvariantCulture);
+                Assert.True(Ui.WaitFor(() => easting.Text == strStart, 1000), "bar at " + easting.Text);
+                Ui.WaitFor(() => false, 300);
 
-                    // a jump typed into the bar: the field keeps the focus while the camera moves,
-                    // the jump's end writes the bar; then the camera goes back to the start
-                    var target = new Location(start.Geo.X + 20, start.Geo.Y, start.Geo.Z);
-                    easting.Focus();
-                    Assert.True(Ui.WaitFor(() => easting.Focused, 1000), "easting field not focused");
-                    control.Runtime.Camera.Position = target;
-                    Ui.WaitFor(() => false, 300);
-                    Ui.Call(control, "SetLocationBarTexts", target);
-                    control.RenderControl.Focus();
-                    Assert.True(Ui.WaitFor(() => !easting.Focused, 1000), "easting field keeps the focus");
-                    Ui.WaitFor(() => false, 300);
-                    control.Runtime.Camera.Position = start;
-                    Ui.WaitFor(() => easting.Text == strStart, 1000);
-                    Assert.Equal(strStart, easting.Text);
-                }
+                // a jump typed into the bar: the field keeps the focus while the camera moves,
+                // the jump's end writes the bar; then the camera goes back to the start
+                var target = new Location(start.Geo.X + 20, start.Geo.Y, start.Geo.Z);
+                easting.Focus();
+                Assert.True(Ui.WaitFor(() => easting.Focused, 1000), "easting field not focused");
+                control.Runtime.Camera.Position = target;
+                Ui.WaitFor(() => false, 300);
+                Ui.Call(control, "SetLocationBarTexts", target);
+                control.RenderControl.Focus();
+                Assert.True(Ui.WaitFor(() => !easting.Focused, 1000), "easting field keeps the focus");
+                Ui.WaitFor(() => false, 300);
+                control.Runtime.Camera.Position = start;
+                Ui.WaitFor(() => easting.Text == strStart, 1000);
+                Assert.Equal(strStart, easting.Text);
             }
             finally
             {

@@ -28,20 +28,14 @@ namespace Tests.DesktopViewer
             string folder = Ui.NewFolder();
             string ccf = MainWindowTests.WriteModelGranting(folder, ModelPermission.MEASURING);
 
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 2000);
-                    var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    MainWindowTests.LoadModelAndWait(control, ccf);
-                    control.ShowMeasuringTool();
-                    Ui.WaitFor(() => false, 300);
-                }
+                main = MainWindowTests.OpenMainWindow();
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                MainWindowTests.LoadModelAndWait(control, ccf);
+                control.ShowMeasuringTool();
+                Ui.WaitFor(() => false, 300);
                 object form = Ui.Get<object>(Ui.Get<CityViewerControl>(main, "_ctrlViewer"), "_formMeasuring");
                 var svc = Ui.Get<MeasuringService>(form, "_svcMeasuring");
                 Assert.NotNull(svc);
@@ -97,18 +91,7 @@ namespace Tests.DesktopViewer
             }
             finally
             {
-                if (main != null)
-                {
-                    var toolWindows = Ui.Get<CityViewerControl>(main, "_ctrlViewer").DockWindows.Cast<Form>().ToList();
-                    using (new Ui.DialogWatcher())
-                    {
-                        main.Close();
-                        Ui.WaitFor(() => false, 500);
-                    }
-                    main.Dispose();
-                    foreach (Form f in toolWindows.Where(f => !f.IsDisposed))
-                        f.Dispose();
-                }
+                MainWindowTests.CloseMainWindow(main);
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }

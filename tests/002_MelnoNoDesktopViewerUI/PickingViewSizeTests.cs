@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -17,44 +16,32 @@ namespace Tests.DesktopViewer
         [Fact]
         public void AClickBelowRow450InALargeWindowGetsItsOwnRay()
         {
-            string dummy = Ui.TempRoot;
-            MainWindowTests.EnsureEntryAssembly();
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 2000);
-                    var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                    // the perspective view, whatever camera mode earlier runs left in the settings
-                    Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
-                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
+                main = MainWindowTests.OpenMainWindow();
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                // the perspective view, whatever camera mode earlier runs left in the settings
+                Ui.Call(control, "OnCameraModeClick", Ui.Get<ToolStripMenuItem>(control, "_itemPlanePerspective"), EventArgs.Empty);
+                MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
 
-                    main.Size = new Size(1300, 900);
-                    Control area = Ui.Get<RenderTargetControl>(control, "_wndRender").RenderTarget;
-                    Ui.WaitFor(() => false, 1000);
-                    Assert.True(area.ClientSize.Height > 600, "3D area " + area.ClientSize);
+                main.Size = new Size(1300, 900);
+                Control area = Ui.Get<RenderTargetControl>(control, "_wndRender").RenderTarget;
+                Ui.WaitFor(() => false, 1000);
+                Assert.True(area.ClientSize.Height > 600, "3D area " + area.ClientSize);
 
-                    int x = area.ClientSize.Width / 2;
-                    var rayAt450 = control.Runtime.Model.GetPickRay(x, 450);
-                    var rayBelow = control.Runtime.Model.GetPickRay(x, area.ClientSize.Height - 20);
-                    Assert.NotEqual(rayAt450.Direction, rayBelow.Direction);
-                    // the area's middle row looks along the camera's direction
-                    var rayMiddle = control.Runtime.Model.GetPickRay(x, area.ClientSize.Height / 2);
-                    Assert.True(SlimMath.Vector3.Dot(rayMiddle.Direction, control.Runtime.Camera.Direction) > 0.999f,
-                        "middle ray " + rayMiddle.Direction + ", camera " + control.Runtime.Camera.Direction);
-                }
+                int x = area.ClientSize.Width / 2;
+                var rayAt450 = control.Runtime.Model.GetPickRay(x, 450);
+                var rayBelow = control.Runtime.Model.GetPickRay(x, area.ClientSize.Height - 20);
+                Assert.NotEqual(rayAt450.Direction, rayBelow.Direction);
+                // the area's middle row looks along the camera's direction
+                var rayMiddle = control.Runtime.Model.GetPickRay(x, area.ClientSize.Height / 2);
+                Assert.True(SlimMath.Vector3.Dot(rayMiddle.Direction, control.Runtime.Camera.Direction) > 0.999f,
+                    "middle ray " + rayMiddle.Direction + ", camera " + control.Runtime.Camera.Direction);
             }
             finally
             {
-                if (main != null)
-                {
-                    using (new Ui.DialogWatcher())
-                        main.Close();
-                    main.Dispose();
-                }
+                MainWindowTests.CloseMainWindow(main);
             }
         }
     }
