@@ -42,10 +42,10 @@ namespace MelnoNo.BasicRuntime.Utils
             // assumes a UTC+1 zone.
             int DST = dtNow.IsDaylightSavingTime() ? 2 : 1;
             year = dtNow.Year - 1980;
-            modyear = year % 4;
+            modyear = Math.Truncate(year / 4);
             hour = dtNow.Hour + (1.0f * (dtNow.Minute + dtNow.Second / 60.0f)) / 60 - DST; // Uhrzeit abzgl. Sommerzeit
             // Days since 1980 counting leap years: the year count plus one day per full 4-year
-            // cycle phase, plus the day of the year.
+            // cycle (Delphi's year div 4), plus the day of the year.
             d = ((year * 365) + modyear + dtNow.DayOfYear - 1 + (hour / 24));  // Ganzes Jahr und Zeit nach schnaltjaaren, in tagen                        
             if ((year == (modyear * 4)))
                 d = d - 1;
