@@ -26,14 +26,14 @@ namespace Shared.CCF3.Rastering
 
         /// <summary>
         /// Turns a geo coordinate (height in Z) into a coordinate relative to the origin, in the
-        /// axis order of the model (height in Y when the model's up axis is Y).
+        /// axis order of the model (height in Y, X negated, when the model's up axis is Y).
         /// </summary>
         public void TransformCoordinate_GeoToModel(IVertex v)
         {
             decimal x = v.X - origin.X;
             decimal y = v.Y - origin.Y;
             decimal z = v.Z;
-            v.X = x;
+            v.X = _bYUp ? -x : x;
             if (_bYUp)
             {
                 v.Y = z;
