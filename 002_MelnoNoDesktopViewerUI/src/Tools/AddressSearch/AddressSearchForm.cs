@@ -641,8 +641,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
                                 offsetEasting = 32000000;
                             }
                         }
-                        // This height is computed but not used for the flight target below, which
-                        // is always Z 0.
+                        // This height is computed but not used; the flight target below keeps the
+                        // camera's height, as the jump without a flight does.
                         float? CameraHeightAboveGround = _ctrlViewer.Runtime.Camera.GetCameraHeightAboveGround();
                         if (CameraHeightAboveGround != null) {
                             CameraHeightAboveGround = -1 * CameraHeightAboveGround;
@@ -651,7 +651,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
                         }
 
                         if (_svcFlight != null) {
-                            _svcFlight.NavigateTo(new Location(xy[0] + offsetEasting, xy[1], 0.0d), null, true);
+                            _svcFlight.NavigateTo(new Location(xy[0] + offsetEasting, xy[1], Convert.ToDouble(_ctrlViewer.Runtime.Camera.Position.Geo.Z)), null, true);
                         } else {
                             _ctrlViewer.Runtime.Camera.Position = new Location(xy[0] + offsetEasting, xy[1], Convert.ToDouble(_ctrlViewer.Runtime.Camera.Position.Geo.Z));
                         }
