@@ -128,7 +128,7 @@ namespace Shared.UpdateClient.Forms
                         // back in OnDownloadLinkClicked.
                         m_lblLink.Links.Remove(m_lblLink.Links[0]);
                         m_lblLink.Links.Add(0, m_lblLink.Text.Length, msgResponse.DownloadLink);
-                        m_lblLink.Visible = true;
+                        m_lblProductInfo.Visible = m_lblLink.Visible = true;
                         m_lblStatus.Text = Resources.strNewUpdate;
                         m_lblProductInfo.Text = "Version: " + msgResponse.ProductVersion + ", Build " + msgResponse.ProductBuild + " (" + msgResponse.ReleaseDate + ")";
                     }
