@@ -224,7 +224,8 @@ namespace Tests.DesktopViewer
         {
             if (main == null)
                 return;
-            using (new Ui.DialogWatcher())
+            // a question whether to save first is answered No: the window closes all the way (SpatiaLite off again)
+            using (new Ui.DialogWatcher(f => { if (!f.Modal) return true; f.DialogResult = DialogResult.No; return false; }))
             {
                 main.Close();
                 Ui.WaitFor(() => false, 500);
