@@ -5,15 +5,19 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using CityViewer.XML.Tools;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.BasicRuntime.Utils;
 using MelnoNo.DesktopRuntime.Services.Feature;
 using MelnoNo.DesktopViewer.UI.General;
+using MelnoNo.DesktopViewer.UI.Tools;
+using MelnoNo.DesktopViewer.UI.Tools.Map;
 using MelnoNo.DesktopViewer.UI.Tools.VectorData;
 using Shared.Classes;
 using Shared.UI.Controls.TreeGridView;
+using SharpMap.Forms;
 using Xunit;
 
 namespace Tests.DesktopViewer
@@ -29,27 +33,21 @@ namespace Tests.DesktopViewer
         [Fact]
         public void AddedLayersAreListedStyledAndTheirFeaturesBuilt()
         {
-            string dummy = Ui.TempRoot;
-            MainWindowTests.EnsureEntryAssembly();
-            string strDb = WriteDatabase();
             var messages = new List<string>();
             CityViewerForm main = null;
+            ThreadExceptionEventHandler onThreadException = (s, e) => messages.Add(e.Exception.ToString());
+            Application.ThreadException += onThreadException;
             Spatialite.Init(0);
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 2000);
-                }
+                main = MainWindowTests.OpenMainWindow();
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                bool bLoaded = false;
-                control.ModelLoaded += (s, e) => bLoaded = true;
-                using (new Ui.DialogWatcher(f => { messages.Add(f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text))); return true; }))
+                using (new Ui.DialogWatcher(f => { if (f is WeifenLuo.WinFormsUI.Docking.DockContent) return false; messages.Add(f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text))); return true; }))
                 {
-                    control.LoadModel(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(VectorDataJobTests).Assembly.Location), "..", "examples", "sample-model", "sample.ccf")));
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
+                    // a project file, as Save project as names it, with the database in its vector data folder, as Add copies it there
+                    TemplateToolWindow.Project = new CityViewer.XML.Projects.CityViewerProject { Filename = Path.Combine(Ui.NewFolder(), "vec.cvp") };
+                    string strDb = WriteDatabase(Path.Combine(TemplateToolWindow.GetProjectPath(), "vectordata"));
                     var form = Ui.Get<VectorDataForm>(control, "_formVectorData");
                     var svc = Ui.Get<FeatureService>(form, "_svcFeature");
                     Assert.NotNull(svc);
@@ -81,10 +79,19 @@ namespace Tests.DesktopViewer
                     Func<FeatureLayer, int> built = l => { l.QueryFeatureOverlays(0, 1e7, 0, 1e7, new List<Overlay>()); return Ui.Get<IDictionary>(l, "m_mapFeatures").Count; };
                     Assert.True(Ui.WaitFor(() => built(layers.Single(l => l.Name == "trees")) == 3 && built(layers.Single(l => l.Name == "roads")) == 2, 20000),
                         "features: " + string.Join(", ", layers.Select(l => l.Name + " " + Ui.Get<IDictionary>(l, "m_mapFeatures").Count)));
+
+                    // Tools > Map draws both layers; the main window stays usable
+                    var map = Ui.Get<MapForm>(control, "_formMap");
+                    Ui.Get<ToolStripMenuItem>(control, "_itemSearchTools").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag == map).PerformClick();
+                    Assert.True(Ui.WaitFor(() => map.Visible && map.IsMapReady, 10000), "map not shown");
+                    Ui.WaitFor(() => false, 1000);
+                    Assert.True(messages.Count == 0 && main.Enabled, string.Join("; ", messages));
+                    Assert.Equal(2, Ui.Get<MapBox>(map, "_mapBox").Map.Layers.Count);
                 }
             }
             finally
             {
+                Application.ThreadException -= onThreadException;
                 MainWindowTests.CloseMainWindow(main);
                 Spatialite.Cleanup();
                 GC.Collect();
@@ -93,9 +100,10 @@ namespace Tests.DesktopViewer
         }
 
         /// <summary>A SpatiaLite database near the sample model: three trees (points) and two road parts (polygons).</summary>
-        private static string WriteDatabase()
+        private static string WriteDatabase(string strFolder)
         {
-            string path = Path.Combine(Ui.NewFolder(), "vec.sqlite");
+            Directory.CreateDirectory(strFolder);
+            string path = Path.Combine(strFolder, "vec.sqlite");
             using (SQLiteConnection con = SpatialiteUtils.CreateConnection("Data Source=" + path))
             using (SQLiteCommand cmd = con.CreateCommand())
             {

@@ -62,7 +62,8 @@ namespace SharpMap.Data.Providers
                     while (reader.Read())
                     {
                         if (reader.IsDBNull(0)) continue;
-                        var blob = (byte[])reader.GetValue(0);
+                        var blob = new byte[reader.GetBytes(0, 0, null, 0, 0)];
+                        reader.GetBytes(0, 0, blob, 0, blob.Length);
                         var g = wkb.Read(ToWkb(blob));
                         g.SRID = SRID;
                         list.Add(g);
