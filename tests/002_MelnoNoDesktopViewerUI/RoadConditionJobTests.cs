@@ -37,14 +37,11 @@ namespace Tests.DesktopViewer
                     Ui.WaitFor(() => false, 2000);
                 }
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                bool bLoaded = false;
-                control.ModelLoaded += (s, e) => bLoaded = true;
                 // message boxes are noted and closed; the wizard and the save's progress form stay
                 using (new Ui.DialogWatcher(f => { if (!(f is Shared.UI.Forms.TemplateMessageBox)) return false; messages.Add(f.Text + ": " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text))); return true; }))
                 {
                     // the sample model grants the overlays that the road parts are drawn with
-                    control.LoadModel(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(RoadConditionJobTests).Assembly.Location), "..", "examples", "sample-model", "sample.ccf")));
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded");
+                    MainWindowTests.LoadModelAndWait(control, MainWindowTests.SampleModel);
                     var form = Ui.Get<RoadConditionForm>(control, "_formRoadCondition");
                     // the tool's button opens its window
                     var container = Ui.Get<ToolStripContainer>(control, "_tscMainContainer");

@@ -1204,6 +1204,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this._tsbtnLegend = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
+            this._tslPreferences = new System.Windows.Forms.ToolStripLabel();
             this._comboMapSource = new System.Windows.Forms.ComboBox();
             this.label1 = new System.Windows.Forms.Label();
             this._btnConfigureMap = new System.Windows.Forms.Button();
@@ -1356,7 +1357,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             this._tsbtnSymbol,
             this.toolStripSeparator2,
             this._tsbtnLegend,
-            this.toolStripSeparator1});
+            this.toolStripSeparator1,
+            this._tslPreferences});
             this._stripExport.Name = "_stripExport";
             this._hlpProvider.SetShowHelp(this._stripExport, ((bool)(resources.GetObject("_stripExport.ShowHelp"))));
             this._ttControls.SetToolTip(this._stripExport, resources.GetString("_stripExport.ToolTip"));
@@ -1417,6 +1419,13 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             // 
             resources.ApplyResources(this.toolStripSeparator1, "toolStripSeparator1");
             this.toolStripSeparator1.Name = "toolStripSeparator1";
+            // 
+            // _tslPreferences
+            // 
+            resources.ApplyResources(this._tslPreferences, "_tslPreferences");
+            this._tslPreferences.IsLink = true;
+            this._tslPreferences.Name = "_tslPreferences";
+            this._tslPreferences.Click += new System.EventHandler(this.OnPreferencesLabelClick);
             // 
             // _comboMapSource
             // 
@@ -1505,6 +1514,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
         private MapZoomToolStrip _stripZoom;
         private System.Windows.Forms.ToolStrip _stripExport;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
+        private System.Windows.Forms.ToolStripLabel _tslPreferences;
         private System.Windows.Forms.ToolStripButton _tsbtnLegend;
         private System.Windows.Forms.ToolStripButton _tsbtnAutoCenter;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;

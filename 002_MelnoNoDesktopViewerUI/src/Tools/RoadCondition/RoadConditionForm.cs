@@ -50,6 +50,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		internal Tab2Menu _cmTab2Menu;
 		internal Tab3Menu _cmTab3Menu;
 		internal Tab4Menu _cmTab4Menu;
+		internal General.CityViewerControl ControlViewer { get { return _ctrlViewer; } }
 		internal RoadConditionSettings _settings;
 		private Timer _timerAutoSave;
 		private bool bListenerActive;
@@ -261,6 +262,16 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			catch (NotSupportedException) { }
 		}
 		#endregion
+		private void OnOverlayClicked(object sender, EventArgs<Triple<IOverlay, MouseButtons, Point>> e)
+		{
+			// A right click on the 3D view opens the condition menu for the clicked overlay.
+			if (e.Value.value2 == MouseButtons.Right)
+			{
+				_cmConditionMenu.Tag = e.Value.value1;
+				_cmConditionMenu.Show(_iCityViewer.RenderControl, e.Value.value3);
+			}
+		}
+
 		private void OnFormRoadConditionEnter(object sender, EventArgs e)
 		{
 		}
@@ -381,6 +392,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 					_keyboardListener.AddListener(_highlighter);
 
 					_cmConditionMenu = new RoadConditionMenu(_iCityViewer, this, _formParts);
+					_highlighter.OverlayClicked += OnOverlayClicked;
 					_cmTab2Menu = new Tab2Menu(_iCityViewer, this, _formParts);
 					_cmTab3Menu = new Tab3Menu(_iCityViewer, this, _formParts);
 					_cmTab4Menu = new Tab4Menu(_iCityViewer, this, _formParts);
@@ -403,6 +415,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 					if (_cmConditionMenu != null)
 					{
+						_highlighter.OverlayClicked -= OnOverlayClicked;
 						_cmConditionMenu.Dispose();
 						_cmConditionMenu = null;
 					}

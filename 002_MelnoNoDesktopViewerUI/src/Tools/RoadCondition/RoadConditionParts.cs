@@ -21,7 +21,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
     /// pastes parts and edits their screenshots.
     /// </summary>
     [ComVisible(false)]
-    internal class RoadConditionParts : DockContent
+    internal class RoadConditionParts : TemplateToolWindow
     {
         private readonly RoadConditionForm _form;
         private readonly PartDetailGrid _grid;
@@ -30,6 +30,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         internal readonly Label _labelCurrentPanorama;
 
         public RoadConditionParts(RoadConditionForm form)
+            : base(form.ControlViewer, ToolCategory.AnalysisSimulation)
         {
             _form = form;
             Text = "Road condition parts";
@@ -56,8 +57,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
             split.Panel1.Controls.Add(_gvLeft);
             split.Panel2.Controls.Add(_gvRight);
             _labelCurrentPanorama = new Label { Dock = DockStyle.Bottom, Height = 20, AutoEllipsis = true };
-            Controls.Add(split);
-            Controls.Add(_labelCurrentPanorama);
+            _pnlContent.Controls.Add(split);
+            _pnlContent.Controls.Add(_labelCurrentPanorama);
 
             _grid = new PartDetailGrid(form, _gvRight);
             _gvLeft.ContextMenuStrip = new RoadConditionPartsMenu(form._iCityViewer, form, this, _gvLeft);
