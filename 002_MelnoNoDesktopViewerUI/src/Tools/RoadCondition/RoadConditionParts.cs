@@ -53,7 +53,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
             _gvLeft.Columns.Add(new DataGridViewTextBoxColumn { Name = "Status", HeaderText = "Status", FillWeight = 60 });
             _gvLeft.CellMouseDown += OnLeftCellMouseDown;
             _gvLeft.CellDoubleClick += OnLeftCellDoubleClick;
-            _gvRight = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false };
+            // PartDetailGrid sizes the grid to its cells (AutoSize); docked to fill, Mono's grid resizes and repaints without end
+            _gvRight = new DataGridView { AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false };
+            split.Panel2.AutoScroll = true;
             split.Panel1.Controls.Add(_gvLeft);
             split.Panel2.Controls.Add(_gvRight);
             _labelCurrentPanorama = new Label { Dock = DockStyle.Bottom, Height = 20, AutoEllipsis = true };
