@@ -21,7 +21,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
     /// pastes parts and edits their screenshots.
     /// </summary>
     [ComVisible(false)]
-    internal class RoadConditionParts : DockContent
+    internal class RoadConditionParts : TemplateToolWindow
     {
         private readonly RoadConditionForm _form;
         private readonly PartDetailGrid _grid;
@@ -30,6 +30,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         internal readonly Label _labelCurrentPanorama;
 
         public RoadConditionParts(RoadConditionForm form)
+            : base(form.ControlViewer, ToolCategory.AnalysisSimulation)
         {
             _form = form;
             Text = "Road condition parts";
@@ -52,12 +53,14 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
             _gvLeft.Columns.Add(new DataGridViewTextBoxColumn { Name = "Status", HeaderText = "Status", FillWeight = 60 });
             _gvLeft.CellMouseDown += OnLeftCellMouseDown;
             _gvLeft.CellDoubleClick += OnLeftCellDoubleClick;
-            _gvRight = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false };
+            // PartDetailGrid sizes the grid to its cells (AutoSize); docked to fill, Mono's grid resizes and repaints without end
+            _gvRight = new DataGridView { AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false };
+            split.Panel2.AutoScroll = true;
             split.Panel1.Controls.Add(_gvLeft);
             split.Panel2.Controls.Add(_gvRight);
             _labelCurrentPanorama = new Label { Dock = DockStyle.Bottom, Height = 20, AutoEllipsis = true };
-            Controls.Add(split);
-            Controls.Add(_labelCurrentPanorama);
+            _pnlContent.Controls.Add(split);
+            _pnlContent.Controls.Add(_labelCurrentPanorama);
 
             _grid = new PartDetailGrid(form, _gvRight);
             _gvLeft.ContextMenuStrip = new RoadConditionPartsMenu(form._iCityViewer, form, this, _gvLeft);
