@@ -730,13 +730,13 @@ namespace MelnoNo.BasicRuntime.Loader
                                 Matrix offset = Matrix.Identity;
 
                                 //We build with following scalling if not SOT_GeoToZUpLocalToYUp
-                                if (Location.UpAxis == CoordinateSystemAxis.Z)
+                                if (Location.UpAxis == CoordinateSystemAxis.Y)
                                 {
                                     // Only the first vertex of each record's geometry is used as
                                     // the anchor. Each record is treated as a point.
                                     Location loc = new Location(new GeoVector3(x[0] + dOfsX, y[0] + dOfsZ, z[0] + dOfsY));
 
-                                    //Z is up
+                                    //Y is up
                                     // Calculate a proper scale
                                     switch (implScaleType)
                                     {
@@ -774,7 +774,7 @@ namespace MelnoNo.BasicRuntime.Loader
                                                 }
                                                 // The components are ordered (sx, sz, sy) to match
                                                 // the swapped height and depth axes in this branch.
-                                                // The non-Z-up branch keeps the order (sx, sy, sz).
+                                                // The Z-up branch keeps the order (sx, sy, sz).
                                                 scale = new Vector3((float)sx, (float)sz, (float)sy);
                                             }
                                             break;
@@ -1075,7 +1075,7 @@ namespace MelnoNo.BasicRuntime.Loader
                                 Matrix offset = Matrix.Identity;
 
                                 //We build with following scalling if not SOT_GeoToZUpLocalToYUp
-                                if (Location.UpAxis == CoordinateSystemAxis.Z)
+                                if (Location.UpAxis == CoordinateSystemAxis.Y)
                                 {
                                     Location loc = new Location(new GeoVector3(x[0] + dOfsX, y[0] + dOfsY, z[0] + dOfsZ));
 

@@ -238,13 +238,13 @@ namespace MelnoNo.BasicRuntime.Overlays
 			int i1CntOffsetVertices = 0;
 			int i1VerticesOffset = 0;
 
-			// A separate vertex list is needed only when nothing is filled. Otherwise the
-			// triangulator owns the vertices.
-			IList<IVector3double> verts = drawShape ? null : new List<IVector3double>();
 			using (Triangulator triangulator = new Triangulator())
 			{
 				foreach (IPolygon poly in polys)
 				{
+					// A separate vertex list is needed only when nothing is filled. Otherwise the
+					// triangulator owns the vertices.
+					IList<IVector3double> verts = drawShape ? null : new List<IVector3double>();
 					// A closed ring with more than 4 coordinates has more than 3 distinct points.
 					// This decides whether the single-triangle fallback below may apply.
 					bool bHasInners = (poly.ExteriorRing.Coordinates.Length > 4);
@@ -482,14 +482,13 @@ namespace MelnoNo.BasicRuntime.Overlays
 						vertexList.AddRange(verts);
 						i1Cnt += verts.Count;
 					}
-					if (extrudeVertices != null)
-					{
-						// Wall vertices follow the shape vertices. The wall indices are shifted by
-						// i1Cnt when they are copied into the index list.
-						vertexList.AddRange(extrudeVertices);
-						i1CntOffsetVertices += extrudeVertices.Count;
-					}
 				}
+			}
+			if (extrudeVertices != null)
+			{
+				// Wall vertices follow the shape vertices. The wall indices are shifted by
+				// i1Cnt when they are copied into the index list.
+				vertexList.AddRange(extrudeVertices);
 			}
 
 			// Throws when no polygon contributed any vertex.

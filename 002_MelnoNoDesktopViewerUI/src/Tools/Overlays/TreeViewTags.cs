@@ -67,11 +67,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Overlays {
         /// twice.
         /// </summary>
         public void Dispose() {
+            DisposeHighlights(true);
             if (Overlay != null) {
                 Overlay.Dispose();
                 Overlay = null;
             }
-            DisposeHighlights(true);
         }
     }
 }
