@@ -118,6 +118,7 @@ namespace MelnoNo.DesktopRuntime.Video.Formats
                 _aviManager.Close();
             }
             _aviManager = new AviFileAviManager(strFilename, false);
+            _streamVideo = null;
             _iWidth = iWidth;
             _iHeight = iHeight;
         }

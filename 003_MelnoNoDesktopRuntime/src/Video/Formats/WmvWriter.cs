@@ -12,7 +12,6 @@ namespace MelnoNo.DesktopRuntime.Video.Formats
     {
         public override string Name { get { return "Windows Media Video"; } }
         public override string Extension { get { return ".wmv"; } }
-        public override bool CodecConfigured { get { return false; } }
 
         internal override void Initialize(string strFilename, int iWidth, int iHeight)
         {
