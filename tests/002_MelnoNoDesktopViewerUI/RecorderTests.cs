@@ -18,7 +18,8 @@ namespace Tests.DesktopViewer
     /// <summary>
     /// The recorder window of the main window, with a model that grants the recorder: key frames
     /// added at three camera places, the flight saved, cleared, loaded back and flown to a key
-    /// frame, played back, and recorded to an AVI whose header is read back; MP4 refuses.
+    /// frame, played back, and recorded to two AVIs one after the other, whose headers are read back;
+    /// MP4 refuses.
     /// </summary>
     public class RecorderTests
     {
@@ -28,26 +29,17 @@ namespace Tests.DesktopViewer
             string dir = Ui.NewFolder();
             string ccf = MainWindowTests.WriteModelGranting(dir, ModelPermission.Recorder);
 
-            MainWindowTests.EnsureEntryAssembly();
             var messages = new List<string>();
             // message boxes are noted and closed; the tool windows (dock contents) stay
             Func<Form, bool> answer = f => { if (f is WeifenLuo.WinFormsUI.Docking.DockContent) return false; messages.Add(f.GetType().Name + ": " + string.Join(" ", f.Controls.Cast<Control>().SelectMany(Texts))); return true; };
             CityViewerForm main = null;
             try
             {
-                using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
-                {
-                    main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
-                    main.Show();
-                    Ui.WaitFor(() => false, 2000);
-                }
+                main = MainWindowTests.OpenMainWindow();
                 var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
-                bool bLoaded = false;
-                control.ModelLoaded += (s, e) => bLoaded = true;
                 using (new Ui.DialogWatcher(answer))
                 {
-                    control.LoadModel(ccf);
-                    Assert.True(Ui.WaitFor(() => bLoaded, 15000), "model not loaded: " + string.Join("; ", messages));
+                    MainWindowTests.LoadModelAndWait(control, ccf);
                     control.ShowRecorderTool();
                     Ui.WaitFor(() => false, 500);
                 }
@@ -103,43 +95,42 @@ namespace Tests.DesktopViewer
                     Ui.Get<Button>(form, "_btnRecord").PerformClick();
                     Ui.WaitFor(() => recorder.Status == RecorderService.RecorderStatus.Stopped && messages.Count > 0, 10000);
 
-                    combo.SelectedIndex = Enumerable.Range(0, combo.Items.Count).First(i => combo.Items[i].ToString().Contains(".avi"));
-                    output.Text = Path.Combine(dir, "clip.avi");
-                    Ui.Get<Button>(form, "_btnConfigureCodec").PerformClick();
-                    bool bFinished = false;
-                    recorder.RecordingFinished += (s, e) => bFinished = true;
-                    Ui.Get<Button>(form, "_btnRecord").PerformClick();
-                    Assert.True(Ui.WaitFor(() => bFinished, 60000), string.Join("; ", messages));
-                    Ui.WaitFor(() => false, 500);
                     Assert.False(File.Exists(Path.Combine(dir, "clip.mp4")));
                     Assert.Contains(messages, m => m.Contains("libx264"));
 
-                    byte[] avi = File.ReadAllBytes(Path.Combine(dir, "clip.avi"));
-                    Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
-                    Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
-                    Assert.Equal(recorder.OverallFrames, BitConverter.ToInt32(avi, 32 + 16));
-                    Assert.True(recorder.OverallFrames > 1);
-                    Assert.Equal(160, BitConverter.ToInt32(avi, 32 + 32));
-                    Assert.Equal(120, BitConverter.ToInt32(avi, 32 + 36));
+                    // two AVIs, one after the other: each is whole
+                    combo.SelectedIndex = Enumerable.Range(0, combo.Items.Count).First(i => combo.Items[i].ToString().Contains(".avi"));
+                    Ui.Get<Button>(form, "_btnConfigureCodec").PerformClick();
+                    bool bFinished = false;
+                    recorder.RecordingFinished += (s, e) => bFinished = true;
+                    foreach (string clip in new[] { "clip.avi", "clip2.avi" })
+                    {
+                        bFinished = false;
+                        output.Text = Path.Combine(dir, clip);
+                        // its Success box comes up inside the flight's timer tick; a watcher that
+                        // closed such a box ticks no more under Mono, so each recording has its own
+                        using (new Ui.DialogWatcher(answer))
+                        {
+                            Ui.Get<Button>(form, "_btnRecord").PerformClick();
+                            Assert.True(Ui.WaitFor(() => bFinished, 60000), string.Join("; ", messages));
+                            Ui.WaitFor(() => false, 500);
+                        }
+
+                        byte[] avi = File.ReadAllBytes(Path.Combine(dir, clip));
+                        Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
+                        Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
+                        Assert.Equal(recorder.OverallFrames, BitConverter.ToInt32(avi, 32 + 16));
+                        Assert.True(recorder.OverallFrames > 1);
+                        Assert.Equal(160, BitConverter.ToInt32(avi, 32 + 32));
+                        Assert.Equal(120, BitConverter.ToInt32(avi, 32 + 36));
+                    }
                 }
             }
             finally
             {
-                if (main != null)
-                {
-                    using (new Ui.DialogWatcher())
-                    {
-                        main.Close();
-                        Ui.WaitFor(() => false, 500);
-                        main.Dispose();
-                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
-                            if (!f.IsDisposed)
-                                f.Dispose();
-                        Ui.WaitFor(() => false, 500);
-                    }
-                }
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
+                // the recorder's grid, disposed with the window, may still show an error box
+                using (new Ui.DialogWatcher())
+                    MainWindowTests.CloseMainWindow(main);
             }
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using MelnoNo.BasicRuntime.Overlays;
+using SlimMath;
 using MelnoNo.BasicRuntime.Services;
 using Shared.XML.CompactCityFeature;
 using Xunit;
@@ -13,7 +14,7 @@ namespace Tests.DesktopRuntime
     /// <summary>
     /// User overlays saved as .cco through the overlay service, as the overlay form's Save does,
     /// and loaded back as its Load does: the geometry parts are found again and the saved sizes
-    /// give back the overlay's scale.
+    /// and angles give back the overlay's scale and turn.
     /// </summary>
     public class OverlaySaveLoadTests : IDisposable
     {
@@ -64,31 +65,28 @@ namespace Tests.DesktopRuntime
             });
         }
 
+        /// <summary>
+        /// An overlay scaled unevenly (width 2, height 3, depth 0.5: Y is up) and turned by 30°
+        /// is saved and loaded twice: the parts are found again, and both loads give back the scale and
+        /// the turn.
+        /// </summary>
         [Fact]
-        public void SavedOverlaysLoadBack()
+        public void ScaleAndTurnComeBackAfterSaveLoadSaveLoad()
         {
             Run((svc, imported) =>
             {
                 int iParts = imported.Prototype.Parts.Values.Single().Count;
-                Overlay loaded = SaveAndLoad(svc, imported.Prototype, Path.Combine(_dir, "saved"));
-                Assert.Equal(iParts, loaded.Prototype.Parts.Values.Single().Count);
-                Assert.Equal(10f, loaded.BoundingBox.Width, 3);
-                Assert.Equal(6f, loaded.BoundingBox.Depth, 3);
-            });
-        }
-
-        [Fact]
-        public void ScaleStaysAfterSaveLoadSaveLoad()
-        {
-            Run((svc, imported) =>
-            {
+                imported.Scaling = new Vector3(2f, 3f, 0.5f);
+                imported.Orientation = new Vector3((float)(Math.PI / 6), 0f, 0f);
                 Overlay first = SaveAndLoad(svc, imported.Prototype, Path.Combine(_dir, "first"));
                 Overlay second = SaveAndLoad(svc, first.Prototype, Path.Combine(_dir, "second"));
+                Assert.Equal(iParts, second.Prototype.Parts.Values.Single().Count);
                 foreach (Overlay loaded in new[] { first, second })
                 {
-                    Assert.Equal(1f, loaded.Scaling.X, 3);
-                    Assert.Equal(1f, loaded.Scaling.Y, 3);
-                    Assert.Equal(1f, loaded.Scaling.Z, 3);
+                    Assert.Equal(2f, loaded.Scaling.X, 3);
+                    Assert.Equal(3f, loaded.Scaling.Y, 3);
+                    Assert.Equal(0.5f, loaded.Scaling.Z, 3);
+                    Assert.Equal((float)(Math.PI / 6), loaded.Orientation.X, 3);
                 }
             });
         }
