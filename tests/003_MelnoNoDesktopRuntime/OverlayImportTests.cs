@@ -59,13 +59,14 @@ namespace Tests.DesktopRuntime
                 var line = Assert.IsType<LineFeatureOverlay>(infos[0].Overlays[1]);
                 Assert.Equal(2, line.Prototype.Parts.Values.Single().Single().PrimitiveCount);
 
-                // the XYZ points are triangulated into one surface; the point of height 0 is left
-                // out, so the surface starts at the lowest height read, 5
+                // the XYZ points are triangulated into one overlay; the point of height 0 is left
+                // out; the default style stands each triangle's walls on the height of the first
+                // triangle's first corner, (1, 9, 8)
                 Assert.Null(infos[1].Exception);
                 var terrain = Assert.IsType<PolygonalFeatureOverlay>(infos[1].Overlays.Single());
                 Assert.Equal(8f, terrain.BoundingBox.Width, 3);
                 Assert.Equal(8f, terrain.BoundingBox.Depth, 3);
-                Assert.Equal(5m, terrain.BoundingBox.LeftLowerFront.Geo.Z);
+                Assert.Equal(8m, terrain.BoundingBox.LeftLowerFront.Geo.Z);
             });
         }
     }
