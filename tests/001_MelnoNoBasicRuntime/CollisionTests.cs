@@ -14,7 +14,8 @@ namespace Tests.MelnoNoBasicRuntime
     /// <summary>
     /// Picking: a ray through the opened small model hits the triangles of its square, through
     /// the collision manager, and names the object they belong to; a ray beside it hits nothing.
-    /// A box overlay placed on the model is picked the same way.
+    /// A box overlay placed on the model is picked the same way, and so is a filled polygon feature
+    /// whose render style shows its face only (as the road condition tool shows its parts).
     /// </summary>
     public class CollisionTests : ModelFolderTest
     {
@@ -65,6 +66,32 @@ namespace Tests.MelnoNoBasicRuntime
                 Assert.NotNull(hit);
                 Assert.Equal(10f, fDist, 3);
                 Assert.Same(overlay, hit);
+            }
+            finally
+            {
+                if (runtime != null)
+                    runtime.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RayPicksAPolygonFeatureShownByItsFace()
+        {
+            Exception failure;
+            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1)) != null, out failure);
+            try
+            {
+                Assert.Null(failure);
+                CityModel model = runtime.Model;
+                var geo = new Shared.Classes.Location(new Vector3(4, 0, 6)).Geo;
+                string strWkt = string.Format(System.Globalization.CultureInfo.InvariantCulture, "POLYGON(({0} {1},{0} {3},{2} {3},{2} {1},{0} {1}))", geo.X - 2, geo.Y - 2, geo.X + 2, geo.Y + 2);
+                var overlay = model.OverlayManager.CreateFeatureFromWkt(strWkt, Microsoft.Xna.Framework.Graphics.Color.Red, CityViewer.XML.Types.SimpleFeatureStyle.LineStringPolygon, Overlay.OverlayKind.Dynamic, 0.1f);
+                overlay.RenderStyle = CityViewer.XML.Types.SimpleFeatureStyle.Polygon;
+                float fDist;
+
+                IObjectId hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4.5f, 20, 6.3f), new Vector3(0, -1, 0)), new CollisionParam(false, false, false, false, true), out fDist);
+                Assert.Same(overlay, hit);
+                Assert.Equal(20f, fDist, 3);
             }
             finally
             {
