@@ -49,7 +49,7 @@ namespace Tests.MelnoNoBasicRuntime
         }
 
         [Fact]
-        public void RayPicksABoxOverlay()
+        public void RayPicksABoxOverlayAndAPolygonFeatureShownByItsFace()
         {
             Exception failure;
             Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1)) != null, out failure);
@@ -66,31 +66,14 @@ namespace Tests.MelnoNoBasicRuntime
                 Assert.NotNull(hit);
                 Assert.Equal(10f, fDist, 3);
                 Assert.Same(overlay, hit);
-            }
-            finally
-            {
-                if (runtime != null)
-                    runtime.Dispose();
-            }
-        }
 
-        [Fact]
-        public void RayPicksAPolygonFeatureShownByItsFace()
-        {
-            Exception failure;
-            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1)) != null, out failure);
-            try
-            {
-                Assert.Null(failure);
-                CityModel model = runtime.Model;
-                var geo = new Shared.Classes.Location(new Vector3(4, 0, 6)).Geo;
+                // a filled polygon beside the box, narrowed to its face as the road condition tool narrows its parts
+                var geo = new Shared.Classes.Location(new Vector3(30, 0, 30)).Geo;
                 string strWkt = string.Format(System.Globalization.CultureInfo.InvariantCulture, "POLYGON(({0} {1},{0} {3},{2} {3},{2} {1},{0} {1}))", geo.X - 2, geo.Y - 2, geo.X + 2, geo.Y + 2);
-                var overlay = model.OverlayManager.CreateFeatureFromWkt(strWkt, Microsoft.Xna.Framework.Graphics.Color.Red, CityViewer.XML.Types.SimpleFeatureStyle.LineStringPolygon, Overlay.OverlayKind.Dynamic, 0.1f);
-                overlay.RenderStyle = CityViewer.XML.Types.SimpleFeatureStyle.Polygon;
-                float fDist;
-
-                IObjectId hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4.5f, 20, 6.3f), new Vector3(0, -1, 0)), new CollisionParam(false, false, false, false, true), out fDist);
-                Assert.Same(overlay, hit);
+                var feature = model.OverlayManager.CreateFeatureFromWkt(strWkt, Microsoft.Xna.Framework.Graphics.Color.Red, CityViewer.XML.Types.SimpleFeatureStyle.LineStringPolygon, Overlay.OverlayKind.Dynamic, 0.1f);
+                feature.RenderStyle = CityViewer.XML.Types.SimpleFeatureStyle.Polygon;
+                hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(30.5f, 20, 30.3f), new Vector3(0, -1, 0)), new CollisionParam(false, false, false, false, true), out fDist);
+                Assert.Same(feature, hit);
                 Assert.Equal(20f, fDist, 3);
             }
             finally
