@@ -229,10 +229,11 @@ namespace Tests.DesktopViewer
             {
                 main.Close();
                 Ui.WaitFor(() => false, 500);
+                // (a tool window disposed with it may still show an error box, answered the same way)
+                main.Dispose();
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
+                    form.Dispose();
             }
-            main.Dispose();
-            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(CityViewerForm).Assembly).ToList())
-                form.Dispose();
         }
 
         /// <summary>The leaves below a menu item; drop-downs are opened first, as some fill themselves then.</summary>

@@ -128,9 +128,7 @@ namespace Tests.DesktopViewer
             }
             finally
             {
-                // the recorder's grid, disposed with the window, may still show an error box
-                using (new Ui.DialogWatcher())
-                    MainWindowTests.CloseMainWindow(main);
+                MainWindowTests.CloseMainWindow(main);
             }
         }
 
