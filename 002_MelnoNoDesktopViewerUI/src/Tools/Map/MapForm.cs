@@ -1341,6 +1341,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             this._hlpProvider.SetHelpKeyword(this._stripZoom, resources.GetString("_stripZoom.HelpKeyword"));
             this._hlpProvider.SetHelpNavigator(this._stripZoom, ((System.Windows.Forms.HelpNavigator)(resources.GetObject("_stripZoom.HelpNavigator"))));
             this._hlpProvider.SetHelpString(this._stripZoom, resources.GetString("_stripZoom.HelpString"));
+            this._stripZoom.Items.Add(this._tslPreferences);
             this._stripZoom.MapControl = this._mapBox;
             this._stripZoom.Name = "_stripZoom";
             this._hlpProvider.SetShowHelp(this._stripZoom, ((bool)(resources.GetObject("_stripZoom.ShowHelp"))));
@@ -1357,8 +1358,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             this._tsbtnSymbol,
             this.toolStripSeparator2,
             this._tsbtnLegend,
-            this.toolStripSeparator1,
-            this._tslPreferences});
+            this.toolStripSeparator1});
             this._stripExport.Name = "_stripExport";
             this._hlpProvider.SetShowHelp(this._stripExport, ((bool)(resources.GetObject("_stripExport.ShowHelp"))));
             this._ttControls.SetToolTip(this._stripExport, resources.GetString("_stripExport.ToolTip"));

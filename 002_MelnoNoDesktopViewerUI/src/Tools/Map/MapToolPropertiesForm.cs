@@ -87,10 +87,12 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             // _lblDescription
             // 
             _hlpProvider.SetShowHelp(_lblDescription, (bool) resources.GetObject("_lblDescription.ShowHelp"));
+            resources.ApplyResources(_lblDescription, "_lblDescription");
             // 
             // _lblTitle
             // 
             _hlpProvider.SetShowHelp(_lblTitle, (bool) resources.GetObject("_lblTitle.ShowHelp"));
+            resources.ApplyResources(_lblTitle, "_lblTitle");
             // 
             // _checkRequestHqTiles
             // 
