@@ -87,6 +87,13 @@ namespace Tests.DesktopViewer
                     Ui.WaitFor(() => false, 1000);
                     Assert.True(messages.Count == 0 && main.Enabled, string.Join("; ", messages));
                     Assert.Equal(2, Ui.Get<MapBox>(map, "_mapBox").Map.Layers.Count);
+                    // the map's Properties label leaves the zoom buttons free
+                    Assert.False(Ui.Get<ToolStrip>(map, "_stripExport").Bounds.IntersectsWith(Ui.Get<ToolStrip>(map, "_stripZoom").Bounds));
+
+                    // a click on the trees' Visible box, as Mono's grid handles it, hides the layer in 3D
+                    grid.CurrentCell = treesRow.Cells[0];
+                    Ui.Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(0, treesRow.Index));
+                    Assert.False(trees.Visible3D || layers.Single(l => l.Name == "trees").IsVisible);
                 }
             }
             finally

@@ -873,6 +873,13 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                     {
                         switch (e.ColumnIndex)
                         {
+                            case 0:
+                                // Mono's grid raises no CurrentCellDirtyStateChanged for a check box
+                                // click; where it is raised, its handler has already taken the value.
+                                if (!Equals(row.Cells[0].EditedFormattedValue, l.Visible3D))
+                                    this.OnLayerGridCurrentCellDirtyStateChanged(sender, e);
+                                break;
+
                             case 2:
                                 var dlg = new ColorChooser(true, Project.ColorPalette);
                                 // Each colour change in the dialog is applied to the 3D layer
