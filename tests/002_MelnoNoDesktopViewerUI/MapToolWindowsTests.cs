@@ -22,6 +22,7 @@ namespace Tests.DesktopViewer
             using (var form = new MapToolPropertiesForm(settings))
             {
                 form.Show();
+                Assert.Equal("Map tool properties", Ui.Get<Control>(form, "_lblTitle").Text);
                 Ui.Call(Ui.Get<CheckBox>(form, "_checkRequestHqTiles"), "OnClick", System.EventArgs.Empty);
                 form.Close();
                 Assert.Equal(DialogResult.OK, form.DialogResult);
