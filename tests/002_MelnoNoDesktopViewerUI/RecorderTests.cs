@@ -61,6 +61,9 @@ namespace Tests.DesktopViewer
                     }
                     Assert.Equal(3, grid.Rows.Count);
                     Assert.Equal(7f, recorder.RouteLengthMeter, 0);
+                    // a fast route (1.67 m a frame) keeps its middle key frame where it was given
+                    recorder.CameraSpeed = 180f;
+                    Assert.Equal(7f, recorder.RouteLengthMeter, 3);
 
                     // the flight saved, cleared, loaded back and flown to its second key frame
                     string flight = Path.Combine(dir, "flight.shp");

@@ -488,7 +488,7 @@ namespace MelnoNo.BasicRuntime.Utils
                     
                     // Moves the next waypoint to where the stepped animation will actually arrive,
                     // so the following segment starts from there.
-                    waypoints[iDest] = waypoints[a] + (float)_arrSteps[a] * diffVector + _arrRemainingSteps[a] * diffVector;
+                    waypoints[iDest] = waypoints[a] + (float)_arrSteps[a] * diffVector + _arrRemainingSteps[a] * Vector3.Normalize(diffVector);
                 }
                 // The last waypoint always stays exactly at the real destination.
                 waypoints[waypoints.Length - 1] = _vecDestination;
