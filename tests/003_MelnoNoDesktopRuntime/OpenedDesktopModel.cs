@@ -14,9 +14,9 @@ namespace Tests.DesktopRuntime
     /// </summary>
     internal static class OpenedDesktopModel
     {
-        public static void Run(string folder, ModelPermission[] grants, Action<Runtime> check)
+        public static void Run(string folder, ModelPermission[] grants, Action<Runtime> check, string strUpDirection = "0,1,0")
         {
-            string ccf = SmallModelWriter.Write(folder);
+            string ccf = SmallModelWriter.Write(folder, SmallModelWriter.ApplicationId, strUpDirection);
             var serializer = CompactCityFeature.GetSerializer();
             CompactCityFeature feature;
             using (FileStream fs = File.OpenRead(ccf))

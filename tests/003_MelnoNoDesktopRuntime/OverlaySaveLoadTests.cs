@@ -55,23 +55,25 @@ namespace Tests.DesktopRuntime
             return loaded;
         }
 
-        private void Run(Action<OverlayService, Overlay> check)
+        private void Run(Action<OverlayService, Overlay> check, string strUpDirection)
         {
             string shp = OverlayShapefileImportTests.WriteShapefile(_dir);
             OpenedDesktopModel.Run(_dir, new[] { ModelPermission.OVERLAY }, runtime =>
             {
                 var svc = runtime.ServiceManager.ActivateService<OverlayService>();
                 check(svc, OverlayShapefileImportTests.Import(svc, shp, "parcels").Overlays.Single());
-            });
+            }, strUpDirection);
         }
 
         /// <summary>
-        /// An overlay scaled unevenly (width 2, height 3, depth 0.5: Y is up) and turned by 30°
-        /// is saved and loaded twice: the parts are found again, and both loads give back the scale and
-        /// the turn.
+        /// An overlay scaled unevenly (2, 3, 0.5) and turned by 30° is saved and loaded twice, on
+        /// a Y-up and a Z-up model: the parts are found again, and both loads give back the scale
+        /// and the turn.
         /// </summary>
-        [Fact]
-        public void ScaleAndTurnComeBackAfterSaveLoadSaveLoad()
+        [Theory]
+        [InlineData("0,1,0")]
+        [InlineData("0,0,1")]
+        public void ScaleAndTurnComeBackAfterSaveLoadSaveLoad(string strUpDirection)
         {
             Run((svc, imported) =>
             {
@@ -88,7 +90,7 @@ namespace Tests.DesktopRuntime
                     Assert.Equal(0.5f, loaded.Scaling.Z, 3);
                     Assert.Equal((float)(Math.PI / 6), loaded.Orientation.X, 3);
                 }
-            });
+            }, strUpDirection);
         }
     }
 }

@@ -871,9 +871,9 @@ namespace MelnoNo.BasicRuntime.Loader
 
                                     //Build the rotation vector
                                     Vector3 rotation = new Vector3(
-                                        (float)(dRotX),
-                                         (float)(dRotY),
-                                        (float)(dRotZ));
+                                        (float)(dRotX * Math.PI / 180),
+                                         (float)(dRotY * Math.PI / 180),
+                                        (float)(dRotZ * Math.PI / 180));
 
                                     //add the new Overlay to our dynamic dictionary
                                     if (!String.IsNullOrEmpty(strTransform))
@@ -1230,9 +1230,9 @@ namespace MelnoNo.BasicRuntime.Loader
 
                                     //Build the rotation vector
                                     Vector3 rotation = new Vector3(
-                                        (float)(dRotX),
-                                         (float)(dRotY),
-                                        (float)(dRotZ));
+                                        (float)(dRotX * Math.PI / 180),
+                                         (float)(dRotY * Math.PI / 180),
+                                        (float)(dRotZ * Math.PI / 180));
 
                                     if (!String.IsNullOrEmpty(strTransform))
                                     {

@@ -43,9 +43,10 @@ namespace Tests.MelnoNoBasicRuntime.Model
         }
 
         /// <summary>
-        /// Writes the model below folder, granted to strApplicationId, and returns the path of its model file.
+        /// Writes the model below folder, granted to strApplicationId, with its up direction
+        /// ("0,0,1": Z up), and returns the path of its model file.
         /// </summary>
-        public static string Write(string folder, string strApplicationId = ApplicationId)
+        public static string Write(string folder, string strApplicationId = ApplicationId, string strUpDirection = "0,1,0")
         {
             string modelFolder = Path.Combine(folder, "model");
             Directory.CreateDirectory(modelFolder);
@@ -53,6 +54,7 @@ namespace Tests.MelnoNoBasicRuntime.Model
             WriteContainer(Path.Combine(modelFolder, "1_1.ccb"), Buffers());
 
             CompactCityModel header = Header();
+            header.ModelTransformation.UpDirection = strUpDirection;
             header.EntryList = new CompactCityModelEntryList
             {
                 ZCPList = new List<CompactCityModelEntry> { Entry(modelFolder, "1_1.ccg"), Entry(modelFolder, "1_1.ccb") }
