@@ -72,6 +72,16 @@ namespace Tests.DesktopViewer
                     wizard.Close();
 
                     Assert.True(form._dataManager.Save(), string.Join("; ", messages));
+
+                    // parts highlighted while the parts window is hidden: shown, it lists them again and a paste colours their rows
+                    foreach (DataGridViewRow row in parts.Rows)
+                        form._highlighter.AddHighLight(((StreetPart)row.Tag).Overlay);
+                    Ui.Get<ToolStripMenuItem>(control, "_itemAnalysisTools").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag == form._formParts).PerformClick();
+                    Assert.True(Ui.WaitFor(() => form._formParts.Visible && form._formParts._gvRight.Rows.Count == 2, 5000), "parts not listed");
+                    Ui.Get<DataGridView>(form._formParts, "_gvLeft").SelectAll();
+                    Clipboard.SetText("ZWAUN=3;");
+                    form._formParts.ClipboardPasteSelected();
+                    Assert.All(form._formParts._gvRight.Rows.Cast<DataGridViewRow>(), r => Assert.Equal(3, ((StreetPart)r.Tag).Condition.ZWAUN));
                 }
                 StreetPart saved = StreetSection.Load(Path.Combine(strWorkspace, "Streets", "MAIN", "1.xml")).StreetParts.Single(p => p.Name == "main-1");
                 Assert.Equal(2, saved.Condition.ZWAUN);

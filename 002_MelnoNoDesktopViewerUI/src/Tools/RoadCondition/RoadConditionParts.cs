@@ -65,6 +65,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
             _grid = new PartDetailGrid(form, _gvRight);
             _gvLeft.ContextMenuStrip = new RoadConditionPartsMenu(form._iCityViewer, form, this, _gvLeft);
             _form._highlighter.HighlightModified += OnHighlightModified;
+            // the detail grid binds only once shown: parts highlighted while the window was hidden are listed again
+            VisibleChanged += (s, e) => { if (Visible) OnHighlightModified(this, new EventArgs<ReadOnlyCollection<IOverlay>>(_form._highlighter.Selected)); };
         }
 
         /// <summary>The parts of the rows selected in the left grid.</summary>
