@@ -13,7 +13,7 @@ namespace Tests.DesktopViewer
     /// <summary>
     /// A point cloud of the (Y-up) test model with squares 1_1, 1_2 and -1_1 (square length 100
     /// from the model origin; model X runs west): a camera at the origin looking north sees across
-    /// it and asks for the squares on both sides.
+    /// it and asks for the squares on both sides. The starting view loads squares before any camera move.
     /// </summary>
     public class PointCloudOriginViewTests
     {
@@ -31,6 +31,13 @@ namespace Tests.DesktopViewer
             };
             Directory.CreateDirectory(Path.Combine(folder, CCF3Helper.PointCloudPath));
             metadata.Save(Path.Combine(folder, CCF3Helper.PointCloudPath, "pointcloud.metadata"));
+            // each square's file: an empty octree header and one point
+            foreach (Square s in metadata.Squares)
+                using (var w = new BinaryWriter(File.Create(Path.Combine(folder, CCF3Helper.PointCloudPath, new GlobalSquareIdx(s.IndexX, s.IndexY) + ".cpc"))))
+                {
+                    new OctreeInfo { Nodes = new OctreeInfo.NodeInfo[0] }.Write(w);
+                    w.Write(new byte[16]);
+                }
 
             CityViewerForm main = null;
             try
@@ -40,6 +47,8 @@ namespace Tests.DesktopViewer
                 MainWindowTests.LoadModelAndWait(control, ccf);
                 var pointClouds = control.Runtime.Model.PointCloudManager;
                 Assert.True(Ui.WaitFor(() => pointClouds.IsPointCloudLoaded, 10000), "point cloud not loaded");
+                // the starting view loads its squares without a camera move
+                Assert.True(Ui.WaitFor(() => Ui.Get<System.Collections.IDictionary>(pointClouds, "_dicLoadedSquares").Count > 0, 5000), "no square loaded");
 
                 control.Runtime.Camera.SetPositionAndDirection(new Location(350000m, 5599950m, 30m), new SlimMath.Vector3(0, -0.3f, 1));
                 pointClouds.UpdatePCFrustumBox();

@@ -513,9 +513,11 @@ namespace MelnoNo.BasicRuntime.PointCloud
 					_runtime.StreamingManager.FileReady[StreamingManager.CCFFileType.CPC] += OnCPCFileReady;
 					_runtime.Model.StreamingManager.StartCPCStreaming(url, missingFiles, this);
 					IsPointCloudLoaded = true;
-					// This sets the first view rectangle and marks the region as updated, so the
-					// first LoadInterestingSquares pass registers it with streaming.
+					// This sets the first view rectangle and marks the region as updated; the loader's
+					// first pass ran before the point cloud was read, so it is woken for another
+					// LoadInterestingSquares pass that registers it with streaming.
 					UpdatePCFrustumBox();
+					_runtime.Model.BlockManager.ModelLoader.SignalWorkLoadGeometryLoop(false, true);
 				}
 			}
 			finally
