@@ -650,10 +650,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
                             CameraHeightAboveGround = (float) _ctrlViewer.Runtime.Camera.Position.Geo.Z;
                         }
 
+                        Location target = new Location(xy[0] + offsetEasting, xy[1], Convert.ToDouble(_ctrlViewer.Runtime.Camera.Position.Geo.Z));
                         if (_svcFlight != null) {
-                            _svcFlight.NavigateTo(new Location(xy[0] + offsetEasting, xy[1], Convert.ToDouble(_ctrlViewer.Runtime.Camera.Position.Geo.Z)), null, true);
+                            _svcFlight.NavigateTo(target, null, true);
                         } else {
-                            _ctrlViewer.Runtime.Camera.Position = new Location(xy[0] + offsetEasting, xy[1], Convert.ToDouble(_ctrlViewer.Runtime.Camera.Position.Geo.Z));
+                            _ctrlViewer.Runtime.Camera.Position = target;
                         }
                     }
                 }
