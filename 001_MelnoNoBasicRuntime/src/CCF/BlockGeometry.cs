@@ -258,6 +258,7 @@ namespace MelnoNo.BasicRuntime.CCF
             if (bCCF3)
             {
                 Vector3 lowerLeft = new Vector3(float.MaxValue), upperRight = new Vector3(float.MinValue);
+                float minTileHeight = float.MaxValue, maxTileHeight = float.MinValue;
 
                 bool bAnySegments = false;
                 using (Container container = new Container(strFilename))
@@ -324,18 +325,20 @@ namespace MelnoNo.BasicRuntime.CCF
                                     lowerLeft = Vector3.Min(lowerLeft, llf);
                                     upperRight = Vector3.Max(upperRight, urb);
 
-                                    // Height bounds are overwritten, not merged, so after the loop
-                                    // they hold the last tile list's Min and Max height. Segment
-                                    // boxes processed below can still widen them.
+                                    // Height bounds are set from the merged Min and Max height of
+                                    // all tile lists seen so far. Segment boxes processed below can
+                                    // still widen them.
+                                    minTileHeight = Math.Min(minTileHeight, tileList.MinHeight);
+                                    maxTileHeight = Math.Max(maxTileHeight, tileList.MaxHeight);
                                     if (Shared.Classes.Location.UpAxis == Shared.Classes.CoordinateSystemAxis.Y)
                                     {
-                                        lowerLeft.Y = tileList.MinHeight;
-                                        upperRight.Y = tileList.MaxHeight;
+                                        lowerLeft.Y = minTileHeight;
+                                        upperRight.Y = maxTileHeight;
                                     }
                                     else
                                     {
-                                        lowerLeft.Z = tileList.MinHeight;
-                                        upperRight.Z = tileList.MaxHeight;
+                                        lowerLeft.Z = minTileHeight;
+                                        upperRight.Z = maxTileHeight;
                                     }
                                     bAnySegments = true;
                                 }
