@@ -761,7 +761,7 @@ namespace MelnoNo.BasicRuntime.CCF
                                 }
                                 finally
                                 {
-                                    Monitor.Exit(ap.IndexBuffer);
+                                    Monitor.Exit(ibuff);
                                 }
                             }
                         }
@@ -845,7 +845,7 @@ namespace MelnoNo.BasicRuntime.CCF
                             }
                             finally
                             {
-                                Monitor.Exit(ap.IndexBuffer);
+                                Monitor.Exit(ibuff);
                             }
                         }
                     }
