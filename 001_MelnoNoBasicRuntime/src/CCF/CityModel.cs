@@ -1265,7 +1265,7 @@ namespace MelnoNo.BasicRuntime.CCF
             {
                 if (param.SnapLine != 0 || param.SnapLine != 0)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                 }
             }
 
@@ -1998,10 +1998,10 @@ namespace MelnoNo.BasicRuntime.CCF
                         bbox = BoundingBox3D.Union(bbox, abstractRaster.GeometryBox);
                     }
                 }
-                // The corner names of the box are used as they come; min and max are taken from
-                // these corners as written.
-                minX = (double)bbox.RightUpperBack.Geo.X;
-                maxX = (double)bbox.LeftLowerFront.Geo.X;
+                // The corner names of the box are used as they come; for X, min and max are taken
+                // as the smaller and larger of the two corners.
+                minX = (double)Math.Min(bbox.RightUpperBack.Geo.X, bbox.LeftLowerFront.Geo.X);
+                maxX = (double)Math.Max(bbox.RightUpperBack.Geo.X, bbox.LeftLowerFront.Geo.X);
                 minY = (double)bbox.LeftLowerFront.Geo.Y;
                 maxY = (double)bbox.RightUpperBack.Geo.Y;
             }
