@@ -397,7 +397,7 @@ namespace MelnoNo.BasicRuntime.Cache
                 " AND FileType <> " + (int)StreamingManager.CCFFileType.CCO);
             _selectAllFiles.Parameters.Clear();
             _selectAllFiles.Parameters.Add("@model_uuid", System.Data.DbType.String);
-            _selectAllFiles.Parameters.Add("@isLocal", System.Data.DbType.String);
+            _selectAllFiles.Parameters.Add("@isLocal", System.Data.DbType.Boolean);
             _selectAllFilesMem = (SQLiteCommand)_selectAllFiles.Clone();
 
             //selectModel
@@ -1347,7 +1347,7 @@ namespace MelnoNo.BasicRuntime.Cache
                                 if (dbModelData.Uuid != strModelUuid && !dicUrls.ContainsKey(dbModelData.Uuid))
                                 {
                                     selectFilesOneModelCommand.Parameters["@model_uuid"].Value = dbModelData.Uuid;
-                                    selectFilesOneModelCommand.Parameters["@isLocal"].Value = true;
+                                    selectFilesOneModelCommand.Parameters["@isLocal"].Value = false;
                                     dr = selectFilesOneModelCommand.ExecuteReader();
                                     if (!dr.HasRows)
                                     {
@@ -3056,8 +3056,8 @@ namespace MelnoNo.BasicRuntime.Cache
         #endregion
 
         /// <summary>
-        /// Stops the shortcut scan, disposes the prepared commands, then disconnects. The final
-        /// flush in DisconnectDb creates new commands, so it doesn't need the disposed ones.
+        /// Stops the shortcut scan, disconnects, then disposes the prepared commands. The final
+        /// flush in DisconnectDb still uses the prepared commands, so they are disposed after it.
         /// </summary>
         internal void Dispose()
         {
@@ -3068,9 +3068,9 @@ namespace MelnoNo.BasicRuntime.Cache
                 t.Join();
             }
 
-            DisposeSqlCommands();
-
             DisconnectDb();
+
+            DisposeSqlCommands();
         }
         #endregion public methods
 #pragma warning restore 1591
