@@ -2070,6 +2070,7 @@ namespace MelnoNo.BasicRuntime
             {
                 _fOrthoWindowHeight = _fOrthoWindowWidth / _fAspectRatio;
             }
+            _bIsViewValid = false;
             _bIsProjectionValid = false;
             _bIsClippingValid = false;
             FireCameraModifiedEvent();
