@@ -1822,7 +1822,10 @@ namespace MelnoNo.BasicRuntime.Collision
                             }
                         }
 
-                        intersectionCandidates[new SC.Pair<CD.ModelUrl, IntersectInformation>(url, ii2)] = oid;
+                        if (oid != null)
+                        {
+                            intersectionCandidates[new SC.Pair<CD.ModelUrl, IntersectInformation>(url, ii2)] = oid;
+                        }
                     }
                 }
                 
