@@ -650,12 +650,14 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
                 info.NodeCount = nodeInformation.Count;
                 info.Nodes = nodeInformation.ToArray();
                 info.RootSize = this.root._fSize;
-                info.OctBoxMinX = root.OctBox.Minimum.X;
-                info.OctBoxMinY = root.OctBox.Minimum.Y;
-                info.OctBoxMinZ = root.OctBox.Minimum.Z;
-                info.OctBoxMaxX = root.OctBox.Maximum.X;
-                info.OctBoxMaxY = root.OctBox.Maximum.Y;
-                info.OctBoxMaxZ = root.OctBox.Maximum.Z;
+                // Points and boxes are stored without the position offset, as point cloud files
+                // hold them; Load adds the offset again.
+                info.OctBoxMinX = root.OctBox.Minimum.X - _vecPositionOffset.X;
+                info.OctBoxMinY = root.OctBox.Minimum.Y - _vecPositionOffset.Y;
+                info.OctBoxMinZ = root.OctBox.Minimum.Z - _vecPositionOffset.Z;
+                info.OctBoxMaxX = root.OctBox.Maximum.X - _vecPositionOffset.X;
+                info.OctBoxMaxY = root.OctBox.Maximum.Y - _vecPositionOffset.Y;
+                info.OctBoxMaxZ = root.OctBox.Maximum.Z - _vecPositionOffset.Z;
 
             }
             return info;
@@ -678,14 +680,14 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
                 //alle daten dieses knotens schreiben
                 for (int i = 0; i < node.Points.Length; i++)
                 {
-                    w.Write(node.Points[i].X);
-                    w.Write(node.Points[i].Y);
-                    w.Write(node.Points[i].Z);
-                    // Tags are written only if a callback is given and the node has tags. A node
-                    // without tags writes exactly 12 bytes per point.
-                    if (delSaveTagCallback != null && node.Tags != null)
+                    w.Write(node.Points[i].X - _vecPositionOffset.X);
+                    w.Write(node.Points[i].Y - _vecPositionOffset.Y);
+                    w.Write(node.Points[i].Z - _vecPositionOffset.Z);
+                    // Tags are written only if a callback is given. Points without a tag pass null
+                    // to the callback.
+                    if (delSaveTagCallback != null)
                     {
-                        delSaveTagCallback(w, node.Tags[i]);
+                        delSaveTagCallback(w, node.Tags != null ? node.Tags[i] : null);
                     }
                 }
             }
@@ -722,8 +724,8 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
             using (Stream s = Shared.MemoryMapping.FileStreamFactory.GetNewFileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 BinaryReader r = new BinaryReader(s);
-                BoundingBox box = new BoundingBox(new Vector3(info.OctBoxMinX, info.OctBoxMinY, info.OctBoxMinZ),
-                    new Vector3(info.OctBoxMaxX, info.OctBoxMaxY, info.OctBoxMaxZ));
+                BoundingBox box = new BoundingBox(new Vector3(info.OctBoxMinX, info.OctBoxMinY, info.OctBoxMinZ) + _vecPositionOffset,
+                    new Vector3(info.OctBoxMaxX, info.OctBoxMaxY, info.OctBoxMaxZ) + _vecPositionOffset);
                 root = CreateNewNode(0, info.RootSize, box);
                 int nodeid = 0;
                 this.LoadTraverse(root, info.Nodes, ref nodeid, r, info.TagSize, readTag);
