@@ -349,7 +349,9 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
             boxSize = System.Math.Max(boxSize, this.rootNodeBox.Maximum.Z - this.RootNodeBox.Minimum.Z);
 
             // Modify the root node box to conform to the cube rule
-            this.rootNodeBox = new BoundingBox(this.rootNodeBox.Minimum, this.rootNodeBox.Minimum + new Vector3(boxSize));
+            Vector3 cubeMaximum = this.rootNodeBox.Minimum + new Vector3(boxSize);
+            Vector3.Max(ref cubeMaximum, ref this.rootNodeBox.Maximum, out cubeMaximum);
+            this.rootNodeBox = new BoundingBox(this.rootNodeBox.Minimum, cubeMaximum);
 
             // Create a temporary tree structure.
             List<BuildNode> tempNodes = new List<BuildNode>();
@@ -427,6 +429,12 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
                     // check if such node of the parent does not exist
                     if(nextNodeIndex == -1)
                     {
+                        // Node indices are stored as ushort, so no node is added past index 65535.
+                        if (tempNodes.Count > ushort.MaxValue)
+                        {
+                            tempNodes[currentNodeIndex].triIndices.Add(index);
+                            break;
+                        }
                         // A new child node gets the next index in tempNodes. Because the root is
                         // index 0, a parent index is always lower than its children's indices.
                         BuildNode currentTempNode = tempNodes[currentNodeIndex];
@@ -460,7 +468,7 @@ namespace MelnoNo.BasicRuntime.Collision.Octree
                 this.nodes[i].nodeIndices = new ushort[tempNodes[i].nodeIndices.Count];
                 for (int j = 0; j < this.nodes[i].nodeIndices.Length; j++)
                 {
-                    // This cast silently wraps node indices above 65535.
+                    // Node indices never exceed 65535, so this cast keeps every value.
                     this.nodes[i].nodeIndices[j] = (ushort)(tempNodes[i].nodeIndices[j]);
                 }
 
