@@ -58,20 +58,20 @@ namespace MelnoNo.BasicRuntime.Domain
         public bool ColideWithPointCloud  { get { return ColideWithPointCloudDistance.HasValue; } }
 
         /// <summary>
-        /// When no overlay kind is on, the array is null and these getters throw.
+        /// When no overlay kind is on, the array is null and these getters return false.
         /// </summary>
-        public bool ColideWithStockOverlays { get { return ColideWithAllOverlayKinds || ColideWithOverlaysKinds[0]; } }
-        public bool ColideWithStaticOverlays { get { return ColideWithAllOverlayKinds || ColideWithOverlaysKinds[1]; } }
-        public bool ColideWithDynamicOverlays { get { return ColideWithAllOverlayKinds || ColideWithOverlaysKinds[2]; } }
-        public bool ColideWithVectorOverlays { get { return ColideWithAllOverlayKinds || ColideWithOverlaysKinds[3]; } }
+        public bool ColideWithStockOverlays { get { return ColideWithAllOverlayKinds || (ColideWithOverlaysKinds != null && ColideWithOverlaysKinds[0]); } }
+        public bool ColideWithStaticOverlays { get { return ColideWithAllOverlayKinds || (ColideWithOverlaysKinds != null && ColideWithOverlaysKinds[1]); } }
+        public bool ColideWithDynamicOverlays { get { return ColideWithAllOverlayKinds || (ColideWithOverlaysKinds != null && ColideWithOverlaysKinds[2]); } }
+        public bool ColideWithVectorOverlays { get { return ColideWithAllOverlayKinds || (ColideWithOverlaysKinds != null && ColideWithOverlaysKinds[3]); } }
 
         private bool[] ColideWithOverlaysKinds { get; set; }
 
         internal bool ColideWithOverlayKind(Overlay.OverlayKind kind)
         {
-            // With no overlay kind enabled the array is null, so any known kind leads to an
-            // exception here.
+            // With no overlay kind enabled the array is null, so every kind returns false.
             if (ColideWithAllOverlayKinds) return true;
+            if (ColideWithOverlaysKinds == null) return false;
             switch (kind)
             {
                 case Overlay.OverlayKind.Stock:
