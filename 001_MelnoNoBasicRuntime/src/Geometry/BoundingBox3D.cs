@@ -102,11 +102,11 @@ namespace MelnoNo.BasicRuntime.Geometry {
             set {
                 Vector3 vecCenter = this.vecCenter;
                 if (Location.UpAxis == CoordinateSystemAxis.Y) {
-                    _vecLeftLowerFront.Y = vecCenter.Y + value / 2;
-                    _vecRightUpperBack.Y = vecCenter.Y - value / 2;
+                    _vecLeftLowerFront.Y = vecCenter.Y - value / 2;
+                    _vecRightUpperBack.Y = vecCenter.Y + value / 2;
                 } else {
-                    _vecLeftLowerFront.Z = vecCenter.Z + value / 2;
-                    _vecRightUpperBack.Z = vecCenter.Z - value / 2;
+                    _vecLeftLowerFront.Z = vecCenter.Z - value / 2;
+                    _vecRightUpperBack.Z = vecCenter.Z + value / 2;
                 }
             }
         }
@@ -115,8 +115,8 @@ namespace MelnoNo.BasicRuntime.Geometry {
             get { return Math.Abs((vecLeftLowerFront - vecRightUpperBack).X); }
             set {
                 Vector3 vecCenter = this.vecCenter;
-                _vecLeftLowerFront.X = vecCenter.X + value / 2;
-                _vecRightUpperBack.X = vecCenter.X - value / 2;
+                _vecLeftLowerFront.X = vecCenter.X - value / 2;
+                _vecRightUpperBack.X = vecCenter.X + value / 2;
             }
         }
 
@@ -134,11 +134,11 @@ namespace MelnoNo.BasicRuntime.Geometry {
             set {
                 Vector3 vecCenter = this.vecCenter;
                 if (Location.UpAxis == CoordinateSystemAxis.Y) {
-                    _vecLeftLowerFront.Z = vecCenter.Z + value / 2;
-                    _vecRightUpperBack.Z = vecCenter.Z - value / 2;
+                    _vecLeftLowerFront.Z = vecCenter.Z - value / 2;
+                    _vecRightUpperBack.Z = vecCenter.Z + value / 2;
                 } else {
-                    _vecLeftLowerFront.Y = vecCenter.Y + value / 2;
-                    _vecRightUpperBack.Y = vecCenter.Y - value / 2;
+                    _vecLeftLowerFront.Y = vecCenter.Y - value / 2;
+                    _vecRightUpperBack.Y = vecCenter.Y + value / 2;
                 }
             }
         }
