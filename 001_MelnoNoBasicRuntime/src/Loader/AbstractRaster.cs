@@ -398,6 +398,7 @@ namespace MelnoNo.BasicRuntime.Loader
                             {
                                 long iAbsoluteVariantStreamOffset = containerTex.GetAbsolutVariantStreamOffset(iVariant);
                                 CCT cctTex = new CCT(streamVariant, iAbsoluteVariantStreamOffset);
+                                if(GeometryPartsMain != null)
                                 foreach(GeometryPart gp in GeometryPartsMain)
                                 {
                                     if(gp.TextureIndex != GeometryPart.NoTextureIndex)
