@@ -1149,6 +1149,7 @@ namespace MelnoNo.BasicRuntime.Loader
                                         nO.Disposed += OnOverlayDisposed;
                                     }
 
+                                    bool bVisible = bShow;
                                     lock (_dicHidden)
                                     {
                                         // The hidden-overlay key strips StaticPrototypeSuffix so
@@ -1162,15 +1163,13 @@ namespace MelnoNo.BasicRuntime.Loader
                                         {
                                             s._overlay = nO;
                                             _dicHidden.Remove (ident);
-                                            // Setting bShow to false here changes the parameter
-                                            // for the whole method. Every later record in this
-                                            // call, and every later shapefile, is then created
-                                            // invisible as well.
-                                            bShow = false;
+                                            // Only this overlay starts invisible; later records
+                                            // and shapefiles keep the requested visibility.
+                                            bVisible = false;
                                         }
                                     }
 
-                                    nO.Visible = bShow;
+                                    nO.Visible = bVisible;
 
                                     this._overlayRenderer.Add(nO);
                                     InformPoiService(nO);
@@ -1257,6 +1256,7 @@ namespace MelnoNo.BasicRuntime.Loader
                                         nO.Disposed += OnOverlayDisposed;
                                     }
 
+                                    bool bVisible = bShow;
                                     lock (_dicHidden)
                                     {
                                         Triple<string, string, ModelUrl> ident = new Triple<string, string, ModelUrl>(nO.PrototypeName.Replace(StaticPrototypeSuffix, ""), nO.Name, nO.Url);
@@ -1265,11 +1265,11 @@ namespace MelnoNo.BasicRuntime.Loader
                                         {
                                             s._overlay = nO;
                                             _dicHidden.Remove(ident);
-                                            bShow = false;
+                                            bVisible = false;
                                         }
                                     }
 
-                                    nO.Visible = bShow;
+                                    nO.Visible = bVisible;
 
                                     this._overlayRenderer.Add(nO);
                                     InformPoiService(nO);
@@ -1367,20 +1367,20 @@ namespace MelnoNo.BasicRuntime.Loader
                                     }
                                     case 5: //rot_x => 6 
                                     {
-                                        // The rotation columns are converted from degrees to
-                                        // radians here, with X negated and the Y and Z columns
-                                        // swapped. Step 1358 then multiplies by π/180 again.
-                                        rotation.X = -Convert.ToSingle((double)shpValue * (Math.PI / 180));
+                                        // The rotation columns are read in degrees here, with X
+                                        // negated and the Y and Z columns swapped. They are
+                                        // converted to radians once, when the transformation is built.
+                                        rotation.X = -Convert.ToSingle((double)shpValue);
                                         break;
                                     }
                                     case 6: //rot_y => 7 
                                     {
-                                        rotation.Z = Convert.ToSingle((double)shpValue * (Math.PI / 180));
+                                        rotation.Z = Convert.ToSingle((double)shpValue);
                                         break;
                                     }
                                     case 7: //rot_z => 8 
                                     {
-                                        rotation.Y = Convert.ToSingle((double)shpValue * (Math.PI / 180));
+                                        rotation.Y = Convert.ToSingle((double)shpValue);
                                         break;
                                     }
                                     case 8: //ofs_x => 9 
@@ -2127,7 +2127,7 @@ namespace MelnoNo.BasicRuntime.Loader
                 foreach (KeyValuePair<OverlayPrototype, List<Overlay>> pair in _dicStaticPrototypeOverlays)
                 {
                     if (pair.Key.Name.Replace(StaticPrototypeSuffix, "") != s.PrototypeName)
-                        break;
+                        continue;
                     foreach (Overlay ov in pair.Value)
                     {
                         if (ov.Name == s.OverlayName)
