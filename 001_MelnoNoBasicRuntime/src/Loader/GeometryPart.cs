@@ -427,6 +427,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 
 
 						bool bNeedToRestoreDevice = false;
+						Monitor.Enter(textureCache.TextureCacheLockObj);
 						lockObject = LockTexture(LockReason.MIP2);
 						try {
 
@@ -490,6 +491,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 								Parent.ReleaseTextureLock();
 							}
 							ReleaseTextureLock(lockObject);
+							Monitor.Exit(textureCache.TextureCacheLockObj);
 						}
 					}
 					return true;
@@ -682,6 +684,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 		/// Gives back the one reference that each textured sub part held.
 		/// </summary>
 		public void ResetFilteredSubParts(ITextureCache textureCache) {
+			lock (textureCache.TextureCacheLockObj)
 			lock (this) {
 				if (FilteredSubParts != null) {
 					lock (textureCache.TextureCacheLockObj) {
@@ -697,6 +700,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 			}
 		}
 		public void AddFilteredSubPart(GeometryPart child, ITextureCache textureCache) {
+			lock (textureCache.TextureCacheLockObj)
 			lock (this) {
 				if (FilteredSubParts == null) {
 					FilteredSubParts = new List<GeometryPart>();
