@@ -1158,6 +1158,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 		private void LoadGeometryLoop() {
 			// Created on the loop thread; StartLoading spins until this exists.
 			_evtGeometryJob = new EconomicResetEvent(false);
+			bool bRestarted = false;
 
 			try {
 				while (!_bStopLoading) {
@@ -1246,15 +1247,18 @@ namespace MelnoNo.BasicRuntime.Loader {
 						_evtGeometryJob.Dispose();
 						_evtGeometryJob = null;
 					}
+					bRestarted = true;
 					StartLoading();
 				}
 			} finally {
-				// Runs on every exit, including the restart path, so the stale thread reference
-				// and event are always dropped.
-				_threadGeometry = null;
-				if (_evtGeometryJob != null) {
-					_evtGeometryJob.Dispose();
-					_evtGeometryJob = null;
+				// Runs on every exit except the restart path, so the stale thread reference
+				// and event are dropped without touching those of the restarted loop.
+				if (!bRestarted) {
+					_threadGeometry = null;
+					if (_evtGeometryJob != null) {
+						_evtGeometryJob.Dispose();
+						_evtGeometryJob = null;
+					}
 				}
 			}
 		}
@@ -2357,6 +2361,7 @@ namespace MelnoNo.BasicRuntime.Loader {
 			bool bMemoryIsLow = false;
 			// Created on the loop thread; StartLoading waits for it.
 			_evtTextureJob = new EconomicResetEvent(false);
+			bool bRestarted = false;
 			int iTickCount = 0;
 			EventArgs<bool> eaLoaded = new EventArgs<bool>(true);
 
@@ -2601,13 +2606,16 @@ namespace MelnoNo.BasicRuntime.Loader {
 					}
 					// Restart path: the thread reference and event are cleared first so
 					// StartLoading creates fresh ones.
+					bRestarted = true;
 					StartLoading();
 				}
 			} finally {
-				_threadTextures = null;
-				if (_evtTextureJob != null) {
-					_evtTextureJob.Dispose();
-					_evtTextureJob = null;
+				if (!bRestarted) {
+					_threadTextures = null;
+					if (_evtTextureJob != null) {
+						_evtTextureJob.Dispose();
+						_evtTextureJob = null;
+					}
 				}
 			}
 		}
