@@ -348,6 +348,8 @@ namespace MelnoNo.BasicRuntime.Loader
             {
                 GeometryPartsFiltered = null;
                 GeometryPartsOnlyMaterials = null;
+                foreach (var geomMain in GeometryPartsMain)
+                    geomMain.ResetFilteredSubParts(textureCache);
                 return;
             }
 
