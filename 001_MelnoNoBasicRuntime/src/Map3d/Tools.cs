@@ -1211,8 +1211,8 @@ namespace Map3d
           }
           catch (TopologyException topEx)
           {
-            // When the two shapes cannot be unioned, the valid one is kept. If both are valid, the
-            // result is empty, which loses both inputs.
+            // When the two shapes cannot be unioned, the valid one is kept. If both are valid,
+            // they are unioned again with the snapping overlay, which keeps both.
             if (!union1.IsValid)
             {
               globalUnion = union2;
@@ -1223,7 +1223,7 @@ namespace Map3d
             }
             else
             {
-              return Polygon.Empty;
+              globalUnion = NetTopologySuite.Operation.OverlayNG.OverlayNGRobust.Overlay(union1, union2, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
             }
           }
           catch (Exception exAll)
@@ -1253,7 +1253,7 @@ namespace Map3d
             }
             else
             {
-              return Polygon.Empty;
+              globalUnion = NetTopologySuite.Operation.OverlayNG.OverlayNGRobust.Overlay(union1, union2, NetTopologySuite.Operation.Overlay.SpatialFunction.Union);
             }
           }
         }
