@@ -265,6 +265,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     _vecPosition.X = value;
                     _btTransformation.MarkInvalid();
+                    _btBoundingBox.MarkInvalid();
                 }
                 FireEvent(PositionChanged, new EventArgs<Vector3>(vecOldPos));
             }
@@ -283,6 +284,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     _vecPosition.Y = value;
                     _btTransformation.MarkInvalid();
+                    _btBoundingBox.MarkInvalid();
                 }
                 FireEvent(PositionChanged, new EventArgs<Vector3>(vecOldPos));
             }
@@ -301,6 +303,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     _vecPosition.Z = value;
                     _btTransformation.MarkInvalid();
+                    _btBoundingBox.MarkInvalid();
                 }
                 FireEvent(PositionChanged, new EventArgs<Vector3>(vecOldPos));
             }
@@ -326,6 +329,9 @@ namespace MelnoNo.BasicRuntime.Overlays
                     _fWidth = bbIdentity.Width;
                     _fDepth = bbIdentity.Depth;
                     _fHeight = bbIdentity.Height;
+
+                    _btTransformation.MarkInvalid();
+                    _btBoundingBox.MarkInvalid();
 
                     FireEvent(PrototypeChanged, new EventArgs());
                 }
@@ -548,12 +554,14 @@ namespace MelnoNo.BasicRuntime.Overlays
         }
 
         /// <summary>
-        /// Copies the two fields only. No cache is invalidated and MatrixChanged does not fire.
+        /// Copies the two fields and drops the cached matrix and box. MatrixChanged does not fire.
         /// </summary>
         public void SetWorldMatrixFromOtherOverlay(Overlay other)
         {
             _bTransformationMatrixSet = other._bTransformationMatrixSet;
             _matTransformation = other._matTransformation;
+            _btTransformation.MarkInvalid();
+            _btBoundingBox.MarkInvalid();
         }
         #endregion
 
@@ -947,6 +955,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 _gridParent = null;
             }
 
+            if (Prototype != null)
             lock (Prototype)
             {
                 Prototype.RefCount--;
