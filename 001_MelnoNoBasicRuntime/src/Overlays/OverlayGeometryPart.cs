@@ -647,11 +647,11 @@ namespace MelnoNo.BasicRuntime.Overlays
             int c3offset = 0;
             for (int i = 0; i < _iPrimitiveCount * 3; i += 3)
             {
-                // Walks the three edges of each triangle. It always starts from the triangle's
-                // first index and pairs it with the next corner, or with itself when j is 2.
+                // Walks the three edges of each triangle. Corner j is paired with the next
+                // corner, and the last corner wraps around to the first.
                 for (int j = 0; j < 3; j++)
                 {
-                    int iIndex = Convert.ToInt32(indexList[i + 0]) - _iMinVertexIndex;
+                    int iIndex = Convert.ToInt32(indexList[i + j]) - _iMinVertexIndex;
                     int iIndex2 = Convert.ToInt32(indexList[i + (j == 2 ? 0 : (j + 1))]) - _iMinVertexIndex;
 
                     // An edge stays NaN unless its UV length is non-zero. NaN entries are skipped
