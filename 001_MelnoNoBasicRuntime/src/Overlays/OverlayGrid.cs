@@ -605,12 +605,15 @@ namespace MelnoNo.BasicRuntime.Overlays
 						}
 
 						tmpinfo = default(IntersectInformation);
-						// Colored overlays use the general limit flag and otherwise start from the
-						// default distance of zero, unlike textured overlays, which start from
-						// float.MaxValue.
+						// Colored overlays use the general limit flag and otherwise start from
+						// float.MaxValue, like textured overlays.
 						if (this._manager.Runtime.UseMaxCollisionDistance)
 						{
 							tmpinfo.Distance = this._manager.Runtime.MaxCollisionDistance;
+						}
+						else
+						{
+							tmpinfo.Distance = float.MaxValue;
 						}
 
 						IObjectId objectId = overlay.Collision(ray, ref tmpinfo);
