@@ -209,7 +209,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 
 			CylinderOverlayPrototype prototype = new CylinderOverlayPrototype(strName, type);
 
-			var buffer = new OverlayGeometryBuffer(typeof(VertexPositionColor), numVertVertices, numIndices);
+			var buffer = new OverlayGeometryBuffer(vertices1 != null ? typeof(VertexPositionColor) : typeof(VertexPositionNormalTexture), numVertVertices, numIndices);
 			buffer.Id = new OverlayPrototype.IdxBuf(0);
 			buffer.Vertices = coneVertices;
 			buffer.Indices = indexBuffer;
