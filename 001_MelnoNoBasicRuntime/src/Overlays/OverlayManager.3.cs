@@ -73,7 +73,7 @@ namespace MelnoNo.BasicRuntime.Overlays
             // Build Parts
             List<OverlayGeometryPart> lstParts = new List<OverlayGeometryPart>(1);
             // One part covers the 8 vertices and all index data of buffer 0.
-            OverlayGeometryPart part = new OverlayGeometryPart(buf, PrimitiveType.TriangleList, 8, 12,
+            OverlayGeometryPart part = new OverlayGeometryPart(buf, PrimitiveType.LineList, 8, 12,
                                                         new OverlayPrototype.IdxPart(buf.Id, 0));
             lstParts.Add(part);
             geomInfo.Parts.Add(buf.Id, lstParts);
@@ -541,6 +541,19 @@ namespace MelnoNo.BasicRuntime.Overlays
                             if (strLine.StartsWith(strSearch))
                             {
                                 iGeomStart++;
+                            }
+                        }
+                        if (iGeomStart == 1 && sb.Length > 0)
+                        {
+                            try
+                            {
+                                WKTReader reader = new WKTReader();
+                                IGeometry geom = reader.Read(sb.ToString());
+                                geometries.Add(geom);
+                                sb = new StringBuilder();
+                            }
+                            catch (Exception)
+                            {
                             }
                         }
                         if (iGeomStart <= 1)
