@@ -35,6 +35,7 @@ namespace MelnoNo.BasicRuntime.Overlays
             // A non-empty name always ends in an underscore, so "roads" becomes the prefix
             // "roads_".
             string strPrefix = string.IsNullOrEmpty(strName) ? ShapePrefix : strName.EndsWith("_") ? strName : strName + "_";
+            string strDefaultPrefix = strPrefix;
             bool bSetToGround = false;
 
             ShapefileReader reader = new ShapefileReader(strPath);
@@ -46,6 +47,7 @@ namespace MelnoNo.BasicRuntime.Overlays
             foreach (IGeometry geom in collection.Geometries)
             {
                 ShapeCreationParameter param = null;
+                strPrefix = strDefaultPrefix;
                 Color clrFill;
                 string strSpecialName = null;
 
@@ -69,8 +71,8 @@ namespace MelnoNo.BasicRuntime.Overlays
                     }
                     if (!string.IsNullOrEmpty(param.Name))
                     {
-                        // Once a record supplies its own name, the prefix is cleared for this and
-                        // every later record in the loop.
+                        // Once a record supplies its own name, the prefix is cleared for this
+                        // record.
                         strPrefix = null;
                         strSpecialName = param.Name;
                     }
@@ -472,7 +474,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                             arrMulitPoints.Add(p);
                         }
                     }
-                    return InitFeatureOverlay(strPrefix, null, arrMulitPoints, color, bSetToGround, kind);
+                    return InitFeatureOverlay(strPrefix, appName, arrMulitPoints, color, bSetToGround, kind);
                 default:
                     throw new NotImplementedException($"Type is not implemented: {collection.Geometries[0].GeometryType.ToUpper()}");
             }
