@@ -399,8 +399,8 @@ namespace MelnoNo.BasicRuntime.Overlays
 									if (extrudeIndices != null)
 									{
 										IList<IVector3double> verticesToCheck = drawShape ? triangulator.Vertices : verts;
-										var vp = new Vector3double(verticesToCheck[verticesToCheck.Count - 1]);
-										var vn = new Vector3double(verticesToCheck[0]);
+										var vp = new Vector3double(verticesToCheck[verticesToCheck.Count - 2]);
+										var vn = new Vector3double(verticesToCheck[verticesToCheck.Count - 1]);
 										AddExtrudeIndices(extrudeVertices, extrudeIndices, vp, vn, param.ExtrudeMin, param.ExtrudeMax);
 									}
 								}
