@@ -82,7 +82,7 @@ namespace MelnoNo.BasicRuntime.Overlays
         private void BuildBuffersFromLines(IEnumerable<ILineString> strings, Color color, SimpleFeatureStyle style, float fWidth, bool bSetToGround, out VertexBuffer vb, out IndexBuffer ib, out int iVertices, out int iIndices, ref Vector3double vecOuterOffset, out PrimitiveType pt, out int iPrimitives)
         {
             // A CenterWidthLine segment emits two quads (8 vertices), any other style emits 4
-            // vertices per segment, so indices for segment n start at (n-1) times this stride.
+            // vertices per segment, so each segment's indices start after the previous segment's vertices.
             int iOffsetPerSegment = (style & SimpleFeatureStyle.CenterWidthLine) != 0 ? 8 : 4;
             int iVerticesPerSegment = (style & SimpleFeatureStyle.CenterWidthLine) != 0 ? 4 : 2;
 
@@ -195,11 +195,10 @@ namespace MelnoNo.BasicRuntime.Overlays
                     else
                         right = fwdby2 = up = dir = new Vector3();
 
-                    // Stride base for the segment ending at this coordinate: with
-                    // iOffsetPerSegment 8 and iVertex 3, indices start at 16. For the first
-                    // coordinate this is negative but unused, because nothing is emitted while
-                    // bFirst is set.
-                    int iVertexPerSegment = (iVertex - 1) * iOffsetPerSegment;
+                    // Base index for the segment ending at this coordinate: the vertex count
+                    // before its corners are added. For the first coordinate this is unused,
+                    // because nothing is emitted while bFirst is set.
+                    int iVertexPerSegment = listVertices.Count;
                     if ((style & SimpleFeatureStyle.CenterWidthLine) != 0)
                     {
                         idxStyle = SimpleFeatureStyle.CenterWidthLine;
