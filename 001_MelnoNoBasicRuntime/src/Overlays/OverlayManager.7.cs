@@ -56,9 +56,10 @@ namespace MelnoNo.BasicRuntime.Overlays
             if (_dicGridWithLazy != null && _dicGridWithLazy.TryGetValue(o, out gridParent))
             {
                 bool b = gridParent.RemoveLazy(o);
+                _dicGridWithLazy.Remove(o);
+                _arrOverlaysOnVariant[_arrOverlaysOnVariant.Length - 1]--;
                 return b;
             }
-            _arrOverlaysOnVariant[_arrOverlaysOnVariant.Length - 1]--;
             return false;
         }
         /// <summary>
@@ -560,8 +561,8 @@ namespace MelnoNo.BasicRuntime.Overlays
                                             if (!_dicRevisableGrid.ContainsKey(actGrid))
                                             {
                                                 _dicRevisableGrid.Add(actGrid, actGrid);
-                                                if (parentGrid.HasLazy())
-                                                    listAppend.Add(parentGrid);
+                                                if (actGrid.HasLazy())
+                                                    listAppend.Add(actGrid);
                                                 if (_dicOldRevisablesGrid != null)
                                                     _dicOldRevisablesGrid.Remove(actGrid);
                                             }
