@@ -232,7 +232,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 runtime.SetEffectFogOptions(effect, false, true);
 
             // The tracker's render is ended on this condition.
-            if (!bCleanUp)
+            if (bCleanUp)
                 _recentlyRenderedSomething.EndRender();
         }
 
@@ -386,7 +386,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 
             #endregion
 
-            if (!bCleanUp)
+            if (bCleanUp)
                 _recentlyRenderedSomething.EndRender();
         }
 
