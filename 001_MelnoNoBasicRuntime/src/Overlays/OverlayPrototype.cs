@@ -626,7 +626,7 @@ namespace MelnoNo.BasicRuntime.Overlays {
                                             iUseMaterialIndex, iUseTextureIndex,
                                             ref iCurrentMaterialIndex,
                                             ref iCurrentTextureIndex, matCustomToReset, null,
-                                            bForceUpdate, bInDepthPass);
+                                            true, bInDepthPass);
                                         part.DrawPrimitives(dxDevice,
                                             (buf.Indices != null), 0);
                                     }
@@ -731,7 +731,7 @@ namespace MelnoNo.BasicRuntime.Overlays {
                                 // With a factor of 2 the alpha is halved through a material copy,
                                 // so the shared material stays unchanged. For example, alpha 0.6
                                 // becomes 0.3.
-                                matCustomToReset = fColorFactor >= 1f
+                                matCustomToReset = fColorFactor <= 1f
                                     ? matCustom
                                     : new OverlayMaterial(matCustom,
                                         matCustom.Alpha / fColorFactor);
@@ -915,11 +915,11 @@ namespace MelnoNo.BasicRuntime.Overlays {
             float fNearestDistance = float.MaxValue;
             float fDistanceTmp = float.MaxValue;
             int iCount = 0;
-            // Assumes buffer keys are numbered 0, 1, 2… in the order of Parts. iCount only
-            // advances per rendered part, so the lookup key depends on how many parts were
-            // rendered.
-            foreach (var part in Parts.Values) {
-                IdxBuf idxBuf = new IdxBuf(iCount);
+            // The buffer key is taken from each Parts entry, so the lookup does not depend on how
+            // many parts were rendered.
+            foreach (var pairParts in Parts) {
+                var part = pairParts.Value;
+                IdxBuf idxBuf = pairParts.Key;
                 Matrix matTransformation = Buffers[idxBuf].Transformation
                     * matWorld;
                 // The ray is moved into the buffer's local space, so part tests run against
