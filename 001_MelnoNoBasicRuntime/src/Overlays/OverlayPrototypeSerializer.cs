@@ -139,6 +139,9 @@ namespace MelnoNo.BasicRuntime.Overlays
 
 		protected static string MatrixToString(Matrix m)
 		{
+			Matrix invXNAtoWGS = new Matrix(1, 0, 0, 0, 0, 0, 1, 0, 0, 1, 0, 0, 0, 0, 0, 1);
+			m = invXNAtoWGS * m * invXNAtoWGS;
+
 			StringBuilder sb = new StringBuilder();
 			sb.Append(m.M11.ToString(CultureInfo.InvariantCulture)).Append(' ');
 			sb.Append(m.M12.ToString(CultureInfo.InvariantCulture)).Append(' ');
