@@ -273,8 +273,7 @@ namespace MelnoNo.BasicRuntime.Overlays
               {
                 newGraphics.DrawImage(image, 0, 0, image.Width, image.Height);
               }
-              // The source bitmap is released early, which unlocks the file on disk before
-              // anything may be written next to it.
+              // The source bitmap is released early, which unlocks the file on disk.
               image.Dispose();
               image = null;
               Bitmap newBitmap2 = newBitmap;
@@ -292,9 +291,14 @@ namespace MelnoNo.BasicRuntime.Overlays
 
               if (strTextureIsTemporaryFile)
               {
-                // The converted image is written next to the source under the same base name with
-                // a .png extension. If the source is already a .png, that file is overwritten.
-                strTexture = Path.Combine(Path.GetDirectoryName(strTexture), Path.GetFileNameWithoutExtension(strTexture) + ".png");
+                // The converted image is written to a new folder inside the pools' temp folder under
+                // the same base name with a .png extension, so the source file stays untouched and
+                // Dispose removes the copy with that folder.
+                if (_tempPath == null)
+                  _tempPath = GetTempPath();
+                string strConvertDir = Path.Combine(_tempPath, Guid.NewGuid().ToString("N"));
+                System.IO.Directory.CreateDirectory(strConvertDir);
+                strTexture = Path.Combine(strConvertDir, Path.GetFileNameWithoutExtension(strTexture) + ".png");
                 newBitmap2.Save(strTexture, ImageFormat.Png);
                 info.Texture = Texture2D.FromFile(dxDevice, strTexture, createParam);
               }
