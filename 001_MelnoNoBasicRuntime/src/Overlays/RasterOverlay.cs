@@ -130,9 +130,9 @@ namespace MelnoNo.BasicRuntime.Overlays
           v = new Vector3(intWidth / 2, intHeight / 2, 0.0f);
         }
 
-        // Position is derived from the lower-left model point plus half the extent, which is the
-        // grid centre.
-        Position = new Location(lowerLeft.Model + v);
+        // Position is derived from the lower-left point at height 0 plus half the extent, which is
+        // the grid centre; the vertices carry the heights.
+        Position = new Location(new Location(new GeoVector3(lowerLeft.Geo.X, lowerLeft.Geo.Y, 0)).Model + v);
       }
       catch (Exception)
       {
@@ -227,9 +227,9 @@ namespace MelnoNo.BasicRuntime.Overlays
         ushort[] arrIdxUShort = null;
         int[] arrIdxInt = null;
         int iIdxSize = (UnitsEast - 1) * (UnitsNorth - 1);
-        // Sixteen-bit indices are chosen from the cell count, (UnitsEast - 1) * (UnitsNorth - 1).
-        // For a 100 x 100 grid that is 99 * 99 = 9801 cells, which gives 58806 ushort indices.
-        if (iIdxSize < 65535)
+        // Sixteen-bit indices are chosen when the highest vertex index, iVertexCount - 1, fits in a ushort.
+        // For a 100 x 100 grid that is 9999, and its 99 * 99 = 9801 cells give 58806 ushort indices.
+        if (iVertexCount - 1 <= ushort.MaxValue)
         {
           // Each cell becomes two triangles of three indices each, so the array holds 6 indices
           // per cell.
@@ -245,13 +245,13 @@ namespace MelnoNo.BasicRuntime.Overlays
         {
           for (var idxNorth = 0; idxNorth < UnitsNorth - 1; idxNorth++)
           {
-            var left = idxNorth + idxEast * UnitsEast;
+            var left = idxNorth + idxEast * UnitsNorth;
 
             var left_top = left;
-            var left_bottom = left + UnitsEast;
-            var right_bottom = left + UnitsEast + 1;
+            var left_bottom = left + UnitsNorth;
+            var right_bottom = left + UnitsNorth + 1;
             var left2 = left;
-            var right_bottom2 = left + UnitsEast + 1;
+            var right_bottom2 = left + UnitsNorth + 1;
             var right_top = left + 1;
 
             if (arrIdxUShort != null)
@@ -341,17 +341,17 @@ namespace MelnoNo.BasicRuntime.Overlays
 
     public float GetHeight(int iEast, int jNorth)
     {
-      if (iEast < 0 || iEast >= UnitsNorth)
+      if (iEast < 0 || iEast >= UnitsEast)
       {
         throw new IndexOutOfRangeException();
       }
 
-      if (jNorth < 0 || jNorth >= UnitsEast)
+      if (jNorth < 0 || jNorth >= UnitsNorth)
       {
         throw new IndexOutOfRangeException();
       }
 
-      var iIdx = iEast * UnitsEast + jNorth;
+      var iIdx = iEast * UnitsNorth + jNorth;
       if (Location.UpAxis == CoordinateSystemAxis.Y)
       {
         return _VertexBufferManaged[iIdx].Position.Y;
@@ -362,17 +362,17 @@ namespace MelnoNo.BasicRuntime.Overlays
 
     public void SetHeight(int iEast, int jNorth, float height)
     {
-      if (iEast < 0 || iEast >= UnitsNorth)
+      if (iEast < 0 || iEast >= UnitsEast)
       {
         throw new IndexOutOfRangeException();
       }
 
-      if (jNorth < 0 || jNorth >= UnitsEast)
+      if (jNorth < 0 || jNorth >= UnitsNorth)
       {
         throw new IndexOutOfRangeException();
       }
 
-      var iIdx = iEast * UnitsEast + jNorth;
+      var iIdx = iEast * UnitsNorth + jNorth;
       if (Location.UpAxis == CoordinateSystemAxis.Y)
       {
         _VertexBufferManaged[iIdx].Position.Y = height;
@@ -385,19 +385,19 @@ namespace MelnoNo.BasicRuntime.Overlays
 
     public Color GetColor(int iEast, int jNorth)
     {
-      var iIdx = iEast * UnitsEast + jNorth;
+      var iIdx = iEast * UnitsNorth + jNorth;
       return _VertexBufferManaged[iIdx].Color.XnaColorToDrawingColor();
     }
 
     public void SetColor(int iEast, int jNorth, Color color)
     {
-      var iIdx = iEast * UnitsEast + jNorth;
+      var iIdx = iEast * UnitsNorth + jNorth;
       _VertexBufferManaged[iIdx].Color = color.DrawingColorToXnaColor();
     }
 
     public Location GetLocation(int iEast, int jNorth)
     {
-      var iIdx = iEast * UnitsEast + jNorth;
+      var iIdx = iEast * UnitsNorth + jNorth;
       // The vertex offset is relative to the centre, so the overlay position is added to give a
       // model location.
       return new Location(_VertexBufferManaged[iIdx].Position.V() + Position.Model);
