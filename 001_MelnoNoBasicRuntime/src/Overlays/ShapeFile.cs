@@ -434,7 +434,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                     // "C:\out\roads.shp" gives "C:\out\roads.dbf".
                     strDbf = Path.GetDirectoryName(strFilename);
                     strFilename = Path.GetFileNameWithoutExtension(strFilename) + ".dbf";
-                    hDbf = ShapeLib.DBFCreate(strDbf + '\\' + strFilename);
+                    hDbf = ShapeLib.DBFCreate(Path.Combine(strDbf, strFilename));
 
                     InitializeDbfFields(hDbf, listDbf);
                 }
@@ -516,7 +516,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     strDbf = Path.GetDirectoryName(strFilename);
                     strFilename = Path.GetFileNameWithoutExtension(strFilename) + ".dbf";
-                    hDbf = ShapeLib.DBFCreate(strDbf + '\\' + strFilename);
+                    hDbf = ShapeLib.DBFCreate(Path.Combine(strDbf, strFilename));
 
                     InitializeDbfFields(hDbf, listDbf);
                 }
@@ -590,7 +590,7 @@ namespace MelnoNo.BasicRuntime.Overlays
                 {
                     strDbf = Path.GetDirectoryName(strFilename);
                     strFilename = Path.GetFileNameWithoutExtension(strFilename) + ".dbf";
-                    hDbf = ShapeLib.DBFCreate(strDbf + '\\' + strFilename);
+                    hDbf = ShapeLib.DBFCreate(Path.Combine(strDbf, strFilename));
 
                     InitializeDbfFields(hDbf, listDbf);
                 }
@@ -1097,13 +1097,20 @@ namespace MelnoNo.BasicRuntime.Overlays
             int[] parts;
             GetGeomCoordinates(iIndex, out x, out y, out z, out parts);
 
-            ICoordinateSequence layerBoundingBoxSeq = NetTopologySuite.Geometries.Geometry.DefaultFactory.CoordinateSequenceFactory.Create(x.Length, 3/*numDims*/);
+            bool bClose = x.Length > 0 && (x[0] != x[x.Length - 1] || y[0] != y[x.Length - 1]);
+            ICoordinateSequence layerBoundingBoxSeq = NetTopologySuite.Geometries.Geometry.DefaultFactory.CoordinateSequenceFactory.Create(x.Length + (bClose ? 1 : 0), 3/*numDims*/);
 
             for (int i = 0; i < x.Length; i++) 
             {
                 layerBoundingBoxSeq.SetOrdinate(i, Ordinate.X, x[i]);
                 layerBoundingBoxSeq.SetOrdinate(i, Ordinate.Y, y[i]);
                 layerBoundingBoxSeq.SetOrdinate(i, Ordinate.Z, z[i]);
+            }
+            if (bClose)
+            {
+                layerBoundingBoxSeq.SetOrdinate(x.Length, Ordinate.X, x[0]);
+                layerBoundingBoxSeq.SetOrdinate(x.Length, Ordinate.Y, y[0]);
+                layerBoundingBoxSeq.SetOrdinate(x.Length, Ordinate.Z, z[0]);
             }
 
             ILinearRing shellCoordinates = NetTopologySuite.Geometries.Geometry.DefaultFactory.CreateLinearRing(layerBoundingBoxSeq);
