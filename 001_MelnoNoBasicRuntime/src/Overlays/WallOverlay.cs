@@ -52,6 +52,10 @@ namespace MelnoNo.BasicRuntime.Overlays
 				{
 					a += (_listNodes[i + 1].Model - _listNodes[i].Model).Length;
 				}
+				if (this._listNodes.Count > 2)
+				{
+					a += (_listNodes[0].Model - _listNodes[this._listNodes.Count - 1].Model).Length;
+				}
 				return a;
 			}
 		}
@@ -167,9 +171,12 @@ namespace MelnoNo.BasicRuntime.Overlays
 			// square root.
 			dMaxDistance = Math.Pow(dMaxDistance, 2);
 
-			// Intersects the ray with the horizontal plane at WallBottom using the Y component. A
+			// Intersects the ray with the horizontal plane at WallBottom using the up-axis component. A
 			// ray parallel to that plane divides by zero.
-			var t = (this.WallBottom - vector.ModelY) / (direction.ModelY);
+			bool bUpY = Location.UpAxis == CoordinateSystemAxis.Y;
+			var t = bUpY
+				? (this.WallBottom - vector.ModelY) / (direction.ModelY)
+				: (this.WallBottom - vector.ModelZ) / (direction.ModelZ);
 			Location snapPoint = new Location();
 			snapPoint.ModelY = vector.ModelY + t * direction.ModelY;
 			snapPoint.ModelX = vector.ModelX + t * direction.ModelX;
@@ -182,10 +189,12 @@ namespace MelnoNo.BasicRuntime.Overlays
 			// find closest point 
 			foreach (Location l in _listNodes)
 			{
-				// Only X and Z are compared, so height differences do not affect which corner is
+				// Only the two ground-plane axes are compared, so height differences do not affect which corner is
 				// chosen.
 				double dX = Math.Pow(Math.Abs(l.ModelX - snapPoint.ModelX), 2);
-				dX += Math.Pow(Math.Abs(l.ModelZ - snapPoint.ModelZ), 2);
+				dX += bUpY
+					? Math.Pow(Math.Abs(l.ModelZ - snapPoint.ModelZ), 2)
+					: Math.Pow(Math.Abs(l.ModelY - snapPoint.ModelY), 2);
 				if (dX < dDistance && dX < dMaxDistance)
 				{
 					dDistance = dX;
