@@ -494,6 +494,9 @@ namespace MelnoNo.BasicRuntime.Panorama
 				if(!MemoryManager.MemoryCritical)
 					MemoryModeManager.ResetMemoryUsageMode();
 
+				lock(this._activatePanoramaLock)
+				{
+
 				// Waits for any previous activation thread, so two pictures are never loaded at
 				// once and _curActivatedAsync is only replaced after the earlier load has
 				// finished.
@@ -530,6 +533,7 @@ namespace MelnoNo.BasicRuntime.Panorama
 				else
 				{
 					TryLoad(pic);
+				}
 				}
 					
 				
@@ -1130,7 +1134,8 @@ namespace MelnoNo.BasicRuntime.Panorama
 				
 				if(_curHover != null)
 				{
-					this.SetDefaultColor(_curHover);
+					if(_curHover != _curSelected)
+						this.SetDefaultColor(_curHover);
 					_curHover = null;
 				}
 
@@ -1266,9 +1271,10 @@ namespace MelnoNo.BasicRuntime.Panorama
 				//
 				int countPanoramas = _arrPanoramas.Length;
 				PanoramaPicture pic = null;
+				int iIndex=_curActivated.Index;
 				while(pic == null)
 				{
-					int iIndex=_curActivated.Index+iNext;
+					iIndex+=iNext;
 					while(iIndex>=_arrPanoramas.Length)
 					{
 						iIndex-=_arrPanoramas.Length;
@@ -1507,9 +1513,9 @@ namespace MelnoNo.BasicRuntime.Panorama
 					
 					effect.World = pic.World;
 					
-					// Locks the vertex buffer so CreatePanoramaSphere, which takes the same lock,
+					// Takes the sphere lock so CreatePanoramaSphere, which takes the same lock,
 					// cannot dispose the buffers during drawing.
-					lock(this._SphereVertices)
+					lock(this._sphereLock)
 					{
 					
 						this._dxDevice.Indices=this._SphereIndices;
@@ -1661,16 +1667,19 @@ namespace MelnoNo.BasicRuntime.Panorama
 
 		private Thread _threadActivatePanorama;
 
+		private readonly object _activatePanoramaLock = new object();
+
+		private readonly object _sphereLock = new object();
+
 
 
 		/// <summary>
-		/// The lock object is the old vertex buffer, the same object RenderTextured locks; on the
-		/// first build there is none and no lock is taken.
+		/// The lock object is the sphere lock, the same object RenderTextured locks.
 		/// </summary>
 		private void CreatePanoramaSphere(string pathTestPicture)
 		{
 			// Akquiriere das Lock zu Beginn und gebe das Lock am Ende dieser Methode wieder frei.
-			object panoramaSphereLock = this._SphereVertices;
+			object panoramaSphereLock = this._sphereLock;
 			if (panoramaSphereLock != null)
 			{
 				Monitor.Enter(panoramaSphereLock);
