@@ -364,9 +364,9 @@ namespace MelnoNo.BasicRuntime.Panorama
             }
 
 
-            // Only the bare file name is kept, so the .shp, .shx and .dbf files go to the current
-            // working directory, not the folder given in strPathShapeFile.
-            strPathShapeFile = Path.GetFileNameWithoutExtension(strPathShapeFile);
+            // Only the extension is dropped, so the .shp, .shx and .dbf files go to the folder
+            // given in strPathShapeFile.
+            strPathShapeFile = Path.Combine(Path.GetDirectoryName(strPathShapeFile), Path.GetFileNameWithoutExtension(strPathShapeFile));
 
 
             IMultiLineString multi = new MultiLineString(shapeGeoms.ToArray());
@@ -510,11 +510,13 @@ namespace MelnoNo.BasicRuntime.Panorama
                                 DateTime date = (DateTime)sf.GetValue(i, iDate);
                                 // Parses the time from its string form, for example "14:05:30",
                                 // which is the form the point shapefile export writes.
-                                TimeSpan time = TimeSpan.Parse(sf.GetValue(i, iTime).ToString());
+                                // An empty time, written for midnight, counts as 00:00:00.
+                                object timeValue = sf.GetValue(i, iTime);
+                                string strTimeValue = timeValue == null ? null : timeValue.ToString();
+                                TimeSpan time = string.IsNullOrEmpty(strTimeValue) ? TimeSpan.Zero : TimeSpan.Parse(strTimeValue);
 
-                                // Add throws on an image name seen twice. The catch below then
-                                // drops everything.
-                                attributes.Add(name, new Pair<DateTime, TimeSpan>(date, time));
+                                // An image name seen twice keeps the last value read.
+                                attributes[name] = new Pair<DateTime, TimeSpan>(date, time);
                             }
                         }
                     }
