@@ -334,6 +334,7 @@ namespace MelnoNo.BasicRuntime.PointCloud
 			// Dispose clears previously loaded squares and removes the CPC handler, so a reload
 			// does not subscribe twice.
 			Dispose();
+			MemoryModeManager.RegisterMemoryUsageManager(this);
 			String strPath;
 			if (_runtime.StreamingManager.StreamingRequired)
 			    strPath = Path.Combine(CCF3Helper.PointCloudPath, "pointcloud.zmetadata");
