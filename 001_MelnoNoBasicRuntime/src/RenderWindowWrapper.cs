@@ -86,17 +86,18 @@ namespace MelnoNo.BasicRuntime
                 // Post-increment hands out the current value as the ticket. The counter wraps back
                 // to MinValue before it reaches MaxValue, so every ticket fits the int that
                 // WndProc reads back from WParam.
-                var iRand = _rand++;
-                if (_rand == Int32.MaxValue)
-                {
-                    _rand = Int32.MinValue;
-                }
-
+                int iRand;
                 var bAdded = false;
 
                 lock (_dicDelegates)
                 {
-                    if (!_dicDelegates.ContainsKey(del.GetHashCode()))
+                    iRand = _rand++;
+                    if (_rand == Int32.MaxValue)
+                    {
+                        _rand = Int32.MinValue;
+                    }
+
+                    if (!_dicDelegates.ContainsKey(iRand))
                     {
                         _dicDelegates.Add(iRand, del);
                         // Null args become an empty array. WndProc only runs an entry whose args
