@@ -76,6 +76,14 @@ namespace MelnoNo.BasicRuntime.Semantic
 		private void RepeatTryAgain(object state)
 		{
 			if (bBasicDatabaseFetched) return;
+			if (_ProgressForm != null && _ProgressForm.IsClosed)
+			{
+				Timer timerRepeatTryAgain = _timerRepeatTryAgain;
+				_timerRepeatTryAgain = null;
+				if (timerRepeatTryAgain != null)
+					timerRepeatTryAgain.Dispose();
+				return;
+			}
 			foreach (ModelUrl modelUrl in _model.ModelURLs)
 			{
 				_model.SemanticManager.GetDatabase("basic.ccq", modelUrl, DatabaseType.Basic,
