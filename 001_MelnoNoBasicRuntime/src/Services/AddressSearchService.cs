@@ -129,7 +129,7 @@ namespace MelnoNo.BasicRuntime.Services {
 				if (e.Value.value1 != null && e.Value.value2 == null) {
 					switch (type) {
 					case DatabaseType.Basic:
-						_dicBasic.Add(url, (BasicDatabase)e.Value.value1);
+						_dicBasic[url] = (BasicDatabase)e.Value.value1;
 						foreach (SemanticMetadata metadata in e.Value.value1.Metadata) {
 							if (metadata.Function == SemanticFunction.Identifies) {
 								_smdBasicId[url] = metadata;
@@ -137,7 +137,7 @@ namespace MelnoNo.BasicRuntime.Services {
 						}
 						break;
 					case DatabaseType.Semantic:
-						_dicSemantic.Add(url, (SemanticDatabase)e.Value.value1);
+						_dicSemantic[url] = (SemanticDatabase)e.Value.value1;
 						foreach (SemanticMetadata metadata in e.Value.value1.Metadata) {
 							switch (metadata.Function) {
 							case SemanticFunction.Street:
@@ -251,7 +251,7 @@ namespace MelnoNo.BasicRuntime.Services {
 			lock (this) {
 				int iQueryId = e.Value.value1;
 				IList<QueryResult> listResults = e.Value.value2;
-				if (_dicHandlersByQueries.ContainsKey(iQueryId)) {
+				if (_dicHandlersByQueries != null && _dicHandlersByQueries.ContainsKey(iQueryId)) {
 					EventHandler<EventArgs<IList<AddressSearchResult>>> ev = _dicHandlersByQueries[iQueryId];
 					_dicHandlersByQueries.Remove(iQueryId);
 					_dicQueriesByHandlers.Remove(ev);
