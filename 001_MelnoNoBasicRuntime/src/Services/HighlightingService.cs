@@ -285,7 +285,9 @@ namespace MelnoNo.BasicRuntime.Services
                     line.Visible = false;
                 }
                 _overlayRenderer.Add(ovGroundPosition);
-                return new GroundPositionHighlight(ov, _modelLoader.Model, ovGroundPosition, line, ov.BoundingBox, OnObjectDisposed);
+                var gph = new GroundPositionHighlight(ov, _modelLoader.Model, ovGroundPosition, line, ov.BoundingBox, OnObjectDisposed);
+                AddToList(gph);
+                return gph;
             }
 
             public Wall AddWall(IList<Location> listLocations, float fHeightOffset)
@@ -441,7 +443,7 @@ namespace MelnoNo.BasicRuntime.Services
                     bid = _collisionManager.GetBuildingIdentifier(oId);
                 var bCollisionIsAvailable = false;
                 if (bid != null)
-                    ov = GetBuildingOverlay(bid, color, bAllowBoxFallback || bbObject == null, out bCollisionIsAvailable);
+                    ov = GetBuildingOverlay(bid, color, bAllowBoxFallback && bbObject != null, out bCollisionIsAvailable);
                 // A bordered box stands in whenever no real geometry came back but a box was
                 // given. If neither exists, no highlight is created and null is returned.
                 if (ov == null && bbObject != null)
@@ -1069,9 +1071,10 @@ namespace MelnoNo.BasicRuntime.Services
                 get { return _active; }
                 set
                 {
-                    if (!_active & value) // when activated we force to update the position once 
-                        OnParentPositionChanged(_ovParent, null);
+                    var bWasActive = _active;
                     _active = value;
+                    if (!bWasActive & value) // when activated we force to update the position once 
+                        OnParentPositionChanged(_ovParent, null);
                 }
             }
 
