@@ -74,7 +74,8 @@ namespace MelnoNo.BasicRuntime.Services
             {
                 // True as soon as any url has a cached database, even if it is not the current
                 // url.
-                return _dbBasic.Count > 0;
+                lock (this)
+                    return _dbBasic.Count > 0;
             }
         }
         #endregion
@@ -110,7 +111,8 @@ namespace MelnoNo.BasicRuntime.Services
         /// <returns></returns>
         public bool DataAvailable(ModelUrl url)
         {
-            return _dbBasic.ContainsKey(url);
+            lock (this)
+                return _dbBasic.ContainsKey(url);
         }
 
         /// <summary>
@@ -319,12 +321,15 @@ namespace MelnoNo.BasicRuntime.Services
                             oId = Model.GetBuildingIdentifier(pair);
 
                             BasicDatabase database;
+                            bool bFound;
+                            lock (this)
+                                bFound = _dbBasic.TryGetValue(oTemp.Url, out database);
                             // The database box is preferred when it is loaded; until then the
                             // collision manager's box is used.
-                            if (_dbBasic.TryGetValue(oTemp.Url, out database))
+                            if (bFound)
                             {
-                                // The database is read here without taking the lock, even though
-                                // fetch callbacks write it under the lock.
+                                // The database is queried outside the lock; only the lookup in
+                                // the map above takes it.
                                 var qResult = database.GetDataForId(strId);
                                 bbObject = qResult.BoundingBox;
                             }
@@ -337,10 +342,13 @@ namespace MelnoNo.BasicRuntime.Services
                             // pick can use the database box.
                             if (database == null)
                             {
-                                if (!_bFetchFailed.ContainsKey(oTemp.Url) &&
-                                    !_bFetching.ContainsKey(oTemp.Url))
+                                lock (this)
                                 {
-                                    FetchData(oTemp.Url);
+                                    if (!_bFetchFailed.ContainsKey(oTemp.Url) &&
+                                        !_bFetching.ContainsKey(oTemp.Url))
+                                    {
+                                        FetchData(oTemp.Url);
+                                    }
                                 }
                             }
 
