@@ -154,7 +154,8 @@ namespace MelnoNo.BasicRuntime.Services
                     var gId = Model.GetSemanticGroupId(oId);
                     // The box is looked up by the group's string id and url. For a dynamic
                     // overlay, the overlay's own last box is used when no database box exists.
-                    bbObject = GetBoundingBox(gId.value1, gId.value3);  
+                    if (gId != null)
+                        bbObject = GetBoundingBox(gId.value1, gId.value3);  
                 }
                 else if (oId.Type == ObjectIdType.Overlay)
                 {
@@ -306,11 +307,12 @@ namespace MelnoNo.BasicRuntime.Services
         {
             string strId = null;
             ModelUrl url = null;
-            // Types other than BuildingTriangle and Overlay leave strId null. The string overload
+            // Types other than Building, BuildingTriangle and Overlay leave strId null. The string overload
             // then returns null properties, and only the collision fallback below can supply a
             // box.
             switch (oId.Type)
             {
+                case ObjectIdType.Building:
                 case ObjectIdType.BuildingTriangle: 
                     var gId = Model.GetSemanticGroupId(oId);
                     strId = gId.value1;
@@ -319,8 +321,8 @@ namespace MelnoNo.BasicRuntime.Services
                 case ObjectIdType.Overlay:
                     var overlay = (Overlay) oId;
                     // This value is overwritten by the string overload, which sets bbObject to
-                    // null before anything else. The overlay's own box therefore survives only if
-                    // the database lookup returns it.
+                    // null before anything else. The overlay's own box is taken again below when
+                    // the database lookup returns none.
                     bbObject = overlay.BoundingBox;
                     if (overlay.Kind == Overlay.OverlayKind.Static)
                     {
@@ -333,6 +335,8 @@ namespace MelnoNo.BasicRuntime.Services
             // For a static overlay or a triangle, the database box takes precedence. The collision
             // box below is used only when no database box was found.
             var props = GetObjectProperties(strId, url, out bbObject);
+            if (bbObject == null && oId.Type == ObjectIdType.Overlay)
+                bbObject = ((Overlay)oId).BoundingBox;
             if (bbObject == null)
             {
                 // Again, we have to do it the ugly way, because we don't have a uint-based SemanticTriangleId anymore.
