@@ -266,7 +266,7 @@ namespace MelnoNo.BasicRuntime.Services
             Database db = (Database)sender;
             lock (this)
             {
-                if (_dicPendingHandlers.ContainsKey(args.Value.value1))
+                if (_dicPendingHandlers != null && _dicPendingHandlers.ContainsKey(args.Value.value1))
                 {
                     EventHandler<EventArgs<Pair<int, IList<QueryResult>>>> evCall
                         = _dicPendingHandlers[args.Value.value1];
@@ -394,7 +394,12 @@ namespace MelnoNo.BasicRuntime.Services
         {
             CheckPrequisites(url);
             Database db;
-            if (!_dicSemantic.ContainsKey(url))
+            bool bBasic = false;
+            foreach (SemanticMetadata m in listArgs)
+            {
+                bBasic |= m.DatabaseType == DatabaseType.Basic;
+            }
+            if (!_dicSemantic.ContainsKey(url) || (bBasic && _dicBasic.ContainsKey(url)))
             {
                 _dicBasic.TryGetValue(url, out BasicDatabase tmpdb);
                 db = tmpdb;
