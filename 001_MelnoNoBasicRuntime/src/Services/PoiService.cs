@@ -262,8 +262,8 @@ namespace MelnoNo.BasicRuntime.Services
         protected internal override void Dispose()
         {
             base.Dispose();
-            // The handler maps are nulled, so BeginSearch or a late query result after Dispose
-            // would throw on them.
+            // The handler maps are nulled, so BeginSearch after Dispose would throw on them, and a
+            // late query result is dropped.
             lock (this)
             {                
 
@@ -398,7 +398,7 @@ namespace MelnoNo.BasicRuntime.Services
                 int iQuery = args.Value.value1;
                 IList <Semantic.Databases.QueryResult> results = args.Value.value2;
 
-                if (_dicHandlersByQueries.ContainsKey(iQuery))
+                if ((_dicHandlersByQueries != null) && _dicHandlersByQueries.ContainsKey(iQuery))
                 {
                     EventHandler <Shared.Classes.EventArgs <IList <PoiSearchResult>>> ev =
                         _dicHandlersByQueries[iQuery];
