@@ -83,7 +83,8 @@ namespace MelnoNo.BasicRuntime.Services
             // according to OSM policy, the name must be given
             public const string UserAgent = "CityViewer (contact@viewer.example)";
 
-            private List<SearchResult> _listResult;
+            [ThreadStatic]
+            private static List<SearchResult> _listResult;
 
             protected abstract string GenerateRequestUrl(string strAddress);
             protected abstract void GetResults(Stream inStream);
@@ -130,9 +131,10 @@ namespace MelnoNo.BasicRuntime.Services
                     {
                         evResultReady(this, new SearchResultArgs(_listResult, e));
                     }
+                    return;
                 }
 #if _FIX_RETHROW_THREAD_ABORT_EXCEPTION
-                // raise the event anywhere
+                // raise the event on success
                 if (evResultReady != null)
                 {
                     evResultReady(this, new SearchResultArgs(_listResult, null));
