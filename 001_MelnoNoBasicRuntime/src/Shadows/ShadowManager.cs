@@ -353,10 +353,14 @@ namespace MelnoNo.BasicRuntime.Shadows
                 _msType = type;
                 // Change back buffer to reachable state
                 _runtime.MultiSampleType = MultiSampleType.None;
+                type = MultiSampleType.None;
+                // A reset done at once has already made the target through OnResetDevice.
+                if (_targetDepth != null)
+                    return;
             }
 
-            // This checks the same original type again. It throws when that type is unsupported,
-            // even after the back buffer was lowered.
+            // This checks the type the back buffer now uses. It throws when that type is
+            // unsupported.
             if (GraphicsAdapter.Adapters[_dxDevice.GraphicsDeviceCapabilities.AdapterOrdinalInGroup]
                      .CheckDeviceMultiSampleType(DeviceType.Hardware, SurfaceFormat.Single, false, type))
             {
