@@ -313,9 +313,9 @@ namespace MelnoNo.BasicRuntime.Streaming
     {
       // Handlers must accept an empty array, an empty url and hash, a 0..0 range and a null
       // thread.
-      lock (SegmentCompleted)
+      if (SegmentCompleted != null)
       {
-        if (SegmentCompleted != null)
+        lock (SegmentCompleted)
         {
           SegmentCompleted(new byte[0x00], "", "", 0, 0, null);
         }
@@ -381,7 +381,11 @@ namespace MelnoNo.BasicRuntime.Streaming
               iTo = iAt;
             }
 
-            fs.Read(arrData, iRead, iAt);
+            int readLocal;
+            while (iRead < iAt && (readLocal = fs.Read(arrData, iRead, iAt - iRead)) > 0)
+            {
+              iRead += readLocal;
+            }
           }
 
           sw.Stop();
@@ -393,8 +397,16 @@ namespace MelnoNo.BasicRuntime.Streaming
           {
             Thread.Sleep(msSleep);
           }
-          status = StreamingStatus.Success;
-          hasError = false;
+          if (iRead == iAt)
+          {
+            status = StreamingStatus.Success;
+            hasError = false;
+          }
+          else
+          {
+            status = StreamingStatus.ReadError;
+            hasError = true;
+          }
         }
         else
         {
