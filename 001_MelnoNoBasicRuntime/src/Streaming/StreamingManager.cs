@@ -271,6 +271,7 @@ namespace MelnoNo.BasicRuntime.Streaming
         internal void Dispose()
         {
             StopLoadModelHeader();
+            ClosePriorityCalcThread();
 
             if (_dicAvailableCcmHeaps != null)
             {
@@ -2053,7 +2054,31 @@ namespace MelnoNo.BasicRuntime.Streaming
             }
             if (rdy != null)
             {
-                rdy.Wait();
+                bool bMissingFilesHeld = Monitor.IsEntered(_dicMissingFiles);
+                bool bMissingCcosHeld = Monitor.IsEntered(_dicMissingCcos);
+                if (bMissingCcosHeld)
+                {
+                    Monitor.Exit(_dicMissingCcos);
+                }
+                if (bMissingFilesHeld)
+                {
+                    Monitor.Exit(_dicMissingFiles);
+                }
+                try
+                {
+                    rdy.Wait();
+                }
+                finally
+                {
+                    if (bMissingFilesHeld)
+                    {
+                        Monitor.Enter(_dicMissingFiles);
+                    }
+                    if (bMissingCcosHeld)
+                    {
+                        Monitor.Enter(_dicMissingCcos);
+                    }
+                }
             }
         }
 
@@ -2071,7 +2096,11 @@ namespace MelnoNo.BasicRuntime.Streaming
                         foreach (var keyValuePair2 in keyValuePair.Value)
                         {
                             // Remove the item from the list so that in the end the list only contains the missing items
-                            IMissingFile miss = dicStreamingEntrys[idx];
+                            IMissingFile miss;
+                            if (!dicStreamingEntrys.TryGetValue(idx, out miss))
+                            {
+                                continue;
+                            }
                             dicStreamingEntrys.Remove(idx);
                             CcfFileDescription ccfFileDescription = GetCCFDescriptionFromName(miss.name, miss.Url);
                             InvokeFileReady(ccfFileDescription, miss.name, miss.cchash, (int) miss.size);
@@ -2196,6 +2225,10 @@ namespace MelnoNo.BasicRuntime.Streaming
                     {
                         Monitor.Enter(lockObj);
                     }
+                    // The waiting caller has released the missing-file locks, so they are taken
+                    // here for the entries that ProcessCcmFileDataStreaming_3 adds.
+                    Monitor.Enter(_dicMissingFiles);
+                    Monitor.Enter(_dicMissingCcos);
                     try
                     {
                         this._dicUUIDs.Add(mUrl, subCcm.UUID);
@@ -2225,6 +2258,8 @@ namespace MelnoNo.BasicRuntime.Streaming
                     }
                     finally
                     {
+                        Monitor.Exit(_dicMissingCcos);
+                        Monitor.Exit(_dicMissingFiles);
                         if (lockObj != null)
                         {
                             Monitor.Exit(lockObj);
@@ -2711,6 +2746,11 @@ namespace MelnoNo.BasicRuntime.Streaming
                                 _Queue.InvokeDownloadingFinished();
                             }
                         }
+                    }
+                    catch (ThreadInterruptedException) { }
+                    catch (Exception ex)
+                    {
+                        log.Error("CalculatePriority failed", ex);
                     }
                     finally
                     {
