@@ -1342,9 +1342,13 @@ namespace MelnoNo.BasicRuntime.Streaming
             // On a normal exit or another error, leftover segment results are thrown away.
             if (!bCaughtException)
             {
-                lock (_quTransferredData)
+                var tmpQueue = _quTransferredData;
+                if (tmpQueue != null)
                 {
-                    _quTransferredData.Clear();
+                    lock (tmpQueue)
+                    {
+                        tmpQueue.Clear();
+                    }
                 }
             }
             // This is cleared before StartStreaming, so StartStreaming creates a new thread
@@ -1893,9 +1897,12 @@ namespace MelnoNo.BasicRuntime.Streaming
                     priority = 100f;
                 }
 
-                // Two old keys can map to the same new key, and the later one replaces the earlier
+                // Two old keys can map to the same new key, and their files are merged into one
                 // bucket. The maps are rebuilt, so the pass must run under the transaction lock.
-                newDictionaryWait[priority] = new CondoningDictionary<string, FileData>();
+                if (!newDictionaryWait.ContainsKey(priority))
+                {
+                    newDictionaryWait[priority] = new CondoningDictionary<string, FileData>();
+                }
                 foreach (KeyValuePair<string, FileData> pair2 in pair.Value)
                 {
                     pair2.Value.Priority = priority;
@@ -1914,7 +1921,10 @@ namespace MelnoNo.BasicRuntime.Streaming
                 {
                     priority = 100f;
                 }
-                newDictionaryLoad[priority] = new CondoningDictionary<string, FileData>();
+                if (!newDictionaryLoad.ContainsKey(priority))
+                {
+                    newDictionaryLoad[priority] = new CondoningDictionary<string, FileData>();
+                }
                 foreach (KeyValuePair<string, FileData> pair2 in pair.Value)
                 {
                     pair2.Value.Priority = priority;
@@ -1946,11 +1956,11 @@ namespace MelnoNo.BasicRuntime.Streaming
                     toRestructure.Add(pair.Key);
                 }
             }
-            // This compares the number of removed priority buckets with the number of waiting
-            // hashes that remain. They are different counts.
-            if (toRestructure.Count == _dicWaiting.Count)
+            // This compares the number of removed priority buckets with the number of buckets in
+            // the wait queue.
+            if (toRestructure.Count == _dicWaitQueue.Count)
             {
-                _dicWaiting.Clear();
+                _dicWaitQueue.Clear();
                 return;
             }
             foreach (float i in toRestructure)
@@ -2053,6 +2063,10 @@ namespace MelnoNo.BasicRuntime.Streaming
                         {
                             _listUnzipping.Remove(zippedFileToDelete);
                             _listUnzippingSizeInbytes -= zippedFileToDelete.Data != null ? zippedFileToDelete.Data.Length : 0;
+                            lock (_dicUnzipping)
+                            {
+                                _dicUnzipping.Remove(hash);
+                            }
                         }
                         return;
                     }
