@@ -56,12 +56,18 @@ namespace MelnoNo.BasicRuntime.Text
 			Height_m = clone.Height_m;
 			Width_m = clone.Width_m;
 			// The count is raised under the shared holder's lock, the same lock its Dispose takes,
-			// so a clone made while another owner disposes cannot see the buffer freed under it.
-			lock (clone._vb)
+			// so a clone of a label that is disposed, or whose last owner has freed the buffer, is
+			// refused instead of sharing it.
+			var vbShared = clone._vb;
+			if (vbShared == null)
+				throw new ObjectDisposedException(nameof(Text3D));
+			lock (vbShared)
 			{
-				clone._vb._iRefCount++;
+				if (vbShared._iRefCount == 0)
+					throw new ObjectDisposedException(nameof(Text3D));
+				vbShared._iRefCount++;
 			}
-			this._vb = clone._vb;
+			this._vb = vbShared;
 		}
 		internal Text3D(Text3DGroup manager, string text, GraphicsDevice device, System.Collections.Generic.Dictionary<string, float[]> coords, bool renderIn3D)
 		{

@@ -47,7 +47,15 @@ namespace MelnoNo.BasicRuntime.Text
 					{
 						// Any existing label of this text serves as the source; only its shared
 						// buffer and layout are taken.
-						clone = new Text3D(t, renderIn3D);
+						try
+						{
+							clone = new Text3D(t, renderIn3D);
+						}
+						catch (ObjectDisposedException)
+						{
+							// Its last owner has just freed the shared buffer, so it is built anew.
+							clone = new Text3D(this, text, device, coords, renderIn3D);
+						}
 						clone.Disposed += OnText3DOnDisposed;
 						break;
 					}
