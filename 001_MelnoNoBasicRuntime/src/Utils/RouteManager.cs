@@ -516,11 +516,6 @@ namespace MelnoNo.BasicRuntime.Utils
 
         private void StartTimerAnimation()
         {
-            // Saved before the thread switch; when re-invoked on the UI thread this runs again, so
-            // the saved mode becomes ROUTE_NAV on that pass.
-            _saveCameraMode = _runtime.Camera.Mode;
-            _runtime.Camera.Mode = CameraMode.ROUTE_NAV;
-
             // A Windows Forms timer must be created and started on the UI thread, so the call is
             // marshalled there.
             if ((_runtime.RenderWindowWrapper.InvokeRequired))
@@ -528,6 +523,10 @@ namespace MelnoNo.BasicRuntime.Utils
                 _runtime.RenderWindowWrapper.Invoke(new MethodInvoker(this.StartTimerAnimation), null);
                 return;
             }
+
+            // Saved once, on the UI thread, so the invoke above cannot save ROUTE_NAV over it.
+            _saveCameraMode = _runtime.Camera.Mode;
+            _runtime.Camera.Mode = CameraMode.ROUTE_NAV;
 
             if (_runtime.IsModelLoaded)
                 _runtime.Model.BlockManager.ModelLoader.IsMoving = true;
