@@ -775,9 +775,10 @@ namespace MelnoNo.DesktopViewer.UI.General
 
                 if (_runtime.IsModelLoaded)
                 {
-                    // The camera position is stored as text, and the direction is stored as a geo
+                    // The camera position is stored as a geo point, and the direction is stored as a geo
                     // point one direction vector ahead of the camera.
-                    Project.ModelContext.Location = (_runtime.Camera.Position).ToString();
+                    GeoVector3 pos = new Location(_runtime.Camera.Position).Geo;
+                    Project.ModelContext.Location = ViewerSettings.VectorToString(pos.X, pos.Y, pos.Z);
                     GeoVector3 dir = new Location(_runtime.Camera.Position + _runtime.Camera.Direction).Geo;
                     Project.ModelContext.Direction = ViewerSettings.VectorToString(dir.X, dir.Y, dir.Z);
                 }
