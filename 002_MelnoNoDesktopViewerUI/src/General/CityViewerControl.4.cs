@@ -305,7 +305,7 @@ namespace MelnoNo.DesktopViewer.UI.General
             if (_runtime != null && _runtime.IsModelLoaded)
             {
                 // The north vector depends on which axis the coordinate system treats as up.
-                Vector3 northDirection = Shared.Classes.Location.UpAxis == CoordinateSystemAxis.Z ? new Vector3(0, 0, 1) : new Vector3(0, 1, 0);
+                Vector3 northDirection = Shared.Classes.Location.UpAxis == CoordinateSystemAxis.Z ? new Vector3(0, 1, 0) : new Vector3(0, 0, 1);
 
                 // With a flight service, the camera navigates to its current position with
                 // orientation requested. Without one, the direction is set directly.
@@ -404,9 +404,8 @@ namespace MelnoNo.DesktopViewer.UI.General
         {
             _runtime.CancelStreamModel();
 
-            // CloseModel gets true only when a non-default project is open. This line assumes
-            // Project is not null.
-            CloseModel(!Project.IsDefault);
+            // CloseModel gets true only when a non-default project is open.
+            CloseModel(Project != null && !Project.IsDefault);
         }
 
         /// <summary>
