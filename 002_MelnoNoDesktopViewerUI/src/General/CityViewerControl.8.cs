@@ -652,6 +652,7 @@ namespace MelnoNo.DesktopViewer.UI.General
       this._tsBtnResetCamera.DisplayStyle = ToolStripItemDisplayStyle.Image;
       this._tsBtnResetCamera.Image = Resources.imgUndo16;
       this._tsBtnResetCamera.Name = "_tsBtnResetCamera";
+      this._tsBtnResetCamera.Click += new EventHandler(this.OnResetCameraItemClick);
       ent.ApplyResources(this._stripDisplay, "_stripDisplay");
       this._stripDisplay.Items.AddRange(new ToolStripItem[] { this._tsBtnSolid, this._tsBtnWireframe, this._tsBtnVertices, this.toolStripSeparator1, this._tsBtnFront, this._tsBtnBack, this._tsBtnBoth, this.toolStripSeparator5, this._tsBtnShowAddressInfo, this._tsBtnShowCompass, this._tsBtnShowLegend, this.toolStripSeparator7, this._tsBtnAlwaysOnTop });
       this._stripDisplay.Name = "_stripDisplay";
