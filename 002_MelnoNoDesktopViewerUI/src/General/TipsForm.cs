@@ -34,7 +34,7 @@ namespace MelnoNo.DesktopViewer.UI.General
 		{
 			// Writes the tip only after the blank page has loaded and been replaced by the styled
 			// shell below.
-			if (_bNavigated && _wbTips.Document != null)
+			if (_bNavigated && _wbTips.Document != null && _arrTips != null && _arrTips.GetLength(0) > 0)
 			{
 				_wbTips.Document.Body.InnerHtml = _arrTips[_iCurrentIndex];
 			}
