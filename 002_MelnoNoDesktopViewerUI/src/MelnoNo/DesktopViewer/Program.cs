@@ -235,7 +235,7 @@ namespace MelnoNo.DesktopViewer
 						{
 							// Non-switch arguments are joined with spaces, so a path split by the
 							// shell at spaces is put back together.
-							if (i > 0)
+							if (sbArgs.Length > 0)
 							{
 								sbArgs.Append(" ");
 							}
