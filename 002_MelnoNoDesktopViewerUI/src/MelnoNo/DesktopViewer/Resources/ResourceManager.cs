@@ -122,11 +122,14 @@ namespace MelnoNo.DesktopViewer.EmbeddedResources
                 if (strResource.Contains(strResourceBaseName) == true)
                 {
                     // Image.FromStream in GDI+ normally needs its source stream to stay open for
-                    // the image's lifetime, so disposing it here can break later drawing or saving
-                    // of some formats.
+                    // the image's lifetime, so the data is copied into a memory stream that stays
+                    // with the image.
                     using (Stream objStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(strResource))
                     {
-                        lstImages.Add(Image.FromStream(objStream));
+                        MemoryStream objMemoryStream = new MemoryStream();
+                        Tools.CopyStream(objStream, objMemoryStream);
+                        objMemoryStream.Position = 0;
+                        lstImages.Add(Image.FromStream(objMemoryStream));
                     }
                 }
             }
