@@ -1652,8 +1652,17 @@ namespace MelnoNo.WebViewer.UI.Tools.LayerSelector
 				return;
 			}
 
-			// Groups are always rebuilt from _settings.Groups, so groups added since the last
-			// settings save are not kept here.
+			// Groups are rebuilt from _settings.Groups; groups held in _GroupNodes are first
+			// copied into it, so groups added since the last settings save are kept.
+			if (_GroupNodes.Count > 0)
+			{
+				List<GroupNodeInfo> infos = new List<GroupNodeInfo>();
+				foreach (var g in _GroupNodes)
+				{
+					infos.Add(g.GetInfo());
+				}
+				_settings.Groups = infos;
+			}
 			_GroupNodes.Clear();
 			if (_settings.Groups != null)
 			{
