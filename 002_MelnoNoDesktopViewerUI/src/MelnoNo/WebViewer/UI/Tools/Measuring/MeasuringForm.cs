@@ -2515,9 +2515,9 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                 // get any running services from this world
                 _svcMeasuring = e.Value.ServiceManager.TryActivateService<MelnoNo.BasicRuntime.Services.MeasuringService>();
 
-                // The loop uses the service without a null check, so a stored measurement with no
-                // service available throws. The catch then aborts the remaining measurements, and
-                // the flight service is not looked up.
+                // The stored measurements are only restored when the measuring service is
+                // available; otherwise they are skipped and the flight service is still looked up.
+                if (_svcMeasuring != null)
                 foreach (MeasuringToolSettings.Measurement measurement in _settings.Measurements)
                 {
                     WKBReader reader = new WKBReader();
