@@ -361,8 +361,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
             } else {
                 if (_svcAddressSearch != null) {    
                     // The street name is passed exactly as listed, without a wildcard, so only
-                    // that street's addresses come back. The city text is used as typed.
-                    _svcAddressSearch.BeginSearchStreet(_svcAddressSearch.CurrentUrl, (string)_lbStreets.SelectedItem, _textCity.Text, null, OnSingleStreetSearchResultReady);
+                    // that street's addresses come back. The city gets the same trailing "*"
+                    // wildcard as in PerformSearch, or is null when empty.
+                    string textCity = String.IsNullOrEmpty(_textCity.Text) ? null : _textCity.Text + "*";
+                    _svcAddressSearch.BeginSearchStreet(_svcAddressSearch.CurrentUrl, (string)_lbStreets.SelectedItem, textCity, null, OnSingleStreetSearchResultReady);
                 }
             }
         }
@@ -596,9 +598,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.AddressSearch
                         foreach (AddressSearchService.AddressSearchResult result in resultWrapper.ResultList) {
                             if (result.BoundingBox != null) {
                                 if (boundingBox == null) {
-                                    // The first box is taken as the start of the union and is then
-                                    // grown by Union. Later results are merged into it.
-                                    boundingBox = result.BoundingBox;
+                                    // A copy of the first box is the start of the union and is then
+                                    // grown by Union, so the result's own box stays unchanged.
+                                    boundingBox = new BoundingBox3D(result.BoundingBox);
                                 } else {
                                     boundingBox.Union(result.BoundingBox);
                                 }
