@@ -222,8 +222,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Favorites
                         _bbFavorites = _highlightingContext.AddBillboard("FavoriteMarker", stream);
                         _bbFavorites.Visible = _settings.ShowMarkers;
                     }
-                    // The flight service may be missing; the double-click handler checks for this,
-                    // but the Return key and Navigate menu handlers do not.
+                    // The flight service may be missing; the double-click and Return key handlers
+                    // check for this, but the Navigate menu handler does not.
                     _svcFlight = e.Value.ServiceManager.TryActivateService<FlightService>();
                     // load existing assets
                     if ( !TemplateToolWindow.Project.IsDefault )
@@ -454,7 +454,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Favorites
 			// selected row.
 			if (e.KeyCode == Keys.Delete)
 				OnRemoveBtnClick(sender, EventArgs.Empty);
-			else if(e.KeyCode == Keys.Return && _gvFavorites.SelectedRows.Count > 0)
+			else if(e.KeyCode == Keys.Return && _svcFlight != null && _gvFavorites.SelectedRows.Count > 0)
 			{
 				var bi = (Billboard.BillboardInstance)_gvFavorites.SelectedRows[0].Tag;
 				if ( bi != null )
