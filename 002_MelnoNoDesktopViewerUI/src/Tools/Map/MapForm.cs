@@ -915,6 +915,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
                     if (f != _layerCamera.Style.SymbolRotation)
                     {
                         _layerCamera.Style.SymbolRotation = f;
+                        _layerCamera2.Style.SymbolRotation = f;
                         UpdateSymbolScale(0.0);
                         VariableLayerCollection.TouchTimer();
                     }
