@@ -82,10 +82,20 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
             // to the UI thread.
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(OnRequestFinished));
+                try
+                {
+                    BeginInvoke(new MethodInvoker(OnRequestFinished));
+                }
+                catch (InvalidOperationException)
+                {
+                    // The dialog was closed before the requests finished.
+                }
                 return;
             }
-            
+            if (IsDisposed || !IsHandleCreated)
+            {
+                return;
+            }
 
             if (_listImages.Count == 0)
             {
@@ -157,7 +167,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Map
                                 {
                                     if (fileStream != null)
                                     {
-                                        Image img = new Bitmap(fileStream);
+                                        Image img;
+                                        using (Bitmap streamBitmap = new Bitmap(fileStream))
+                                        {
+                                            img = new Bitmap(streamBitmap);
+                                        }
                                         _listImages.Add(new Pair<string, Image>(style.Name, img));
                                     }
                                 }
