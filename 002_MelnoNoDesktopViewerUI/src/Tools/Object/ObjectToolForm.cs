@@ -1527,7 +1527,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Object
             }
             else if (tn.Nodes.Count > 0)
             {
-                return GetObjectIds(tn.Nodes[0], dicsb);
+                return GetObjectIds(tn.Nodes[0], dicsb) + GetObjectIds(tn.NextNode, dicsb);
             }
 
             // Each leaf counts as 1 plus the rest of its sibling chain.
@@ -1568,7 +1568,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Object
                         }
 
                         if (nt.value1.value2 != null)
-                            bbVolume = nt.value1.value2;
+                            bbVolume = new BoundingBox3D(nt.value1.value2);
                         else
                             bbVolume = new BoundingBox3D(nt.value1.value1.Position.Model, nt.value1.value1.Position.Model);
                     }
