@@ -259,7 +259,6 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectSearch
          this._hlpProvider.SetShowHelp(this._cbLimitResults, ((bool)(resources.GetObject("_cbLimitResults.ShowHelp"))));
          this._cbLimitResults.UseVisualStyleBackColor = true;
          this._cbLimitResults.CheckedChanged += new System.EventHandler(this.OnCheckLimitResultsCheckedChanged);
-         this._cbLimitResults.Click += new System.EventHandler(this.OnHighlightCheckClick);
          // 
          // _cbHighlightResults
          // 
