@@ -549,6 +549,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectSearch
             foreach (CriteriaControl ctrlCriteria in _listSearchCriteria)
             {
                SameMetadataList queriedMetaList = ctrlCriteria.GetSelectedMetadata();
+               if (queriedMetaList != null)
                foreach (SemanticMetadata meta in queriedMetaList.List)
                {
                   // Maps each physical column to the consolidated name shown in the grid;
@@ -895,7 +896,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectSearch
 
       private void OnResultGridCellDoubleClick(object sender, DataGridViewCellEventArgs e)
       {
-         if (e.RowIndex < 0)
+         if (e.RowIndex < 0 || _svcFlight == null)
             return;
          QueryResult result = (QueryResult) _gvSearchResults.Rows[e.RowIndex].Tag;
          // Results with a box fly to the box; results with only a point approach it along the
