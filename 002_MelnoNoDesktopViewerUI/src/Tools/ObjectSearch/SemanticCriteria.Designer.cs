@@ -130,7 +130,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ObjectSearch
                     }
                     return int.Parse(this._textOperand.Text);
                 case SemanticValueType.Double:
-                    string cultureSep = CultureInfo.CurrentUICulture.NumberFormat.CurrencyDecimalSeparator;
+                    string cultureSep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
                     if (cultureSep != "." && cultureSep != "," && System.Diagnostics.Debugger.IsAttached )
                     {
