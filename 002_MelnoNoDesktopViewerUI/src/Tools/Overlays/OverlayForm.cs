@@ -2139,7 +2139,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Overlays
                         }
                         // Set even when nothing is under the cursor. A null value means no drag,
                         // and the mouse-wheel handler depends on it.
-                        this._ovMoving = ov;
+                        this._ovMoving = FindNodeWithOverlay(ov) != null ? ov : null;
                     }
                     else
                     {
