@@ -142,9 +142,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Panorama {
 
 		public void OnPanoramaZoomScroll() {
 			if (PanoramaService != null && PanoramaService.ArePanoramaPicturesLoaded && _parent.TrackZoom != null && _bPanoramaPictureMode) {
-				// Captures the FOV only on the first zoom, so repeated scrolls keep the pre-zoom
-				// value for restoring later.
-				if (!_bZoomedInPanoMode) {
+				// Captures the FOV only on the first zoom and only if none was saved on entering the
+				// photo, so repeated scrolls keep the pre-zoom value for restoring later.
+				if (!_bZoomedInPanoMode && _fOriginalFov == 0.0f) {
 					_fOriginalFov = _runtime.Camera.FieldOfView;
 				}
 				if (_parent.TrackZoom != null) {
@@ -547,7 +547,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Panorama {
 
 		private void EnterPanoramaPictureMode() {
 			PanoramaService.InnerPanoramaView = true;
-			_fOriginalFov = _runtime.Camera.FieldOfView;
+			// After a zoom (stepping on to the next photo, or a restored panorama) the saved FOV is
+			// kept, so leaving restores the FOV from before the photo.
+			if (!_bZoomedInPanoMode) {
+				_fOriginalFov = _runtime.Camera.FieldOfView;
+			}
 
 			_bFlying = false;
 			if (_parent.TrackZoom != null) {
