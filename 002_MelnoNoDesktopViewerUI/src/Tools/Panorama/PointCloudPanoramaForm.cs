@@ -417,7 +417,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Panorama
         /// </summary>
         void PanoramaServiceOnPanoramaReady(object sender, EventArgs<bool> eventArgs)
         {
-            if (InvokeRequired && _grpPanorama.Enabled != eventArgs.Value)
+            if (InvokeRequired)
             {
                 BeginInvoke(new EventHandler<EventArgs<bool>>(PanoramaServiceOnPanoramaReady), sender, eventArgs);
                 return;
