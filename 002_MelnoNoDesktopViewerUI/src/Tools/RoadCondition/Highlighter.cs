@@ -466,6 +466,14 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
         private void Blink(object state)
         {
+            // The timer ticks on a pool thread; the work itself runs on the UI thread.
+            if (_form.InvokeRequired)
+            {
+                if (!_form.IsDisposed)
+                    _form.BeginInvoke(new Action<object>(Blink), state);
+                return;
+            }
+
             List<IOverlayHighlight> listBlink = state as List<IOverlayHighlight>;
             if (listBlink != null && listBlink.Count > 0)
             {
