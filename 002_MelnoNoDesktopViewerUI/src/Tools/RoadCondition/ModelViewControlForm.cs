@@ -326,6 +326,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			_runtime.Camera.ViewPortModified -= OnRuntimeCameraViewPortModified;
 			_runtime.Camera.CameraPositionModified -= OnRuntimeCameraPositionModified;
 
+			if(_FlightManager.Status != RouteStatus.NeverStarted)
+			{
+				StartStopTour();
+			}
+
 			CleanUp();
 		}
 		private void OnFormBtnResetTourClick(object sender, EventArgs e)
@@ -807,7 +812,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			if(_FlightManager.Status != RouteStatus.NeverStarted)
 			{
-				_runtime.Camera.Mode = _saveCameraMode;
+				_runtime.Camera.Mode = (_saveCameraMode == CameraMode.Orthographic ? CameraMode.FournPi : _saveCameraMode);
 				_runtime.Camera.Nearplane = _saveNearPlane;
 				_runtime.Camera.Farplane = _saveFarPlane;
 				_FlightManager.Stop();
@@ -1555,7 +1560,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			{
 				float fAspectRatio = _fOrthoWidth / _fOrthoHeight;
 
-				_fOrthoWidth -= fDelta;
+				if(_fOrthoWidth - fDelta > 0.0f)
+					_fOrthoWidth -= fDelta;
 				_fOrthoHeight = (_fOrthoWidth / fAspectRatio);
 
 				UpdateUI();
