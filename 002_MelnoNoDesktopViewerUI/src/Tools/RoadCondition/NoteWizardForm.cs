@@ -234,8 +234,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
         private void OnBtnClearClick(object sender, EventArgs e)
         {
-            _partbinding.ClearValues();
-            ClearFields(true);
+            if (_partbinding != null)
+                _partbinding.ClearValues();
+            ClearFields(_partbinding != null);
         }
 
         private void OnBtnScreenshotClick(object sender, EventArgs e)
