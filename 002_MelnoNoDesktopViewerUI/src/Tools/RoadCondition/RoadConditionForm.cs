@@ -1645,7 +1645,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 						_form.Invoke((MethodInvoker)(() => TemplateMessageBox.ShowDialog(_form, e.GetType().ToString(), e.Message, SystemIcons.Error, MessageBoxButtons.OK)));
 						_form.OnLoggedIn(false);
 						_form._dataManager.ClearAll();
-						_form._gvStreets.Rows.Clear();
+						_form.Invoke((MethodInvoker)(() => _form._gvStreets.Rows.Clear()));
 					}
 				})
 				{
