@@ -65,7 +65,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition {
 
         public virtual bool Equals(TWrap obj) {
             if (obj is null) return wrapped is null;
-            return wrapped.Equals(obj);
+            return !(wrapped is null) && wrapped.Equals(obj);
         }
 
         public override int GetHashCode() {
