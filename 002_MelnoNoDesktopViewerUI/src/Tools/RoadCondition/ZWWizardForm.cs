@@ -582,19 +582,19 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			else
 				this._textAUN.Text = "";
 			if (p.ZWFLI_percent != -1)
-				this._textFLI.Text = p.ZWFLI_percent.ToString(CultureInfo.InvariantCulture);
+				this._textFLI.Text = p.ZWFLI_percent.ToString(CultureInfo.CurrentCulture);
 			else
 				this._textFLI.Text = "";
 			if (p.ZWOBS_percent != -1)
-				this._textOBS.Text = p.ZWOBS_percent.ToString(CultureInfo.InvariantCulture);
+				this._textOBS.Text = p.ZWOBS_percent.ToString(CultureInfo.CurrentCulture);
 			else
 				this._textOBS.Text = "";
 			if (p.ZWSPT_percent != -1)
-				this._textSPT.Text = p.ZWSPT_percent.ToString(CultureInfo.InvariantCulture);
+				this._textSPT.Text = p.ZWSPT_percent.ToString(CultureInfo.CurrentCulture);
 			else
 				this._textSPT.Text = "";
 			if (p.ZWRIS_percent != -1)
-				this._textRIS.Text = p.ZWRIS_percent.ToString(CultureInfo.InvariantCulture);
+				this._textRIS.Text = p.ZWRIS_percent.ToString(CultureInfo.CurrentCulture);
 			else
 				this._textRIS.Text = "";
 			// An empty surface in the pattern keeps the surface currently shown.
