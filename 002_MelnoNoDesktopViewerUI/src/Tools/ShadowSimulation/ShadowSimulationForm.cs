@@ -268,6 +268,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.ShadowSimulation
                     _svcSimulation.Range = _trackRange.Value;
                     _svcSimulation.SmoothingType = Converter.IntToEnum<CityViewer.XML.Types.ShadowSmoothingType>(typeof(CityViewer.XML.Types.ShadowSmoothingType), _trackSmooting.Value);
                     _svcSimulation.Opacity = _trackOpacity.Value / 100f;
+                    _svcSimulation.RenderShadowAlways = _checkRenderAlways.Checked;
+                    UpdateDateTime();
                     _ctrlViewer.Runtime.Render();
                 }
             }
