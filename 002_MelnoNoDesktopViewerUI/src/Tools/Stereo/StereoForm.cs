@@ -87,6 +87,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Stereo
                     if (_svcStereo != null)
                     {
                         _svcStereo.Active = _settings.Active;
+                        _svcStereo.EyeDistance = Convert.ToSingle(_trackEyeDistance.Value);
+                        _svcStereo.FocalDistance = Convert.ToSingle(_trackFocalDistance.Value);
                         _grpSettings.Enabled = _cbActivate.Checked;
                     }
                     _tslStereo.Image = _svcStereo != null ? Resources.imgLockOpen16 : Resources.imgLock16;
@@ -197,6 +199,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Stereo
 		    {
                 // One chained assignment keeps the group box, the service and the stored settings
                 // on the same state; if the service throws, none of the three is updated.
+                if (_svcStereo == null)
+                    return;
+
                 _grpSettings.Enabled = _svcStereo.Active = _settings.Active = _cbActivate.Checked;
                 _ctrlViewer.Runtime.Render();
 		    }
