@@ -370,7 +370,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
             {
                 using (var cmd = _dicDbConnections[wrapper].con.CreateCommand())
                 {
-                        cmd.CommandText = "SELECT * FROM '" + QuoteLiteral(view.Row.Table.TableName) +
+                        cmd.CommandText = "SELECT * FROM '" + QuoteLiteral(wrapper.Name) +
                                           "' WHERE " + QuoteIdentifier(view.Row.Table.Columns[0].ColumnName) + " = @value" +
                                           ";";
                         cmd.Parameters.AddWithValue("@value", view.Row[0]);
