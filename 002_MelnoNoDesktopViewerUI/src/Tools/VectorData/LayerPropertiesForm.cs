@@ -87,7 +87,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                     {
                         stream = ProxySettings.GetInstance().GetWebRequest(strPath).GetResponse().GetResponseStream();
                     }
-                    _pbSymbol.Image = Image.FromStream(stream);
+                    using (Image img = Image.FromStream(stream))
+                    {
+                        _pbSymbol.Image = new Bitmap(img);
+                    }
                 }
             }
             catch (Exception exc)
@@ -397,6 +400,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                     _btnColor.BackColor = Color.FromArgb(255, dlg.Color.R, dlg.Color.G, dlg.Color.B);
                     _bDirty = true;
 
+                    _runtime.Render();
+                }
+                else
+                {
+                    _svcFeature.SetFeatureLayerColor(_iLayerIndex, Color.FromArgb(_wrapper.ColorAlpha, _wrapper.ColorRed, _wrapper.ColorGreen, _wrapper.ColorBlue));
                     _runtime.Render();
                 }
             }

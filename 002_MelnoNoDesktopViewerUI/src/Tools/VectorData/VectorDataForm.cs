@@ -884,7 +884,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                                 var dlg = new ColorChooser(true, Project.ColorPalette);
                                 // Each colour change in the dialog is applied to the 3D layer
                                 // straight away as a live preview. The grid, the map and the dirty
-                                // flag are only updated after OK.
+                                // flag are only updated after OK; cancel puts the old colour back.
                                 dlg.ColorChanged += delegate(object o, EventArgs args)
                                 {
                                     l.ColorRed = dlg.Color.R;
@@ -894,7 +894,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                                     this._svcFeature.SetFeatureLayerColor(iLayerIndex, dlg.Color);
                                     this.VectorLayerTools.UpdateLayerProperties(iLayerIndex, l);
                                 };
-                                dlg.Color = Color.FromArgb(l.ColorAlpha, l.ColorRed, l.ColorGreen, l.ColorBlue);
+                                var colorOld = Color.FromArgb(l.ColorAlpha, l.ColorRed, l.ColorGreen, l.ColorBlue);
+                                dlg.Color = colorOld;
                                 if (dlg.ShowDialog(this) == DialogResult.OK)
                                 {
                                     l.ColorRed = dlg.Color.R;
@@ -910,6 +911,14 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                                     }
 
                                     this.Dirty = true;
+                                }
+                                else
+                                {
+                                    l.ColorRed = colorOld.R;
+                                    l.ColorGreen = colorOld.G;
+                                    l.ColorBlue = colorOld.B;
+                                    l.ColorAlpha = colorOld.A;
+                                    this.VectorLayerTools.UpdateLayerProperties(iLayerIndex, l);
                                 }
                                 break;
 
