@@ -501,6 +501,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                 try
                 {
                     var settings = this._settings;
+                    strSource = Path.GetFileName(strSource);
                     var wrapper = GetFeatureLayerWrapper(strLayer, strSource);
                     if (wrapper != null)
                     {
@@ -925,9 +926,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                             case 3:
                                 string strSymbolPath = Path.Combine(GetProjectPath(false), "symbols");
                                 
-                                // The properties dialog gets the data table currently shown on the
-                                // Data tab, which may belong to another layer or be null.
-                                var formLayerpropertis = new LayerPropertiesForm(this._ctrlViewer.Runtime, this._svcFeature, strSymbolPath, iLayerIndex, l, (System.Data.DataTable) this._gvData.DataSource, Project.ColorPalette);
+                                // The properties dialog gets this layer's own data table, which
+                                // is empty when the layer has no open connection.
+                                DataTable dtLayer;
+                                this._dataManager.GetDataTable(l, out dtLayer);
+                                var formLayerpropertis = new LayerPropertiesForm(this._ctrlViewer.Runtime, this._svcFeature, strSymbolPath, iLayerIndex, l, dtLayer, Project.ColorPalette);
                                 if (formLayerpropertis.ShowDialog(this) == DialogResult.OK)
                                 {
                                     this.UpdateLayerGrid();
