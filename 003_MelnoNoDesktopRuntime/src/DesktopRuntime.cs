@@ -184,13 +184,21 @@ namespace MelnoNo.DesktopRuntime
                         }
                         
                         // IsRecording is set last, so a failure in any step above leaves recording
-                        // off and is only logged.
+                        // off, is logged and restores the screen size or rendering.
                         IsRecording = true;
                     }
                     catch (Exception exp)
                     {
                         ILog logger = LogManager.GetLogger(GetType());
                         logger.Warn(null, exp);
+                        if ((_iSaveHeight != _presentParams.BackBufferHeight) || (_iSaveWidth != _presentParams.BackBufferWidth))
+                        {
+                            ResetDevice();
+                        }
+                        else
+                        {
+                            StartRenderThread(true);
+                        }
                     }
                 }
             }
@@ -274,10 +282,13 @@ namespace MelnoNo.DesktopRuntime
                     switch (_presentParams.BackBufferFormat)
                     {
                         case SurfaceFormat.Bgr32: // 32Bit -> 24Bit
-                            CopyBgr32ToBgr24(_arrScreenshotBytes, bitmapData.Scan0, _presentParams.BackBufferWidth * _presentParams.BackBufferHeight);
+                            CopyBgr32ToBgr24(_arrScreenshotBytes, bitmapData.Scan0, _presentParams.BackBufferWidth, _presentParams.BackBufferHeight, bitmapData.Stride);
                             break;
                         case SurfaceFormat.Bgr24:  // Bgr24 -> Bgr24
-                            Marshal.Copy(_arrScreenshotBytes, 0, bitmapData.Scan0, _presentParams.BackBufferWidth * _presentParams.BackBufferHeight * 3);
+                            for (int y = 0; y < _presentParams.BackBufferHeight; y++)
+                            {
+                                Marshal.Copy(_arrScreenshotBytes, y * _presentParams.BackBufferWidth * 3, new IntPtr(bitmapData.Scan0.ToInt64() + (long)y * bitmapData.Stride), _presentParams.BackBufferWidth * 3);
+                            }
                             break;
                         default:
                             throw new Exception(Properties.Resources.strInvalidRecordingColorDepth);
@@ -314,18 +325,22 @@ namespace MelnoNo.DesktopRuntime
 
         /// <summary>
         /// This drops every fourth byte, so Bgr32 becomes Bgr24 with the same B, G, R order.
+        /// Each destination row starts iStride bytes after the previous one.
         /// </summary>
-        private unsafe void CopyBgr32ToBgr24(byte[] arrSrc, IntPtr ptrDest, int iNumPixels)
+        private unsafe void CopyBgr32ToBgr24(byte[] arrSrc, IntPtr ptrDest, int iWidth, int iHeight, int iStride)
         {
-            fixed (byte* srcPtr = arrSrc)
-            {
-                byte* dstPtr = (byte*)ptrDest.ToPointer();
+            byte* dstBase = (byte*)ptrDest.ToPointer();
 
-                for (int i = 0; i < iNumPixels; i++)
+            for (int y = 0; y < iHeight; y++)
+            {
+                byte* dstPtr = dstBase + (long)y * iStride;
+                int iSrcRow = y * iWidth * 4;
+
+                for (int x = 0; x < iWidth; x++)
                 {
-                    dstPtr[i * 3] = arrSrc[i * 4];
-                    dstPtr[i * 3 + 1] = arrSrc[i * 4 + 1];
-                    dstPtr[i * 3 + 2] = arrSrc[i * 4 + 2];
+                    dstPtr[x * 3] = arrSrc[iSrcRow + x * 4];
+                    dstPtr[x * 3 + 1] = arrSrc[iSrcRow + x * 4 + 1];
+                    dstPtr[x * 3 + 2] = arrSrc[iSrcRow + x * 4 + 2];
                 }
             }
         }

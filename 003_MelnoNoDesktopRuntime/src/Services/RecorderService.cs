@@ -405,13 +405,18 @@ namespace MelnoNo.DesktopRuntime.Services
                 System.Drawing.Imaging.BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, _writer.RequiredPixelFormat);
                 switch (_bmCurrent) { 
                     case BlendMode.IntroBlend:
-                        // The pixel count is taken from the rendered frame, so the blend bitmap
-                        // must have the same size and pixel format; it has been scaled to the
-                        // video size for that.
-                        ApplyAlphaBlend(_bdBlendBitmap.Scan0, bmpData.Scan0, bmp.Width * bmp.Height, fFactor);                         
+                        // Row by row, as rows may be padded; the blend bitmap must have the same
+                        // size and pixel format; it has been scaled to the video size for that.
+                        for (int y = 0; y < bmp.Height; y++)
+                        {
+                            ApplyAlphaBlend(new IntPtr(_bdBlendBitmap.Scan0.ToInt64() + (long)y * _bdBlendBitmap.Stride), new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), bmp.Width, fFactor);
+                        }
                         break;
                     case BlendMode.ExtroBlend:
-                        ApplyAlphaBlend(_bdBlendBitmap.Scan0, bmpData.Scan0, bmp.Width * bmp.Height, 1.0f - fFactor);                         
+                        for (int y = 0; y < bmp.Height; y++)
+                        {
+                            ApplyAlphaBlend(new IntPtr(_bdBlendBitmap.Scan0.ToInt64() + (long)y * _bdBlendBitmap.Stride), new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), bmp.Width, 1.0f - fFactor);
+                        }
                         break;
                 }
                 bmp.UnlockBits(bmpData);
@@ -588,7 +593,7 @@ namespace MelnoNo.DesktopRuntime.Services
         #region Blending
 
         /// <summary>
-        /// Assumes 3 bytes per pixel, tightly packed: src * fFactor + dest * (1 - fFactor) per
+        /// Assumes 3 bytes per pixel, tightly packed within a row: src * fFactor + dest * (1 - fFactor) per
         /// channel, written back into dest. Factor 0.25 with src 200 and dest 40 gives 80.
         /// </summary>
         private static unsafe void ApplyAlphaBlend(IntPtr ptrSrc, IntPtr ptrDest, int iNumPixels, float fFactor) {
