@@ -220,7 +220,7 @@ namespace MelnoNo.DesktopRuntime.Effects.BlackWhite
             Texture2D texRender = _targetRender.GetTexture();
             // Blending off copies the off-screen image straight through the post shader, and
             // SaveState restores the device states the scene passes rely on after this draw.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
             _fxPost.Begin();
             try
             {
@@ -230,8 +230,8 @@ namespace MelnoNo.DesktopRuntime.Effects.BlackWhite
                     try
                     {
                         _spriteBatch.Draw(texRender, Vector2.Zero, Color.White);
-                        // SpriteBatch.End runs inside the first pass and flushes the single
-                        // deferred draw there, so the post shader must have exactly one pass; a
+                        // SpriteBatch.End runs inside the first pass and ends the single
+                        // immediate batch there, so the post shader must have exactly one pass; a
                         // second pass would call End on a batch that is no longer begun.
                         _spriteBatch.End();
                     }
