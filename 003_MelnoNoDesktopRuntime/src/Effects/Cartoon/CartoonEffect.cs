@@ -313,7 +313,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Cartoon
 
             // Opaque copy with saved states, so the outlined image fully replaces the target and
             // later drawing keeps its device state.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
             _fxPost.Begin();
             {

@@ -262,7 +262,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Emboss
 
             // Opaque copy with saved device states, so the post pass neither blends with the old
             // target contents nor alters the state of later drawing.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
             _fxPost.Begin();
             {

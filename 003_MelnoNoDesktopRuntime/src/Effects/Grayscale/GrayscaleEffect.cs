@@ -268,7 +268,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Grayscale
             // No blending, so the post-processed image replaces the target contents. SaveState
             // restores device states changed by the sprite batch, so later drawing is not
             // affected.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
             _fxPost.Begin();
             {

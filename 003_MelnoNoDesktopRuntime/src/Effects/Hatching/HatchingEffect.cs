@@ -313,7 +313,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Hatching {
 			// frame uses (0,0).
 			_fxPost.Parameters["SketchJitter"].SetValue(_vecJitter);
 
-			_spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+			_spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
 			_fxPost.Begin();
 			try {

@@ -280,7 +280,7 @@ namespace MelnoNo.DesktopRuntime.Effects.OldFilm
             _fxPost.Parameters["Timer"].SetValue(8 + (_fTimer % 1000) / 1000);
             // SaveState restores the device state afterwards, and SpriteBlendMode.None writes the
             // post result opaquely.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
             _fxPost.Begin();
             try
             {
@@ -290,8 +290,8 @@ namespace MelnoNo.DesktopRuntime.Effects.OldFilm
                     try
                     {
                         _spriteBatch.Draw(tex, Vector2.Zero, Color.White);
-                        // End is called inside the pass because Deferred sorting submits the
-                        // sprite only at End, which must happen while the post shader is active.
+                        // End is called inside the pass, so the immediate batch, which draws the
+                        // sprite at once under the post shader, is ended while that pass is active.
                         _spriteBatch.End();
                     }
                     finally

@@ -217,14 +217,14 @@ namespace MelnoNo.DesktopRuntime.Effects.Scanlines
             // the frame rate.
             _fxPost.Parameters["Timer"].SetValue(8.0f + (_fTimer % 1000.0f) / 1000.0f);
 
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
             _fxPost.Begin();
             foreach (EffectPass pass in _fxPost.CurrentTechnique.Passes)
             {
                 pass.Begin();
                 _spriteBatch.Draw(renderedFrame, Vector2.Zero, Color.White);
-                // The batch is flushed inside the pass so the sprite is drawn under the post
-                // shader.
+                // The immediate batch draws the sprite under the post shader at Draw and is
+                // ended inside the pass.
                 _spriteBatch.End();
                 pass.End();
             }

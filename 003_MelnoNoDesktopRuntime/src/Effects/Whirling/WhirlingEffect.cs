@@ -233,7 +233,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Whirling
 
             var renderedFrame = _targetRender.GetTexture();
 
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
             // The timer grows by a fixed step per frame, not by elapsed time, so the swirl speed
             // follows the frame rate.
@@ -251,8 +251,8 @@ namespace MelnoNo.DesktopRuntime.Effects.Whirling
                 // The sprite is drawn at the origin with no scaling, so the full-screen result
                 // depends on _targetRender matching the back buffer size.
                 _spriteBatch.Draw(renderedFrame, Vector2.Zero, Color.White);
-                // The batch is flushed inside the pass so the sprite is drawn while the post
-                // shader is active.
+                // The immediate batch draws the sprite at Draw while the post shader is active
+                // and is ended inside the pass.
                 _spriteBatch.End();
                 pass.End();
             }
