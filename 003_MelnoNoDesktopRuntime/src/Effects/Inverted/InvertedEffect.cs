@@ -233,18 +233,17 @@ namespace MelnoNo.DesktopRuntime.Effects.Inverted {
 			Device.SetRenderTarget(0, targetScreenshot);
 			Texture2D texture = _targetRender.GetTexture();
 
-			// SaveState restores the device state changed by the sprite batch, so the next frame's
-			// scene passes start from the same state.
-			_spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
-
 			_fxPost.Begin();
 			try {
 				foreach(EffectPass pass in _fxPost.CurrentTechnique.Passes) {
+					// SaveState restores the device state changed by the sprite batch, so the next
+					// frame's scene passes start from the same state.
+					_spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 					pass.Begin();
 					try {
 						_spriteBatch.Draw(texture, Vector2.Zero, Color.White);
-						// End is called inside the pass loop, so the sprite batch is ended once
-						// for each pass of the post technique.
+						// Begin and End are called inside the pass loop, so the sprite batch is
+						// begun and ended once for each pass of the post technique.
 						_spriteBatch.End();
 					} finally {
 						pass.End();
