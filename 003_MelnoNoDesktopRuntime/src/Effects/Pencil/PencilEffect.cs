@@ -317,7 +317,7 @@ namespace MelnoNo.DesktopRuntime.Effects.Pencil
             _fxPost.Parameters["SketchJitter"].SetValue(_vecJitter);
             // SaveState restores the device state afterwards. SpriteBlendMode.None writes the post
             // result opaquely.
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
             _fxPost.Begin();
             try
             {
@@ -327,9 +327,9 @@ namespace MelnoNo.DesktopRuntime.Effects.Pencil
                     try
                     {
                         _spriteBatch.Draw(texScene, Vector2.Zero, Color.White);
-                        // End is called inside the pass because with Deferred sorting the sprite
-                        // is only submitted at End. Ending after the pass would draw it without
-                        // the post shader.
+                        // The immediate batch has drawn the sprite at Draw while the post
+                        // shader is active; End is called inside the pass so the batch is ended
+                        // before the pass.
                         _spriteBatch.End();
                     }
                     finally
