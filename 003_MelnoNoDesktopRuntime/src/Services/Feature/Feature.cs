@@ -237,9 +237,9 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                 int n;
                 Vector3 p,q;
 
-                // The loop starts at 1, so the segment from point 0 to point 1 is never
-                // considered; fewer than three points give no segment and false.
-                for (n = 1; n < vecOriginalPoints.Count - 1; n++)
+                // Every segment from point 0 onwards is considered; fewer than two points give
+                // no segment and false.
+                for (n = 0; n < vecOriginalPoints.Count - 1; n++)
                 {
                     p = vecOriginalPoints[n];
                     q = vecOriginalPoints[n+1];
