@@ -282,7 +282,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 
 		protected Color GetFeatureColor(bool bSelected)
 		{
-			return m_colLayer.ColorMultiplyLuminance(1.2f);
+			return bSelected ? m_colLayer.ColorMultiplyLuminance(1.2f) : m_colLayer;
 		}
 		
 		protected static void LoadingThreadProcedure(object pParams)
@@ -1049,6 +1049,11 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 							LogManager.GetLogger(GetType()).Error("m_szName:" + pException.Message, pException);
 						}
 					}
+
+					lock (m_mapSelectedFeatures)
+					{
+						m_mapSelectedFeatures.Clear();
+					}
 				}
 				catch (Exception pException)
 				{
@@ -1187,7 +1192,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 					{
 						action = pFeature.szAction;
 						// The colour used here is the layer colour with luminance scaled by 1.2
-						// whether the feature is being selected or deselected.
+						// when selecting, and the plain layer colour when deselecting.
 						Color colLayer = GetFeatureColor(bSelected);
 						pFeature.SetOverlayColor(colLayer, colLayer.GetContrastTextColorFromBackColor());
 						bHasChanged = true;
@@ -1418,6 +1423,14 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 						if (pFeature.pLabel != null)
 						{
 							pFeature.pLabel.Visible = (m_bLabelsVisible && bVisible);
+						}
+
+						if (pFeature.vecMeasureLabels != null)
+						{
+							foreach (Text3D pMeasureLabel in pFeature.vecMeasureLabels)
+							{
+								pMeasureLabel.Visible = (m_bMeasureVisible && bVisible);
+							}
 						}
 					}
 				}
