@@ -241,8 +241,8 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
 
                         if (bExists)
                         {
-                            // The first lookup only checks for a row and reads nothing. The
-                            // geometry column name is read only by the fallback query below.
+                            // The first lookup matches the exact table name and reads the
+                            // geometry column name. The fallback query below ignores case.
                             szStmt = "SELECT f_geometry_column, type, coord_dimension FROM geometry_columns WHERE f_table_name = @p1;";
                             try
                             {
@@ -252,6 +252,11 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                                     using (SQLiteDataReader pReader = pStmt.ExecuteReader())
                                     {
                                         bExists = pReader.HasRows;
+                                        if (bExists)
+                                        {
+                                            pReader.Read();
+                                            szColumn = pReader.GetString(0);
+                                        }
                                     }
                                 }
                             }
@@ -417,9 +422,9 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                             string szAttributeName = p.value1;
                             int Type = p.value2;
 
-                            // The value is the running count plus one, so the first attribute maps
-                            // to 1, the second to 2, and so on.
-                            mapAttributes[szAttributeName] = mapAttributes.Count + 1;
+                            // The value is the running count, so the first attribute maps
+                            // to 0, the second to 1, and so on.
+                            mapAttributes[szAttributeName] = mapAttributes.Count;
                             listAttributes.Add(szAttributeName);											// cache all attribute names to create a custom query
                         }
 
@@ -765,7 +770,7 @@ namespace MelnoNo.DesktopRuntime.Services.Feature
                                                             // and ends this reload.
                                                             tmp = ((string)tmp).Replace(',', '.');
                                                         }
-                                                        if (tmp is IConvertible)
+                                                        if (tmp is IConvertible && !(tmp is DBNull))
                                                         {
                                                             fScale = Convert.ToSingle(tmp, CultureInfo.InvariantCulture);
                                                         }
