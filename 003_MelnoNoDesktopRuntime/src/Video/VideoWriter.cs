@@ -44,7 +44,10 @@ namespace MelnoNo.DesktopRuntime.Video
                         case System.Drawing.Imaging.PixelFormat.Format24bppRgb:  // 32Bit -> 24Bit
                             if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
                             {
-                                CopyBgr32ToBgr24(bmpData.Scan0, bmpOkData.Scan0, bmpOk.Width * bmpOk.Height);
+                                for (int y = 0; y < bmpOk.Height; y++)
+                                {
+                                    CopyBgr32ToBgr24(new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), new IntPtr(bmpOkData.Scan0.ToInt64() + (long)y * bmpOkData.Stride), bmpOk.Width);
+                                }
                             }
                             else
                             {
@@ -54,7 +57,10 @@ namespace MelnoNo.DesktopRuntime.Video
                         case System.Drawing.Imaging.PixelFormat.Format32bppArgb: // Bgr24 -> Bgr32
                             if (bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
                             {
-                                CopyBgr24ToBgr32(bmpData.Scan0, bmpOkData.Scan0, bmpOk.Width * bmpOk.Height);
+                                for (int y = 0; y < bmpOk.Height; y++)
+                                {
+                                    CopyBgr24ToBgr32(new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), new IntPtr(bmpOkData.Scan0.ToInt64() + (long)y * bmpOkData.Stride), bmpOk.Width);
+                                }
                             }
                             else
                             {
