@@ -23,7 +23,7 @@ namespace Shared.FeedbackClient.Forms
     {
       get { return CityViewer.XML.Settings.ViewerSettings.GetDefaultInstance().FeedbackUrl ?? FeedbackBaseUrl; }
     }
-    const string MailRegExPattern = @"^[\w\.-]{1,}@[\w\.-]{2,}\.\w{2,3}$";
+    const string MailRegExPattern = @"^[\w\.-]{1,}@[\w\.-]{2,}\.\w{2,}$";
 
     readonly Exception _exError;
     readonly string _strError;
