@@ -333,12 +333,12 @@ namespace Shared.FeedbackClient
                         catch (ObjectDisposedException)
                         {
                             // Retry without an owner when the main window is disposed; the
-                            // feedback form is still shown with _wndMain as owner.
+                            // feedback form is also shown without an owner.
                             Form exceptionForm = new ExceptionForm(strError, ex) { TopMost = _bInBrowser };
                             if (exceptionForm.ShowDialog() == DialogResult.OK)
                             {
                                 FeedbackForm form = new FeedbackForm(_strProduct, _strVersion, _iProductBuild, false, strError, ex) { TopMost = _bInBrowser };
-                                form.ShowDialog(_wndMain);
+                                form.ShowDialog();
                             }
                         }
                         catch (Exception)
@@ -391,7 +391,16 @@ namespace Shared.FeedbackClient
                     FeedbackForm feedbackForm = new FeedbackForm(_strProduct, _strVersion, _iProductBuild, true, _exStored) { TopMost = _bInBrowser };
                     feedbackForm.Tag = form;
                     form.Tag = feedbackForm;
-                    feedbackForm.Show(_wndMain);
+                    try
+                    {
+                        feedbackForm.Show(_wndMain);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The owner window is already disposed, so the feedback form is shown
+                        // without an owner.
+                        feedbackForm.Show();
+                    }
                     feedbackForm.Closed += OnFeedBackClosed;
                 }
                 // The error dialog stays open while feedback is given; OnFeedBackClosed closes it
