@@ -102,9 +102,14 @@ namespace Shared.ProxyClient.Forms
                         _textLog.Text += Properties.Resources.strProxyTestFailed;
                         break;
                 }
+                response.Close();
             }
             catch (WebException wex)
             {
+                if (wex.Response != null)
+                {
+                    wex.Response.Close();
+                }
                 // The WebException status is logged because it separates a timeout, a name failure
                 // and a protocol error.
                 _textLog.Text += "Status: " + wex.Status + Environment.NewLine;
