@@ -192,7 +192,7 @@ namespace Shared.ProxyClient.Forms
         {
           // Non-numeric or out-of-range text throws here. The outer catch turns that into an input
           // error and keeps the dialog open.
-          int port = Convert.ToInt32(_textPort.Text);
+          int port = String.IsNullOrEmpty(_textPort.Text) ? 0 : Convert.ToInt32(_textPort.Text);
 
           if (!String.IsNullOrEmpty(_textHost.Text) && !_textHost.Text.StartsWith("http://"))
           {
@@ -234,6 +234,7 @@ namespace Shared.ProxyClient.Forms
           proxySettings.Password = pass;
           proxySettings.User = user;
           proxySettings.ExcludeList = exludelist;
+          proxySettings.BypassLocal = _checkBypass.Checked;
         }
 
         if (_radioNoAuth.Checked)
@@ -400,7 +401,7 @@ namespace Shared.ProxyClient.Forms
         user = _textUser.Text;
         pass = _textPassword.Text;
 
-        // The bypass checkbox state is passed here, but the save path never stores it.
+        // The bypass checkbox state is passed here as well.
         ProxyConfigTestForm test = new ProxyConfigTestForm(proxyMode, authentificationMode, user, pass, _checkAutoconfig.Checked,
           _textAutoconfigUrl.Text, _checkBypass.Checked, exludelist, _textHost.Text, port);
 
