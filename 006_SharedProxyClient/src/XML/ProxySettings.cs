@@ -261,12 +261,13 @@ private static bool IsMinimumNETVersionInstalled(int iMinMajor, int iMinMiddle, 
                     }
                     catch 
                     {
+                        DialogResult dialogResult = DialogResult.None;
                         try
                         {
                             ProxyForm proxyForm = new ProxyForm();
                             // The dialog is expected to write the settings file; it is read back
                             // from SettingsFilename right after.
-                            proxyForm.ShowDialog();
+                            dialogResult = proxyForm.ShowDialog();
 
                             using (XmlDeserializer xmlDeserializer = new XmlDeserializer())
                             {
@@ -281,10 +282,17 @@ private static bool IsMinimumNETVersionInstalled(int iMinMajor, int iMinMiddle, 
                                 TemplateMessageBox.ShowDialog(null, "Connection test " + _instance.TestUrl + " failed", ex.Message, SystemIcons.Error, MessageBoxButtons.OK, null, null, true);
                             }
                             _instance = null;
-                            // Recurses until a connection test passes. Each failed round shows the
-                            // dialog again, and the error box appears when the settings file could
-                            // be read, so the only way out is a working configuration.
-                            _instance = GetInstanceEx();
+                            // Recurses only when the dialog returns OK. The proxy dialog has no OK
+                            // button and closes with Cancel, so after the error box (shown when the
+                            // settings file could be read) the defaults are used.
+                            if (dialogResult == DialogResult.OK)
+                            {
+                                _instance = GetInstanceEx();
+                            }
+                            else
+                            {
+                                _instance = new ProxySettings();
+                            }
                         }
                     }
                 }
