@@ -152,6 +152,13 @@ namespace Shared.UI.Forms
             // answer.
             if (FireFoxMode)
             {
+                if (owner is Control && ((Control)owner).InvokeRequired)
+                {
+                    ((Control)owner).Invoke((MethodInvoker)
+                        (() => ShowDialog(owner, strTitle, strDescription, icon, buttons, delOnClosed, arrButtonsText,
+                                          bAutoTextSize, ex)));
+                    return null;
+                }
                 var fMsg = new TemplateMessageBox(owner, strTitle, strDescription, icon, buttons, delOnClosed, arrButtonsText, false, bAutoTextSize, ex);
                 // Equals compares auto-size, buttons, description, title and icon. If a box with
                 // the same content is still open, nothing new is shown and null is returned, so
@@ -602,6 +609,7 @@ namespace Shared.UI.Forms
                             // the message box open while the report form is used.
                             _btnMiddle.DialogResult = DialogResult.None;
                             _btnMiddle.Click += OpenFeedbackForm;
+                            form.FormClosing += OnFeedbackFormClosing;
                         }
 
                     }
@@ -610,6 +618,18 @@ namespace Shared.UI.Forms
             catch (Exception)
             {
 
+            }
+        }
+
+        /// <summary>
+        /// Keeps the modeless feedback form alive so it can be shown again
+        /// </summary>
+        private void OnFeedbackFormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (FireFoxMode && e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                ((Form)sender).Hide();
             }
         }
 
