@@ -245,11 +245,11 @@ namespace System.Windows.Forms
                         if (t is IntelligentTreeNode)
                         {
                             var child = (IntelligentTreeNode)t;
-                            // Only the first of consecutive radio-button children gets the state;
-                            // a radio directly after another updated radio is skipped, and any
+                            // When checking, only the first of consecutive radio-button children gets
+                            // the state; a radio directly after another updated radio is skipped, and any
                             // other node type resets this. Example: children R1, R2, C, R3 update
-                            // R1, C and R3, but not R2.
-                            if (!(child.Type == NodeType.RadioButton && foundRadio))
+                            // R1, C and R3, but not R2. When unchecking, every child gets the state.
+                            if (!(child.Type == NodeType.RadioButton && foundRadio && bState))
                             {
                                 child.UpdateCheckState(bState, false, true);
                                 foundRadio = child.Type == NodeType.RadioButton;
