@@ -140,6 +140,7 @@ namespace MelnoNo.WebViewer.UI.General
                 // passed.
                 if (_bForceUpdate || fDistance > DistanceUpdateThreshold && iTime > TimeUpdateThreshold)
                 {
+                    _bForceUpdate = false;
                     _iLastUpdate = Environment.TickCount;
                     _locLastUpdatePosition = _camera.Position;
 
