@@ -68,8 +68,8 @@ namespace MelnoNo.WebViewer.UI.General {
     }
 
     private void OnFormResize(object sender, System.EventArgs e) {
-      _addressInfo.Left = Right - _addressInfo.Width;
-      _addressInfo.Top = Top;
+      _addressInfo.Left = RenderTarget.ClientSize.Width - _addressInfo.Width;
+      _addressInfo.Top = 0;
     }
 
     private void OnMouseHover(object sender, System.EventArgs e) {
