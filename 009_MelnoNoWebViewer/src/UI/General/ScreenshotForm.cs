@@ -94,10 +94,10 @@ namespace MelnoNo.WebViewer.UI.General
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			// A browse result that no save consumed is still pending, so it is handed back with
-			// the stored dialog result before closing.
+			// A browse result that no save consumed is still pending, so it is handed back as
+			// cancelled before closing.
 			if (this._oState != null)
-				InternetExplorer.SaveFileIE_2(this._DialogResult, this._strTempfile, this._oState, this._strDestFile);
+				InternetExplorer.SaveFileIE_2(DialogResult.Cancel, this._strTempfile, this._oState, this._strDestFile);
 
 			base.OnClosing(e);
 		}
@@ -116,7 +116,7 @@ namespace MelnoNo.WebViewer.UI.General
 			this.UpdateFilename();
 
 			bool bMoveFile = false;
-			// No browse has run, so the image is rendered to a new temp file and then moved to the
+			// No browse was confirmed, so the image is rendered to a new temp file and then moved to the
 			// typed path.
 			if (this._strTempfile == null)
 			{
@@ -271,6 +271,14 @@ namespace MelnoNo.WebViewer.UI.General
 			if (this._DialogResult == DialogResult.OK)
 			{
 				this._textFilename.Text = this._strDestFile;
+			}
+			else
+			{
+				if (this._oState != null)
+					InternetExplorer.SaveFileIE_2(DialogResult.Cancel, this._strTempfile, this._oState, this._strDestFile);
+				this._oState = null;
+				this._strTempfile = null;
+				this._strDestFile = null;
 			}
 		}
 
