@@ -400,11 +400,11 @@ namespace MelnoNo.WebViewer.UI.Testing
                     {
                         // The check state replaces the second element, the 1 set in FillCombo. It
                         // stays in the shared array until the next click overwrites it.
-                        _param[1] = cb.Checked;
+                        _param[1] = cb.Checked ? 1 : 0;
                     }
-                    else if (_param[0] is Boolean)
+                    else if (_param.Length == 1)
                     {
-                        _param[0] = cb.Checked;
+                        _param[0] = dDelegate is FuncIn<int> ? (object)(cb.Checked ? 1 : 0) : cb.Checked;
                     }
                 }
                 // Arguments are matched to the delegate's parameters only at run time, so a count
