@@ -225,6 +225,8 @@ namespace MelnoNo.WebViewer.UI.Tools.ObjectProperties
         public void Dispose()
         {
             _ctrlViewer.UnregisterPermanentToolListener(this);
+            _ctrlViewer.ModelLoaded -= OnModelLoaded;
+            _ctrlViewer.ModelClosed -= OnModelClosed;
             _svcProperty = null;
             _svcFlight = null;
             _svcHighlighting = null;
