@@ -613,7 +613,7 @@ namespace MelnoNo.WebViewer {
         }
         /// <summary>
         /// Returns a setting as a string. The model name, description and bounds are handled here
-        /// directly. Any other id is read as a float, then as an integer. The id's own text is
+        /// directly. Any other id is read as an integer, then as a float. The id's own text is
         /// returned when neither handles it and bThrow is false.
         /// </summary>
         public string GetString(int iConfigId, bool bThrow) {
@@ -644,20 +644,20 @@ namespace MelnoNo.WebViewer {
                                 throw new Exception("No model loaded");
 
                         default:
-                            float result;
-                            result = GetFloat(iConfigId, false);
-                            // GetFloat already falls back to GetInteger, so this test also covers
-                            // integer ids. A float that differs from the id means the id is known.
+                            int result;
+                            result = GetInteger(iConfigId, false);
+                            // Integer ids are read first so their values keep full precision. A
+                            // value that differs from the id means the id is known.
                             if (result != iConfigId) {
-                                // The invariant culture gives a dot as the decimal separator
-                                // regardless of the host locale.
-                                return result.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                                return result.ToString();
                             }
                             else {
-                                int result2;
-                                result2 = GetInteger(iConfigId, false);
+                                float result2;
+                                result2 = GetFloat(iConfigId, false);
                                 if (result2 != iConfigId) {
-                                    return result2.ToString();
+                                    // The invariant culture gives a dot as the decimal separator
+                                    // regardless of the host locale.
+                                    return result2.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                                 else {
                                     if (bThrow) {
