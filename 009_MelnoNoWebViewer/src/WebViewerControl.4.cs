@@ -390,6 +390,8 @@ namespace MelnoNo.WebViewer
 					return GetBool(iToolbarId) ? 1 : 0;
 				case COMMAND.WINDOW_SHOWLEGEND:
 					return GetBool(iToolbarId) ? 1 : 0;
+				case USER_INTERFACE.UI_TOOLBAR_ADDRESS:
+					return ViewerSettings.GetInstance().ShowAddressInfo ? 1 : 0;
 				default:
 					// Same two-way fallback as _ShowToolbar and _Open. An id unknown to both
 					// _IsToolbarShown and _IsOpen ends in the log message and returns 0.
