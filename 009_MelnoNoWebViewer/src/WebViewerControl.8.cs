@@ -933,7 +933,16 @@ namespace MelnoNo.WebViewer
                 if (InvokeRequired)
                 {
                     // call again from main thread
-                    this.BeginInvoke(new EventHandler(OnLoadingStarted), sender, e);
+                    this.BeginInvoke((MethodInvoker)delegate
+                    {
+                        lock (_setLoadingInstances)
+                        {
+                            if (_setLoadingInstances.ContainsKey(sender))
+                            {
+                                OnLoadingStarted(sender, e);
+                            }
+                        }
+                    });
                 }
                 else
                 {
@@ -1180,7 +1189,11 @@ namespace MelnoNo.WebViewer
                     if (InvokeRequired)
                     {
                         // call again from main thread
-                        BeginInvoke(new EventHandler<Shared.Classes.EventArgs<bool>>(OnCameraModified), sender, eventArgs);
+                        BeginInvoke((MethodInvoker)delegate
+                        {
+                            _iLastUiUpdate = Environment.TickCount - 200;
+                            OnCameraModified(sender, eventArgs);
+                        });
 
                         return;
                     }

@@ -340,7 +340,16 @@ namespace MelnoNo.DesktopViewer.UI.General
 
             if (InvokeRequired)
             {
-                BeginInvoke(new EventHandler(OnLoadingStarted), sender, e);
+                BeginInvoke((MethodInvoker)delegate
+                {
+                    lock (_setLoadingInstances)
+                    {
+                        if (_setLoadingInstances.Contains(sender))
+                        {
+                            OnLoadingStarted(sender, e);
+                        }
+                    }
+                });
                 return;
             }
 
