@@ -181,6 +181,7 @@ namespace Tests.DesktopViewer
         {
             string dummy = Ui.TempRoot; // settings of the program below the tests' folder
             EnsureEntryAssembly();
+            Directory.CreateDirectory(Shared.Assembly.Paths.ProductTempPath); // the start's splash step makes it
             using (new Ui.DialogWatcher(f => !(f is CityViewerForm) && !(f is WeifenLuo.WinFormsUI.Docking.DockContent)))
             {
                 var main = new CityViewerForm(null, null, null, null, null, new Dictionary<string, bool>());
