@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MelnoNo.BasicRuntime.Cache;
+using MelnoNo.BasicRuntime.Streaming;
+using Shared.CCF3;
 using MelnoNo.BasicRuntime.XML;
 using Xunit;
 
@@ -47,6 +50,30 @@ namespace Tests.MelnoNoBasicRuntime
 
             _cache.RemoveModel("uuid-1");
             Assert.Null(_cache.GetModel("uuid-1", false));
+        }
+
+        [Fact]
+        public void EvictionKeepsAModelThatStillHasFiles()
+        {
+            var urls = new Dictionary<string, ModelUrl>();
+            long lLow = CacheSettings.GetInstance().CacheThresholdLow, lHigh = CacheSettings.GetInstance().CacheThresholdHigh;
+            _cache.AddModel("uuid-a", "Old town", Path.Combine(_dir, "a") + Path.DirectorySeparatorChar, "model.ccm", "model.ccf", "0123", "http://127.0.0.1/a/model.ccf", 0, false);
+            _cache.AddModel("uuid-b", "New town", Path.Combine(_dir, "b") + Path.DirectorySeparatorChar, "model.ccm", "model.ccf", "4567", "http://127.0.0.1/b/model.ccf", 0, false);
+            _cache.AddFile("1_1.ccg", "uuid-a", urls, "h1", 100, 100, 1, 1, StreamingManager.CCFFileType.CCG, false);
+            _cache.AddFile("1_2.ccg", "uuid-a", urls, "h2", 100, 100, 1, 2, StreamingManager.CCFFileType.CCG, false);
+            try
+            {
+                // usage 210 passes the high mark 200; removing the oldest file brings it to 110
+                _cache.SetThresholds(150, 200);
+                _cache.AddFile("1_1.ccg", "uuid-b", urls, "h3", 10, 10, 1, 1, StreamingManager.CCFFileType.CCG, false);
+
+                Assert.NotNull(_cache.GetModel("uuid-a", false));
+                Assert.NotNull(_cache.GetFile("1_2.ccg", "uuid-a", false));
+            }
+            finally
+            {
+                _cache.SetThresholds(lLow, lHigh);
+            }
         }
     }
 }
