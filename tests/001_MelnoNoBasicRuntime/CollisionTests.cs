@@ -49,6 +49,25 @@ namespace Tests.MelnoNoBasicRuntime
         }
 
         [Fact]
+        public void NoOverlayKindIsPickedWhenAllAreOff()
+        {
+            var param = new CollisionParam(true, true, false, false, false, false);
+            Assert.False(param.ColideWithStockOverlays);
+            Assert.False(param.ColideWithVectorOverlays);
+        }
+
+        [Fact]
+        public void ResizedBoxStillHoldsItsCentre()
+        {
+            var box = new BoundingBox3D(new Vector3(0, 0, 0), new Vector3(2, 2, 2));
+            box.Width = 4;
+            box.Height = 4;
+            box.Depth = 4;
+            Assert.True(box.IsInBox(new Vector3(1, 1, 1)));
+            Assert.True(box.IsInBox(new Vector3(-0.5f, 2.5f, 2.5f)));
+        }
+
+        [Fact]
         public void RayPicksABoxOverlayAndAPolygonFeatureShownByItsFace()
         {
             Exception failure;
