@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MelnoNo.BasicRuntime.Overlays;
 using MelnoNo.DesktopViewer.UI.General;
@@ -67,6 +69,18 @@ namespace Tests.DesktopViewer
                     int iPart = parts.Rows.Cast<DataGridViewRow>().First(r => ((StreetPart)r.Tag).Name == "main-1").Index;
                     Ui.Call(form._tab4, "GvShapesOnCellContentDoubleClick", parts, new DataGridViewCellEventArgs(1, iPart));
                     var wizard = Application.OpenForms.OfType<ZWWizardForm>().Single();
+                    // a pattern with a fractional percentage, applied where the decimal separator is a comma
+                    var culture = Thread.CurrentThread.CurrentCulture;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    try
+                    {
+                        wizard.ApplyPattern(new ConditionPattern("p", null, new Condition { ZWRIS_percent = 12.5 }, null));
+                    }
+                    finally
+                    {
+                        Thread.CurrentThread.CurrentCulture = culture;
+                    }
+                    Assert.Equal(12.5, ((StreetPart)parts.Rows[iPart].Tag).Condition.ZWRIS_percent);
                     Ui.Get<TextBox>(wizard, "_textAUN").Text = "2";
                     Ui.Get<TextBox>(wizard, "_textRIS").Text = "10";
                     wizard.Close();

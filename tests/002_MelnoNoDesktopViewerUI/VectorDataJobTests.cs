@@ -94,6 +94,12 @@ namespace Tests.DesktopViewer
                     grid.CurrentCell = treesRow.Cells[0];
                     Ui.Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(0, treesRow.Index));
                     Assert.False(trees.Visible3D || layers.Single(l => l.Name == "trees").IsVisible);
+
+                    // a layer whose table the database lacks cannot be made and leaves the settings
+                    var ghost = new VectorDataSettings.LayerWrapper { Name = "ghost", Title = "ghost", Source = strDb, Type = FEATURE_SOURCE_TYPE.DATABASE };
+                    settings.Layers.Add(ghost);
+                    svc.CreateFeatureLayerAsync(ghost.Name, strDb, new List<Pair<string, int>>(), null, null, null, null, null, null, ghost.Type, string.Empty, false);
+                    Assert.True(Ui.WaitFor(() => !settings.Layers.Contains(ghost), 10000), "failed layer kept");
                 }
             }
             finally
