@@ -218,7 +218,7 @@ namespace MelnoNo.BasicRuntime.Stereo
       {
         // SaveState restores the device states the sprite batch changes. The nested finally blocks
         // keep every Begin matched by an End if a draw throws.
-        _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+        _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.SaveState);
         try
         {
           foreach (EffectPass pass in _fxCombine.CurrentTechnique.Passes)
