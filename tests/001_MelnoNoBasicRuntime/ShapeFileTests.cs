@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MelnoNo.BasicRuntime.Overlays;
+using MelnoNo.BasicRuntime.Panorama;
 using NetTopologySuite.Geometries;
 using Shared.Classes;
 using Xunit;
@@ -10,7 +11,8 @@ namespace Tests.MelnoNoBasicRuntime
 {
     /// <summary>
     /// The overlay shapefile export and import: ShapeFile writes a shapefile with its attribute
-    /// table and reads it back (through the MapTools.ShapeLib stand-in).
+    /// table and reads it back (through the MapTools.ShapeLib stand-in); the panorama links are
+    /// exported as lines into the folder given.
     /// </summary>
     public class ShapeFileTests : IDisposable
     {
@@ -67,6 +69,20 @@ namespace Tests.MelnoNoBasicRuntime
 
             var e = Assert.Throws<Exception>(() => new ShapeFile(file));
             Assert.Contains("Missing .shx", e.Message);
+        }
+
+        [Fact]
+        public void PanoramaLinksAreWrittenToTheGivenFolder()
+        {
+            var first = new PictureMeta(0) { PositionX = 0, PositionY = 0 };
+            var second = new PictureMeta(1) { PositionX = 5, PositionY = 5 };
+            first.NextNeighbour = second;
+            var meta = new PanoramaMetaData { _Pictures = new[] { first, second } };
+
+            PanoramaMetaData.SavePanoramaMetadataAsConnectedLineShape(meta, Path.Combine(_dir, "links.shp"));
+
+            using (var shape = new ShapeFile(Path.Combine(_dir, "links.shp")))
+                Assert.Equal(1, shape.RecordCount);
         }
     }
 }
