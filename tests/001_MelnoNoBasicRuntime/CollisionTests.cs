@@ -101,5 +101,36 @@ namespace Tests.MelnoNoBasicRuntime
                     runtime.Dispose();
             }
         }
+
+        [Fact]
+        public void ColoredBoxIsPickedWithoutTheDistanceLimitAndWhereItWasMoved()
+        {
+            Exception failure;
+            Runtime runtime = OpenedModel.Open(SmallModelWriter.Write(_dir), r => OpenedModel.LoadedBlock(r, new BlockIdx(1, 1)) != null, out failure);
+            try
+            {
+                Assert.Null(failure);
+                CityModel model = runtime.Model;
+                var box = new BoundingBox3D(new Vector3(2, 0, 2), new Vector3(8, 10, 8));
+                var overlay = model.OverlayManager.CreateBox(box, Microsoft.Xna.Framework.Graphics.Color.Red, BoxGeometryCenterPosition.Center, Overlay.OverlayKind.Stock);
+                var param = new CollisionParam(false, false, true);
+                float fDist;
+
+                // the user turned the distance limit off
+                runtime.UseMaxCollisionDistance = false;
+                Assert.Same(overlay, model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4, 20, 6), new Vector3(0, -1, 0)), param, out fDist));
+                Assert.Equal(10f, fDist, 3);
+
+                // moved 20 along X, the box is picked at its new place only
+                overlay.X += 20;
+                Assert.Same(overlay, model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(24, 20, 6), new Vector3(0, -1, 0)), param, out fDist));
+                Assert.Null(model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(4, 20, 6), new Vector3(0, -1, 0)), param, out fDist));
+            }
+            finally
+            {
+                if (runtime != null)
+                    runtime.Dispose();
+            }
+        }
     }
 }

@@ -84,5 +84,22 @@ namespace Tests.MelnoNoBasicRuntime
             using (var shape = new ShapeFile(Path.Combine(_dir, "links.shp")))
                 Assert.Equal(1, shape.RecordCount);
         }
+
+        [Fact]
+        public void PolygonWithAHoleIsReadBack()
+        {
+            string file = Path.Combine(_dir, "yard.shp");
+            var shell = GeometryFactory.Default.CreateLinearRing(new[] { new Coordinate(0, 0), new Coordinate(10, 0), new Coordinate(10, 10), new Coordinate(0, 10), new Coordinate(0, 0) });
+            var hole = GeometryFactory.Default.CreateLinearRing(new[] { new Coordinate(4, 4), new Coordinate(6, 4), new Coordinate(6, 6), new Coordinate(4, 4) });
+            var polygon = GeometryFactory.Default.CreatePolygon(shell, new[] { hole });
+            Assert.True(ShapeFile.WritePolygonShape(file, new List<Polygon> { polygon }, false, null));
+
+            using (var shape = new ShapeFile(file))
+            {
+                var read = (Polygon)shape.GetGeometryCollection(0).Geometries[0];
+                Assert.Equal(100, read.EnvelopeInternal.Area, 3);
+                Assert.True(read.Shell.IsClosed);
+            }
+        }
     }
 }

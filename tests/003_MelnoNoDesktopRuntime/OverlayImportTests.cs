@@ -69,5 +69,26 @@ namespace Tests.DesktopRuntime
                 Assert.Equal(8m, terrain.BoundingBox.LeftLowerFront.Geo.Z);
             });
         }
+
+        /// <summary>
+        /// A height grid of 3 points north by 2 east, made through the overlay service: a height
+        /// set at the last point north of the last column east is read back there, and only there.
+        /// </summary>
+        [Fact]
+        public void HeightsOfAGridWithMorePointsNorthThanEastAreKeptPerPoint()
+        {
+            OpenedDesktopModel.Run(_dir, new[] { ModelPermission.OVERLAY }, runtime =>
+            {
+                var svc = runtime.ServiceManager.ActivateService<OverlayService>();
+                var lowerLeft = new Shared.Classes.Location(new Shared.Classes.GeoVector3(0m, 0m, 0m));
+                var upperRight = new Shared.Classes.Location(new Shared.Classes.GeoVector3(10m, 20m, 0m));
+                RasterOverlay grid = svc.CreateRaster(lowerLeft, upperRight, 3, 2, "grid", System.Drawing.Color.Green, 1f);
+
+                grid.SetHeight(1, 2, 7f);
+                Assert.Equal(7f, grid.GetHeight(1, 2));
+                Assert.Equal(0f, grid.GetHeight(0, 2));
+                Assert.Equal(0f, grid.GetHeight(1, 1));
+            });
+        }
     }
 }
