@@ -75,6 +75,13 @@ namespace Tests.DesktopViewer
         }
 
         [Fact]
+        public void ASwitchBeforeTheModelAddsNoBlank()
+        {
+            Process("-Debug", "cityviewer:http://host/m.cco");
+            Assert.Equal("http://host/m.cco", Model);
+        }
+
+        [Fact]
         public void EachLaunchStartsFromNothingAndOtherSchemesAreRefused()
         {
             Process("/a.cco?pos=1,2,3&highlightID=x");
