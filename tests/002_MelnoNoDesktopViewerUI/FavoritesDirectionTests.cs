@@ -42,6 +42,12 @@ namespace Tests.DesktopViewer
                 markers.ClearInstances();
                 Ui.Call(favorites, "LoadFavorites", strFile);
                 Assert.True((saved() - dir).Length < 1e-4f, "loaded " + saved() + ", camera " + dir);
+
+                // all cleared and saved again: the file holds no viewpoint any more
+                markers.ClearInstances();
+                Ui.Call(favorites, "SaveFavorites", strFile);
+                Ui.Call(favorites, "LoadFavorites", strFile);
+                Assert.Empty(markers.Instances.Cast<Billboard.BillboardInstance>());
             }
             finally
             {
