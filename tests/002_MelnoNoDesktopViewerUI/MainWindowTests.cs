@@ -35,6 +35,29 @@ namespace Tests.DesktopViewer
             ClickMenusAndToolbars(SmallModelWriter.Write(Ui.NewFolder(), "CityViewer"));
         }
 
+        /// <summary>The camera toolbar's reset button puts a moved camera back, as Camera > Reset does.</summary>
+        [Fact]
+        public void TheResetCameraButtonResetsTheCamera()
+        {
+            CityViewerForm main = null;
+            try
+            {
+                main = OpenMainWindow();
+                var control = Ui.Get<CityViewerControl>(main, "_ctrlViewer");
+                LoadModelAndWait(control, SampleModel);
+                var start = control.Runtime.Camera.Position;
+                control.Runtime.Camera.Position = new Shared.Classes.Location(start.Geo.X + 40, start.Geo.Y + 40, start.Geo.Z);
+                Ui.Get<ToolStripButton>(control, "_tsBtnResetCamera").PerformClick();
+                Ui.WaitFor(() => false, 300);
+                Assert.True((control.Runtime.Camera.Position.Model - start.Model).Length < 1f,
+                    "camera at " + control.Runtime.Camera.Position + ", start " + start);
+            }
+            finally
+            {
+                CloseMainWindow(main);
+            }
+        }
+
         /// <summary>
         /// Opens the main window and clicks its enabled items; with strModel, it then opens that model
         /// and clicks only the items that the model enabled.
