@@ -59,6 +59,21 @@ namespace Tests.DesktopRuntime
         }
 
         [Fact]
+        public void A32BitFrameOfOddWidthConvertsRowByRow()
+        {
+            using (var bmp = new Bitmap(5, 3, PixelFormat.Format32bppArgb))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.White);
+                bmp.SetPixel(0, 2, Color.Blue);
+                using (Bitmap converted = MelnoNo.DesktopRuntime.Video.VideoUtils.CreateCompatibleBitmap(bmp, PixelFormat.Format24bppRgb))
+                {
+                    Assert.Equal(Color.Blue.ToArgb(), converted.GetPixel(0, 2).ToArgb());
+                    Assert.Equal(Color.White.ToArgb(), converted.GetPixel(4, 2).ToArgb());
+                }
+            }
+        }
+
+        [Fact]
         public void AviWriterRefusesAFrameOfAnotherSize()
         {
             string path = Path.Combine(Path.GetTempPath(), "p003-size.avi");
