@@ -57,6 +57,20 @@ namespace Tests.SharedFeedbackClient
             }
         }
 
+        [Fact]
+        public void SendAcceptsAMailAddressWithALongTopLevelDomain()
+        {
+            var server = new FeedbackServer(0, Ui.NewFolder());
+            server.Start();
+            using (FeedbackForm form = OpenDevForm(server, "erika@mail.example.info", "Viewer hangs"))
+            using (var watcher = new Ui.DialogWatcher())
+            {
+                Ui.Get<SimpleButton>(form, "m_btnSend").PerformClick();
+                Assert.Equal(Ui.Res(typeof(FeedbackForm), "strTransmissionOk"), Assert.IsType<TemplateMessageBox>(Assert.Single(watcher.Seen)).Text);
+            }
+            server.Stop();
+        }
+
         [Theory]
         [InlineData("erika-at-example", "Viewer hangs", "strValidNameAndMail")]
         [InlineData("erika@mail.example.org", "", "strTaglineAndDescription")]
