@@ -45,6 +45,24 @@ namespace Tests.SharedProxyClient
             Assert.Equal(new WebProxy("http://127.0.0.1:18099").Address, ((WebProxy)settings.GetWebRequest("http://www.updates.example/").Proxy).Address);
         }
 
+        [Fact]
+        public void ProxyFormSavesTheBypassForLocalAddresses()
+        {
+            string strFile = Path.Combine(Ui.NewFolder(), "ProxySettings.xml");
+            using (ProxyForm form = OpenProxyForm(strFile))
+            {
+                Ui.Get<CheckEdit>(form, "_radioManual").Checked = true;
+                Ui.Get<TextEdit>(form, "_textHost").Text = "127.0.0.1";
+                Ui.Get<TextEdit>(form, "_textPort").Text = "18099";
+                Ui.Get<CheckEdit>(form, "_checkBypass").Checked = true;
+                Ui.Get<CheckEdit>(form, "_radioNoAuth").Checked = true;
+                form.Close();
+            }
+
+            ProxySettings.SettingsFilename = strFile;
+            Assert.True(ProxySettings.GetInstance().BypassLocal);
+        }
+
         [Theory]
         [InlineData("", false, "strProxyHostOrPortMissing")]
         [InlineData("8080", true, "strUsernameOrPasswordMissing")]
@@ -87,6 +105,26 @@ namespace Tests.SharedProxyClient
             string strLog = TestConnection(server.Port);
             server.Stop();
             Assert.EndsWith(Ui.Res(typeof(ProxyForm), "strProxyTestSucceeded"), strLog);
+        }
+
+        [Fact]
+        public void ConnectionTestSucceedsWhenRepeated()
+        {
+            var server = new UpdateServer(0, Ui.NewFolder());
+            server.Start();
+            ProxySettings.SettingsFilename = Path.Combine(Ui.NewFolder(), "ProxySettings.xml");
+            using (var form = new ProxyConfigTestForm(ProxySettings.ProxySettingsType.Custom, ProxySettings.ProxyAuthenticationType.None,
+                null, null, false, null, false, new List<string>(), "127.0.0.1", server.Port))
+            {
+                form.Show();
+                Ui.Get<TextEdit>(form, "_textAddress").Text = "http://www.testhost.example/";
+                for (int i = 0; i < 3; i++)
+                {
+                    Ui.Get<SimpleButton>(form, "_btnTest").PerformClick();
+                    Assert.EndsWith(Ui.Res(typeof(ProxyForm), "strProxyTestSucceeded"), Ui.Get<MemoEdit>(form, "_textLog").Text);
+                }
+            }
+            server.Stop();
         }
 
         [Fact]
