@@ -84,5 +84,25 @@ namespace Tests.SharedUI
                 Assert.True(second.Checked);
             }
         }
+
+        [Fact]
+        public void UncheckingTheParentUnchecksItsCheckedSecondRadio()
+        {
+            using (var tree = new IntelligentTreeView())
+            {
+                var parent = new IntelligentTreeNode("layers", 0, 0, IntelligentTreeNode.NodeType.CheckBox);
+                var first = new IntelligentTreeNode("first", 0, 0, IntelligentTreeNode.NodeType.RadioButton);
+                var second = new IntelligentTreeNode("second", 0, 0, IntelligentTreeNode.NodeType.RadioButton);
+                parent.Nodes.Add(first);
+                parent.Nodes.Add(second);
+                tree.Nodes.Add(parent);
+
+                second.Checked = true;
+                parent.Checked = false;
+                Assert.False(parent.Checked);
+                Assert.False(second.Checked);
+                Assert.Equal(2, second.StateImageIndex);
+            }
+        }
     }
 }
