@@ -91,6 +91,36 @@ namespace Tests.MelnoNoWebViewer
         }
 
         [Fact]
+        public void TheTimeOfDayReadsAsAStringInWholeSeconds()
+        {
+            int iBefore = page.Access.GetInteger(CONFIG_SETTING.CS_TIME_OF_DAY);
+            try
+            {
+                page.Access.SetInteger(CONFIG_SETTING.CS_TIME_OF_DAY, 1500000001);
+                Assert.Equal(page.Access.GetInteger(CONFIG_SETTING.CS_TIME_OF_DAY).ToString(), page.Access.GetString(CONFIG_SETTING.CS_TIME_OF_DAY));
+            }
+            finally
+            {
+                page.Access.SetInteger(CONFIG_SETTING.CS_TIME_OF_DAY, iBefore);
+            }
+        }
+
+        [Fact]
+        public void TheAddressPanelShownByShowToolbarIsReportedShown()
+        {
+            page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_ADDRESS, 1);
+            try
+            {
+                Assert.Equal(1, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_ADDRESS));
+            }
+            finally
+            {
+                page.Access.ShowToolbar(USER_INTERFACE.UI_TOOLBAR_ADDRESS, 0);
+            }
+            Assert.Equal(0, page.Access.IsToolbarShown(USER_INTERFACE.UI_TOOLBAR_ADDRESS));
+        }
+
+        [Fact]
         public void AnUnknownSettingIdReadsZeroOrThrowsWhenAsked()
         {
             // an unknown id reads 0; once unknown ids are to throw, the page gets the error
