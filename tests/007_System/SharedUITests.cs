@@ -43,6 +43,34 @@ namespace Tests.SharedUI
         }
 
         [Fact]
+        public void InFireFoxModeTheReportFormOpensAgainAfterItWasClosed()
+        {
+            TemplateMessageBox.FireFoxMode = true;
+            try
+            {
+                using (var owner = new Form())
+                {
+                    owner.Show();
+                    TemplateMessageBox.ShowDialog(owner, "Error", new InvalidOperationException("broken " + Guid.NewGuid()));
+                    var box = Application.OpenForms.OfType<TemplateMessageBox>().Last();
+                    var btn = Ui.Get<SimpleButton>(box, "_btnMiddle");
+                    var feedback = Ui.Get<Form>(box, "_FeedBackForm");
+                    btn.PerformClick();
+                    Assert.True(Ui.WaitFor(() => feedback.Visible));
+                    feedback.Close();
+                    btn.PerformClick();
+                    Assert.True(Ui.WaitFor(() => feedback.Visible));
+                    feedback.Dispose();
+                    box.Close();
+                }
+            }
+            finally
+            {
+                TemplateMessageBox.FireFoxMode = false;
+            }
+        }
+
+        [Fact]
         public void ModelessBoxHandsTheClickedAnswerToItsCallback()
         {
             DialogResult? result = null;
