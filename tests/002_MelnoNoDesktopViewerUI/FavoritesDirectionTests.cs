@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using MelnoNo.BasicRuntime.Billboards;
 using MelnoNo.DesktopViewer.UI.General;
+using MelnoNo.DesktopViewer.UI.Tools;
 using Shared.Classes;
 using SlimMath;
 using Xunit;
@@ -43,11 +44,16 @@ namespace Tests.DesktopViewer
                 Ui.Call(favorites, "LoadFavorites", strFile);
                 Assert.True((saved() - dir).Length < 1e-4f, "loaded " + saved() + ", camera " + dir);
 
-                // all cleared and saved again: the file holds no viewpoint any more
+                // saved with a project, then all cleared and the project saved again: no favorites file is left to load
+                string strProject = Path.Combine(Ui.NewFolder(), "favorites.cvp");
+                TemplateToolWindow.Project = new CityViewer.XML.Projects.CityViewerProject { Filename = strProject };
+                TemplateToolWindow.Project.ModelContext.Model = control.Runtime.Model.Url;
+                string strProjectFile = Path.Combine(TemplateToolWindow.GetProjectPath(false), "favorites.shp");
+                Assert.True((bool)Ui.Call(control, "SaveProject", strProject, false, null), "project not saved");
+                Assert.True(File.Exists(strProjectFile), "favorites not saved with the project");
                 markers.ClearInstances();
-                Ui.Call(favorites, "SaveFavorites", strFile);
-                Ui.Call(favorites, "LoadFavorites", strFile);
-                Assert.Empty(markers.Instances.Cast<Billboard.BillboardInstance>());
+                Assert.True((bool)Ui.Call(control, "SaveProject", strProject, false, null), "project not saved again");
+                Assert.False(File.Exists(strProjectFile), "cleared favorites still in the project");
             }
             finally
             {
