@@ -85,8 +85,17 @@ namespace Tests.DesktopViewer
                     // the recording pane opened, as its header's click does
                     Ui.Get<VIBlend.WinForms.Controls.vNavPane>(form, "_npRecorder").SelectedItem = Ui.Get<VIBlend.WinForms.Controls.vNavPaneItem>(form, "_npiRecording");
                     Ui.WaitFor(() => false, 200);
+                    // each frame shown puts the camera where the frame is and turns it the frame's way
+                    var route = Ui.Get<MelnoNo.BasicRuntime.Utils.RouteManager>(recorder, "_routeManager");
+                    var offFrame = new List<float>();
+                    recorder.FrameRendered += (s, e) =>
+                    {
+                        var frame = Ui.Get<MelnoNo.BasicRuntime.Utils.RouteManager.FrameValues>(route, "_frame");
+                        offFrame.Add(Vector3.Distance(camera.Position.Model, frame.Position) + Vector3.Distance(camera.Direction, Vector3.Normalize(frame.Direction)));
+                    };
                     Ui.Get<Button>(form, "_btnPlay").PerformClick();
                     Assert.True(Ui.WaitFor(() => statuses.Contains(RecorderService.RecorderStatus.Playing) && recorder.Status == RecorderService.RecorderStatus.Stopped, 60000), string.Join(",", statuses) + " " + recorder.Status);
+                    Assert.True(offFrame.Count > 1 && offFrame.All(d => d < 0.001f), string.Join(" ", offFrame));
 
                     // recorded to AVI with the codec configured; MP4 refuses (its encoder is missing)
                     var combo = Ui.Get<ComboBox>(form, "_comboWriter");
