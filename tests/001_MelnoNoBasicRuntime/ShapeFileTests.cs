@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using MelnoNo.BasicRuntime.Overlays;
+using MelnoNo.BasicRuntime.Panorama;
 using NetTopologySuite.Geometries;
 using Shared.Classes;
 using Xunit;
@@ -10,7 +11,8 @@ namespace Tests.MelnoNoBasicRuntime
 {
     /// <summary>
     /// The overlay shapefile export and import: ShapeFile writes a shapefile with its attribute
-    /// table and reads it back (through the MapTools.ShapeLib stand-in).
+    /// table and reads it back (through the MapTools.ShapeLib stand-in); the panorama links are
+    /// exported as lines into the folder given.
     /// </summary>
     public class ShapeFileTests : IDisposable
     {
@@ -67,6 +69,37 @@ namespace Tests.MelnoNoBasicRuntime
 
             var e = Assert.Throws<Exception>(() => new ShapeFile(file));
             Assert.Contains("Missing .shx", e.Message);
+        }
+
+        [Fact]
+        public void PanoramaLinksAreWrittenToTheGivenFolder()
+        {
+            var first = new PictureMeta(0) { PositionX = 0, PositionY = 0 };
+            var second = new PictureMeta(1) { PositionX = 5, PositionY = 5 };
+            first.NextNeighbour = second;
+            var meta = new PanoramaMetaData { _Pictures = new[] { first, second } };
+
+            PanoramaMetaData.SavePanoramaMetadataAsConnectedLineShape(meta, Path.Combine(_dir, "links.shp"));
+
+            using (var shape = new ShapeFile(Path.Combine(_dir, "links.shp")))
+                Assert.Equal(1, shape.RecordCount);
+        }
+
+        [Fact]
+        public void PolygonWithAHoleIsReadBack()
+        {
+            string file = Path.Combine(_dir, "yard.shp");
+            var shell = GeometryFactory.Default.CreateLinearRing(new[] { new Coordinate(0, 0), new Coordinate(10, 0), new Coordinate(10, 10), new Coordinate(0, 10), new Coordinate(0, 0) });
+            var hole = GeometryFactory.Default.CreateLinearRing(new[] { new Coordinate(4, 4), new Coordinate(6, 4), new Coordinate(6, 6), new Coordinate(4, 4) });
+            var polygon = GeometryFactory.Default.CreatePolygon(shell, new[] { hole });
+            Assert.True(ShapeFile.WritePolygonShape(file, new List<Polygon> { polygon }, false, null));
+
+            using (var shape = new ShapeFile(file))
+            {
+                var read = (Polygon)shape.GetGeometryCollection(0).Geometries[0];
+                Assert.Equal(100, read.EnvelopeInternal.Area, 3);
+                Assert.True(read.Shell.IsClosed);
+            }
         }
     }
 }

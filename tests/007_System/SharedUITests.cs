@@ -43,6 +43,34 @@ namespace Tests.SharedUI
         }
 
         [Fact]
+        public void InFireFoxModeTheReportFormOpensAgainAfterItWasClosed()
+        {
+            TemplateMessageBox.FireFoxMode = true;
+            try
+            {
+                using (var owner = new Form())
+                {
+                    owner.Show();
+                    TemplateMessageBox.ShowDialog(owner, "Error", new InvalidOperationException("broken " + Guid.NewGuid()));
+                    var box = Application.OpenForms.OfType<TemplateMessageBox>().Last();
+                    var btn = Ui.Get<SimpleButton>(box, "_btnMiddle");
+                    var feedback = Ui.Get<Form>(box, "_FeedBackForm");
+                    btn.PerformClick();
+                    Assert.True(Ui.WaitFor(() => feedback.Visible));
+                    feedback.Close();
+                    btn.PerformClick();
+                    Assert.True(Ui.WaitFor(() => feedback.Visible));
+                    feedback.Dispose();
+                    box.Close();
+                }
+            }
+            finally
+            {
+                TemplateMessageBox.FireFoxMode = false;
+            }
+        }
+
+        [Fact]
         public void ModelessBoxHandsTheClickedAnswerToItsCallback()
         {
             DialogResult? result = null;
@@ -82,6 +110,26 @@ namespace Tests.SharedUI
                 // A radio button is not turned off by itself.
                 second.Checked = false;
                 Assert.True(second.Checked);
+            }
+        }
+
+        [Fact]
+        public void UncheckingTheParentUnchecksItsCheckedSecondRadio()
+        {
+            using (var tree = new IntelligentTreeView())
+            {
+                var parent = new IntelligentTreeNode("layers", 0, 0, IntelligentTreeNode.NodeType.CheckBox);
+                var first = new IntelligentTreeNode("first", 0, 0, IntelligentTreeNode.NodeType.RadioButton);
+                var second = new IntelligentTreeNode("second", 0, 0, IntelligentTreeNode.NodeType.RadioButton);
+                parent.Nodes.Add(first);
+                parent.Nodes.Add(second);
+                tree.Nodes.Add(parent);
+
+                second.Checked = true;
+                parent.Checked = false;
+                Assert.False(parent.Checked);
+                Assert.False(second.Checked);
+                Assert.Equal(2, second.StateImageIndex);
             }
         }
     }

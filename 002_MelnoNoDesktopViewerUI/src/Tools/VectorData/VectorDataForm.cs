@@ -501,6 +501,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                 try
                 {
                     var settings = this._settings;
+                    strSource = Path.GetFileName(strSource);
                     var wrapper = GetFeatureLayerWrapper(strLayer, strSource);
                     if (wrapper != null)
                     {
@@ -884,7 +885,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                                 var dlg = new ColorChooser(true, Project.ColorPalette);
                                 // Each colour change in the dialog is applied to the 3D layer
                                 // straight away as a live preview. The grid, the map and the dirty
-                                // flag are only updated after OK.
+                                // flag are only updated after OK; cancel puts the old colour back.
                                 dlg.ColorChanged += delegate(object o, EventArgs args)
                                 {
                                     l.ColorRed = dlg.Color.R;
@@ -894,7 +895,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                                     this._svcFeature.SetFeatureLayerColor(iLayerIndex, dlg.Color);
                                     this.VectorLayerTools.UpdateLayerProperties(iLayerIndex, l);
                                 };
-                                dlg.Color = Color.FromArgb(l.ColorAlpha, l.ColorRed, l.ColorGreen, l.ColorBlue);
+                                var colorOld = Color.FromArgb(l.ColorAlpha, l.ColorRed, l.ColorGreen, l.ColorBlue);
+                                dlg.Color = colorOld;
                                 if (dlg.ShowDialog(this) == DialogResult.OK)
                                 {
                                     l.ColorRed = dlg.Color.R;
@@ -911,14 +913,24 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
 
                                     this.Dirty = true;
                                 }
+                                else
+                                {
+                                    l.ColorRed = colorOld.R;
+                                    l.ColorGreen = colorOld.G;
+                                    l.ColorBlue = colorOld.B;
+                                    l.ColorAlpha = colorOld.A;
+                                    this.VectorLayerTools.UpdateLayerProperties(iLayerIndex, l);
+                                }
                                 break;
 
                             case 3:
                                 string strSymbolPath = Path.Combine(GetProjectPath(false), "symbols");
                                 
-                                // The properties dialog gets the data table currently shown on the
-                                // Data tab, which may belong to another layer or be null.
-                                var formLayerpropertis = new LayerPropertiesForm(this._ctrlViewer.Runtime, this._svcFeature, strSymbolPath, iLayerIndex, l, (System.Data.DataTable) this._gvData.DataSource, Project.ColorPalette);
+                                // The properties dialog gets this layer's own data table, which
+                                // is empty when the layer has no open connection.
+                                DataTable dtLayer;
+                                this._dataManager.GetDataTable(l, out dtLayer);
+                                var formLayerpropertis = new LayerPropertiesForm(this._ctrlViewer.Runtime, this._svcFeature, strSymbolPath, iLayerIndex, l, dtLayer, Project.ColorPalette);
                                 if (formLayerpropertis.ShowDialog(this) == DialogResult.OK)
                                 {
                                     this.UpdateLayerGrid();
