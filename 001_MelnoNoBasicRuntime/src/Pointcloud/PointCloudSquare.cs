@@ -279,10 +279,10 @@ namespace MelnoNo.BasicRuntime.PointCloud
                     // positions; otherwise the stored layout is loaded from the vertex bytes.
                     if(_OctreeInfo ==null)
                     {
-                        Shared.Interfaces.IVector3[] sdfsdf = new Shared.Interfaces.IVector3[PointCount];
-                        CollisionObject.CopyBufferFrom_FVF_VertexPositionColor(data, 0, sdfsdf, PointCount, VertexStrideSize);
+                        Shared.Interfaces.IVector3[] points = new Shared.Interfaces.IVector3[PointCount];
+                        CollisionObject.CopyBufferFrom_FVF_VertexPositionColor(data, 0, points, PointCount, VertexStrideSize);
                         this._Octree = new PointOctree(Index, min, 1000, int.MaxValue, 0.2f);
-                        this._Octree.Build(sdfsdf);
+                        this._Octree.Build(points);
                     }
                     else
                     {
