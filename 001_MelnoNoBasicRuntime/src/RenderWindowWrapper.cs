@@ -25,14 +25,14 @@ namespace MelnoNo.BasicRuntime
         private const int PmRemove = 1;
 
         /// <summary>
-        /// Pending cross-thread calls, keyed by the ticket number taken from _rand. Both
+        /// Pending cross-thread calls, keyed by the ticket number handed out by _nextTicket. Both
         /// dictionaries always share the same keys and are only touched under the lock on
         /// _dicDelegates.
         /// </summary>
         private readonly IDictionary<int, Delegate> _dicDelegates = new Dictionary<int, Delegate>();
         private readonly IDictionary<int, object[]> _dicParams = new Dictionary<int, object[]>();
 
-        private int _rand;
+        private int _nextTicket;
         /// <summary>
         /// Set only when the window thread handles WmInit. Until then it is 0, so InvokeRequired is
         /// true on every thread.
@@ -62,7 +62,7 @@ namespace MelnoNo.BasicRuntime
         {
             // SendMessage blocks until the window thread has handled WmInit. So _iThreadId is set
             // when Initialize returns.
-            _rand = Int32.MinValue;
+            _nextTicket = Int32.MinValue;
             Shared.Classes.Native.SendMessage(Handle, WmInit, IntPtr.Zero, IntPtr.Zero);
         }
 
@@ -86,23 +86,23 @@ namespace MelnoNo.BasicRuntime
                 // Post-increment hands out the current value as the ticket. The counter wraps back
                 // to MinValue before it reaches MaxValue, so every ticket fits the int that
                 // WndProc reads back from WParam.
-                int iRand;
+                int iTicket;
                 var bAdded = false;
 
                 lock (_dicDelegates)
                 {
-                    iRand = _rand++;
-                    if (_rand == Int32.MaxValue)
+                    iTicket = _nextTicket++;
+                    if (_nextTicket == Int32.MaxValue)
                     {
-                        _rand = Int32.MinValue;
+                        _nextTicket = Int32.MinValue;
                     }
 
-                    if (!_dicDelegates.ContainsKey(iRand))
+                    if (!_dicDelegates.ContainsKey(iTicket))
                     {
-                        _dicDelegates.Add(iRand, del);
+                        _dicDelegates.Add(iTicket, del);
                         // Null args become an empty array. WndProc only runs an entry whose args
                         // are non-null, and DynamicInvoke then gets zero arguments.
-                        _dicParams.Add(iRand, args ?? new object[0]);
+                        _dicParams.Add(iTicket, args ?? new object[0]);
                         bAdded = true;
                     }
                 }
@@ -113,13 +113,13 @@ namespace MelnoNo.BasicRuntime
                     {
                         // Returns at once. The entry stays in the dictionaries until the window
                         // thread handles the message.
-                        Shared.Classes.Native.PostMessage(new HandleRef(this, Handle), WmInvoke, (IntPtr)iRand, IntPtr.Zero);
+                        Shared.Classes.Native.PostMessage(new HandleRef(this, Handle), WmInvoke, (IntPtr)iTicket, IntPtr.Zero);
                     }
                     else
                     {
                         // Blocks the caller until the delegate has run on the window thread.
                         // Exceptions from it are handled inside WndProc and are not rethrown here.
-                        Shared.Classes.Native.SendMessage(Handle, WmInvoke, (IntPtr)iRand, IntPtr.Zero);
+                        Shared.Classes.Native.SendMessage(Handle, WmInvoke, (IntPtr)iTicket, IntPtr.Zero);
                     }
                 }
             }
