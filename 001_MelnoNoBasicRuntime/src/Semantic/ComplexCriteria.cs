@@ -7,8 +7,8 @@ namespace MelnoNo.BasicRuntime.Semantic
 	/// </summary>
 	public class ComplexCriteria : QueryCriteria
 	{
-		private Object _s1;
-		private Object _s2;
+		private Object _operand1;
+		private Object _operand2;
 
 		/// <summary>
 		/// Sets the first operand using a simple criteria
@@ -16,7 +16,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <param name="op">simple criteria</param>
 		public void SetOperand1(SimpleCriteria op)
 		{
-			_s1 = op;
+			_operand1 = op;
 		}
 
 		/// <summary>
@@ -25,7 +25,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <param name="op">complex criteria</param>
 		public void SetOperand1(ComplexCriteria op)
 		{
-			_s1 = op;
+			_operand1 = op;
 		}
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <param name="op">simple criteria</param>
 		public void SetOperand2(SimpleCriteria op)
 		{
-			_s2 = op;
+			_operand2 = op;
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <param name="op">complex criteria</param>
 		public void SetOperand2(ComplexCriteria op)
 		{
-			_s2 = op;
+			_operand2 = op;
 		}
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <returns>first operand</returns>
 		public T GetOperand1<T>()
 		{
-			return (T)_s1;
+			return (T)_operand1;
 		}
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <returns>second operand</returns>
 		public T GetOperand2<T>()
 		{
-			return (T)_s2;
+			return (T)_operand2;
 		}
 
 		/// <summary>
@@ -72,7 +72,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <returns></returns>
 		internal bool IsFirstSimple()
 		{
-			return _s1 is SimpleCriteria;
+			return _operand1 is SimpleCriteria;
 		}
 
 		/// <summary>
@@ -81,7 +81,7 @@ namespace MelnoNo.BasicRuntime.Semantic
 		/// <returns></returns>
 		internal bool IsSecondSimple()
 		{
-			return _s2 is SimpleCriteria;
+			return _operand2 is SimpleCriteria;
 		}
 
 		/// <summary>
