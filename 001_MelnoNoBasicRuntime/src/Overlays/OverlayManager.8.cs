@@ -425,7 +425,7 @@ namespace MelnoNo.BasicRuntime.Overlays
             // Taken from the static default, so changing OverlayManager.DefaultStyle changes every
             // parameter object created after that.
             Style = OverlayManager.DefaultStyle;
-            LineWidth = 0.1f;
+            LineWidth = OverlayManager.DefaultLineWidth;
             FillColor = Color.Wheat;
             BorderColor = Color.Black;
         }
