@@ -1544,16 +1544,14 @@ namespace MelnoNo.BasicRuntime.CCF
             {
                 BuildingId bi = (BuildingId)oId;
                 SegmentTriangleId x = bi.ParentId;
-                string s = ((int)x.Type) + "|" + x.Index + "|" + x.Variant + "|" + (positionOverwrite != null ? positionOverwrite.Geo : x.Position.Geo) + "|" + x.Url.Url +
+                return ((int)x.Type) + "|" + x.Index + "|" + x.Variant + "|" + (positionOverwrite != null ? positionOverwrite.Geo : x.Position.Geo) + "|" + x.Url.Url +
                     "|" + x.ParentSegmentIndex;
-                return s;
             }
             else if (oId.Type == ObjectIdType.BuildingTriangle)
             {
 
                 SegmentTriangleId x = (SegmentTriangleId)oId;
-                string s = ((int)oId.Type) + "|" + x.Index + "|" + x.Variant + "|" + (positionOverwrite != null ? positionOverwrite.Geo : x.Position.Geo) + "|" + x.Url.Url + "|" + x.ParentSegmentIndex;
-                return s;
+                return ((int)oId.Type) + "|" + x.Index + "|" + x.Variant + "|" + (positionOverwrite != null ? positionOverwrite.Geo : x.Position.Geo) + "|" + x.Url.Url + "|" + x.ParentSegmentIndex;
             }
             else if (oId.Type == ObjectIdType.Overlay)
             {
