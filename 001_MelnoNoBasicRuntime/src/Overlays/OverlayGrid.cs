@@ -159,8 +159,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 		public bool HasLazy()
 		{
 			Dictionary<object, LazyParam> lazy = this._LazysUnloaded;
-			bool hasLazy = (lazy != null && lazy.Count > 0);
-			return hasLazy;
+			return lazy != null && lazy.Count > 0;
 		}
 
 		public void LoadLazy()
