@@ -696,9 +696,9 @@ namespace MelnoNo.BasicRuntime.Panorama
                             
                             #region Metadaten aus der *.PanoramaMetaData-Datei laden (1.3)
                             this._SphereType = (SphereType)reader.ReadInt32();
-                            this.OriginalWidth = (int)reader.ReadInt32();
-                            this.TileSize = (int)reader.ReadInt32();
-                            this.ZoomLevels = (int)reader.ReadInt32();
+                            this.OriginalWidth = reader.ReadInt32();
+                            this.TileSize = reader.ReadInt32();
+                            this.ZoomLevels = reader.ReadInt32();
                             this.SRID = reader.ReadInt32();
                             this.CameraHeightAboveGround = reader.ReadSingle();
                             this.TrajectoryLength = reader.ReadSingle();
@@ -751,9 +751,9 @@ namespace MelnoNo.BasicRuntime.Panorama
                             #region Metadaten aus der *.PanoramaMetaData-Datei laden (1.4)
                             
                             this._SphereType = (SphereType)reader.ReadInt32();
-                            this.OriginalWidth = (int)reader.ReadInt32();
-                            this.TileSize = (int)reader.ReadInt32();
-                            this.ZoomLevels = (int)reader.ReadInt32();
+                            this.OriginalWidth = reader.ReadInt32();
+                            this.TileSize = reader.ReadInt32();
+                            this.ZoomLevels = reader.ReadInt32();
                             this.SRID = reader.ReadInt32();
                             this.CameraHeightAboveGround = reader.ReadSingle();
                             this.TrajectoryLength = reader.ReadSingle();
