@@ -437,11 +437,11 @@ namespace MelnoNo.BasicRuntime.Streaming
                 arrData = new byte[ms.Length];
                 ms.Position = 0;
                 System.Array.Copy(ms.GetBuffer(), 0, arrData, 0, arrData.Length);
-                iRead = (int)arrData.Length;
-                iAt = (int)arrData.Length;
+                iRead = arrData.Length;
+                iAt = arrData.Length;
                 // The whole body was read, so the reported extent is reset to cover it from 0.
                 iFrom = 0;
-                iTo = (int)arrData.Length;
+                iTo = arrData.Length;
               }
             }
           }
