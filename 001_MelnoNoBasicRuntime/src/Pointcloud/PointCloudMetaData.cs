@@ -524,7 +524,7 @@ namespace MelnoNo.BasicRuntime.Pointcloud
             }
             // This slot is always zero, so a 1.2 reader skips it without expecting any description
             // bytes after it.
-            w.Write((int)0);
+            w.Write(0);
 
             w.Write(OriginX);
             w.Write(OriginY);
@@ -580,7 +580,7 @@ namespace MelnoNo.BasicRuntime.Pointcloud
                     throw new Exception("Can not save as pointcloud.metadata version 1.3");
                 }
             }
-            w.Write((int)0);
+            w.Write(0);
 
             w.Write(OriginX);
             w.Write(OriginY);
