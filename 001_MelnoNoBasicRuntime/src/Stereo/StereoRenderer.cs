@@ -138,7 +138,7 @@ namespace MelnoNo.BasicRuntime.Stereo
         }
         catch (Exception exc)
         {
-          log4net.LogManager.GetLogger(GetType()).Warn((string)null, exc);
+          log4net.LogManager.GetLogger(GetType()).Warn(null, exc);
         }
 
         try
@@ -151,7 +151,7 @@ namespace MelnoNo.BasicRuntime.Stereo
         }
         catch (Exception exc)
         {
-          log4net.LogManager.GetLogger(GetType()).Warn((string)null, exc);
+          log4net.LogManager.GetLogger(GetType()).Warn(null, exc);
         }
         
         try
@@ -164,7 +164,7 @@ namespace MelnoNo.BasicRuntime.Stereo
         }
         catch (Exception exc)
         {
-          log4net.LogManager.GetLogger(GetType()).Warn((string)null, exc);
+          log4net.LogManager.GetLogger(GetType()).Warn(null, exc);
         }
 
       }
