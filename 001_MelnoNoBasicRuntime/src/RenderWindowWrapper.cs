@@ -19,8 +19,8 @@ namespace MelnoNo.BasicRuntime
         private const int WmSize = 5;
         private const int WmTimer = 275;
         private const int WmUser = 1024;
-        private const int WmInit = (int)(WmUser + 1);
-        private const int WmInvoke = (int)(WmUser + 2);
+        private const int WmInit = WmUser + 1;
+        private const int WmInvoke = WmUser + 2;
         private const int WmMouseMove = 512;
         private const int PmRemove = 1;
 
