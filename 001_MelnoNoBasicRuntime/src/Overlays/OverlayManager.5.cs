@@ -63,7 +63,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 				OverlayMaterial fillMaterial = new OverlayMaterial();
 				// Alpha is taken from the byte channel and scaled to 0..1. Example: A = 128 gives
 				// about 0.502.
-				fillMaterial.Alpha = ((float)colStencil.A) / ((float)255);
+				fillMaterial.Alpha = ((float)colStencil.A) / 255f;
 				fillMaterial.AmbientMaterial = colStencil;
 				fillMaterial.SpecularMaterial = colStencil;
 				fillMaterial.DiffuseMaterial = colStencil;
@@ -81,7 +81,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 				curVertexOffset = curVertexOffset + (p.PrimitiveCount * 2);
 				parts.Add(p);
 				OverlayMaterial borderMaterial = new OverlayMaterial();
-				borderMaterial.Alpha = ((float)param.BorderColor.A) / ((float)255);
+				borderMaterial.Alpha = ((float)param.BorderColor.A) / 255f;
 				borderMaterial.AmbientMaterial = param.BorderColor;
 				borderMaterial.SpecularMaterial = param.BorderColor;
 				borderMaterial.DiffuseMaterial = param.BorderColor;
@@ -96,7 +96,7 @@ namespace MelnoNo.BasicRuntime.Overlays
 					iVertices, iIndices[2] / 3, -1, new OverlayPrototype.IdxPart(buffer.Id, idxPart++), -1, null);
 				parts.Add(p);
 				OverlayMaterial wallMaterial = new OverlayMaterial();
-				wallMaterial.Alpha = ((float)colStencil.A) / ((float)255);
+				wallMaterial.Alpha = ((float)colStencil.A) / 255f;
 				wallMaterial.AmbientMaterial = colStencil;
 				wallMaterial.SpecularMaterial = colStencil;
 				wallMaterial.DiffuseMaterial = colStencil;
