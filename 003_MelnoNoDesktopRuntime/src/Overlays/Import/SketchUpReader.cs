@@ -241,7 +241,7 @@ namespace MelnoNo.DesktopRuntime.Overlays.Import
                             /*                1234567   th  12  note: prefix required: '0x'
                                              00 08 80 00 7B 31 35 2E 30 20 30 2E 30 7D -> "0x0880007B31352E3020302E307D" --> //{15.0 0.0} */
                             char[] byVersion = new char[512];
-                            int iChars = reader.Read(byVersion,0,(int)512);
+                            int iChars = reader.Read(byVersion,0,512);
                             // Scans up to the first '}' within the first 512 characters, skipping
                             // the first one. Control characters met on the way are replaced by
                             // spaces before the text is cut out. The extracted text keeps the
