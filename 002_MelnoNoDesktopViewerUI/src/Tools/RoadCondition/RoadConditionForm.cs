@@ -1405,10 +1405,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			private void OnTextSearchStreetOnTextChanged(object sender, EventArgs eventArgs)
 			{
 				TextBox from = (TextBox)sender;
-				String strstr = from.Text.ToLower();
-				if (string.IsNullOrEmpty(strstr) || strstr == strdefault.ToLower())
+				String strSearch = from.Text.ToLower();
+				if (string.IsNullOrEmpty(strSearch) || strSearch == strdefault.ToLower())
 				{
-					if (strstr == strdefault.ToLower())
+					if (strSearch == strdefault.ToLower())
 						from.ForeColor = Color.FromKnownColor(KnownColor.ControlDark);
 					return;
 				}
@@ -1419,12 +1419,12 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 				DataGridView gv = _form._gvStreets;
 				int id;
-				int cellIdx = Int32.TryParse(strstr, out id) ? 1 : 2;
+				int cellIdx = Int32.TryParse(strSearch, out id) ? 1 : 2;
 
 				object selected = null;
 				foreach (DataGridViewRow row in gv.Rows)
 				{
-					if (row.Cells[cellIdx].Value.ToString().ToLower().StartsWith(strstr))
+					if (row.Cells[cellIdx].Value.ToString().ToLower().StartsWith(strSearch))
 					{
 						selected = row.Tag;
 						break;
@@ -1435,7 +1435,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 				{
 					foreach (DataGridViewRow row in gv.Rows)
 					{
-						if (row.Cells[cellIdx].Value.ToString().ToLower().Contains(strstr))
+						if (row.Cells[cellIdx].Value.ToString().ToLower().Contains(strSearch))
 						{
 							selected = row.Tag;
 							break;
@@ -1461,7 +1461,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 				foreach (StreetSection section in _form._dataManager.Config._listStreetSections)
 				{
-					if (section.Section.ToLower() == strstr)
+					if (section.Section.ToLower() == strSearch)
 					{
 						_form._tab3.SelectSection(section, true);
 						selected = section;
@@ -1473,7 +1473,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 				{
 					foreach (StreetPart part in _form._dataManager.Config._dicStreetParts.Values)
 					{
-						if (part.Name.ToLower() == strstr)
+						if (part.Name.ToLower() == strSearch)
 						{
 							_form._tab4.SelectPart(part, true);
 							break;
