@@ -39,10 +39,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		internal readonly Highlighter _highlighter;
 		private readonly ForwardingToolKeyboardListener _keyboardListener;
 		private readonly ForwardingToolMouseListener _mouseListener;
-		internal readonly Tab1 _tab1;
-		internal readonly Tab2 _tab2;
-		internal readonly Tab3 _tab3;
-		internal readonly Tab4 _tab4;
+		internal readonly LoginTab _tab1;
+		internal readonly StreetsTab _tab2;
+		internal readonly SectionsTab _tab3;
+		internal readonly PartsTab _tab4;
 
 		private ModelViewControlForm _ctrlForm;
 		internal ICityViewer _PointcloudService;
@@ -123,10 +123,10 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 			_iCityViewer = new ICityViewerImpl(ctrlCityViewer);
 			_settings = new RoadConditionSettings(GetType().FullName);
-			_tab1 = new Tab1(this, _tabPage1);
-			_tab2 = new Tab2(this, _tabPage2);
-			_tab3 = new Tab3(this, _tabPage3);
-			_tab4 = new Tab4(this, _tabPage4);
+			_tab1 = new LoginTab(this, _tabPage1);
+			_tab2 = new StreetsTab(this, _tabPage2);
+			_tab3 = new SectionsTab(this, _tabPage3);
+			_tab4 = new PartsTab(this, _tabPage4);
 			_highlighter = new Highlighter(this);
 			_dataManager = new RoadConditionDataManager(_iCityViewer);
 			_dataManagerControl = new RoadConditionDataManagerGridViewControl(_gvStreets, _dataManager);
@@ -1332,9 +1332,9 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		#endregion
 		#endregion
 
-		#region HELPER CLASS Tab1
+		#region HELPER CLASS LoginTab
 
-		internal class Tab1
+		internal class LoginTab
 		{
 			private const string strdefault = "Suche...";
 			private readonly RoadConditionForm _form;
@@ -1342,7 +1342,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			private bool _bChanginTextBox, _bLoggedIn;
 			private DateTime _dateSessionStart;
 
-			public Tab1(RoadConditionForm form, TabPage tab)
+			public LoginTab(RoadConditionForm form, TabPage tab)
 			{
 				_form = form;
 				_tab = tab;
@@ -1689,14 +1689,14 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		}
 		#endregion
 
-		#region HELPER CLASS Tab2
+		#region HELPER CLASS StreetsTab
 
-		internal class Tab2
+		internal class StreetsTab
 		{
 			public readonly RoadConditionForm _form;
 			public readonly TabPage _tab;
 			
-			public Tab2(RoadConditionForm form, TabPage tab)
+			public StreetsTab(RoadConditionForm form, TabPage tab)
 			{
 				_form = form;
 				_tab = tab;
@@ -1839,16 +1839,16 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		}
 		#endregion
 
-		#region HELPER CLASS Tab3
+		#region HELPER CLASS SectionsTab
 
-		internal class Tab3
+		internal class SectionsTab
 		{
 			public readonly RoadConditionForm _form;
 			public readonly TabPage _tab;
 
 			public Street CurrentStreet { get; private set; }
 
-			public Tab3(RoadConditionForm form, TabPage tab)
+			public SectionsTab(RoadConditionForm form, TabPage tab)
 			{
 				_form = form;
 				_tab = tab;
@@ -2022,14 +2022,14 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 
 		#endregion
 
-		#region HELPER CLASS Tab4
+		#region HELPER CLASS PartsTab
 
-		internal class Tab4
+		internal class PartsTab
 		{
 			public readonly RoadConditionForm _form;
 			public readonly TabPage _tab;
 
-			public Tab4(RoadConditionForm form, TabPage tab)
+			public PartsTab(RoadConditionForm form, TabPage tab)
 			{
 				_form = form;
 				_tab = tab;
