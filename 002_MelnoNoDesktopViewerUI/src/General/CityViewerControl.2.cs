@@ -286,7 +286,7 @@ namespace MelnoNo.DesktopViewer.UI.General
                 _timerDelayedRender.Enabled = true;
                 // The handler is attached only when the timer is started here and detached again
                 // when the count runs out, so it is never subscribed twice.
-                _timerDelayedRender.Tag = 6; // do six iterations
+                _timerDelayedRender.Tag = DelayRenderCount; // do six iterations
             }
         }
 
