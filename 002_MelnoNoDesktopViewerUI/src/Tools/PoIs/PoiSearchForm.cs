@@ -395,8 +395,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.PoIs
             string sName = (bName || result.Location == null) ? result.Name : new NetTopologySuite.Geometries.Point((double)result.Location.Geo.X, (double)result.Location.Geo.Y, (double)result.Location.Geo.Z).ToString();
             // A PoI with category "Shops" and name "Mall" gives the key "Shops|Mall"; with an
             // empty category the key is just the name or point text.
-            string text = !string.IsNullOrEmpty(result.Category) ? (result.Category + "|" + sName) : sName;
-            return text;
+            return !string.IsNullOrEmpty(result.Category) ? (result.Category + "|" + sName) : sName;
         }
 
 

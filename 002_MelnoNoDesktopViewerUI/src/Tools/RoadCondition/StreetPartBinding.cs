@@ -266,8 +266,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         {
             get
             {
-                string s = _part.Condition.ZWAUN.ToString(CultureInfo.InvariantCulture);
-                return s;
+                return _part.Condition.ZWAUN.ToString(CultureInfo.InvariantCulture);
             }
             set
             {
@@ -337,8 +336,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         {
             get
             {
-                string s = _part.Condition.ZWOBS.ToString(CultureInfo.InvariantCulture);
-                return s;
+                return _part.Condition.ZWOBS.ToString(CultureInfo.InvariantCulture);
             }
             set
             {
@@ -355,8 +353,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
         {
             get
             {
-                string s = _part.UserComment;
-                return s;
+                return _part.UserComment;
             }
             set
             {
