@@ -137,7 +137,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 			{
 				if(_radioRelativeCameraHeight.Checked == true)
 				{
-					float fRelHeight = (float)(float)_udShapeHeightRelative.Value;
+					float fRelHeight = (float)_udShapeHeightRelative.Value;
 					Shared.Classes.ExtensionMethods.SetValueSafe(_udShapeHeightFixed, (decimal)(oldHeight + fRelHeight));
 					_dataManager.StreetHeight = oldHeight + fRelHeight;
 				}
@@ -380,7 +380,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		private void OnFormSpeedValueChanged(object sender, EventArgs e)
 		{
 			if(_PanoramaService.ArePanoramaPicturesLoaded == false || _bUpdatingUI == true) return;
-			_FlightManager.CameraSpeed = (float)(float)_udSpeed.Value;
+			_FlightManager.CameraSpeed = (float)_udSpeed.Value;
 		}
 
 		private void OnFormShapeOffsetValueChanged(object sender, EventArgs e)
@@ -414,11 +414,11 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			if(_radioFixedHeight.Checked == true)
 			{
-				_dataManager.StreetHeight = (float)(float)_udShapeHeightFixed.Value;
+				_dataManager.StreetHeight = (float)_udShapeHeightFixed.Value;
 			}
 			else if(_radioRelativeCameraHeight.Checked == true)
 			{
-				float fRelHeight = (float)(float)_udShapeHeightRelative.Value;
+				float fRelHeight = (float)_udShapeHeightRelative.Value;
 
 				float fCamHeight = _ctrlViewer.Runtime.Camera.Position.ModelY;
 
@@ -436,8 +436,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		private void OnFormZoomValueChanged(object sender, EventArgs e)
 		{
 			if(_PanoramaService.ArePanoramaPicturesLoaded == false || _bUpdatingUI == true) return;
-			_fOrthoWidth = (float)(float)_udZoomWidth.Value;
-			_fOrthoHeight = (float)(float)_udZoomHeight.Value;
+			_fOrthoWidth = (float)_udZoomWidth.Value;
+			_fOrthoHeight = (float)_udZoomHeight.Value;
 
 			// The ratio compares metres per pixel horizontally and vertically, not the window
 			// shape. Example: 10 m over 800 px against 10 m over 500 px gives 0.625, shown as
@@ -464,7 +464,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			if(_PointCloudService.IsPointcloudLoaded == false || _bUpdatingUI == true) return;
 
-			_fFarplane = (float)(float)_udDistance.Value;
+			_fFarplane = (float)_udDistance.Value;
 			UpdateMatrices();
 		}
 
@@ -472,8 +472,8 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			if(_PanoramaService.ArePanoramaPicturesLoaded == false || _bUpdatingUI == true) return;
 
-			_OffsetUp = (float)(float)_udUpOffset.Value;
-			_OffsetRight = (float)(float)_udRightOffset.Value;
+			_OffsetUp = (float)_udUpOffset.Value;
+			_OffsetRight = (float)_udRightOffset.Value;
 			// The down and left boxes are disabled mirrors of up and right.
 			Shared.Classes.ExtensionMethods.SetValueSafe(_udDownOffset, (-_udUpOffset.Value));
 			Shared.Classes.ExtensionMethods.SetValueSafe(_udLeftOffset, (-_udRightOffset.Value));
@@ -490,7 +490,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			if(_PanoramaService.ArePanoramaPicturesLoaded == false || _bUpdatingUI == true) return;
 
-			_fTilt = (float)(float)_udTilt.Value;
+			_fTilt = (float)_udTilt.Value;
 			UpdateViewMatrix();
 		}
 
@@ -836,7 +836,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		/// </summary>
 		private void UpdateWayPointsAndPlay()
 		{
-			_FlightManager.CameraSpeed = (float)(float)_udSpeed.Value;
+			_FlightManager.CameraSpeed = (float)_udSpeed.Value;
 
 			List<Location> wayPoints = new List<Location>(_PanoramaService.TotalPanoramaCount);
 			int iStart = 0, iEnd = _PanoramaService.Images.Count;
@@ -956,7 +956,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 		{
 			int iLinesHorizontal = (int)_udHorizontal.Value;
 			int iLinesVertical = (int)_udVertical.Value;
-			float fDegRotate = SlimMath.MathHelper.DegreesToRadians((float)(float)_udRotate.Value);
+			float fDegRotate = SlimMath.MathHelper.DegreesToRadians((float)_udRotate.Value);
 
 			if((iLinesHorizontal == 0 && iLinesVertical == 0) || IsInOrthoMode() == false)
 			{
@@ -1404,7 +1404,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.RoadCondition
 						decimal dvNextTilt = (decimal)_fTilt - (dY / 10000m);
 						dvNextTilt = Math.Max(_udTilt.Minimum, dvNextTilt);
 						dvNextTilt = Math.Min(_udTilt.Maximum, dvNextTilt);
-						_fTilt = (float)(float)dvNextTilt;
+						_fTilt = (float)dvNextTilt;
 
 						UpdateUI();
 						UpdateViewMatrix();
