@@ -1119,7 +1119,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Object
                     // Each saved entry is "check;expand;group;id;box;location". Anything that does
                     // not split into exactly six fields is skipped, so an id, box or location
                     // containing ';' drops the whole entry.
-                    string[] strSplit = strSetting.Split((char)';');
+                    string[] strSplit = strSetting.Split(';');
 
                     if (strSplit.Length != 6) continue;
 

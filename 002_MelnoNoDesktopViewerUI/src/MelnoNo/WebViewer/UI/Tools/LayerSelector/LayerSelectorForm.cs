@@ -2105,7 +2105,7 @@ namespace MelnoNo.WebViewer.UI.Tools.LayerSelector
 				}
 				else
 				{
-					i.Fkt = (int)(-1);
+					i.Fkt = -1;
 				}
 				i.Checked = n.Checked;
 				foreach (IntelligentTreeNode c in n.Nodes)
@@ -2118,7 +2118,7 @@ namespace MelnoNo.WebViewer.UI.Tools.LayerSelector
 			private static object GetTag(GroupNodeInfo i)
 			{
 				// -1 restores a node with no tag.
-				if (i.Fkt == (int)(-1))
+				if (i.Fkt == -1)
 				{
 					return null;
 				}
