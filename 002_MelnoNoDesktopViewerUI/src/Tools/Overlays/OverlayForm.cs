@@ -257,7 +257,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Overlays
         {
             if (InvokeRequired)
             {
-                this.BeginInvoke(new System.EventHandler(this.RuntimeOnOverlayLoadingFinished), (object)sender, (object)eventArgs);
+                this.BeginInvoke(new System.EventHandler(this.RuntimeOnOverlayLoadingFinished), sender, eventArgs);
             }
             else
             {
@@ -274,7 +274,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.Overlays
             if (eventArgs.Value.HasValue && eventArgs.Value.Value)
             {
                 if (InvokeRequired)
-                    this.BeginInvoke(new EventHandler<EventArgs<bool?>>(this.RuntimeOnOverlayLoadingStarted), (object)sender, (object)eventArgs);
+                    this.BeginInvoke(new EventHandler<EventArgs<bool?>>(this.RuntimeOnOverlayLoadingStarted), sender, eventArgs);
                 else
                     this.ShowProgressBar(true, true);
             }

@@ -1014,7 +1014,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                 {
                     // Items are compared by reference. Changing SelectedIndex fires
                     // OnSelectedDataLayerChanged, which loads that layer's records.
-                    if (lItem == (object)l)
+                    if (lItem == l)
                     {
                         if (this._tscomboLayer.SelectedIndex == iIndex)
                         {
@@ -1213,7 +1213,7 @@ namespace MelnoNo.DesktopViewer.UI.Tools.VectorData
                 DataTable dt;
                 if (this._dataManager.GetDataTable(l, out dt))
                 {
-                    this._gvData.DataSource = (object)dt;
+                    this._gvData.DataSource = dt;
                     // The last data column fills the remaining width.
                     this._gvData.Columns[this._gvData.Columns.Count - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 }
