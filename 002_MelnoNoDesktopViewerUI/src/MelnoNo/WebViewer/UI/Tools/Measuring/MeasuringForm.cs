@@ -485,7 +485,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
 
             // The tolerance is shown as plus or minus half the step. For example, 0.1 becomes
             // 0.05, printed as "(+- 5cm)". A step of 2 becomes 1, printed as "(+- 1m)".
-            precision /= (decimal)2;
+            precision /= 2m;
 
             string zusatz = null;
             if (bWithPrecisionAppendix)
@@ -494,9 +494,9 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                 {
                     // Half-steps under one metre are printed in centimetres; G29 drops trailing
                     // zeros, so 0.05 * 100 prints as 5, not 5.00.
-                    if (precision < (decimal)1)
+                    if (precision < 1m)
                     {
-                        zusatz = "\t (+- " + ((precision * (decimal)100).ToString("G29")) + "cm)";
+                        zusatz = "\t (+- " + ((precision * 100m).ToString("G29")) + "cm)";
                     }
                     else
                     {
@@ -518,16 +518,16 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
         /// <param name="precision"></param>
         private static string RoundString(decimal d, int decimals, decimal precision, bool bWithPrecisionAppendix)
         {
-            precision /= (decimal)2;
+            precision /= 2m;
 
             string zusatz = null;
             if (bWithPrecisionAppendix)
             {
                 if (bWithPrecisionAppendix && d != 0)
                 {
-                    if (precision < (decimal)1)
+                    if (precision < 1m)
                     {
-                        zusatz = "\t (+- " + ((precision * (decimal)100).ToString("G29")) + "cm)";
+                        zusatz = "\t (+- " + ((precision * 100m).ToString("G29")) + "cm)";
                     }
                     else
                     {
@@ -550,7 +550,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
             try
             {
                 decimal d2 = d;
-                decimal p = precision / (decimal)2;
+                decimal p = precision / 2m;
                 int exp = 1;
 
                 // Scales until the half-step is at least 10 whole units, so integer arithmetic can
@@ -626,7 +626,7 @@ namespace MelnoNo.WebViewer.UI.Tools.Measuring
                         {
                             dezi = 1;
                         }
-                        else if (precision >= ((decimal)1 / (decimal)10))
+                        else if (precision >= (1m / 10m))
                         {
                             dezi = 2;
                         }
