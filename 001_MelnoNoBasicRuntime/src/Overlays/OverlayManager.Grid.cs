@@ -81,9 +81,6 @@ namespace MelnoNo.BasicRuntime.Overlays
 
         private void BuildBuffersFromLines(IEnumerable<ILineString> strings, Color color, SimpleFeatureStyle style, float fWidth, bool bSetToGround, out VertexBuffer vb, out IndexBuffer ib, out int iVertices, out int iIndices, ref Vector3double vecOuterOffset, out PrimitiveType pt, out int iPrimitives)
         {
-            // A CenterWidthLine segment emits two quads (8 vertices), any other style emits 4
-            // vertices per segment, so each segment's indices start after the previous segment's vertices.
-            int iOffsetPerSegment = (style & SimpleFeatureStyle.CenterWidthLine) != 0 ? 8 : 4;
             int iVerticesPerSegment = (style & SimpleFeatureStyle.CenterWidthLine) != 0 ? 4 : 2;
 
             ArrayList alIndices = new ArrayList();

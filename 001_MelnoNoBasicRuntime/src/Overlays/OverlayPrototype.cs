@@ -914,7 +914,6 @@ namespace MelnoNo.BasicRuntime.Overlays {
             }
             float fNearestDistance = float.MaxValue;
             float fDistanceTmp = float.MaxValue;
-            int iCount = 0;
             // The buffer key is taken from each Parts entry, so the lookup does not depend on how
             // many parts were rendered.
             foreach (var pairParts in Parts) {
@@ -938,7 +937,6 @@ namespace MelnoNo.BasicRuntime.Overlays {
 
                 foreach (var part2 in part) {
                     if (ov.RenderThisPart(part2)) {
-                        iCount++;
                         IntersectInformation infoPart;
                         if (part2.Collision(rayTransformed, out infoPart)
                             && (fNearestDistance > infoPart.Distance)) {
