@@ -315,7 +315,6 @@ namespace MelnoNo.BasicRuntime.Streaming
                 _Queue.Dispose();
                 _Queue = null;
             }
-            ClosePriorityCalcThread();
 
             if (_cacheManager != null)
                 _cacheManager.Dispose();
