@@ -1679,11 +1679,7 @@ namespace MelnoNo.BasicRuntime.Panorama
 		private void CreatePanoramaSphere(string pathTestPicture)
 		{
 			// Akquiriere das Lock zu Beginn und gebe das Lock am Ende dieser Methode wieder frei.
-			object panoramaSphereLock = this._sphereLock;
-			if (panoramaSphereLock != null)
-			{
-				Monitor.Enter(panoramaSphereLock);
-			}
+			Monitor.Enter(this._sphereLock);
 
 			try
 			{
@@ -1788,10 +1784,7 @@ namespace MelnoNo.BasicRuntime.Panorama
 			}
 			finally
 			{
-				if (panoramaSphereLock != null)
-				{
-					Monitor.Exit(panoramaSphereLock);
-				}
+				Monitor.Exit(this._sphereLock);
 			}
 		}
 		
