@@ -405,18 +405,13 @@ namespace MelnoNo.DesktopRuntime.Services
                 System.Drawing.Imaging.BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, _writer.RequiredPixelFormat);
                 switch (_bmCurrent) { 
                     case BlendMode.IntroBlend:
-                        // Row by row, as rows may be padded; the blend bitmap must have the same
-                        // size and pixel format; it has been scaled to the video size for that.
-                        for (int y = 0; y < bmp.Height; y++)
-                        {
-                            ApplyAlphaBlend(new IntPtr(_bdBlendBitmap.Scan0.ToInt64() + (long)y * _bdBlendBitmap.Stride), new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), bmp.Width, fFactor);
-                        }
+                        // The pixel count is taken from the rendered frame, so the blend bitmap
+                        // must have the same size and pixel format; it has been scaled to the
+                        // video size for that.
+                        ApplyAlphaBlend(_bdBlendBitmap, bmpData, bmp.Width, bmp.Height, fFactor);
                         break;
                     case BlendMode.ExtroBlend:
-                        for (int y = 0; y < bmp.Height; y++)
-                        {
-                            ApplyAlphaBlend(new IntPtr(_bdBlendBitmap.Scan0.ToInt64() + (long)y * _bdBlendBitmap.Stride), new IntPtr(bmpData.Scan0.ToInt64() + (long)y * bmpData.Stride), bmp.Width, 1.0f - fFactor);
-                        }
+                        ApplyAlphaBlend(_bdBlendBitmap, bmpData, bmp.Width, bmp.Height, 1.0f - fFactor);
                         break;
                 }
                 bmp.UnlockBits(bmpData);
@@ -593,19 +588,22 @@ namespace MelnoNo.DesktopRuntime.Services
         #region Blending
 
         /// <summary>
-        /// Assumes 3 bytes per pixel, tightly packed within a row: src * fFactor + dest * (1 - fFactor) per
-        /// channel, written back into dest. Factor 0.25 with src 200 and dest 40 gives 80.
+        /// Assumes 3 bytes per pixel, each row a stride after the last (rows may be padded):
+        /// src * fFactor + dest * (1 - fFactor) per channel, written back into dest. Factor 0.25
+        /// with src 200 and dest 40 gives 80.
         /// </summary>
-        private static unsafe void ApplyAlphaBlend(IntPtr ptrSrc, IntPtr ptrDest, int iNumPixels, float fFactor) {
-            byte* pixelSrc = (byte*)ptrSrc.ToPointer();
-            byte* pixelDest = (byte*)ptrDest.ToPointer();
-            for (int i = 0; i < iNumPixels; i++) {
-                float val = (pixelSrc[i * 3 + 0] * fFactor + pixelDest[i * 3 + 0] * (1.0f - fFactor));
-                pixelDest[i * 3 + 0] = Convert.ToByte(val);
-                val = (pixelSrc[i * 3 + 1] * fFactor + pixelDest[i * 3 + 1] * (1.0f - fFactor));
-                pixelDest[i * 3 + 1] = Convert.ToByte(val);
-                val = (pixelSrc[i * 3 + 2] * fFactor + pixelDest[i * 3 + 2] * (1.0f - fFactor));
-                pixelDest[i * 3 + 2] = Convert.ToByte(val);
+        private static unsafe void ApplyAlphaBlend(System.Drawing.Imaging.BitmapData bdSrc, System.Drawing.Imaging.BitmapData bdDest, int iWidth, int iHeight, float fFactor) {
+            for (int y = 0; y < iHeight; y++) {
+                byte* pixelSrc = (byte*)bdSrc.Scan0.ToPointer() + (long)y * bdSrc.Stride;
+                byte* pixelDest = (byte*)bdDest.Scan0.ToPointer() + (long)y * bdDest.Stride;
+                for (int i = 0; i < iWidth; i++) {
+                    float val = (pixelSrc[i * 3 + 0] * fFactor + pixelDest[i * 3 + 0] * (1.0f - fFactor));
+                    pixelDest[i * 3 + 0] = Convert.ToByte(val);
+                    val = (pixelSrc[i * 3 + 1] * fFactor + pixelDest[i * 3 + 1] * (1.0f - fFactor));
+                    pixelDest[i * 3 + 1] = Convert.ToByte(val);
+                    val = (pixelSrc[i * 3 + 2] * fFactor + pixelDest[i * 3 + 2] * (1.0f - fFactor));
+                    pixelDest[i * 3 + 2] = Convert.ToByte(val);
+                }
             }
         }
 
