@@ -191,14 +191,7 @@ namespace MelnoNo.DesktopRuntime
                     {
                         ILog logger = LogManager.GetLogger(GetType());
                         logger.Warn(null, exp);
-                        if ((_iSaveHeight != _presentParams.BackBufferHeight) || (_iSaveWidth != _presentParams.BackBufferWidth))
-                        {
-                            ResetDevice();
-                        }
-                        else
-                        {
-                            StartRenderThread(true);
-                        }
+                        RestoreScreenSizeOrRendering();
                     }
                 }
             }
@@ -230,8 +223,17 @@ namespace MelnoNo.DesktopRuntime
                 _targetScreenshot = null;
             }
 
-            // If the size was changed for recording, ResetDevice restores it. Otherwise only the
-            // stopped render thread has to be restarted.
+            RestoreScreenSizeOrRendering();
+
+            Render();
+        }
+
+        /// <summary>
+        /// If the size was changed for recording, ResetDevice restores it. Otherwise only the
+        /// stopped render thread has to be restarted.
+        /// </summary>
+        private void RestoreScreenSizeOrRendering()
+        {
             if ((_iSaveHeight != _presentParams.BackBufferHeight) || (_iSaveWidth != _presentParams.BackBufferWidth))
             {
                 ResetDevice();
@@ -240,8 +242,6 @@ namespace MelnoNo.DesktopRuntime
             {
                 StartRenderThread(true);
             }
-
-            Render();
         }
 
         /// <summary>
