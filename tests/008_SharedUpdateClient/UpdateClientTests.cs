@@ -66,6 +66,13 @@ namespace Tests.SharedUpdateClient
             server.Stop();
         }
 
+        [Fact]
+        public void InitializeKeepsTheMultiArchitectureMode()
+        {
+            global::Shared.UpdateClient.Client.UpdateClient.Initialize("CityViewer", "1.0.0", 100, null, true, false, true, true);
+            Assert.True(Ui.Get<bool>(typeof(global::Shared.UpdateClient.Client.UpdateClient), "_bMultiArchitectureMode"));
+        }
+
         private static IEnumerable<Control> Descendants(Control control)
         {
             foreach (Control child in control.Controls)

@@ -133,9 +133,9 @@ namespace Shared.UpdateClient.Client
             UpdateMessage.ProductVersion = strVersion;
             _ctrlParent = ctrlParent;
             _bWebViewerMode = bWebViewerMode;
-            _bMultiArchitectureMode = bMultiArchitectureMode;
             _bManualSetupRequired = bManualSetupRequired;
             InitSettings(bAutomaticUpdateDefaultValue);
+            _bMultiArchitectureMode = bMultiArchitectureMode;
             if (_Settings.AutomaticUpdate && !bForceNoCheck)
             {
                 CheckUpdates(false, listener ?? new UpdateListener());
