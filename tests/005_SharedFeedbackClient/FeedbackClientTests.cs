@@ -15,10 +15,10 @@ namespace Tests.SharedFeedbackClient
     public class FeedbackClientTests
     {
         /// <summary>Opens the dev form with its server field pointing at a replacement feedback server and fills it in.</summary>
-        private static FeedbackForm OpenDevForm(FeedbackServer server, string strMail, string strTagline)
+        private static FeedbackForm OpenDevForm(FeedbackServer server, string strMail, string strTagline, int iBuild = 1000)
         {
             ProxySettings.SettingsFilename = Path.Combine(Ui.NewFolder(), "ProxySettings.xml");
-            var form = new FeedbackForm("CityViewer", "1.0.0", 1000, true, true);
+            var form = new FeedbackForm("CityViewer", "1.0.0", iBuild, true, true);
             form.Show();
             Ui.Get<TextEdit>(form, "_textServer").Text = "http://127.0.0.1:" + server.Port + "/Services/FeedbackService.ashx?action=submit";
             Ui.Get<TextEdit>(form, "m_txtName").Text = "Erika Tester";
@@ -69,6 +69,22 @@ namespace Tests.SharedFeedbackClient
                 Assert.Equal(Ui.Res(typeof(FeedbackForm), "strTransmissionOk"), Assert.IsType<TemplateMessageBox>(Assert.Single(watcher.Seen)).Text);
             }
             server.Stop();
+        }
+
+        [Fact]
+        public void SendWithABuildAboveTheMessageRangeShowsTheTransmissionError()
+        {
+            string strFolder = Ui.NewFolder();
+            var server = new FeedbackServer(0, strFolder);
+            server.Start();
+            using (FeedbackForm form = OpenDevForm(server, "erika@mail.example.org", "Viewer hangs", 40000))
+            using (var watcher = new Ui.DialogWatcher())
+            {
+                Ui.Get<SimpleButton>(form, "m_btnSend").PerformClick();
+                Assert.Equal(Ui.Res(typeof(FeedbackForm), "strTransmissionError"), Assert.IsType<TemplateMessageBox>(Assert.Single(watcher.Seen)).Text);
+            }
+            server.Stop();
+            Assert.Empty(Directory.GetFiles(strFolder));
         }
 
         [Theory]

@@ -187,9 +187,6 @@ namespace Shared.FeedbackClient.Forms
         // The text is wrapped in a CDATA marker before serialization; XmlSerializer still escapes
         // the content, so the receiver sees the markers as literal text and must accept that form.
         _msgFeedback.Description = "<![CDATA[" + m_txtDescription.Text + "]]>";
-        // Convert.ToInt16 throws OverflowException for builds above 32767, even though the
-        // constructor accepts any int; that throw happens before the try block.
-        _msgFeedback.ProductBuild = Convert.ToInt16(m_txtBuild.Text);
         _msgFeedback.ProductId = m_txtProduct.Text;
         _msgFeedback.ProductVersion = m_txtVersion.Text;
         _msgFeedback.SenderMail = m_txtMail.Text;
@@ -199,6 +196,10 @@ namespace Shared.FeedbackClient.Forms
 
         try
         {
+          // Convert.ToInt16 throws OverflowException for builds above 32767, even though the
+          // constructor accepts any int; the message holds the build as a short, so such a
+          // report ends in the failure message below.
+          _msgFeedback.ProductBuild = Convert.ToInt16(m_txtBuild.Text);
           WebRequest request = null;
           if (_bDevMode)
             request = ProxySettings.GetInstance().GetWebRequest(_textServer.Text);
