@@ -105,6 +105,12 @@ namespace Shared.Assembly
             SetMode(strFilename, 0x1B6); // rw-rw-rw-
         }
 
+        /// <summary>Lets only the file's owner read and write it.</summary>
+        public static void SetOwnerFilePermissions(string strFilename)
+        {
+            SetMode(strFilename, 0x180); // rw-------
+        }
+
         /// <summary>Lets every user read, write and enter the folder.</summary>
         public static void SetFullDirectoryPermissions(string strDirectory)
         {

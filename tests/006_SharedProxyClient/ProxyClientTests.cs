@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -43,6 +44,10 @@ namespace Tests.SharedProxyClient
             Assert.Equal(18099, settings.Port);
             Assert.Equal(new List<string> { "http://intranet.example/" }, settings.ExcludeList);
             Assert.Equal(new WebProxy("http://127.0.0.1:18099").Address, ((WebProxy)settings.GetWebRequest("http://www.updates.example/").Proxy).Address);
+
+            // the file holds the proxy password, so only its user may read it
+            var stat = Process.Start(new ProcessStartInfo("stat", "-c %a \"" + strFile + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.Equal("600", stat.StandardOutput.ReadToEnd().Trim());
         }
 
         [Fact]

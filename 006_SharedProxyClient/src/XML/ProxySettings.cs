@@ -442,8 +442,8 @@ private static bool IsMinimumNETVersionInstalled(int iMinMajor, int iMinMiddle, 
                     serializer.Serialize(this, strFilename);
                 }
                 // Runs after the using block, so the file is closed before its access rights
-                // change.
-                Paths.SetFullFilePermissions(strFilename);
+                // change; the file holds the proxy password, so only its user may read it.
+                Paths.SetOwnerFilePermissions(strFilename);
             }
             catch (Exception exception)
             {
