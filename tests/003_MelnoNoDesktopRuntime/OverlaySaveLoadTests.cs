@@ -80,6 +80,12 @@ namespace Tests.DesktopRuntime
                 int iParts = imported.Prototype.Parts.Values.Single().Count;
                 imported.Scaling = new Vector3(2f, 3f, 0.5f);
                 imported.Orientation = new Vector3((float)(Math.PI / 6), 0f, 0f);
+                // A bare file name saves into the current folder.
+                string strCwd = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = _dir;
+                try { svc.SaveUserCco(imported.Prototype, "bare.cco"); }
+                finally { Environment.CurrentDirectory = strCwd; }
+                Assert.True(File.Exists(Path.Combine(_dir, "bare.cco")));
                 Overlay first = SaveAndLoad(svc, imported.Prototype, Path.Combine(_dir, "first"));
                 Overlay second = SaveAndLoad(svc, first.Prototype, Path.Combine(_dir, "second"));
                 Assert.Equal(iParts, second.Prototype.Parts.Values.Single().Count);
