@@ -59,11 +59,10 @@ namespace MelnoNo.BasicRuntime.Lines
             }
             set
             {
-                // Assigned outside the lock, so Render can see the new points before the rebuild
-                // finishes.
-                _points = value;
+                // Assigned under the lock, so a rebuild running on another thread keeps its points.
                 lock (this)
                 {
+                    _points = value;
                     BuildLine();
                 }
             }
