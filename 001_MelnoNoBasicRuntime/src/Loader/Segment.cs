@@ -288,9 +288,9 @@ namespace MelnoNo.BasicRuntime.Loader
             }
         }
         /// <summary>
-        /// Lists every grid segment touched by the geometry box. Ranges are half-open and index 0
-        /// on either axis is left out. Example: corner indices (2,3) and (4,5) give x 2..3 and z
-        /// 3..4, which is 4 entries.
+        /// Lists every grid segment touched by the geometry box. Ranges include both corners and
+        /// index 0 on either axis is left out. Example: corner indices (2,3) and (4,5) give x 2..4
+        /// and z 3..5, which is 9 entries.
         /// </summary>
         private void CreateOverlappedList(BlockManager blockManager)
         {
@@ -299,13 +299,13 @@ namespace MelnoNo.BasicRuntime.Loader
                 var globalIdxRUB = blockManager.GetGlobalSegmentIdx(_GeometryBox.LeftLowerFront.Model);
                 var globalIdxRBF = blockManager.GetGlobalSegmentIdx(_GeometryBox.RightUpperBack.Model);
 
-                OverlappedSegments = new List<BlockSegmentIdx>((globalIdxRBF.X - globalIdxRUB.X) * (globalIdxRBF.Y - globalIdxRUB.Y));
+                OverlappedSegments = new List<BlockSegmentIdx>((globalIdxRBF.X - globalIdxRUB.X + 1) * (globalIdxRBF.Y - globalIdxRUB.Y + 1));
 
-                for (int x = globalIdxRUB.X; x < globalIdxRBF.X; x++)
+                for (int x = globalIdxRUB.X; x <= globalIdxRBF.X; x++)
 	            {
                     if (x == 0) // skip position zero
                         continue;
-                    for (int z = globalIdxRUB.Y; z < globalIdxRBF.Y; z++)
+                    for (int z = globalIdxRUB.Y; z <= globalIdxRBF.Y; z++)
                     {
                         if (z == 0)
                             continue;

@@ -32,6 +32,8 @@ namespace Tests.MelnoNoBasicRuntime.Model
                 Assert.Equal(4, segment.VertexCount);
                 Assert.Equal(2, segment.FaceCount);
                 Assert.Equal(new[] { SmallModelWriter.ObjectId }, segment.BuildingIDs);
+                // the square lies inside its own cell, which its box therefore overlaps
+                Assert.Equal("1_1_0_0", Assert.Single(segment.OverlappedSegments).ToString());
             }
             finally
             {
