@@ -473,7 +473,6 @@ namespace MelnoNo.BasicRuntime.Overlays
         public SimpleFeatureOverlay CreateFeatureFromWkt(string wkt, Overlay.OverlayKind kind)
         {
             SimpleFeatureOverlay wo = CreateFeatureFromWkt(wkt, Color.Orange, kind);
-            Add(wo);
             return wo;
         }
         public SimpleFeatureOverlay CreateFeatureFromGeometry(IGeometry geoms, Color color, Overlay.OverlayKind kind, SimpleFeatureStyle style, float fLineWidth)
@@ -630,10 +629,6 @@ namespace MelnoNo.BasicRuntime.Overlays
         public IList<SimpleFeatureOverlay> CreateFeaturesFromShapefile(string strPath, string strName, Overlay.OverlayKind kind)
         {
             IList<SimpleFeatureOverlay> sfo = CreateFeaturesFromShapefile(strPath, strName, Color.Orange, kind);
-            foreach (var sf in sfo)
-            {
-                Add(sf);
-            }
             return sfo;
         }
 
