@@ -95,11 +95,13 @@ namespace Tests.MelnoNoBasicRuntime
                 Assert.Same(feature, hit);
                 Assert.Equal(20f, fDist, 3);
 
-                // a line made through the two-argument WKT call is added once
+                // a line made through the two-argument WKT call is added once, and picked on its band
                 int iDynamic = model.OverlayManager.DynamicOverlayCount;
                 geo = new Shared.Classes.Location(new Vector3(50, 0, 50)).Geo;
                 var line = model.OverlayManager.CreateFeatureFromWkt(string.Format(System.Globalization.CultureInfo.InvariantCulture, "LINESTRING({0} {1},{2} {1})", geo.X - 2, geo.Y, geo.X + 2), Overlay.OverlayKind.Dynamic);
                 Assert.Equal(iDynamic + 1, model.OverlayManager.DynamicOverlayCount);
+                hit = model.BlockManager.CollisionManager.Collision(new Ray(new Vector3(50.5f, 20, 50), new Vector3(0, -1, 0)), new CollisionParam(false, false, false, false, true), out fDist);
+                Assert.Same(line, hit);
             }
             finally
             {

@@ -934,9 +934,10 @@ namespace MelnoNo.BasicRuntime.Overlays
         {
             info = new IntersectInformation {Distance = float.MaxValue
             };
-            // Only triangle types are hit-tested, so line and point parts never report a hit, even
-            // though they have triangles.
-            if (_pType == PrimitiveType.TriangleList ||
+            // Triangle types and line lists (through their pick bands) are hit-tested, so point
+            // parts never report a hit, even though they have triangles.
+            if (_pType == PrimitiveType.LineList ||
+                _pType == PrimitiveType.TriangleList ||
                 _pType == PrimitiveType.TriangleFan ||
                 _pType == PrimitiveType.TriangleStrip)
             {
