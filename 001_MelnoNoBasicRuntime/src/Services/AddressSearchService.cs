@@ -174,23 +174,26 @@ namespace MelnoNo.BasicRuntime.Services {
 			}
 		}
 		private string BuildQuery(ModelUrl url, string strStreet, string strNumber, string strCity, string strZip,
-			out List<SemanticMetadata> listMetas) {
+			out List<SemanticMetadata> listMetas, out List<object> listValues) {
 			listMetas = new List<SemanticMetadata>();
+			listValues = new List<object> { strStreet };
 			if (strStreet == null || strStreet == "") {
 				throw new Exception(Resources.strInvalidSearchParameters);
 			}
-			string strQuery = "$0 like \"" + strStreet + "\"";
+			string strQuery = "$0 like @v0";
 			if (_smdStreet.TryGetValue(url, out SemanticMetadata metaStreet)) {
 				listMetas.Add(metaStreet);
 			}
 			int iCurrIndex = 1;
 			if (!string.IsNullOrEmpty(strNumber) && _smdNumber.TryGetValue(url, out SemanticMetadata metaNumber)) {
-				strQuery += " and $" + iCurrIndex + " = \"" + strNumber + "\"";
+				strQuery += " and $" + iCurrIndex + " = @v" + iCurrIndex;
+				listValues.Add(strNumber);
 				iCurrIndex++;
 				listMetas.Add(metaNumber);
 			}
 			if (!string.IsNullOrEmpty(strCity) && _smdCity.TryGetValue(url, out SemanticMetadata metaCity)) {
-				strQuery += " and ($" + iCurrIndex + " like \"" + strCity + "\" or $" + iCurrIndex + " is null)";
+				strQuery += " and ($" + iCurrIndex + " like @v" + iCurrIndex + " or $" + iCurrIndex + " is null)";
+				listValues.Add(strCity);
 				iCurrIndex++;
 				listMetas.Add(metaCity);
 			}
@@ -199,7 +202,8 @@ namespace MelnoNo.BasicRuntime.Services {
 					strQuery += " and ($" + iCurrIndex + " = " + lZip + " or $" + iCurrIndex + " is null)";
 				}
 				else {
-					strQuery += " and ($" + iCurrIndex + " like \"" + strZip + "\" or $" + iCurrIndex + " is null)";
+					strQuery += " and ($" + iCurrIndex + " like @v" + iCurrIndex + " or $" + iCurrIndex + " is null)";
+					listValues.Add(strZip);
 				}
 				listMetas.Add(metaZip);
 			}
@@ -208,40 +212,40 @@ namespace MelnoNo.BasicRuntime.Services {
 		public void BeginSearchStreet(ModelUrl url, string strStreet, string strCity, string strZip, EventHandler<EventArgs<IList<AddressSearchResult>>> evHandler) {
 			CheckPrequisites(url);
 			lock (this) {
-				var strQuery = this.BuildQuery(url, strStreet, null, strCity, strZip, out var listMetas);
+				var strQuery = this.BuildQuery(url, strStreet, null, strCity, strZip, out var listMetas, out var listValues);
 				if (_dicQueriesByHandlers.ContainsKey(evHandler)) {
 					int iExistingQuery = _dicQueriesByHandlers[evHandler];
 					_dicQueriesByHandlers.Remove(evHandler);
 					_dicHandlersByQueries.Remove(iExistingQuery);
 				}
-				int iCurrQueryId = this._dicSemantic[url].BeginQuery(strQuery, listMetas, OnQueryResult, 0);
+				int iCurrQueryId = this._dicSemantic[url].BeginQuery(strQuery, listMetas, OnQueryResult, 0, listValues);
 				_dicQueriesByHandlers.Add(evHandler, iCurrQueryId);
 				_dicHandlersByQueries.Add(iCurrQueryId, evHandler);
 			}
 		}
 		public IList<AddressSearchResult> SearchStreet(ModelUrl url, string strStreet, string strCity, string strZip) {
 			CheckPrequisites(url);
-			var strQuery = this.BuildQuery(url, strStreet, null, strCity, strZip, out var listMetas);
-			var listResults = this._dicSemantic[url].PerformQuery(strQuery, listMetas, 0);
+			var strQuery = this.BuildQuery(url, strStreet, null, strCity, strZip, out var listMetas, out var listValues);
+			var listResults = this._dicSemantic[url].PerformQuery(strQuery, listMetas, 0, listValues);
 			return PrepareResults(url, listResults);
 		}
 		public IList<AddressSearchResult> SearchStreetAndNumber(ModelUrl url, string strStreet, string strNumber, string strCity, string strZip) {
 			CheckPrequisites(url);
-			var strQuery = this.BuildQuery(url, strStreet, strNumber, strCity, strZip, out var listMetas);
-			var listResults = this._dicSemantic[url].PerformQuery(strQuery, listMetas, 0);
+			var strQuery = this.BuildQuery(url, strStreet, strNumber, strCity, strZip, out var listMetas, out var listValues);
+			var listResults = this._dicSemantic[url].PerformQuery(strQuery, listMetas, 0, listValues);
 			return PrepareResults(url, listResults);
 		}
 		public void BeginSearchStreetAndNumber(ModelUrl url, string strStreet, string strNumber, string strCity, string strZip,
 			EventHandler<EventArgs<IList<AddressSearchResult>>> evHandler) {
 			CheckPrequisites(url);
 			lock (this) {
-				string strQuery = this.BuildQuery(url, strStreet, strNumber, strCity, strZip, out List<SemanticMetadata> listMetas);
+				string strQuery = this.BuildQuery(url, strStreet, strNumber, strCity, strZip, out List<SemanticMetadata> listMetas, out List<object> listValues);
 				if (_dicQueriesByHandlers.ContainsKey(evHandler)) {
 					int iExistingQuery = _dicQueriesByHandlers[evHandler];
 					_dicQueriesByHandlers.Remove(evHandler);
 					_dicHandlersByQueries.Remove(iExistingQuery);
 				}
-				int iCurrQueryId = this._dicSemantic[url].BeginQuery(strQuery, listMetas, OnQueryResult, 0);
+				int iCurrQueryId = this._dicSemantic[url].BeginQuery(strQuery, listMetas, OnQueryResult, 0, listValues);
 				_dicQueriesByHandlers.Add(evHandler, iCurrQueryId);
 				_dicHandlersByQueries.Add(iCurrQueryId, evHandler);
 			}

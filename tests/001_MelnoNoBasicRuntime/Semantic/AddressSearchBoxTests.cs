@@ -15,7 +15,7 @@ namespace Tests.MelnoNoBasicRuntime.Semantic
         [Fact]
         public void StreetSearchGivesBoxesTheRightWayRound()
         {
-            IList<AddressSearchService.AddressSearchResult> results = null;
+            IList<AddressSearchService.AddressSearchResult> results = null, numbered = null, quoted = null;
             AddressSearchService svc = null;
             bool bFetched = false;
             SampleModelSemantic.Run(runtime =>
@@ -30,6 +30,9 @@ namespace Tests.MelnoNoBasicRuntime.Semantic
                 if (!bFetched)
                     return false;
                 results = svc.SearchStreet(SampleModelSemantic.Url, "Lin*", null, null);
+                numbered = svc.SearchStreetAndNumber(SampleModelSemantic.Url, "Lin*", "3", null, null);
+                // A double quote in the search text is a character like any other, and no street has one.
+                quoted = svc.SearchStreetAndNumber(SampleModelSemantic.Url, "Lin\"*", "1", null, null);
                 return true;
             });
             Assert.NotNull(results);
@@ -39,6 +42,8 @@ namespace Tests.MelnoNoBasicRuntime.Semantic
             Assert.Equal("house-1", townHall.Id);
             Assert.InRange(townHall.BoundingBox.Width, 15f, 15.1f);
             Assert.Equal(350062.5m, decimal.Round(townHall.BoundingBox.Center.Geo.X, 1));
+            Assert.Equal("3", Assert.Single(numbered).HouseNumber);
+            Assert.Empty(quoted);
         }
     }
 }

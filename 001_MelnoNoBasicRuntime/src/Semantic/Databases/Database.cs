@@ -199,14 +199,14 @@ namespace MelnoNo.BasicRuntime.Semantic.Databases
             return new QueryResult();
         }
 
-		internal int BeginQuery( string strFilter, IList< SemanticMetadata > listArgs, EventHandler< EventArgs< Pair< int, IList< QueryResult > > > > evHandler, int iLimit = 0 )
+		internal int BeginQuery( string strFilter, IList< SemanticMetadata > listArgs, EventHandler< EventArgs< Pair< int, IList< QueryResult > > > > evHandler, int iLimit = 0, IList< object > listValues = null )
 		{
             Thread t = new Thread(new ParameterizedThreadStart(AsyncQueryMethod));
 
             t.Name = "AsyncQueryMethod (" + Thread.CurrentThread.ManagedThreadId + ")";       
 			
             int id = _sQueryId++;
-			t.Start(new object[] { id, strFilter, listArgs, evHandler, iLimit });
+			t.Start(new object[] { id, strFilter, listArgs, evHandler, iLimit, listValues });
 
 			return id;
 		}
@@ -226,8 +226,9 @@ namespace MelnoNo.BasicRuntime.Semantic.Databases
                     IList<SemanticMetadata> listArgs = ( IList<SemanticMetadata> ) objs[ 2 ];
                     evHandler = ( EventHandler<EventArgs<Pair<int, IList<QueryResult>>>> ) objs[ 3 ];
                     int iLimit = (int) objs[4];
+                    IList<object> listValues = ( IList<object> ) objs[ 5 ];
 
-                    result = PerformQuery( strFilter , listArgs , iLimit);
+                    result = PerformQuery( strFilter , listArgs , iLimit, listValues);
                 }
             }
             catch (Exception e)
@@ -241,7 +242,7 @@ namespace MelnoNo.BasicRuntime.Semantic.Databases
             }
 		}
 		
-		internal IList< QueryResult > PerformQuery( string strFilter, IList< SemanticMetadata > listArgs, int iLimit = 0 )
+		internal IList< QueryResult > PerformQuery( string strFilter, IList< SemanticMetadata > listArgs, int iLimit = 0, IList< object > listValues = null )
 		{
             IList<QueryResult> listResults = new List<QueryResult>();
             
@@ -274,6 +275,10 @@ namespace MelnoNo.BasicRuntime.Semantic.Databases
 					    cmdText += " LIMIT " + iLimit;
 
 				    cmd.CommandText = cmdText;
+                    // The filter names its values @v0, @v1, ...; they go as parameters, with * as
+                    // the wildcard as in the filter.
+                    for (int j = 0; listValues != null && j < listValues.Count; j++)
+                        cmd.Parameters.AddWithValue("@v" + j, listValues[j] is string strValue ? strValue.Replace("*", "%") : listValues[j]);
                     SQLiteDataReader rdData = cmd.ExecuteReader();
                     while ( rdData.Read() )
 					    listResults.Add ( GetResult(rdData) );
