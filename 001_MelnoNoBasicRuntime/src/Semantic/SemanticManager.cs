@@ -375,7 +375,8 @@ namespace MelnoNo.BasicRuntime.Semantic
 							{
 								// Runs after every outcome of the load, so the next GetDatabase
 								// call for this name starts a new request.
-								_dicWaitingHandlers.Remove(name_url);
+								lock (this)
+									_dicWaitingHandlers.Remove(name_url);
 							}
 						});
 					}
