@@ -365,7 +365,10 @@ namespace MelnoNo.BasicRuntime.Semantic
 								lock (_listAvoidRecursiveDatabaseCreation)
 									_listAvoidRecursiveDatabaseCreation.Remove(name_url);
 
-								//error treatment, that means return an exception to all handler that are waiting
+								//error treatment, that means return an exception to all handler that are waiting,
+								//also to those queued in listEvHandler while the database loaded
+								lock (this)
+									listEvHandler2.AddRange(listEvHandler);
 								foreach (Triple<DatabaseType, ModelUrl, EventHandler<EventArgs<Triple<Database, Exception, ModelUrl>>>> pair in listEvHandler2)
 								{
 									pair.value3(this, new EventArgs<Triple<Database, Exception, ModelUrl>>(new Triple<Database, Exception, ModelUrl>(null, ex, pair.value2)));
