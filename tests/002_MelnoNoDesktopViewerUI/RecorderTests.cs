@@ -18,7 +18,8 @@ namespace Tests.DesktopViewer
     /// <summary>
     /// The recorder window of the main window, with a model that grants the recorder: key frames
     /// added at three camera places, the flight saved, cleared, loaded back and flown to a key
-    /// frame, played back, and recorded to two AVIs one after the other, whose headers are read back;
+    /// frame, played back, and recorded to two AVIs one after the other (a second Record call during the
+    /// first changes nothing), whose headers are read back;
     /// MP4 refuses.
     /// </summary>
     public class RecorderTests
@@ -124,6 +125,10 @@ namespace Tests.DesktopViewer
                         using (new Ui.DialogWatcher(answer))
                         {
                             Ui.Get<Button>(form, "_btnRecord").PerformClick();
+                            // a second Record while the first records leaves its writer in place
+                            if (clip == "clip.avi")
+                                recorder.Record(recorder.VideoWriter.First(w => w is MelnoNo.DesktopRuntime.Video.Formats.SingleFramePngWriter),
+                                    Path.Combine(dir, "frame.png"), new System.Drawing.Size(160, 120), new List<CityViewer.XML.Tools.RecorderLogo>());
                             Assert.True(Ui.WaitFor(() => bFinished, 60000), string.Join("; ", messages));
                             Ui.WaitFor(() => false, 500);
                         }

@@ -524,11 +524,11 @@ namespace MelnoNo.DesktopRuntime.Services
             // A blend is only done when its image path is given.
             _bIntroBlend = bDoIntroBlend && !string.IsNullOrEmpty(strIntroImage);
             _bExtroBlend = bDoExtroBlend && !string.IsNullOrEmpty(strExtroImage);
-            _writer = writer;
             // Only a stopped recorder starts recording; in other states just the settings above
-            // change.
+            // change, and a running recording keeps its writer.
             if (Status != RecorderStatus.Stopped)
                 return;
+            _writer = writer;
             _writer.Initialize(strVideoFile, size.Width, size.Height);
             VideoWidth = size.Width;
             VideoHeight = size.Height;
