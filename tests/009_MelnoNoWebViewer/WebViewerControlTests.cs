@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using MelnoNo.WebViewer;
+using MelnoNo.WebViewer.UI.Settings;
+using Shared.UI.Forms;
 using Shared.XML.CompactCityFeature;
 using Tests.MelnoNoBasicRuntime.Model;
 using WebViewer;
@@ -197,6 +199,26 @@ namespace Tests.MelnoNoWebViewer
                 page.Access.Open(USER_INTERFACE.UI_DIALOG_SETTINGS_KEYS);
                 Assert.True(Ui.WaitFor(() => watcher.Seen.Count >= 2, 5000));
                 Assert.Equal(new[] { "CollisionForm", "ControlsForm" }, watcher.Seen.ConvertAll(f => f.GetType().Name));
+            }
+
+            // the error boxes are closed by a watcher of their own, as the dialog's watcher waits in them
+            var errors = new List<string>();
+            using (new Ui.DialogWatcher(f => { if (f is TemplateDialogForm) return false; errors.Add(Describe(f)); return true; }))
+            {
+                // the cache dialog, closed with its own path chosen but no folder, stays open with
+                // an error; back on the default path it closes
+                bool bStayedOpen = false;
+                using (new Ui.DialogWatcher(f =>
+                {
+                    if (!(f is CacheForm)) return false;
+                    Ui.Get<RadioButton>(f, "m_rOwnCachePath").Checked = true;
+                    f.Close();
+                    bStayedOpen = f.Visible && errors.Count == 1;
+                    Ui.Get<RadioButton>(f, "m_rDefaultCachePath").Checked = true;
+                    return true;
+                }))
+                    page.Access.Open(USER_INTERFACE.UI_DIALOG_CACHECONFIG);
+                Assert.True(bStayedOpen, string.Join("|", errors));
             }
         }
 

@@ -161,7 +161,7 @@ namespace MelnoNo.WebViewer.UI.Settings
             this._hlpProvider.SetHelpNavigator(this, ((System.Windows.Forms.HelpNavigator)(resources.GetObject("$this.HelpNavigator"))));
             this.Name = "CacheForm";
             this._hlpProvider.SetShowHelp(this, ((bool)(resources.GetObject("$this.ShowHelp"))));
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.OnFormClosed);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnFormClosing);
             this.Controls.SetChildIndex(this._grpSettings, 0);
             this.Controls.SetChildIndex(this._grpPath, 0);
             this._grpSettings.ResumeLayout(false);

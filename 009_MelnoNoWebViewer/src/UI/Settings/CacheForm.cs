@@ -29,7 +29,7 @@ namespace MelnoNo.WebViewer.UI.Settings
     private readonly CacheSettings _cacheSettings;
     private readonly BasicRuntime.BasicRuntime _runtime;
     /// <summary>
-    /// Holds megabytes after the constructor and bytes after OnFormClosed. HasThresholdChanged is
+    /// Holds megabytes after the constructor and bytes after OnFormClosing. HasThresholdChanged is
     /// only meaningful once the byte value is set.
     /// </summary>
     private long _lMaxCacheUsage = 0L;
@@ -85,7 +85,7 @@ namespace MelnoNo.WebViewer.UI.Settings
           return false;
         }
         // Compares bytes with bytes: _lMaxCacheUsage has already been multiplied by 1024 * 1024 in
-        // OnFormClosed.
+        // OnFormClosing.
         if (_cacheSettings.CacheThresholdHigh != _lMaxCacheUsage)
         {
           return true;
@@ -293,7 +293,7 @@ namespace MelnoNo.WebViewer.UI.Settings
     /// <summary>
     /// Query's values and calculates cache usage
     /// </summary>
-    private void OnFormClosed(object sender, FormClosedEventArgs e)
+    private void OnFormClosing(object sender, FormClosingEventArgs e)
     {
       try
       {
@@ -307,6 +307,7 @@ namespace MelnoNo.WebViewer.UI.Settings
         {
           TemplateMessageBox.ShowDialog(this, Resources.strInputError, Resources.strEnterCorrectValues, SystemIcons.Error, MessageBoxButtons.OK);
           // do not close form
+          e.Cancel = true;
           return;
         }
         // check value limits
@@ -314,6 +315,7 @@ namespace MelnoNo.WebViewer.UI.Settings
         {
           TemplateMessageBox.ShowDialog(this, Resources.strInputError, Resources.strEnterCorrectValues, SystemIcons.Error, MessageBoxButtons.OK);
           // do not close form
+          e.Cancel = true;
           return;
         }
         if (m_rDefaultCachePath.Checked)
@@ -328,6 +330,7 @@ namespace MelnoNo.WebViewer.UI.Settings
           {
             TemplateMessageBox.ShowDialog(this, Resources.strInputError, Resources.strNotChooseDefaultPath, SystemIcons.Error, MessageBoxButtons.OK);
             // do not close form
+            e.Cancel = true;
             return;
           }
           CachePath = _strOwnCachePath;
@@ -338,6 +341,7 @@ namespace MelnoNo.WebViewer.UI.Settings
           // Each return here skips applying any setting.
           TemplateMessageBox.ShowDialog(this, Resources.strInputError, Resources.strChooseCorrectPath, SystemIcons.Error, MessageBoxButtons.OK);
           // do not close form
+          e.Cancel = true;
           return;
         }
         // store cache values
