@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using MelnoNo.WebViewer;
+using MelnoNo.WebViewer.UI.Popups;
 using MelnoNo.WebViewer.UI.Settings;
 using Shared.UI.Forms;
 using Shared.XML.CompactCityFeature;
@@ -219,6 +220,26 @@ namespace Tests.MelnoNoWebViewer
                 }))
                     page.Access.Open(USER_INTERFACE.UI_DIALOG_CACHECONFIG);
                 Assert.True(bStayedOpen, string.Join("|", errors));
+
+                // the password dialog's OK with a required field empty keeps it open with an error
+                var args = new MelnoNo.BasicRuntime.Services.ServiceAccessArgs(true, true);
+                var results = new List<DialogResult>();
+                using (new Ui.DialogWatcher(f =>
+                {
+                    if (!(f is UserPasswordForm)) return false;
+                    Ui.Get<TextBox>(f, "_textUsername").Text = "user";
+                    Ui.Get<Button>(f, "_btnOk").PerformClick();
+                    results.Add(f.DialogResult);
+                    Ui.Get<TextBox>(f, "_textPassword").Text = "secret";
+                    Ui.Get<Button>(f, "_btnOk").PerformClick();
+                    results.Add(f.DialogResult);
+                    return false;
+                }))
+                    Ui.Call(page.Control, "OnPasswordRequest", page.Control, args);
+                Assert.Equal("None,OK", string.Join(",", results));
+                Assert.Equal(2, errors.Count);
+                Assert.Equal("user", args.Username);
+                Assert.Equal("secret", args.Password);
             }
         }
 

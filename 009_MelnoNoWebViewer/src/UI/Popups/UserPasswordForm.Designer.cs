@@ -58,7 +58,7 @@ namespace MelnoNo.WebViewer.UI.Popups
             // 
             // _btnOk
             // 
-            this._btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this._btnOk.DialogResult = System.Windows.Forms.DialogResult.None;
             resources.ApplyResources(this._btnOk, "_btnOk");
             this._btnOk.Name = "_btnOk";
             this._hlpProvider.SetShowHelp(this._btnOk, ((bool)(resources.GetObject("_btnOk.ShowHelp"))));
